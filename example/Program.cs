@@ -1,0 +1,103 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+// The start: builds the scene, then reads commands from standard input, one a line, until its end.
+public static class Program {
+  static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+  public static int Main(string[] args) {
+    string prefs = Environment.GetEnvironmentVariable("GAME_PREFS");
+    if (string.IsNullOrEmpty(prefs))
+      prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "flightgame", "prefs.txt");
+    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(prefs)));
+    PlayerPrefs.Open(prefs);
+    Scene.Build();
+    string line;
+    while ((line = Console.In.ReadLine()) != null) {
+      try {
+        Execute(line.Trim(), Console.Out);
+      } catch (Exception e) {
+        Console.Error.WriteLine("error: " + line + ": " + e.Message);
+      }
+    }
+    PlayerPrefs.Save();
+    return EngineLoop.ExceptionCount == 0 ? 0 : 1;
+  }
+
+  public static void Execute(string line, TextWriter output) {
+    if (line.Length == 0 || line.StartsWith("#"))
+      return;
+    string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+    switch (w[0]) {
+      case "frames":
+        EngineLoop.RunFrames(int.Parse(w[1], Inv));
+        break;
+      case "click":
+        Click(Find(w[1]));
+        break;
+      case "slider":
+        Find(w[1]).GetComponent<UISlider>().sliderValue = float.Parse(w[2], Inv);
+        break;
+      case "axis":
+        Input.SetAxis(w[1], float.Parse(w[2], Inv));
+        break;
+      case "key":
+        if (Enum.TryParse(w[1], true, out KeyCode code))
+          Input.SimulateKeyDown(code);
+        else
+          Input.SimulateButtonDown(w[1]);
+        break;
+      case "drag":
+        Drag(Find(w[1]), new Vector2(float.Parse(w[2], Inv), float.Parse(w[3], Inv)));
+        break;
+      case "screen":
+        Screen(output);
+        break;
+      case "print":
+        Print(Find(w[1]), output);
+        break;
+      default:
+        throw new ArgumentException("unknown command");
+    }
+  }
+
+  // As NGUI's camera does for a touch that goes down and up on the same object.
+  public static void Click(GameObject go) {
+    go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+  }
+
+  public static void Drag(GameObject go, Vector2 delta) {
+    go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+  }
+
+  public static GameObject Find(string path) {
+    GameObject go = GameObject.Find(path);
+    if (go == null)
+      throw new ArgumentException("no active object at " + path);
+    return go;
+  }
+
+  public static string PathOf(Transform t) {
+    return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+  }
+
+  static void Screen(TextWriter output) {
+    output.WriteLine("screen at frame " + Time.frameCount + ", " + Time.time.ToString("0.00", Inv) + " s");
+    foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>()) {
+      if (label.enabled && label.gameObject.activeInHierarchy)
+        output.WriteLine(PathOf(label.transform) + ": " + label.text);
+    }
+  }
+
+  static void Print(GameObject go, TextWriter output) {
+    Rigidbody body = go.GetComponent<Rigidbody>();
+    output.WriteLine(PathOf(go.transform) + ": position " + go.transform.position + " euler " + go.transform.eulerAngles
+      + " velocity " + (body != null ? body.velocity : Vector3.zero));
+  }
+}

@@ -1,0 +1,21 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The engine's state is static: each test starts from a new scene with its own empty settings store.
+public abstract class SceneTest : IDisposable {
+  protected SceneTest() {
+    PlayerPrefs.Open(null);
+    Scene.Build();
+  }
+
+  public void Dispose() {
+    EngineLoop.Reset();
+  }
+
+  protected static void Seconds(float s) {
+    EngineLoop.RunFrames(Mathf.RoundToInt(s / 0.02f));
+  }
+}
