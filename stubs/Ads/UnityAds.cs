@@ -1,0 +1,52 @@
+// Stand-in for the Unity Ads SDK (headless, for running the game's scripts outside the engine).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Advertisements {
+  public enum ShowResult { Failed, Skipped, Finished }
+
+  public class ShowOptions {
+    public Action<ShowResult> resultCallback { get; set; }
+  }
+
+  // Never fills: no placement is ever ready and Show reports Failed, unless a test made one ad
+  // available through UnityAdsTestFill.
+  public static class Advertisement {
+    internal static readonly Dictionary<string, ShowResult> filled = new Dictionary<string, ShowResult>();
+
+    public static bool isSupported { get { return true; } }
+    public static bool isInitialized { get; internal set; }
+
+    public static void Initialize(string gameId, bool testMode = false) {
+      isInitialized = true;
+    }
+
+    public static bool IsReady(string placementId = null) {
+      return isInitialized && filled.ContainsKey(placementId ?? "");
+    }
+
+    public static void Show(string placementId = null, ShowOptions options = null) {
+      string key = placementId ?? "";
+      ShowResult result = ShowResult.Failed;
+      if (IsReady(key)) {
+        result = filled[key];
+        filled.Remove(key);
+      }
+      if (options != null && options.resultCallback != null) options.resultCallback(result);
+    }
+  }
+
+  // Test-only entry points: only tests call these (the game and the example never do).
+  public static class UnityAdsTestFill {
+    // Makes one ad ready at the placement (null: the default one); the next Show there reports `result`.
+    public static void TestOnlyFillNextAd(string placementId, ShowResult result = ShowResult.Finished) {
+      Advertisement.filled[placementId ?? ""] = result;
+    }
+
+    // Back to the state before Initialize, with nothing filled.
+    public static void TestOnlyReset() {
+      Advertisement.filled.Clear();
+      Advertisement.isInitialized = false;
+    }
+  }
+}

@@ -1,0 +1,3 @@
+// Stand-in for NGUI's UISprite (headless, for running the game's scripts outside the engine).
+public class UISprite : UIWidget {
+}
