@@ -27,16 +27,19 @@ public class EasySuspensionTests : SceneTest {
     body.SetActive(true);
     EngineLoop.RunFrames(2);
 
+    // The body's mass is shared among the wheels by their distance to the centre of mass.
+    Assert.Equal(300f, wheels[0].sprungMass, 1);
+    Assert.Equal(450f, wheels[1].sprungMass, 1);
     foreach (WheelCollider w in wheels) {
-      Assert.Equal(400f, w.sprungMass, 2);
-      Assert.Equal(400f * 25f, w.suspensionSpring.spring, 0);
-      Assert.Equal(2f * 0.5f * Mathf.Sqrt(10000f * 400f), w.suspensionSpring.damper, 0);
+      float m = w.sprungMass, k = m * 25f;
+      Assert.Equal(k, w.suspensionSpring.spring, 1);
+      Assert.Equal(2f * 0.5f * Mathf.Sqrt(k * m), w.suspensionSpring.damper, 1);
       Assert.Equal(0.5f + 1f + 0.4f - 0.03f, w.forceAppPointDistance, 3);
-      Assert.Equal(400f * 9.81f / (0.5f * 10000f), w.suspensionDistance, 3);
+      Assert.Equal(m * 9.81f / (0.5f * k), w.suspensionDistance, 3);
     }
 
     suspension.naturalFrequency = 10;
     EngineLoop.RunFrames(1);
-    Assert.Equal(40000f, wheels[0].suspensionSpring.spring, 0);
+    Assert.Equal(300f * 100f, wheels[0].suspensionSpring.spring, 0);
   }
 }
