@@ -83,6 +83,15 @@ public class Airport : MonoBehaviour
 			rw.TurnLightsOn(world);
 	}
 
+	// Special positions are [x, z] on the airport and a heading relative to it, at tarmac height.
+	public void GetSpecialPosition(int idx, out Vector3 position, out Vector3 rotation)
+	{
+		Vector3 prm = SpecialPosXZRotY[idx];
+		position = transform.TransformPoint(new Vector3(prm.x, 0f, prm.y));
+		position.y = TarmacHeight;
+		rotation = new Vector3(0f, Useful.ClampAngle180(transform.eulerAngles.y + prm.z), 0f);
+	}
+
 	public bool CheckInRange(float range)
 	{
 		float sumRangeSq = (range+maxExtent)*(range+maxExtent);

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Debug (headless, for running the game's scripts outside the engine): logs go to stderr.
+// Stand-in for Unity's Debug (headless, for running the game's scripts outside the engine).
+// Logs go to stderr.
 using System;
 
 namespace UnityEngine;

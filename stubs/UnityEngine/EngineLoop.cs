@@ -1,4 +1,5 @@
-// Stand-in for Unity's player loop (headless, for running the game's scripts outside the engine): the host calls it.
+// Stand-in for Unity's player loop (headless, for running the game's scripts outside the engine).
+// EngineLoop is the host's API: RunFrame, RunFrames, Reset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,13 +9,16 @@ namespace UnityEngine;
 
 public static class EngineLoop {
   public static int ExceptionCount;
+  internal static int s_hierarchyVersion = 1;
 
   internal static readonly List<GameObject> s_gameObjects = new();
   static readonly List<MonoBehaviour> s_behaviours = new();
+  static readonly Dictionary<Type, List<Component>> s_byType = new();
+  static readonly Dictionary<Type, Type[]> s_matching = new();
   static readonly List<Coroutine> s_coroutines = new();
   static readonly List<InvokeCall> s_invokes = new();
   internal static readonly List<(Object obj, double due)> pendingDestroys = new();
-  static int s_deadObjects, s_deadBehaviours;
+  static int s_deadObjects, s_deadBehaviours, s_deadComponents, s_components;
   static long s_seq;
 
   sealed class InvokeCall {
@@ -59,6 +63,8 @@ public static class EngineLoop {
       foreach (var c in go.m_components) c.m_destroyed = true;
     }
     foreach (var c in s_coroutines) c.m_done = true;
+    s_hierarchyVersion++;
+    s_byType.Clear(); s_matching.Clear(); s_components = s_deadComponents = 0;
     s_gameObjects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); pendingDestroys.Clear();
     s_deadObjects = s_deadBehaviours = 0;
     Resources.Clear();
@@ -73,7 +79,13 @@ public static class EngineLoop {
   }
 
   internal static void Register(GameObject go) => s_gameObjects.Add(go);
-  internal static void Register(MonoBehaviour b) => s_behaviours.Add(b);
+  internal static void Register(Component c) {
+    if (c is MonoBehaviour b) s_behaviours.Add(b);
+    var t = c.GetType();
+    if (!s_byType.TryGetValue(t, out var list)) { s_byType[t] = list = new List<Component>(); s_matching.Clear(); }
+    list.Add(c);
+    s_components++;
+  }
 
   static void Compact() {
     if (s_deadObjects > 64 && s_deadObjects * 4 > s_gameObjects.Count) {
@@ -81,6 +93,10 @@ public static class EngineLoop {
     }
     if (s_deadBehaviours > 64 && s_deadBehaviours * 4 > s_behaviours.Count) {
       s_behaviours.RemoveAll(b => b.m_destroyed); s_deadBehaviours = 0;
+    }
+    if (s_deadComponents > 64 && s_deadComponents * 4 > s_components) {
+      foreach (var list in s_byType.Values) list.RemoveAll(c => c.m_destroyed);
+      s_components -= s_deadComponents; s_deadComponents = 0;
     }
     s_coroutines.RemoveAll(c => c.m_done);
   }
@@ -138,6 +154,7 @@ public static class EngineLoop {
         s_deadBehaviours++;
       }
       c.m_destroyed = true;
+      s_deadComponents++;
       c.m_go?.m_components.Remove(c);
     } else {
       obj.m_destroyed = true;
@@ -158,7 +175,9 @@ public static class EngineLoop {
 
   static void MarkDestroyed(GameObject go) {
     go.m_destroyed = true;
+    s_hierarchyVersion++;
     s_deadObjects++;
+    s_deadComponents += go.m_components.Count;
     foreach (var c in go.m_components) {
       if (c is MonoBehaviour mb && !mb.m_destroyed) {
         mb.StopAllCoroutinesInternal();
@@ -184,15 +203,23 @@ public static class EngineLoop {
 
   internal static List<Object> FindAll(Type type, bool first) {
     var list = new List<Object>();
-    bool wantGo = type.IsAssignableFrom(typeof(GameObject));
-    bool wantComp = type.IsInterface || typeof(Component).IsAssignableFrom(type) || type.IsAssignableFrom(typeof(Component));
-    foreach (var go in s_gameObjects) {
-      if (go.m_destroyed || !go.activeInHierarchy) continue;
-      if (wantGo) list.Add(go);
-      if (wantComp)
-        foreach (var c in go.m_components) if (!c.m_destroyed && type.IsInstanceOfType(c)) list.Add(c);
-      if (first && list.Count > 0) break;
+    if (type.IsAssignableFrom(typeof(GameObject)))
+      foreach (var go in s_gameObjects) {
+        if (go.m_destroyed || !go.activeInHierarchy) continue;
+        list.Add(go);
+        if (first) return list;
+      }
+    if (!s_matching.TryGetValue(type, out var types)) {
+      var found = new List<Type>();
+      foreach (var t in s_byType.Keys) if (type.IsAssignableFrom(t)) found.Add(t);
+      s_matching[type] = types = found.ToArray();
     }
+    foreach (var t in types)
+      foreach (var c in s_byType[t]) {
+        if (c.m_destroyed || (object)c.m_go == null || !c.m_go.activeInHierarchy) continue;
+        list.Add(c);
+        if (first) return list;
+      }
     return list;
   }
 

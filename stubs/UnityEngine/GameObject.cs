@@ -28,19 +28,15 @@ public sealed class GameObject : Object {
   public Transform transform => m_transform;
   public GameObject gameObject => this;
   public bool activeSelf => m_activeSelf;
+  int m_activeVersion;
+  bool m_activeCached;
   public bool activeInHierarchy {
     get {
-      for (var t = m_transform; (object)t != null; t = t.m_parent) {
-        var go = t.m_go;
-        if (!go.m_activeSelf || go.m_isAsset || go.m_destroyed) return false;
-      }
-      return true;
-    }
-  }
-  internal bool IsAsset {
-    get {
-      for (var t = m_transform; (object)t != null; t = t.m_parent) if (t.m_go.m_isAsset) return true;
-      return false;
+      if (m_activeVersion == EngineLoop.s_hierarchyVersion) return m_activeCached;
+      var p = m_transform.m_parent;
+      m_activeCached = m_activeSelf && !m_isAsset && !m_destroyed && ((object)p == null || p.m_go.activeInHierarchy);
+      m_activeVersion = EngineLoop.s_hierarchyVersion;
+      return m_activeCached;
     }
   }
   public int layer { get => m_layer; set => m_layer = value; }
@@ -51,6 +47,7 @@ public sealed class GameObject : Object {
     if (m_activeSelf == value) return;
     bool was = activeInHierarchy;
     m_activeSelf = value;
+    EngineLoop.s_hierarchyVersion++;
     bool now = activeInHierarchy;
     if (!was && now) ActivateTree(this);
     else if (was && !now) DeactivateTree(this);
@@ -87,7 +84,7 @@ public sealed class GameObject : Object {
     finally { Component.s_constructing = prev; }
     c.m_go = this;
     m_components.Add(c);
-    if (c is MonoBehaviour mb) EngineLoop.Register(mb);
+    EngineLoop.Register(c);
     return c;
   }
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Input (headless, for running the game's scripts outside the engine): the host sets the values.
+// Stand-in for Unity's Input (headless, for running the game's scripts outside the engine).
+// The host sets the values (SetAxis, SimulateKeyDown, ...).
 using System;
 using System.Collections.Generic;
 

@@ -27,7 +27,6 @@ public class Material : Object {
 
   public Material(Shader shader) {
     this.shader = shader;
-    name = "";
   }
 
   public Material(Material source) {

@@ -13,8 +13,6 @@ public class Mesh : Object {
 
   internal MeshFilter owner;
 
-  public Mesh() { name = ""; }
-
   internal Mesh Copy() {
     Mesh m = new Mesh();
     m.name = name;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's PlayerPrefs (headless, for running the game's scripts outside the engine): a key/value store,
-// in memory or kept in a text file the host chooses with Open.
+// Stand-in for Unity's PlayerPrefs (headless, for running the game's scripts outside the engine).
+// A key/value store, in memory or kept in a text file the host chooses with Open.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Resources (headless, for running the game's scripts outside the engine): holds the assets
-// the host registered under a path.
+// Stand-in for Unity's Resources (headless, for running the game's scripts outside the engine).
+// Holds the assets the host registered under a path.
 using System;
 using System.Collections.Generic;
 
@@ -18,7 +18,7 @@ public static class Resources {
   // A GameObject registered here becomes an asset (a prefab): counted as active, but never awakened or updated.
   public static void Register(string path, Object asset) {
     s_assets[path] = asset;
-    if (asset is GameObject go) { go.m_isAsset = true; go.m_activeSelf = true; }
+    if (asset is GameObject go) { go.m_isAsset = true; go.m_activeSelf = true; EngineLoop.s_hierarchyVersion++; }
   }
 
   public static void Clear() => s_assets.Clear();

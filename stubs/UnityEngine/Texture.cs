@@ -21,7 +21,6 @@ public class Texture2D : Texture {
     h = height;
     pixels = new Color[w * h];
     Array.Fill(pixels, Color.white);
-    name = "";
   }
 
   public override int width { get => w; set => throw new Exception("Can't set the width of a Texture2D."); }

@@ -52,6 +52,7 @@ public class Transform : Component, IEnumerable {
     m_parent?.m_children.Remove(this);
     m_parent = parent;
     parent?.m_children.Add(this);
+    EngineLoop.s_hierarchyVersion++;
     if (worldPositionStays) {
       position = pos; rotation = rot;
       m_localScale = (object)parent == null ? scale : Div(scale, parent.lossyScale);
@@ -88,6 +89,7 @@ public class Transform : Component, IEnumerable {
     var v = m_localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
     return (object)m_parent == null ? v : m_parent.TransformPoint(v);
   }
+  public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
   public Vector3 InverseTransformPoint(Vector3 p) {
     if ((object)m_parent != null) p = m_parent.InverseTransformPoint(p);
     return Div(Quaternion.Inverse(m_localRotation) * (p - m_localPosition), m_localScale);

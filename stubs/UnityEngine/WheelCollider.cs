@@ -125,7 +125,7 @@ public class WheelCollider : Collider {
     groundVel = ground != null ? ground.GetPointVelocity(p) : Vector3.zero;
     float comp = len - h.distance;
     over = comp - travel;
-    float compSpeed = -Vector3.Dot(rb.GetPointVelocity(c) - groundVel, up);
+    float compSpeed = -Vector3.Dot(rb.GetPointVelocity(c) - groundVel, n) / Mathf.Max(Vector3.Dot(up, n), 0.1f);
     JointSpring s = suspensionSpring;
     float load = sprung * Physics.gravity.magnitude + s.spring * (comp - (1f - s.targetPosition) * travel) + s.damper * compSpeed;
     load = Mathf.Max(0f, load);
@@ -154,7 +154,7 @@ public class WheelCollider : Collider {
         if (!w.grounded) continue;
         w.jSide = Solve(rb, w, w.hit.sidewaysDir, w.jSide, -w.maxSide, w.maxSide, 0f);
         w.jFwd = Solve(rb, w, w.hit.forwardDir, w.jFwd, -w.maxFwd, w.maxFwd, 0f);
-        if (w.over > 0f) w.jNormal = Solve(rb, w, w.hit.normal, w.jNormal, 0f, float.PositiveInfinity, 0f);
+        if (w.over > 0f) w.jNormal = Solve(rb, w, w.hit.normal, w.jNormal, 0f, float.PositiveInfinity, 0.1f * w.over / dt);
       }
     }
     foreach (WheelCollider w in wheels) {
