@@ -10,8 +10,8 @@ public static class Program {
   public static int Main(string[] args) {
     string prefs = Environment.GetEnvironmentVariable("GAME_PREFS");
     if (string.IsNullOrEmpty(prefs))
-      prefs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "flightgame", "prefs.txt");
-    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(prefs)));
+      prefs = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "flightgame", "prefs.txt");
+    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(prefs)));
     PlayerPrefs.Open(prefs);
     Scene.Build();
     string line;

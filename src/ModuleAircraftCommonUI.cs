@@ -441,7 +441,7 @@ public class ModuleAircraftCommonUI : ModuleGameUI
 			if (shelfTypes.Count>0) {
 				MultipurposeDrawer.Step1ActivateShelves(shelfTypes);
 				if (cargoBay!=null) {
-					MultipurposeDrawer.Step2PopulateShelf(MultiDrawerShelves.ShelfType.Cargo, gameObject);
+					MultipurposeDrawer.Step2PopulateShelf(MultiDrawerShelves.ShelfType.Cargo, gameObject, null);
 				}
 				if (enableAutoPilot) {
 					shelfMisc.ClearCount();

@@ -285,7 +285,7 @@ public class ModuleAircraftCtrlsUI : ModuleGameUI
             GearUnlockSprite.enabled = (crtGearAnim < 0);
 
             AircraftPhysics.ModeAutoBrakes crtAutoBrakesMode = aircraft.AutoBrakesMode;
-            if (crtAutoBrakesMode == AircraftPhysics.ModeAutoBrakes.Off)
+            if (crtAutoBrakesMode == AircraftPhysics.ModeAutoBrakes.None)
                 AutoBrakesLight.enabled = false;
             else
             {

@@ -67,13 +67,13 @@ public class ModuleAircraftCtrlsUIGG : ModuleAircraftCtrlsUI
         {
             // Linking back to the default controllable leaves gun aim. If forward-gun mode is
             // still on, its aim mode is restored.
-            gamePanel.LinkToControllable(defaultCamCategory: 0, controllableType: null);
+            gamePanel.LinkToControllable(idxControllable: 0, mechanismType: null);
 
             if (IsFwdGunEnabled && (forwardGunCtrl != null))
                 forwardGunCtrl.SetCurrentAimMode(CamPivot.Category.Weapon, gamePanel.MarkDisplay);
         }
         else
-            gamePanel.LinkToControllable(defaultCamCategory: 0, controllableType: typeof(GunshipFireCtrl));
+            gamePanel.LinkToControllable(idxControllable: 0, mechanismType: typeof(GunshipFireCtrl));
 
         FlightModeLight.enabled = trueIfChangeToFlightOrFalseIfGunship;
         GunshipModeLight.enabled = !trueIfChangeToFlightOrFalseIfGunship;

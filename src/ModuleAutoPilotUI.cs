@@ -236,7 +236,7 @@ public class ModuleAutoPilotUI : ModuleGameUI
     {
         float speed;
         float factor = Useful.GetSpeedConversion();
-        float increment = (Useful.UnitsMeasureStandard == Useful.UnitsMeasure.International ? SpeedIncrementKMH : SpeedIncrementOther);
+        float increment = (Useful.UnitsMeasureStandard == Useful.UnitsStandard.Metric ? SpeedIncrementKMH : SpeedIncrementOther);
 
         if (resetToSpeed < 0f)
         {
@@ -272,7 +272,7 @@ public class ModuleAutoPilotUI : ModuleGameUI
     {
         float alt;
         float factor = Useful.GetAltitudeConversion();
-        float increment = (Useful.UnitsMeasureStandard == Useful.UnitsMeasure.International ? AltIncrementM : AltIncrementFT);
+        float increment = (Useful.UnitsMeasureStandard == Useful.UnitsStandard.Metric ? AltIncrementM : AltIncrementFT);
         float terrain = aircraftAI.APOffsetAltitude;
 
         if (resetToAlt < 0f)

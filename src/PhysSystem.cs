@@ -1,0 +1,187 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the physical systems a Controllable drives (aircraft, vehicles, persons). It floats
+/// (Floatable) and keeps the values the panels, the AI and the missions read: speeds, heading,
+/// ground distance, the destruction state. Subclasses set Velo, Acceleration, ForwardSpeed and
+/// FwdAndBackSpeed in their physics step, or override the getters.
+/// </summary>
+public abstract class PhysSystem : Floatable
+{
+	public enum MobilityState
+	{
+		Mobile = 0,
+		Immobilized
+	}
+
+	private const float GroundRayLift = 0.5f;
+	private const float GroundRayLength = 5000f;
+
+	private bool floatableReady;
+	private float groundDist;
+	private int groundDistFrame = -1;
+
+	public abstract PhysTypeSystem TypeSystem { get; }
+
+	public virtual float Velo { get; protected set; }
+	public virtual Vector3 Acceleration { get; protected set; }
+	public virtual float ForwardSpeed { get; protected set; }
+	/// <summary>
+	/// Signed speed along the forward axis (negative when moving backwards).
+	/// </summary>
+	public virtual float FwdAndBackSpeed { get; protected set; }
+
+	public Vector3 Velocity { get { return ownRigid != null ? ownRigid.velocity : Vector3.zero; } }
+	public Vector3 Position { get { return transform.position; } }
+	public Vector3 Forward { get { return transform.forward; } }
+	public Rigidbody OwnRigid { get { return ownRigid; } }
+
+	public virtual Vector3 Dimensions { get { return Vector3.one; } }
+	public virtual ProxyColliders ProxyColl { get { return null; } }
+
+	/// <summary>
+	/// Compass heading in degrees (0 = +z, 90 = +x). The base reads it off the transform.
+	/// </summary>
+	public virtual float Heading
+	{
+		get { return Useful.GetVectorHeading(transform.forward); }
+		protected set { }
+	}
+
+	/// <summary>
+	/// Distance down to the ground or the water below. The base measures it with a ray at most once
+	/// a frame; a subclass may set it from its own measure.
+	/// </summary>
+	public virtual float GroundDist
+	{
+		get
+		{
+			if (groundDistFrame != Time.frameCount)
+			{
+				groundDistFrame = Time.frameCount;
+				groundDist = MeasureGroundDist();
+			}
+			return groundDist;
+		}
+		protected set
+		{
+			groundDist = value;
+			groundDistFrame = Time.frameCount;
+		}
+	}
+
+	public virtual MobilityState Mobility { get; protected set; }
+
+	public float AdditionalDragFactor { get; set; }
+	public bool IsMostlyDestroyed { get; set; }
+	public bool IsBodyDestroyed { get; set; }
+
+	private bool isFullyDestroyed;
+	public virtual bool IsFullyDestroyed
+	{
+		get { return isFullyDestroyed; }
+		set
+		{
+			isFullyDestroyed = value;
+			if (value)
+			{
+				IsMostlyDestroyed = true;
+				IsBodyDestroyed = true;
+			}
+		}
+	}
+
+
+	/// <summary>
+	/// Puts the rigidbody's centre of mass and inertia back after its colliders changed (gear,
+	/// cargo). The base lets the rigidbody keep what it has.
+	/// </summary>
+	public virtual void ResetRigidbodyParams()
+	{
+	}
+
+
+	/// <summary>
+	/// Tells the warning to the receivers of this object's Controllable (the warnings display of
+	/// the panel it is linked to).
+	/// </summary>
+	public virtual void SendWarningEventMessage(WarningsDisplay.WarnType warnType)
+	{
+		Controllable controllable = GetComponent<Controllable>();
+		if (controllable == null)
+			return;
+
+		Useful.EventReceivers[] receivers = controllable.WarningEventReceivers;
+		if (receivers == null)
+			return;
+
+		foreach (Useful.EventReceivers receiver in receivers)
+			receiver.SendMessage(warnType, gameObject);
+	}
+
+
+	protected override void FixedUpdate()
+	{
+		if (Useful.UseWorldContainer == null)
+			return;
+
+		if (!floatableReady)
+			InitFloatable();
+
+		base.FixedUpdate();
+	}
+
+
+	/// <summary>
+	/// The subclasses' own Awake and ExplicitInit skip Floatable's, so its floaters, rigidbody and
+	/// damageable are set up here, once, before the first floating step.
+	/// </summary>
+	protected void InitFloatable()
+	{
+		if (floatableReady)
+			return;
+		floatableReady = true;
+
+		if (ownRigid == null)
+			ownRigid = GetComponent<Rigidbody>();
+		if (damageable == null)
+			damageable = GetComponent<Damageable>();
+
+		// Floatable's own init runs once whatever the subclass did with the shared flag.
+		bool wasInitialized = initialized;
+		initialized = false;
+		base.ExplicitInit();
+		initialized = wasInitialized;
+	}
+
+
+	protected override bool TryApplyDamage(Floater floater, bool damaged, float vSpeed, float hSpeed)
+	{
+		// Without a Damageable a floater can't be damaged.
+		if (damageable == null)
+			return false;
+		return base.TryApplyDamage(floater, damaged, vSpeed, hSpeed);
+	}
+
+
+	/// <summary>
+	/// Distance down from the origin to the ground (to the water too, when includeWater).
+	/// </summary>
+	protected float MeasureGroundDist(bool includeWater = true)
+	{
+		Vector3 pos = transform.position;
+		RaycastHit hit;
+		float dist = GroundRayLength;
+		if (Physics.Raycast(pos + Vector3.up * GroundRayLift, Vector3.down, out hit, GroundRayLength, Useful.MaskEnviro, QueryTriggerInteraction.Ignore))
+			dist = hit.distance - GroundRayLift;
+
+		// The water counts as ground.
+		if (includeWater && Useful.UseWorldContainer != null)
+		{
+			float waterDist = pos.y - Useful.UseWorldContainer.GetWaterY(pos);
+			if (waterDist < dist)
+				dist = waterDist;
+		}
+		return dist;
+	}
+}
