@@ -1,19 +1,36 @@
 using UnityEngine;
 
 // The plainest scene that the game's root classes need: built under an inactive root, its fields
-// set, then activated, as the engine loads a scene. Art is left out.
+// set, then activated, as the engine loads a scene. Art is left out: a blank placeholder at most.
+// The parts: ScenePrefabs (what missions spawn, registered with Resources), SceneWorld (managers,
+// world, cameras, missions), ScenePanels (the game panels), SceneMenus (UIManager and its menus).
 public static class Scene {
   public static GameObject Root;
   public static MessageDisplay Messages;
 
   public static GameObject Build() {
     EngineLoop.Reset();
+    DefineLayers();
     Root = new GameObject("Scene");
     Root.SetActive(false);
-    Messages = BuildMessageDisplay(Root.transform);
+    ScenePrefabs.Register();
+    SceneWorld.Build(Root.transform);
+    ScenePanels.Build(Root.transform);
+    SceneMenus.Build(Root.transform);
     Root.SetActive(true);
-    Messages.OneTimeInit();
     return Root;
+  }
+
+  // The project's layer table.
+  static void DefineLayers() {
+    LayerMask.DefineLayer(Useful.TerrainsLayer, Useful.TerrainsLayerName);
+    LayerMask.DefineLayer(Useful.StructuresLayer, Useful.StructuresLayerName);
+    LayerMask.DefineLayer(Useful.RunwayLayer, Useful.RunwayLayerName);
+    LayerMask.DefineLayer(Useful.AircraftLayer, Useful.AircraftLayerName);
+    LayerMask.DefineLayer(Useful.WrecksLayer, Useful.WrecksLayerName);
+    LayerMask.DefineLayer(Useful.VehiclesLayer, Useful.VehiclesLayerName);
+    LayerMask.DefineLayer(Useful.PersonsLayer, Useful.PersonsLayerName);
+    LayerMask.DefineLayer(Useful.ProxyCollidersLayer, Useful.ProxyCollidersLayerName);
   }
 
   public static GameObject Child(Transform parent, string name) {
@@ -26,17 +43,18 @@ public static class Scene {
     return Child(parent, name).AddComponent<T>();
   }
 
-  static MessageDisplay BuildMessageDisplay(Transform parent) {
-    MessageDisplay display = Add<MessageDisplay>(parent, "Messages");
-    display.Container = Child(display.transform, "Container");
-    Transform box = display.Container.transform;
-    display.Title = Add<UILabel>(box, "Title");
-    display.Msg = Add<UILabel>(box, "Msg");
-    display.Back = Add<UISprite>(box, "Back");
-    display.Back.alpha = 0.8f;
-    display.Frame = Add<UISprite>(box, "Frame");
-    display.Shadow = Add<UISprite>(box, "Shadow");
-    display.Container.SetActive(false);
-    return display;
+  public static UILabel Label(Transform parent, string name, string text = "") {
+    UILabel label = Add<UILabel>(parent, name);
+    label.text = text;
+    return label;
+  }
+
+  // A button that sends `function` to `target` when clicked.
+  public static UIButtonMessage Button(Transform parent, string name, GameObject target, string function) {
+    UIButtonMessage bttn = Add<UIButtonMessage>(parent, name);
+    bttn.target = target;
+    bttn.functionName = function;
+    bttn.trigger = UIButtonMessage.Trigger.OnClick;
+    return bttn;
   }
 }
