@@ -30,15 +30,17 @@ public static class Program {
     if (line.Length == 0 || line.StartsWith("#"))
       return;
     string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+    // A path may hold spaces: it is the rest of the line but for the trailing numbers.
+    string PathArg(int numbersAfter) { return string.Join(" ", w, 1, w.Length - 1 - numbersAfter); }
     switch (w[0]) {
       case "frames":
         EngineLoop.RunFrames(int.Parse(w[1], Inv));
         break;
       case "click":
-        Click(Find(w[1]));
+        Click(Find(PathArg(0)));
         break;
       case "slider":
-        Find(w[1]).GetComponent<UISlider>().sliderValue = float.Parse(w[2], Inv);
+        Find(PathArg(1)).GetComponent<UISlider>().sliderValue = float.Parse(w[w.Length - 1], Inv);
         break;
       case "axis":
         Input.SetAxis(w[1], float.Parse(w[2], Inv));
@@ -50,13 +52,13 @@ public static class Program {
           Input.SimulateButtonDown(w[1]);
         break;
       case "drag":
-        Drag(Find(w[1]), new Vector2(float.Parse(w[2], Inv), float.Parse(w[3], Inv)));
+        Drag(Find(PathArg(2)), new Vector2(float.Parse(w[w.Length - 2], Inv), float.Parse(w[w.Length - 1], Inv)));
         break;
       case "screen":
         Screen(output);
         break;
       case "print":
-        Print(Find(w[1]), output);
+        Print(Find(PathArg(0)), output);
         break;
       default:
         throw new ArgumentException("unknown command");
@@ -91,7 +93,7 @@ public static class Program {
     output.WriteLine("screen at frame " + Time.frameCount + ", " + Time.time.ToString("0.00", Inv) + " s");
     foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>()) {
       if (label.enabled && label.gameObject.activeInHierarchy)
-        output.WriteLine(PathOf(label.transform) + ": " + label.text);
+        output.WriteLine(PathOf(label.transform) + ": " + label.text.Replace("\n", "\\n"));
     }
   }
 

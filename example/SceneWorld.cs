@@ -1,15 +1,170 @@
 using UnityEngine;
 
 // Managers, the world (one island, one airport whose runway is a Path, water), cameras and missions.
+// The island holds a second airport, locked, for the unlock job. Runways lie along the airports' z.
+// The ground and runways lie ScenePrefabs.StandHeight below the airports' TarmacHeight, where
+// missions place the prefabs' origins.
 public static class SceneWorld {
+  public const string LockedAirportId = "AirportNorth";
+  public const float TarmacHeight = 2f;
+  const float Surface = TarmacHeight - ScenePrefabs.StandHeight;
+
   public static FollowCams Cams;
   public static WorldContainer World;
   public static Airport Airport;
+  public static Airport LockedAirport;
   public static Mission MenuMission;
   public static Mission FreeFlightMission;
   public static Mission[] Missions = new Mission[0];
   public static Transform TempMissionContainer;
 
   public static void Build(Transform root) {
+    World = Scene.Add<WorldContainer>(root, "World");
+    Scene.Add<PathsManager>(World.transform, "Paths");
+    IslandGrid island = Scene.Add<IslandGrid>(World.transform, "Island");
+    BoxCollider ground = Scene.Add<BoxCollider>(island.transform, "Ground");
+    ground.gameObject.layer = Useful.TerrainsLayer;
+    ground.center = new Vector3(0f, Surface - 10f, 0f);
+    ground.size = new Vector3(12000f, 20f, 12000f);
+    Airport = BuildAirport(island.transform, "MainAirport", new Vector3(1500f, 0f, 1000f), "", 1, true);
+    LockedAirport = BuildAirport(island.transform, "NorthAirport", new Vector3(-1500f, 0f, 4000f), LockedAirportId, 3, false);
+    island.Objects = new IslandGrid.GridObject[] { GridObject(Airport), GridObject(LockedAirport) };
+    World.Airports = new Airport[] { Airport, LockedAirport };
+
+    Scene.Add<HeightGrid>(root, "HeightGrid").Layers = (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer) | (1 << Useful.RunwayLayer);
+    BuildTimeWeather(root);
+    GameObject wreckCollider = new GameObject("WreckHitCollider");
+    wreckCollider.layer = Useful.WrecksLayer;
+    wreckCollider.AddComponent<BoxCollider>().size = new Vector3(8f, 3f, 8f);
+    Resources.Register("WreckHitCollider", wreckCollider);
+    Scene.Add<DamagedPartsManager>(root, "DamagedParts").PrefabWreckHitColloder = wreckCollider;
+    Scene.Add<CommonMatManager>(root, "CommonMats");
+    Scene.Add<SFXManager>(root, "SFX");
+    Scene.Add<AmmoTargetsManager>(root, "AmmoTargets");
+
+    Cams = Scene.Add<FollowCams>(root, "Cams");
+    Cams.gameObject.tag = "MainCamera";
+    Cams.MainCamera = Cams.gameObject.AddComponent<Camera>();
+
+    Transform missions = Scene.Child(root, "Missions").transform;
+    MenuMission = Scene.Add<Mission>(missions, "Menu");
+    MenuMission.Name = "Menu";
+    MenuMission.TypeOfMission = Mission.TypeGameplay.Menu;
+    Mission.MsObj parked = new Mission.MsObj { PrefabName = ScenePrefabs.CargoAircraft };
+    Airport.GetSpecialPosition(0, out parked.Position, out parked.Euler);
+    MenuMission.Objects = new Mission.MsObj[] { parked };
+    FreeFlightMission = Scene.Add<Mission>(missions, "FreeFlight");
+    FreeFlightMission.Name = "Free Flight";
+    FreeFlightMission.TypeOfMission = Mission.TypeGameplay.FreeFlight;
+    TempMissionContainer = Scene.Child(root, "TempMission").transform;
+  }
+
+  static IslandGrid.GridObject GridObject(Airport airport) {
+    return new IslandGrid.GridObject { Name = airport.NameAsIslandGrid, Trans = airport.transform };
+  }
+
+  // An airport with one runway through its origin, 2400 m long; stands (special position 0) and the
+  // vehicles' place (1) beside it.
+  static Airport BuildAirport(Transform island, string name, Vector3 localPos, string unlockId, int pathId, bool withBackDir) {
+    Airport airport = Scene.Add<Airport>(island, name);
+    airport.transform.localPosition = localPos;
+    airport.NameForUI = airport.NameAsIslandGrid = name;
+    airport.UnlockId = unlockId;
+    airport.PosLightTower = new Vector3(150f, 30f, 0f);
+    airport.SpecialPosXZRotY = new Vector3[] { new Vector3(120f, -300f, 90f), new Vector3(120f, -200f, 90f) };
+
+    Runway runway = Scene.Add<Runway>(airport.transform, "Runway");
+    runway.transform.localPosition = new Vector3(0f, TarmacHeight + 0.8f, 0f);
+    runway.gameObject.layer = Useful.RunwayLayer;
+    BoxCollider surface = runway.gameObject.AddComponent<BoxCollider>();
+    surface.center = new Vector3(0f, -1.3f - ScenePrefabs.StandHeight, 0f);
+    surface.size = new Vector3(runway.Width, 1f, 2400f);
+    runway.MainDir = RunwayPath(runway, "MainDir", pathId, 1f);
+    runway.MainName = "36";
+    if (withBackDir) {
+      runway.BackDir = RunwayPath(runway, "BackDir", pathId + 1, -1f);
+      runway.BackName = "18";
+    }
+    airport.Runways = new Runway[] { runway };
+    return airport;
+  }
+
+  // A runway direction (dir +1 along the runway's z, -1 against it): the take-off run from its
+  // start, with the touchdown point 500 m along it, where an approach of two segments arrives.
+  static Path RunwayPath(Runway runway, string name, int pathId, float dir) {
+    Path path = Scene.Add<Path>(runway.transform, name);
+    path.PathId = pathId;
+    Transform rw = runway.transform;
+    PathPoint start = Point(path, rw.TransformPoint(0f, 0f, -1200f * dir), rw.forward * dir);
+    PathPoint touchdown = Point(path, rw.TransformPoint(0f, 0f, -700f * dir), rw.forward * dir);
+    PathPoint end = Point(path, rw.TransformPoint(0f, 0f, 1200f * dir), rw.forward * dir);
+    Vector3 app1 = rw.TransformPoint(0f, 150f, -4000f * dir);
+    Vector3 app0 = rw.TransformPoint(0f, 300f, -9000f * dir);
+    PathPoint appStart = Point(path, app0, app1 - app0);
+    PathPoint appFinal = Point(path, app1, touchdown.Position - app1);
+    path.FirstPoint = start;
+    Link(path, start, touchdown, true);
+    Link(path, touchdown, end, true);
+    Link(path, appStart, appFinal, false);
+    Link(path, appFinal, touchdown, false);
+    return path;
+  }
+
+  static PathPoint Point(Path path, Vector3 pos, Vector3 fwd) {
+    PathPoint p = PathPoint.Create(path, pos, Quaternion.LookRotation(fwd), null);
+    path.NextPointId++;
+    path.NumPoints++;
+    return p;
+  }
+
+  static void Link(Path path, PathPoint from, PathPoint to, bool runway) {
+    PathSegment seg = from.LinkToPoint(to, 0f, null);
+    path.NextSegmentId++;
+    if (runway)
+      seg.Params = new PathSegment.Param[] { new PathSegment.Param(PathSegment.ParamKind.Runway, "") };
+  }
+
+  // The light, sky dome, water and wind that TimeWeatherManager reads, a day and a night preset
+  // with their placeholder dome textures, and a clear and a foggy weather.
+  static void BuildTimeWeather(Transform root) {
+    TimeWeatherManager tw = Scene.Add<TimeWeatherManager>(root, "TimeWeather");
+    Transform lights = Scene.Child(tw.transform, "Lights").transform;
+    tw.MainLight = Scene.Add<Light>(lights, "MainLight");
+    tw.LimitedLightDir = Scene.Child(lights, "LimitedLightDir").transform;
+    tw.DomeMesh = Mesh(Scene.Child(tw.transform, "DomeAndWater").transform, "Dome", new Material(Shader.Find("Dome")));
+    tw.WaterMaterial = new Material(Shader.Find("Water"));
+    tw.WaterMesh = Mesh(tw.DomeMesh.transform.parent, "Water", tw.WaterMaterial);
+    tw.ShadowOnWaterMaterial = new Material(Shader.Find("ShadowOnWater"));
+    tw.EditorWaterCollider = Scene.Child(tw.transform, "EditorWaterCollider");
+    tw.Underwater = Scene.Child(tw.transform, "Underwater").transform;
+    tw.UnderwaterMaterial = new Material(Shader.Find("Underwater"));
+    tw.UnderwaterCapMaterial = new Material(Shader.Find("UnderwaterCap"));
+    tw.DefaultUnderwaterColor = new Color(0.1f, 0.3f, 0.4f);
+    tw.Wind = Scene.Child(tw.transform, "Wind").transform;
+    tw.WindySoundClip = AudioClip.Create("Windy", 44100, 1, 44100, false);
+    tw.WindySoundMaxVolume = 0.5f;
+    tw.TimeOfDayPresets.Add(Preset(0, "Day", 170f, 55f, true, new Color(1f, 0.96f, 0.9f), 1f));
+    tw.TimeOfDayPresets.Add(Preset(1, "Night", 60f, 20f, false, new Color(0.3f, 0.35f, 0.5f), 0.3f));
+    tw.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset(0, "Clear") { FogDensity = 0.00005f, WindForce = new Vector3(0f, 0f, 3f) });
+    tw.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset(1, "Fog") { FogDensity = 0.004f, WindForce = new Vector3(2f, 0f, 0f) });
+  }
+
+  static MeshFilter Mesh(Transform parent, string name, Material mat) {
+    MeshFilter mf = Scene.Add<MeshFilter>(parent, name);
+    mf.sharedMesh = new Mesh();
+    mf.gameObject.AddComponent<MeshRenderer>().sharedMaterial = mat;
+    return mf;
+  }
+
+  static TimeWeatherManager.TimeOfDayPreset Preset(int id, string name, float azimuth, float elevation, bool perPixel, Color light, float intensity) {
+    foreach (string tex in new string[] { name, name + "L" })
+      Resources.Register("DomeTextures/" + tex, new Texture2D(1, 1) { name = tex });
+    return new TimeWeatherManager.TimeOfDayPreset(id, name) {
+      DomeTexName = name, FogColor = light * 0.8f, AmbientLightColor = light * 0.5f, AmbientEquatorLightColor = light * 0.4f,
+      AmbientGroundLightColor = light * 0.3f, AmbientLightIntensity = intensity, LightContainerAzimuth = azimuth,
+      MainLightElevation = elevation, MainLightColor = light, MainLightIntensity = intensity, MainLightShadow = 0.8f,
+      MainLightPerPixel = perPixel, WaterHorizonColor = light * 0.6f, WaterReflectiveRadius = 0.5f,
+      WaterShadowColor = Color.black, WaterShadowIntensity = 0.5f
+    };
   }
 }

@@ -901,7 +901,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 								if (appr.Segment.PathParent == ap && appr.IsValidApproachFor (origWorlPosFeet, veloNorm))
 								{	
 									Vector3					appApproachLocation = appr.Location;
-									Vector3					aircraftToEndApp = posAhead - appApproachLocation;
+									Vector3					aircraftToEndApp = appApproachLocation - posAhead;
 									float					sqrDistCrtToEndApp = aircraftToEndApp.sqrMagnitude;
 
 									if (nearstVal > sqrDistCrtToEndApp)

@@ -31,7 +31,7 @@ public class MapItem
 			t.parent = parent;
 			t.localScale = localScale;
 			t.localPosition = Vector3.zero;
-			Marker = markerGo.GetComponentInChildren<UIWidget>();
+			Marker = markerGo.GetComponentInChildren<UIWidget>(true);
 			if (Marker != null)
 			{
 				Marker.alpha = alpha;

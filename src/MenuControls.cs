@@ -79,7 +79,7 @@ public class MenuControls : MenuBase
 			preset.PitchSensitivity = PlayerPrefs.GetFloat(PresetSensKey + "Pitch" + i, preset.PitchSensitivity);
 		}
 
-		Useful.PitchInvert = PlayerPrefs.GetInt(PitchInvertKey, Useful.PitchInvert ? 1 : 0) > 0;
+		Useful.PitchInvert = PlayerPrefs.GetInt(PitchInvertKey, 0) > 0;
 		SetPreset(Mathf.Clamp(PlayerPrefs.GetInt(PresetKey, 0), 0, Presets.Length - 1));
 	}
 

@@ -358,9 +358,9 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		// Params[0] of every aircraft item is taken to be its location parameter.
 		this.selectedAircraft.Params[0].StoreLocation(fFParamType, position, rotation);
-		// cargoState encodes what goes into the hold: 0 nothing; 1 the 4x4 plus the APC or the 4x4
-		// alone; 2 the flatbed; negative values mark the 4x4 placed so far, -4 at the front
-		// (parachute) and -3 at the back, and are resolved when the APC is checked.
+		// cargoState encodes what goes into the hold: 0 nothing; 1 the APC alone; 2 the flatbed; 4
+		// or 3 the 4x4 at the front (parachute) or at the back, with the APC or alone; negative
+		// values mark the 4x4 placed so far, and are resolved when the APC is checked.
 		int cargoState = 0;
 		MissionsManager.VehiclePrepPrms aircraftPrep = this.missionsMng.FindVehiclePrep(this.selectedAircraft.ReliablePrefabName);
 		// Only the first three vehicle items are examined, indexed by Idx4x4, IdxFlatbed and
@@ -433,10 +433,10 @@ public class MenuFreeFlight : MenuBaseMain
 				}
 			}
 		}
-		// Only the 4x4 was loaded, so its stored longitude stands and the state is folded to 1.
+		// Only the 4x4 was loaded, so its stored longitude stands, as in the APC branch.
 		if (cargoState < 0)
 		{
-			cargoState = 1;
+			cargoState = -cargoState;
 		}
 		// Vehicles placed at the airport line up sideways from special position 1, 5 units apart
 		// in the order of VehicleItems.
@@ -459,9 +459,7 @@ public class MenuFreeFlight : MenuBaseMain
 					{
 						if (cargoState == 1)
 						{
-							// Clears the longitude only when the 4x4 is not in the hold. When it
-							// is loaded, cargoState 1 can still come from a resolved -3 or -4. In
-							// that case this also wipes the position the 4x4 was just given.
+							// Clears the longitude only when the 4x4 is not in the hold.
 							fFParam3.PValue = string.Empty;
 						}
 						else if (cargoState == 2)

@@ -3,10 +3,11 @@ using UnityEngine;
 
 /// <summary>
 /// A directed link from PointStart to PointEnd. Its shape is three straight pieces: a start piece
-/// of StartLength along the start point's forward, a middle chord, and an end piece of EndLength
-/// arriving along the end point's forward (both ends 0: a straight line). The segment's transform
-/// sits in the middle of the chord, looking along it. Locations on a segment are relative: 0 at
-/// PointStart, 1 at PointEnd, outside that range beyond the ends.
+/// of StartLength along the start point's heading, a middle chord, and an end piece of EndLength
+/// arriving along the end point's heading (both ends 0: a straight line); the end pieces climb at
+/// the segment's grade. The segment's transform sits in the middle of the chord, looking along it.
+/// Locations on a segment are relative: 0 at PointStart, 1 at PointEnd, outside that range beyond
+/// the ends.
 /// Params tell the agents what to do on it (see ParamKind).
 /// </summary>
 public class PathSegment : PathItem
@@ -87,8 +88,10 @@ public class PathSegment : PathItem
 	protected override Color SelectedGizmoColor { get { return Color.yellow; } }
 	protected override Color NormalGizmoColor { get { return Color.cyan; } }
 
-	private Vector3 MidStart { get { return PointStart.Position + PointStart.Forward * StartLength; } }
-	private Vector3 MidEnd { get { return PointEnd.Position - PointEnd.Forward * EndLength; } }
+	private Vector3 MidStart { get { return PointStart.Position + StartDir * StartLength; } }
+	private Vector3 MidEnd { get { return PointEnd.Position - EndDir * EndLength; } }
+	private Vector3 StartDir { get { return EndPieceDir(PointStart.Forward); } }
+	private Vector3 EndDir { get { return EndPieceDir(PointEnd.Forward); } }
 
 	public float MidLength { get { return (MidEnd - MidStart).magnitude; } }
 	public float MidLengthHalf { get { return MidLength * 0.5f; } }
@@ -167,7 +170,7 @@ public class PathSegment : PathItem
 	public Vector3 GetPositionAtDist(float dist)
 	{
 		if (dist <= StartLength)
-			return PointStart.Position + PointStart.Forward * dist;
+			return PointStart.Position + StartDir * dist;
 
 		Vector3 ms = MidStart;
 		Vector3 me = MidEnd;
@@ -177,7 +180,7 @@ public class PathSegment : PathItem
 			return midLen > MinPieceLength ? ms + (me - ms) * (dist / midLen) : ms;
 
 		dist -= midLen;
-		return me + PointEnd.Forward * dist;
+		return me + EndDir * dist;
 	}
 
 
@@ -189,9 +192,9 @@ public class PathSegment : PathItem
 		float total = TotalLength;
 		float dist = t * total;
 		if (dist < StartLength && StartLength > MinPieceLength)
-			return PointStart.Forward;
+			return StartDir;
 		if (dist > total - EndLength && EndLength > MinPieceLength)
-			return PointEnd.Forward;
+			return EndDir;
 		return MidDirection;
 	}
 
@@ -223,12 +226,30 @@ public class PathSegment : PathItem
 
 		// Before the start or past the end, the location goes on beyond the segment.
 		if (bestAlong <= 0f)
-			bestAlong = Mathf.Min(0f, Vector3.Dot(point - s, PointStart.Forward));
+			bestAlong = Mathf.Min(0f, Vector3.Dot(point - s, StartDir));
 		else if (bestAlong >= total)
-			bestAlong = total + Mathf.Max(0f, Vector3.Dot(point - e, PointEnd.Forward));
+			bestAlong = total + Mathf.Max(0f, Vector3.Dot(point - e, EndDir));
 
 		float relLoc = total > MinPieceLength ? bestAlong / total : 0f;
 		return new SegProj(this, bestLoc, point, relLoc);
+	}
+
+
+	/// <summary>
+	/// An end piece keeps its point's heading and climbs at the segment's grade (height change over
+	/// horizontal distance between the points), so the chord is never steeper than the segment.
+	/// </summary>
+	private Vector3 EndPieceDir(Vector3 fwd)
+	{
+		Vector3 d = PointEnd.Position - PointStart.Position;
+		float hDist = Mathf.Sqrt(d.x * d.x + d.z * d.z);
+		Vector3 flat = new Vector3(fwd.x, 0f, fwd.z);
+		float flatLen = flat.magnitude;
+		if (hDist <= MinPieceLength || flatLen <= MinPieceLength)
+			return fwd;
+		flat /= flatLen;
+		flat.y = d.y / hDist;
+		return flat.normalized;
 	}
 
 

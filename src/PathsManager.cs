@@ -170,7 +170,13 @@ public class PathsManager : MonoBehaviour
 		ArrayR<GenPointGeom> pts = GenPathGeom.CreateOrbitEx(pos, fwd, center, radiusIn, radiusOut, out indexLoopBack);
 		Path path = BuildPath(pathId, pts, indexLoopBack);
 		if (speedLimit > 0f)
-			path.ModifyAllSegmentsParam(new PathSegment.Param(PathSegment.ParamKind.SpeedLimit, speedLimit.ToString(System.Globalization.CultureInfo.InvariantCulture)), true);
+		{
+			PathSegment.Param limit = new PathSegment.Param(PathSegment.ParamKind.SpeedLimit, speedLimit.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			path.ModifyAllSegmentsParam(limit, true);
+			// the segment closing the loop is not in the path's list
+			foreach (PathSegment s in path.LastSegment.PointEnd.SegmentsOut)
+				s.AppendModifyParams(limit, true);
+		}
 		return path;
 	}
 

@@ -4,6 +4,7 @@ using Xunit;
 public class MessageDisplayTests : SceneTest {
   [Fact]
   public void MessageStaysForItsTimeThenFadesOut() {
+    StartFreeFlight();
     MessageDisplay display = Scene.Messages;
     display.ShowMessage("TITLE", "text", 2f);
     Assert.True(display.Container.activeSelf);
@@ -20,6 +21,7 @@ public class MessageDisplayTests : SceneTest {
 
   [Fact]
   public void PersistentMessageStaysAndBlocksOthersUntilHidden() {
+    StartFreeFlight();
     MessageDisplay display = Scene.Messages;
     display.ShowMessage("KEEP", "this", 10000);
     display.ShowMessage("OTHER", "message");

@@ -15,6 +15,13 @@ public abstract class SceneTest : IDisposable {
     EngineLoop.Reset();
   }
 
+  // From the main menu, the free-flight menu's FLY with its first choices.
+  protected static void StartFreeFlight() {
+    Seconds(0.1f);
+    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
+    Seconds(0.1f);
+  }
+
   protected static void Seconds(float s) {
     EngineLoop.RunFrames(Mathf.RoundToInt(s / 0.02f));
   }
