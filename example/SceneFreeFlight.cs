@@ -14,7 +14,8 @@ public static class SceneFreeFlight {
     Transform t = Scene.Child(mt, "Aircraft").transform;
     Menu.AircraftItems = new MenuFreeFlight.AircraftItem[] {
       Item(new MenuFreeFlight.AircraftItem { Name = ScenePrefabs.CargoAircraft, Stats = "{S:450}\n{D:3000}" }, t, "OnSelectAircraft",
-        FFParamType.ItemPlanePackages, FFParamType.ItemSlipperyRunways, FFParamType.ItemAutoReturn, FFParamType.ItemAutoPilot),
+        FFParamType.ItemPlanePackages, FFParamType.ItemSlipperyRunways, FFParamType.ItemAutoReturn, FFParamType.ItemAutoPilot,
+        FFParamType.ItemInPerson),
       Item(new MenuFreeFlight.AircraftItem { Name = "Gunship", UnlockId = SceneMenus.LockedAircraftId, Stats = "{S:500}\n{D:2500}" }, t,
         "OnSelectAircraft", FFParamType.ItemSlipperyRunways, FFParamType.ItemAutoReturn, FFParamType.ItemAutoPilot) };
     Menu.HighlightAircraft = Scene.Child(t, "Highlight").transform;
@@ -56,7 +57,11 @@ public static class SceneFreeFlight {
       Custom(t, "PACKAGES", "Packages", FFParamType.ItemPlanePackages, false),
       Custom(t, "SLIPPERY RUNWAYS", "Slippery", FFParamType.ItemSlipperyRunways, false),
       Custom(t, "AUTO RETURN", "AutoReturn", FFParamType.ItemAutoReturn, false),
-      Custom(t, "AUTOPILOT", "AutoPilot", FFParamType.ItemAutoPilot, true) };
+      Custom(t, "AUTOPILOT", "AutoPilot", FFParamType.ItemAutoPilot, true),
+      Custom(t, "IN PERSON", SceneMenus.InPersonId, FFParamType.ItemInPerson, true) };
+    // IN PERSON (the person riding in the hold, to walk and drive) is locked until bought.
+    MenuFreeFlight.CustomItem inPerson = Menu.CustomItems[Menu.CustomItems.Length - 1];
+    inPerson.Lock = Scene.Label(inPerson.Button.transform, "Lock", "LOCKED").gameObject;
 
     // The airports' table: each airport expands into its locations.
     Menu.LocationsTable = Scene.Add<UITable>(mt, "Locations");

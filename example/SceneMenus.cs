@@ -2,7 +2,8 @@ using UnityEngine;
 
 // UIManager with its managers and menus, linked to the world and panels built before. The menus are
 // inactive at load: their OnEnable, checkboxes and sliders need UIManager.OneTimeInit first, which
-// then shows the main menu. Locked for the unlock job: the gunship, the APC and the north airport.
+// then shows the main menu. Locked for the unlock job: the gunship, the APC and the north airport;
+// IN PERSON (a custom item of the cargo aircraft) costs more than the wings at the start.
 public static class SceneMenus {
   public static UIManager UI;
   public static MissionsManager MissionsMng;
@@ -31,7 +32,7 @@ public static class SceneMenus {
       Prep(ScenePrefabs.CargoAircraft, 0f, 17f, -8.5f, 8.5f), Prep(ScenePrefabs.Gunship, 0f),
       Prep(ScenePrefabs.Vehicle4x4, 4.2f), Prep(ScenePrefabs.Flatbed, 9f), Prep(ScenePrefabs.APC, 6f) };
     MissionsMng.Unlocks = new[] {
-      Unlock(LockedAircraftId, 300), Unlock(LockedVehicleId, 1000), Unlock(SceneWorld.LockedAirportId, 200) };
+      Unlock(LockedAircraftId, 300), Unlock(LockedVehicleId, 1000), Unlock(SceneWorld.LockedAirportId, 200), Unlock(InPersonId, 800) };
     MissionsMng.InPersonUnlockId = InPersonId;
     UI.MissionsMng = MissionsMng;
 
@@ -40,7 +41,9 @@ public static class SceneMenus {
     ads.AllowChartboostVideo = 1;
     ads.AllowChartboostStaticInters = true;
     ads.UnityAdsAndroidId = ads.AdMobAndroidAppId = "stand-in";
-    ads.AdMobAndroidStaticId = ads.AdMobAndroidVideoId = ads.AdMobAndroidRewardedId = "stand-in";
+    ads.AdMobAndroidStaticId = "stand-in-static";
+    ads.AdMobAndroidVideoId = "stand-in-video";
+    ads.AdMobAndroidRewardedId = "stand-in-rewarded";
 
     BuildMainMenu(ui);
     UI.SettingsMenu = BuildSettings(ui);
@@ -49,6 +52,20 @@ public static class SceneMenus {
     Button(UI.PauseMenu.transform, "Resume", "RESUME", ui, "OnResume");
     Button(UI.PauseMenu.transform, "Restart", "RESTART", ui, "OnRestartMission");
     Button(UI.PauseMenu.transform, "Quit", "QUIT", ui, "OnQuitMission");
+    // The route (free flight): landing on a direction of the main airport's runway, where a landing
+    // checkpoint (a trigger the aircraft stops in) is placed.
+    Runway rw = SceneWorld.Airport.Runways[0];
+    UI.PauseMenu.RouteItems = new MenuPauseMission.RouteItem[2];
+    for (int i = 0; i < 2; i++)
+      UI.PauseMenu.RouteItems[i] = new MenuPauseMission.RouteItem { RunwayDir = i == 0 ? rw.MainDir : rw.BackDir,
+        Button = Button(UI.PauseMenu.transform, "Route" + (i == 0 ? rw.MainName : rw.BackName), "ROUTE " + (i == 0 ? rw.MainName : rw.BackName),
+        UI.PauseMenu.gameObject, "OnSetRoute").gameObject };
+    UI.PauseMenu.RouteCheckpoint = Scene.Add<Checkpoint>(SceneWorld.World.transform, "RouteCP");
+    UI.PauseMenu.RouteCheckpoint.gameObject.layer = 2;		// no raycast meets it
+    BoxCollider routeBox = UI.PauseMenu.RouteCheckpoint.gameObject.AddComponent<BoxCollider>();
+    routeBox.isTrigger = true;
+    routeBox.size = Vector3.one * UI.PauseMenu.RouteCheckpoint.Radius * 2f;
+    UI.PauseMenu.RouteCheckpoint.gameObject.SetActive(false);
     MenuEndMission end = BuildPause<MenuEndMission>(ui, "EndMenu", 5);
     end.NextLabel = Button(end.transform, "Next", "CONTINUE", ui, "OnQuitMission").gameObject;
     end.CancelLabels = Scene.Child(end.transform, "Cancel");
@@ -61,6 +78,7 @@ public static class SceneMenus {
     UI.RewardedAds.Container = offer;
     UI.RewardedAds.InfoLabel = Scene.Label(offer.transform, "Info");
     Button(offer.transform, "Watch", "WATCH", ads.gameObject, "OnWatchRewardedAd");
+    UI.RewardedAds.VideoButton = Button(offer.transform, "Video", "VIDEO", ads.gameObject, "OnWatchVideoAd").gameObject;
 
     UI.MessageBox = Scene.Child(ui.transform, "MessageBox");
     UI.MessageBox.SetActive(false);
@@ -90,14 +108,20 @@ public static class SceneMenus {
     MenuTestCoins coins = Scene.Add<MenuTestCoins>(mt, "WingsMenu");
     UI.CoinsMenu = coins;
     Transform ct = coins.transform;
-    coins.SystemReadyLabel = Scene.Label(ct, "SystemReady");
+    // The panel changes a label only when its state flips: they start as "not ready".
+    coins.SystemReadyLabel = Scene.Label(ct, "SystemReady", "CHARTBOOST NOT INITIALIZED");
     coins.LocStaticAdLabel = Scene.Label(ct, "StaticAd", "STATIC AD");
     coins.LocVideoAdLabel = Scene.Label(ct, "VideoAd", "VIDEO AD");
     coins.LocRewardedAdLabel = Scene.Label(ct, "RewardedAd", "REWARDED AD");
+    foreach (UILabel label in new[] { coins.SystemReadyLabel, coins.LocStaticAdLabel, coins.LocVideoAdLabel, coins.LocRewardedAdLabel })
+      label.color = UI.WarningColor;
     UI.AdsLogLabel = Scene.Label(ct, "AdsLog");
     GameObject ads = UI.AdsSystem.gameObject;
     Button(ct, "WatchStatic", "WATCH STATIC", ads, "OnWatchStaticAd");
     Button(ct, "WatchVideo", "WATCH VIDEO", ads, "OnWatchVideoAd");
+    Button(ct, "PackSmall", "PACK " + AdsSystem.PackSmallNumWings, coins.gameObject, "OnAdsPackSmall");
+    Button(ct, "PackMedium", "PACK " + AdsSystem.PackMediumNumWings, coins.gameObject, "OnAdsPackMedium");
+    Button(ct, "PackLarge", "PACK " + AdsSystem.PackLargeNumWings, coins.gameObject, "OnAdsPackLarge");
     Checkbox(ct, "AutoCache", ads, "OnToggleAutoCache").isChecked = UI.AdsSystem.AutoCacheChartboostAds;
     Checkbox(ct, "RefreshCache", ads, "OnToggleRefreshCache").isChecked = UI.AdsSystem.RefreshCacheAds;
 

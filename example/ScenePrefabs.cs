@@ -22,8 +22,10 @@ public static class ScenePrefabs {
   const float HoldFloorY = 0.5f;		// the cargo aircraft's hold floor, above its origin
 
   static AudioClip engineClip, engineStartClip, gearClip, tireSkidClip, groundRollClip;
+  static GameObject shadowSurf;
 
   public static void Register() {
+    shadowSurf = null;
     engineClip = Clip("EngineLoop");
     engineStartClip = Clip("EngineStart");
     gearClip = Clip("Gear");
@@ -160,6 +162,9 @@ public static class ScenePrefabs {
     // distance to stop [m] (0: from the deceleration).
     ai.TurnRadSpeedDist = new[] { new Vector3(0f, 20f, 60f), new Vector3(25f, 25f, 40f), new Vector3(80f, 50f, 80f),
       new Vector3(400f, 360f, 0f), new Vector3(1500f, 600f, 0f) };
+    // The generated paths' turns: the airframe, whose lift never passes 1 g, holds its height in
+    // turns no tighter than this at cruise speed.
+    ai.APTurnRadius = 800f;
 
     AircraftSounds sounds = go.AddComponent<AircraftSounds>();
     sounds.EngineClip = engineClip;
@@ -204,6 +209,7 @@ public static class ScenePrefabs {
     else
       AddCargoBay(go, ap, pivots);
     go.AddComponent<CamViews>().Pivots = pivots.ToArray();
+    Shadow(go, fuselage.gameObject, new Vector3(42.4f, 14.7f, 45.1f));
     SetLayer(go, Useful.AircraftLayer);
     return go;
   }
@@ -249,11 +255,13 @@ public static class ScenePrefabs {
     pivots.Add(fwdAim);
 
     GunshipFireCtrl fire = go.AddComponent<GunshipFireCtrl>();
+    // Zoom rotation factors: degrees turned per drag of the screen's height, unzoomed and fully zoomed.
+    // The side view looks up to 60 degrees above the wings: banked in an orbit, the target lies there.
     fire.Modes = new[] {
       new AimController.Mode { Pivots = new[] { sideAim }, MinTraverseAngle = -60f, MaxTraverseAngle = 60f, MinElevationAngle = -80f,
-        MaxElevationAngle = -10f, DefaultElevationAngle = -45f, MaxMagnification = 8f, MinZoomRotFactor = 0.2f, MaxZoomRotFactor = 0.03f },
+        MaxElevationAngle = 60f, DefaultElevationAngle = -45f, MaxMagnification = 8f, MinZoomRotFactor = 40f, MaxZoomRotFactor = 5f },
       new AimController.Mode { Pivots = new[] { fwdAim }, MinTraverseAngle = -15f, MaxTraverseAngle = 15f, MinElevationAngle = -30f,
-        MaxElevationAngle = 5f, DefaultElevationAngle = -10f, MaxMagnification = 4f, MinZoomRotFactor = 0.2f, MaxZoomRotFactor = 0.05f }
+        MaxElevationAngle = 5f, DefaultElevationAngle = -10f, MaxMagnification = 4f, MinZoomRotFactor = 40f, MaxZoomRotFactor = 10f }
     };
     fire.AimPoint = Scene.Add<AimPoint>(t, "AimPoint");
     fire.WeaponsData = new List<GunshipFireCtrl.WeaponData> {
@@ -261,6 +269,7 @@ public static class ScenePrefabs {
       new GunshipFireCtrl.WeaponData { Turret = MakeTurret(t, "Bofors", new Vector3(-2.7f, 1.8f, 2f), -90f, "40MM", 200, 0.5f) }
     };
     fire.GunFwdTransition.TurretForward = MakeTurret(t, "Gatling", new Vector3(0f, 1f, 19f), 0f, "25MM", 1500, 0.05f);
+    fire.OrbitParams.SpeedLimit = 350f;		// [km/h] the orbit's speed, well above the stall
   }
 
 
@@ -288,7 +297,7 @@ public static class ScenePrefabs {
     GameObject go = NewPrefab(name);
     Transform t = go.transform;
     go.AddComponent<Rigidbody>().mass = mass;
-    Box(t, "Body", new Vector3(0f, size.y * 0.5f - StandHeight, 0f), size);
+    BoxCollider body = Box(t, "Body", new Vector3(0f, size.y * 0.5f - StandHeight, 0f), size);
 
     VehiclePhysics vehicle = go.AddComponent<VehiclePhysics>();
     vehicle.Size = size;
@@ -339,6 +348,7 @@ public static class ScenePrefabs {
     };
     go.AddComponent<ObjectLights>().Groups = new[] { new ObjectLights.LightGroup { Name = "LIGHTS",
       Lights = new[] { Scene.Add<Light>(t, "Headlights") } } };
+    Shadow(go, body.gameObject, size);
     SetLayer(go, Useful.VehiclesLayer);
     return go;
   }
@@ -395,6 +405,27 @@ public static class ScenePrefabs {
     go.layer = layer;
     foreach (Transform child in go.transform)
       SetLayer(child.gameObject, layer);
+  }
+
+  // The blob shadow (a quad that the height grid lays under the object along the light, mapped by a
+  // slice lying flat under it, as big as its footprint) and the body part that hangars darken.
+  static void Shadow(GameObject go, GameObject part, Vector3 size) {
+    if (shadowSurf == null) {
+      shadowSurf = NewPrefab("ShadowSurf");
+      shadowSurf.AddComponent<MeshFilter>();
+      shadowSurf.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("BlobShadow"));
+    }
+    MeshRenderer body = part.AddComponent<MeshRenderer>();
+    body.sharedMaterial = new Material(Shader.Find("Body")) { name = go.name, color = Color.white };
+    MatIllumOcc occ = go.AddComponent<MatIllumOcc>();
+    occ.PrefabShadowSurf = shadowSurf;
+    Transform slice = Node(go.transform, "ShadowSlice", Vector3.zero, new Vector3(90f, 0f, 0f));
+    slice.localScale = new Vector3(size.x, size.z, 1f);
+    occ.ShadowSlices = new[] { new MatIllumOcc.ShadowSlice { Trans = slice } };
+    occ.RadiusProj = 0.6f * Mathf.Max(size.x, size.z);
+    occ.HalfLengthOcc = 0.5f * size.z;
+    occ.OccludedParts = new List<MatIllumOcc.Occluded> {
+      new MatIllumOcc.Occluded { SharedMaterial = body.sharedMaterial, CanCreateCommonMaterial = true, AffectedRenderers = new Renderer[] { body } } };
   }
 
   static AudioClip Clip(string name) {

@@ -27,12 +27,23 @@ public static class SceneWorld {
     ground.center = new Vector3(0f, Surface - 10f, 0f);
     ground.size = new Vector3(12000f, 20f, 12000f);
     Airport = BuildAirport(island.transform, "MainAirport", new Vector3(1500f, 0f, 1000f), "", 1, true);
+    OffsetApproach(Airport.Runways[0].MainDir);
     LockedAirport = BuildAirport(island.transform, "NorthAirport", new Vector3(-1500f, 0f, 4000f), LockedAirportId, 3, false);
+    // A hangar over runway 36's start, its door towards the runway: a trigger tagged "Occ" whose
+    // name holds its darkness level (5) at index 4, on the engine's Ignore Raycast layer (2).
+    Transform hangar = Scene.Child(Airport.transform, "Hangar").transform;
+    hangar.localPosition = new Vector3(0f, TarmacHeight + 8f, -1150f);
+    hangar.localEulerAngles = new Vector3(0f, 180f, 0f);
+    BoxCollider occ = Scene.Add<BoxCollider>(hangar, "Occ_5");
+    occ.isTrigger = true;
+    occ.size = new Vector3(60f, 20f, 60f);
+    occ.gameObject.tag = "Occ";
+    occ.gameObject.layer = 2;
     island.Objects = new IslandGrid.GridObject[] { GridObject(Airport), GridObject(LockedAirport) };
     World.Airports = new Airport[] { Airport, LockedAirport };
 
     Scene.Add<HeightGrid>(root, "HeightGrid").Layers = (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer) | (1 << Useful.RunwayLayer);
-    BuildTimeWeather(root);
+    TimeWeatherManager tw = BuildTimeWeather(root);
     GameObject wreckCollider = new GameObject("WreckHitCollider");
     wreckCollider.layer = Useful.WrecksLayer;
     wreckCollider.AddComponent<BoxCollider>().size = new Vector3(8f, 3f, 8f);
@@ -45,6 +56,7 @@ public static class SceneWorld {
     Cams = Scene.Add<FollowCams>(root, "Cams");
     Cams.gameObject.tag = "MainCamera";
     Cams.MainCamera = Cams.gameObject.AddComponent<Camera>();
+    Cams.MainCamMovedReceivers = new[] { new Useful.EventReceivers(tw.gameObject, "OnMainCameraMoved") };
 
     Transform missions = Scene.Child(root, "Missions").transform;
     MenuMission = Scene.Add<Mission>(missions, "Menu");
@@ -56,6 +68,11 @@ public static class SceneWorld {
     FreeFlightMission = Scene.Add<Mission>(missions, "FreeFlight");
     FreeFlightMission.Name = "Free Flight";
     FreeFlightMission.TypeOfMission = Mission.TypeGameplay.FreeFlight;
+    // With IN PERSON the person rides in the cargo aircraft's hold: on its floor (0.5 above the
+    // origin), its origin a body radius above it, 2 m ahead of the hold's middle.
+    FreeFlightMission.FreeFlightPerson = ScenePrefabs.Person;
+    FreeFlightMission.FreeFlightPersonPos = new Vector3(0f, 0.5f + PersonPhysics.HumanRadius, 2f);
+    Missions = SceneMissions.Build(missions);
     TempMissionContainer = Scene.Child(root, "TempMission").transform;
   }
 
@@ -64,21 +81,22 @@ public static class SceneWorld {
   }
 
   // An airport with one runway through its origin, 2400 m long; stands (special position 0) and the
-  // vehicles' place (1) beside it.
+  // vehicles' place (1) 26 m behind it, facing away, lined up with the hold (a short reverse to load).
   static Airport BuildAirport(Transform island, string name, Vector3 localPos, string unlockId, int pathId, bool withBackDir) {
     Airport airport = Scene.Add<Airport>(island, name);
     airport.transform.localPosition = localPos;
     airport.NameForUI = airport.NameAsIslandGrid = name;
     airport.UnlockId = unlockId;
     airport.PosLightTower = new Vector3(150f, 30f, 0f);
-    airport.SpecialPosXZRotY = new Vector3[] { new Vector3(120f, -300f, 90f), new Vector3(120f, -200f, 90f) };
+    airport.SpecialPosXZRotY = new Vector3[] { new Vector3(120f, -300f, 90f), new Vector3(94f, -300f, 270f) };
 
     Runway runway = Scene.Add<Runway>(airport.transform, "Runway");
     runway.transform.localPosition = new Vector3(0f, TarmacHeight + 0.8f, 0f);
     runway.gameObject.layer = Useful.RunwayLayer;
     BoxCollider surface = runway.gameObject.AddComponent<BoxCollider>();
-    surface.center = new Vector3(0f, -1.3f - ScenePrefabs.StandHeight, 0f);
-    surface.size = new Vector3(runway.Width, 1f, 2400f);
+    // Its top stands 2 cm above the ground around, so that a wheel on it finds the runway.
+    surface.center = new Vector3(0f, -1.29f - ScenePrefabs.StandHeight, 0f);
+    surface.size = new Vector3(runway.Width, 1.02f, 2400f);
     runway.MainDir = RunwayPath(runway, "MainDir", pathId, 1f);
     runway.MainName = "36";
     if (withBackDir) {
@@ -110,6 +128,18 @@ public static class SceneWorld {
     return path;
   }
 
+  // A second approach into 36: from 2600 m east of the straight-in's line and 3000 m further out,
+  // along the runway, then onto the line 4000 m before the touchdown.
+  static void OffsetApproach(Path path) {
+    Transform rw = path.transform.parent;
+    Vector3 p1 = rw.TransformPoint(2600f, 250f, -8000f), p2 = rw.TransformPoint(0f, 150f, -4000f);
+    PathPoint start = Point(path, rw.TransformPoint(2600f, 300f, -12000f), rw.forward);
+    PathPoint turn = Point(path, p1, p2 - p1), final = Point(path, p2, rw.forward);
+    Link(path, start, turn, false);
+    Link(path, turn, final, false);
+    Link(path, final, path.FirstPoint.SegmentsOut[0].PointEnd, false);
+  }
+
   static PathPoint Point(Path path, Vector3 pos, Vector3 fwd) {
     PathPoint p = PathPoint.Create(path, pos, Quaternion.LookRotation(fwd), null);
     path.NextPointId++;
@@ -126,13 +156,15 @@ public static class SceneWorld {
 
   // The light, sky dome, water and wind that TimeWeatherManager reads, a day and a night preset
   // with their placeholder dome textures, and a clear and a foggy weather.
-  static void BuildTimeWeather(Transform root) {
+  static TimeWeatherManager BuildTimeWeather(Transform root) {
     TimeWeatherManager tw = Scene.Add<TimeWeatherManager>(root, "TimeWeather");
     Transform lights = Scene.Child(tw.transform, "Lights").transform;
     tw.MainLight = Scene.Add<Light>(lights, "MainLight");
     tw.LimitedLightDir = Scene.Child(lights, "LimitedLightDir").transform;
     tw.DomeMesh = Mesh(Scene.Child(tw.transform, "DomeAndWater").transform, "Dome", new Material(Shader.Find("Dome")));
     tw.WaterMaterial = new Material(Shader.Find("Water"));
+    tw.WaterMaterial.SetVector("WaveSpeed", new Vector4(19f, 9f, -16f, -7f));
+    tw.WaterMaterial.SetFloat("_WaveScale", 0.063f);
     tw.WaterMesh = Mesh(tw.DomeMesh.transform.parent, "Water", tw.WaterMaterial);
     tw.ShadowOnWaterMaterial = new Material(Shader.Find("ShadowOnWater"));
     tw.EditorWaterCollider = Scene.Child(tw.transform, "EditorWaterCollider");
@@ -147,6 +179,7 @@ public static class SceneWorld {
     tw.TimeOfDayPresets.Add(Preset(1, "Night", 60f, 20f, false, new Color(0.3f, 0.35f, 0.5f), 0.3f));
     tw.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset(0, "Clear") { FogDensity = 0.00005f, WindForce = new Vector3(0f, 0f, 3f) });
     tw.WeatherPresets.Add(new TimeWeatherManager.WeatherPreset(1, "Fog") { FogDensity = 0.004f, WindForce = new Vector3(2f, 0f, 0f) });
+    return tw;
   }
 
   static MeshFilter Mesh(Transform parent, string name, Material mat) {

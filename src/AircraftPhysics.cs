@@ -1883,7 +1883,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         AnimationState gearAnimState = gearAnimation[GearAnimClipName];
         if (gearAnimation.IsPlaying(GearAnimClipName)) {
             SendWarningEventMessage(gearAnimState.speed > 0f
-                ? WarningsDisplay.WarnType.GearIsMoving : WarningsDisplay.WarnType.GearRetracting);
+                ? WarningsDisplay.WarnType.GearRetracting : WarningsDisplay.WarnType.GearIsMoving);
             return false;
         }
         if (GearDown) {

@@ -98,7 +98,16 @@ public class Damageable : MonoBehaviour
 
 	public const string FuncNameOnApplyDamageEffect = "OnApplyDamageEffect";
 
+	// The ground a part can hit (the engine's physics gives the craft no collision with it).
+	public const int GroundMask = (1 << Useful.DefaultLayer) | (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer)
+		| (1 << Useful.RunwayLayer);
+	private const float SinkMemoryTime = 0.3f;		// [s] a wheel's hit is evaluated a few steps after it touched
+
 	public float HitPoints = 100f;
+	[Space(5f)]
+	public float HardLandingSpeed = 4f;			// [m/s] sinking faster when a wheel touches breaks its gear
+	public float OffRunwaySpeed = 15f;			// [m/s] rolling off the runway faster breaks the wheel's gear
+	public float CrashSpeed = 30f;				// [m/s] a part hitting the ground faster destroys the craft
 	[Space(5f)]
 	public PartInfo[] Parts;
 	[Space(5f)]
@@ -106,10 +115,101 @@ public class Damageable : MonoBehaviour
 
 	private float hpRemaining = -1f;
 	private bool outRunway;
+	private Rigidbody rigid;
+	private float recentSinkSpeed;
+	private float sinkTimer;
 
 	public float HPRemaining { get { return hpRemaining < 0f ? HitPoints : hpRemaining; } }
 	public bool IsDestroyed { get; private set; }
 	public DamageData LastDamage { get; private set; }
+
+
+	void Awake()
+	{
+		rigid = GetComponent<Rigidbody>();
+	}
+
+
+	/// <summary>
+	/// Keeps the fastest sink of the last moments (for the wheels' hits) and looks for parts of the
+	/// airframe driven into the ground: at speed the craft crashes, else the part is damaged.
+	/// </summary>
+	void FixedUpdate()
+	{
+		if (rigid == null || rigid.isKinematic || IsDestroyed)
+			return;
+
+		float sink = -rigid.velocity.y;
+		sinkTimer -= Time.fixedDeltaTime;
+		if (sink > recentSinkSpeed || sinkTimer <= 0f)
+		{
+			recentSinkSpeed = sink;
+			sinkTimer = SinkMemoryTime;
+		}
+
+		if (Parts == null)
+			return;
+		foreach (PartInfo part in Parts)
+		{
+			if (part.Colliders == null)
+				continue;
+			foreach (Collider c in part.Colliders)
+			{
+				if (c == null || c is WheelCollider || !c.enabled || !c.gameObject.activeInHierarchy || !IsInGround(c.bounds.center))
+					continue;
+				if (rigid.velocity.magnitude > CrashSpeed)
+					Crash();
+				else
+					ApplyDamage(part.Type, DamageMsgParam.______, false);
+				return;
+			}
+		}
+	}
+
+
+	/// <summary>
+	/// True when the point lies under the ground's surface.
+	/// </summary>
+	public static bool IsInGround(Vector3 point)
+	{
+		return Physics.Raycast(point + Vector3.up * 20f, Vector3.down, 20f, GroundMask, QueryTriggerInteraction.Ignore);
+	}
+
+
+	/// <summary>
+	/// Destroys the craft, which stays where it hit the ground, and leaves the pieces of its parts
+	/// (their colliders' objects) to the wrecks manager.
+	/// </summary>
+	public void Crash()
+	{
+		if (IsDestroyed)
+			return;
+		ApplyDamage(DamageType.Full, DamageMsgParam.______, false);
+		if (rigid != null)
+		{
+			rigid.velocity = Vector3.zero;
+			rigid.angularVelocity = Vector3.zero;
+			rigid.isKinematic = true;
+		}
+
+		DamagedPartsManager wrecks = Useful.UseDamagedPartsMng;
+		if (wrecks == null || Parts == null)
+			return;
+		foreach (PartInfo part in Parts)
+		{
+			if (part.Colliders == null)
+				continue;
+			foreach (Collider c in part.Colliders)
+			{
+				if (c != null && !(c is WheelCollider) && c.transform != transform && c.transform.IsChildOf(transform))
+				{
+					c.gameObject.layer = Useful.WrecksLayer;
+					wrecks.AddDamagedPart(c.gameObject);
+				}
+			}
+		}
+		wrecks.CreateWreckHitCollider(transform.position, transform.forward);
+	}
 
 
 	/// <summary>
@@ -177,7 +277,8 @@ public class Damageable : MonoBehaviour
 	/// Called while a collider of ours (a wheel collider) touches another one. Touching something
 	/// that is no runway (nor the craft's own kind) reports OutRunway once, until a runway is
 	/// touched again; hitting a structure, an aircraft or a wreck damages the part that owns our
-	/// collider.
+	/// collider, and so does touching the ground after a sink faster than HardLandingSpeed, or the
+	/// ground off the runway faster than OffRunwaySpeed.
 	/// </summary>
 	public void EvaluateCollision(Collider ownCollider, Collider otherCollider)
 	{
@@ -185,9 +286,11 @@ public class Damageable : MonoBehaviour
 			return;
 
 		int layer = otherCollider.gameObject.layer;
+		bool broken = false;
 		if (layer == Useful.RunwayLayer)
 		{
 			outRunway = false;
+			broken = recentSinkSpeed > HardLandingSpeed;
 		}
 		else if (layer == Useful.TerrainsLayer || layer == Useful.DefaultLayer)
 		{
@@ -196,13 +299,16 @@ public class Damageable : MonoBehaviour
 				outRunway = true;
 				ApplyDamage(DamageType.OutRunway, DamageMsgParam.______, true);
 			}
+			broken = recentSinkSpeed > HardLandingSpeed || (rigid != null && rigid.velocity.magnitude > OffRunwaySpeed);
 		}
 		else if (layer == Useful.StructuresLayer || layer == Useful.AircraftLayer || layer == Useful.WrecksLayer)
 		{
-			PartInfo part = FindPartByCollider(ownCollider);
-			if (part != null)
-				ApplyDamage(part.Type, DamageMsgParam.______, false);
+			broken = true;
 		}
+
+		PartInfo part = broken ? FindPartByCollider(ownCollider) : null;
+		if (part != null)
+			ApplyDamage(part.Type, DamageMsgParam.______, false);
 	}
 
 

@@ -69,7 +69,8 @@ public class DamagedPart : MonoBehaviour
 
 
 	/// <summary>
-	/// Each physics step: in the water the part is slowed and sinks slowly.
+	/// Each physics step: in the water the part is slowed and sinks slowly; on the ground (which the
+	/// engine's physics doesn't stop it at) it comes to rest.
 	/// </summary>
 	public void RefreshOnFixedUpdate()
 	{
@@ -77,6 +78,15 @@ public class DamagedPart : MonoBehaviour
 			return;
 
 		Vector3 pos = transform.position;
+		if (Damageable.IsInGround(pos))
+		{
+			RaycastHit hit;
+			if (Physics.Raycast(pos + Vector3.up * 20f, Vector3.down, out hit, 20f, Damageable.GroundMask, QueryTriggerInteraction.Ignore))
+				transform.position = hit.point;
+			rigid.velocity = Vector3.zero;
+			rigid.isKinematic = true;
+			return;
+		}
 		if (pos.y < Useful.UseWorldContainer.GetWaterY(pos))
 		{
 			Vector3 vel = rigid.velocity;

@@ -12,5 +12,6 @@ public enum FFParamType
 	ItemPlanePackages,
 	ItemSlipperyRunways,
 	ItemAutoReturn,
-	ItemAutoPilot
+	ItemAutoPilot,
+	ItemInPerson
 }

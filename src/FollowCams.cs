@@ -16,6 +16,7 @@ public class FollowCams : MonoBehaviour
 
 	public Camera MainCamera;
 	public Camera NearCamera;
+	public Useful.EventReceivers[] MainCamMovedReceivers;	// the scene's own receivers of slot 1 (the water)
 	[Space(5)]
 	public CamPivot.Flavour[] DefaultFlavours =
 	{
@@ -27,7 +28,7 @@ public class FollowCams : MonoBehaviour
 	};
 	[Space(5)]
 	public float FollowSharpness = 12f;		// [1/s] how fast the camera catches up with its place
-	public float PanDegreesPerPoint = 0.3f;
+	public float PanDegreesPerScreen = 180f;	// [deg] per drag of the screen's height (AxSimpleDrag's unit)
 	public float MaxOrbitPitch = 80f;
 	public float AutoRotateSpeed = 10f;		// [deg/s]
 	[Space(5)]
@@ -126,6 +127,7 @@ public class FollowCams : MonoBehaviour
 		{
 			eventReceivers[i] = new List<Useful.EventReceivers>();
 		}
+		eventReceivers[SlotMainCamMoved].AddRange(MainCamMovedReceivers);
 
 		if (MainCamera == null)
 		{
@@ -153,20 +155,9 @@ public class FollowCams : MonoBehaviour
 		{
 			flavours[i] = (CamPivot.Flavour) vals[i];
 		}
+		// The current view stays (the settings are set from the main menu, whose view the panel
+		// chooses); the new order counts from the next camera change.
 		camFlavours = flavours;
-
-		// The current view stays, unless it was just disabled by the new order.
-		if (!atStart && crtPivot != null && !IsCrtPivotSpecial && !IsFlavourActive(crtPivot.Flavo))
-		{
-			SelectCamPivot(crtPivot.Flavo, true);
-		}
-	}
-
-
-	private bool IsFlavourActive(CamPivot.Flavour flavour)
-	{
-		int idx = Array.IndexOf(CamFlavours, flavour);
-		return idx >= 0 && idx < NumActiveFlavours;
 	}
 
 
@@ -207,7 +198,8 @@ public class FollowCams : MonoBehaviour
 			return;
 		}
 
-		CamPivot pivot = crtViews.FindCamPivotByFlavour(flavour);
+		// Invalid names no view (the special pivots, e.g. aiming, carry it): it asks for the first active.
+		CamPivot pivot = flavour != CamPivot.Flavour.Invalid ? crtViews.FindCamPivotByFlavour(flavour) : null;
 		if (pivot == null)
 		{
 			int numActive = NumActiveFlavours;
@@ -495,8 +487,8 @@ public class FollowCams : MonoBehaviour
 	{
 		if (dragData.Flag == AxSimpleDrag.DragFlag.Normal)
 		{
-			orbitYaw = Mathf.Repeat(orbitYaw + dragData.DeltaX * PanDegreesPerPoint, 360f);
-			orbitPitch = Mathf.Clamp(orbitPitch - dragData.DeltaY * PanDegreesPerPoint, -MaxOrbitPitch, MaxOrbitPitch);
+			orbitYaw = Mathf.Repeat(orbitYaw + dragData.DeltaX * PanDegreesPerScreen, 360f);
+			orbitPitch = Mathf.Clamp(orbitPitch - dragData.DeltaY * PanDegreesPerScreen, -MaxOrbitPitch, MaxOrbitPitch);
 		}
 		else if (dragData.Flag == AxSimpleDrag.DragFlag.EndedReset)
 		{

@@ -28,6 +28,7 @@ public class GunshipFireCtrl : AimController {
 	public FwdTransition GunFwdTransition = new FwdTransition();
 	[Space( 5f )]
 	public APOrbitParams OrbitParams = new APOrbitParams();
+	public float MaxAimDistance = 6000f;		// [m] the aim point's farthest place along the view
 
 	protected AircraftAIInput aiInput;
 	protected bool isInOrbit;
@@ -51,6 +52,8 @@ public class GunshipFireCtrl : AimController {
 		ExplicitInit();
 		base.SetCurrentAimMode( modeCategory, markersDisplay );
 		ReleaseTriggers();
+		if ( crtMode != null )
+			ProjectAimPoint();
 	}
 
 	protected override void FinishCurrentAimMode() {
@@ -69,6 +72,7 @@ public class GunshipFireCtrl : AimController {
 		if ( crtMode == null )
 			return;
 
+		ProjectAimPoint();
 		Vector3 aimPos = AimPoint.transform.position;
 		if ( IsFwdGunMode ) {
 			Turret fwd = GunFwdTransition.TurretForward;
@@ -88,6 +92,23 @@ public class GunshipFireCtrl : AimController {
 					turret.Fire();
 			}
 		}
+	}
+
+	/// <summary>
+	/// The aim controller leaves the aim point at the camera, looking along the view; it goes out
+	/// to what the view meets (ground, water, structures), else to sea level or MaxAimDistance. The
+	/// next frame the view keeps looking at it, so the aim holds on the ground while the gunship flies.
+	/// </summary>
+	protected void ProjectAimPoint() {
+		Transform aim = AimPoint.transform;
+		Vector3 from = aim.position, dir = aim.forward;
+		float dist = MaxAimDistance;
+		RaycastHit hit;
+		if ( Physics.Raycast( from, dir, out hit, MaxAimDistance, Useful.MaskEnviro, QueryTriggerInteraction.Ignore ) )
+			dist = hit.distance;
+		else if ( dir.y < 0f && from.y > Useful.UseOriginY )
+			dist = Mathf.Min( dist, ( Useful.UseOriginY - from.y ) / dir.y );
+		aim.position = from + dir * dist;
 	}
 
 	/// <summary>

@@ -35,4 +35,37 @@ public class MenuCoins : MenuBaseMain
 		}
 		manager.RewardedAds.Reposition(this, value);
 	}
+
+
+	/// <summary>
+	/// An ads pack: its wings are paid at once, then it owes as many videos as those wings would
+	/// earn as regular videos.
+	/// </summary>
+	void TakeAdsPack(int numWings)
+	{
+		Useful.PlayClickButtonSound();
+		if (!adsSystem.PrepareAdsPack(numWings, Mathf.CeilToInt(numWings / (float)AdsSystem.RegularNumWings)))
+		{
+			manager.SetAdsNetworkError(adsSystem.ErrorText);
+		}
+		manager.RefreshRewardedAdsMode();
+	}
+
+
+	void OnAdsPackSmall()
+	{
+		TakeAdsPack(AdsSystem.PackSmallNumWings);
+	}
+
+
+	void OnAdsPackMedium()
+	{
+		TakeAdsPack(AdsSystem.PackMediumNumWings);
+	}
+
+
+	void OnAdsPackLarge()
+	{
+		TakeAdsPack(AdsSystem.PackLargeNumWings);
+	}
 }

@@ -9,8 +9,21 @@ public class MenuPauseMission : MenuBase
 	public UILabel GeneralInfoLabel;
 	public UILabel[] ProgressDescrLabels;
 	public UILabel[] ProgressValLabels;
+	[Space(5)]
+	public RouteItem[] RouteItems = new RouteItem[0];	// free flight: the route's destinations, one button each
+	public Checkpoint RouteCheckpoint;					// the landing checkpoint the chosen destination places
 
 	protected UIManager manager;
+
+	/// <summary>
+	/// A destination of the route: landing on a runway direction (its path), at its end.
+	/// </summary>
+	[System.Serializable]
+	public class RouteItem
+	{
+		public GameObject Button;
+		public Path RunwayDir;
+	}
 
 
 	public virtual void OneTimeInit(UIManager manager)
@@ -32,7 +45,36 @@ public class MenuPauseMission : MenuBase
 		{
 			MissionsManager missionsMng = manager.MissionsMng;
 			PopulateOnActivate(missionsMng, missionsMng.CrtMission);
+			bool freeFlight = missionsMng.CrtMission != null && missionsMng.CrtMission.TypeOfMission == Mission.TypeGameplay.FreeFlight;
+			foreach (RouteItem item in RouteItems)
+			{
+				item.Button.SetActive(freeFlight);
+			}
 		}
+	}
+
+
+	/// <summary>
+	/// Sets the route to the destination clicked: RouteCheckpoint goes to the end of its runway
+	/// direction, on its centreline and facing along it, and becomes the mission's route.
+	/// </summary>
+	private void OnSetRoute(GameObject sender)
+	{
+		RouteItem item = System.Array.Find(RouteItems, (RouteItem r) => r.Button == sender);
+		Mission mission = manager != null ? manager.MissionsMng.CrtMission : null;
+		if (item == null || mission == null || RouteCheckpoint == null)
+		{
+			return;
+		}
+		PathPoint end = item.RunwayDir.FirstPoint;
+		for (int guard = 0; end.SegmentsOut.Length > 0 && guard < 100; guard++)
+		{
+			end = end.SegmentsOut[0].PointEnd;
+		}
+		RouteCheckpoint.transform.position = end.Position;
+		RouteCheckpoint.transform.rotation = Quaternion.LookRotation(Useful.GetPlanarVector(end.Forward, true));
+		mission.SetRoute(RouteCheckpoint);
+		Useful.PlayClickButtonSound();
 	}
 
 

@@ -134,6 +134,10 @@ public class Mission : MonoBehaviour
 	public int Reward;							// wings earned on success
 	public bool EndWhenAllCollected;			// success once the last checkpoint is collected
 	public float FreeFlightInFlightSpeed = 400f;	// [km/h] start speed of a free flight aircraft in the air
+	public string FreeFlightPerson;				// with the IN PERSON item: the person's prefab, riding in
+	public Vector3 FreeFlightPersonPos;			// the aircraft at this place of its frame (its hold)
+	public string FreeFlightPackage;			// with the PACKAGES item: this prefab in the aircraft's bay,
+	public Vector2[] FreeFlightPackages = new Vector2[0];	// at each of these longitudes and latitudes
 	[Space(5)]
 	public MsObj[] Objects = new MsObj[0];
 	public int IdxStartControllable;
@@ -146,6 +150,7 @@ public class Mission : MonoBehaviour
 	private List<Checkpoint> checkpoints = new List<Checkpoint>();
 	private HashSet<Checkpoint> shownCheckpoints = new HashSet<Checkpoint>();
 	private CheckpointEventHandler checkpointListeners;
+	private Checkpoint route;
 	private Controllable crtControllable;
 	private int idxCrtControllable = -1;
 	private float timeStarted;
@@ -293,6 +298,24 @@ public class Mission : MonoBehaviour
 			objects.Add(vehicleObj);
 		}
 
+		if (!string.IsNullOrEmpty(FreeFlightPackage) && Array.Exists(aircraft.Params, (FFParam p) => p.PType == FFParamType.ItemPlanePackages && p.HasValue))
+		{
+			foreach (Vector2 lonLat in FreeFlightPackages)
+			{
+				MsObj packageObj = new MsObj { UniqueId = objects.Count, PrefabName = FreeFlightPackage, Position = aircraftObj.Position, Euler = aircraftObj.Euler };
+				AddParam(packageObj, MsTypeParam.InCargoBayOf, string.Format(System.Globalization.CultureInfo.InvariantCulture,
+					"{0} {1} {2}", aircraftObj.UniqueId, lonLat.x, lonLat.y));
+				objects.Add(packageObj);
+			}
+		}
+
+		if (!string.IsNullOrEmpty(FreeFlightPerson) && Array.Exists(aircraft.Params, (FFParam p) => p.PType == FFParamType.ItemInPerson && p.HasValue))
+		{
+			MsObj personObj = new MsObj { UniqueId = objects.Count, PrefabName = FreeFlightPerson, Euler = aircraftObj.Euler };
+			personObj.Position = aircraftObj.Position + Quaternion.Euler(aircraftObj.Euler) * FreeFlightPersonPos;
+			objects.Add(personObj);
+		}
+
 		Objects = objects.ToArray();
 		IdxStartControllable = 0;
 	}
@@ -339,7 +362,7 @@ public class Mission : MonoBehaviour
 		if (freeFlightTimeOfDay != null && TypeOfMission == TypeGameplay.FreeFlight && Useful.UseTimeWeatherMng != null)
 		{
 			Useful.UseTimeWeatherMng.ApplyTimeOfDayPreset(freeFlightTimeOfDay.TimeOfDayUniqueId);
-			Useful.UseTimeWeatherMng.ApplyWeatherPreset(freeFlightTimeOfDay.WeatherUniqueId);
+			Useful.UseTimeWeatherMng.ApplyWeatherPreset(freeFlightTimeOfDay.WeatherUniqueId, true);
 		}
 
 		Transform container = Useful.UseTempMissionTransform;
@@ -482,7 +505,8 @@ public class Mission : MonoBehaviour
 
 
 	/// <summary>
-	/// Destroys the spawned objects and forgets the controllables and checkpoints. The current
+	/// Destroys the spawned objects and the rest of the mission's container, and forgets the
+	/// controllables and checkpoints. The current
 	/// controllable is kept until the next start, for the objects that run until the end of the
 	/// frame.
 	/// </summary>
@@ -498,12 +522,25 @@ public class Mission : MonoBehaviour
 		checkpoints.Clear();
 		shownCheckpoints.Clear();
 		checkpointListeners = null;
+		if (route != null)
+		{
+			route.gameObject.SetActive(false);
+			route = null;
+		}
 
 		foreach (SpawnedObject so in spawned)
 		{
 			if (so.Object != null)
 			{
 				Destroy(so.Object);
+			}
+		}
+		// What the objects left in the mission's container (their shadows, the aim point) goes too.
+		if (Useful.UseTempMissionTransform != null)
+		{
+			foreach (Transform child in Useful.UseTempMissionTransform)
+			{
+				Destroy(child.gameObject);
 			}
 		}
 		spawned.Clear(true, false);
@@ -518,6 +555,25 @@ public class Mission : MonoBehaviour
 	public Checkpoint GetCheckpoint(int id)
 	{
 		return checkpoints.Find((Checkpoint cp) => cp.Id == id);
+	}
+
+
+	/// <summary>
+	/// Makes cp the route the player set (free flight, from the pause menu): a checkpoint of the
+	/// mission, current until collected, in place of the route set before.
+	/// </summary>
+	public void SetRoute(Checkpoint cp)
+	{
+		if (route != null)
+		{
+			SetCheckpointCurrent(route, false);
+			checkpoints.Remove(route);
+		}
+		route = cp;
+		cp.gameObject.SetActive(true);
+		cp.LinkToMission(this);
+		checkpoints.Add(cp);
+		RefreshCurrentCheckpoints();
 	}
 
 

@@ -341,7 +341,7 @@ public class ModBasicTraining : ModTraining
 				c2 = c3 = 'F';
 				break;
 		case 2: c1 = c3 = 'F'; c2 = '0'; break;
-		case 3: c1 = 'F'; c3 = '0'; c2 = '0'; break;
+		case 3: c1 = 'F'; c3 = '0'; c2 = 'F'; break;
 		default: c1 = c2 = c3 = 'F'; break;
 		}
 

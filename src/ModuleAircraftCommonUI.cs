@@ -352,6 +352,9 @@ public class ModuleAircraftCommonUI : ModuleGameUI
 
 	public void ResetOnLinkOrCamChanged()
 	{
+		// The views of a vehicle or a person (no aircraft linked) have no cockpit to set up.
+		if (aircraft==null)
+			return;
 		//Disable indicator sprites at startup
 		CamPivot activeCam = gamePanel.Cams.CrtCamPivot;
 		VectorIcon.gameObject.SetActive(activeCam.CanShowVectorIcon);

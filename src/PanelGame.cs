@@ -413,6 +413,8 @@ public abstract class PanelGame : MenuBase
 			module.LinkTo(mode, false);
 		}
 
+		// A module may have changed the view (aiming sets its own)
+		CamLabel.text = cams.CrtCamString;
 		ResetOnLinkOrCamChanged();
 		return true;
 	}

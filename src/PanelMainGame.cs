@@ -124,6 +124,12 @@ public class PanelMainGame : PanelGame
 
 	protected override void ExecuteChangeModeByPhysSystem(int controllableIdx, Type mechanismType)
 	{
+		// A controllable without a mode button (after the third) is linked directly
+		if (controllableIdx >= ModeButtons.Length)
+		{
+			base.ExecuteChangeModeByPhysSystem(controllableIdx, mechanismType);
+			return;
+		}
 		// Fake the call to OnModeButton[...] to trigger cascade of state updates
 		UICheckbox btn = ModeButtons[controllableIdx].Checkbox;
 		// Setting the checkbox drives OnModeButton through its callbacks instead of linking
@@ -279,6 +285,8 @@ public class PanelMainGame : PanelGame
 					if (crtMask[idx] == '1' && verifMask[idx] == '1')
 					{
 						ctrlsGroup.Container.SetActive(false);
+						// Its button shows it closed too, so the next click opens it
+						ctrlsGroup.Checkbox.isChecked = false;
 						break ;
 					}
 				}

@@ -238,9 +238,6 @@ public abstract class PersonInteraction : ExplicitInitBehaviour
           if (newDist >= 0f && newDist <= distSelectedItem) {
             selectedItem = item;
             distSelectedItem = newDist;
-            // The first item hit wins, not the nearest, so the order of Items decides between
-            // overlapping items.
-            break;
           }
         }
       }

@@ -16,6 +16,8 @@ public abstract class PhysSystem : Floatable
 
 	private const float GroundRayLift = 0.5f;
 	private const float GroundRayLength = 5000f;
+	// What a person's feet stand on: the ground, structures, a hold's floor, vehicles, wrecks.
+	private const int FeetMask = Useful.MaskEnviro | (1 << Useful.ProxyCollidersLayer) | (1 << Useful.VehiclesLayer) | (1 << Useful.WrecksLayer);
 
 	private bool floatableReady;
 	private float groundDist;
@@ -129,6 +131,40 @@ public abstract class PhysSystem : Floatable
 			InitFloatable();
 
 		base.FixedUpdate();
+
+		if (TypeSystem == PhysTypeSystem.Person)
+			StandOnFeet();
+	}
+
+
+	/// <summary>
+	/// A person stands on what is under its feet (PersonPhysics moves it along the surface and
+	/// leaves its fall to gravity): sunk into it, it is put back on it and stops moving into it; a
+	/// hold's floor carries it up and down with its craft.
+	/// </summary>
+	private void StandOnFeet()
+	{
+		if (ownRigid == null || ownRigid.isKinematic)
+			return;
+
+		// from the waist, and from as high as it fell in this step, down to its feet
+		Vector3 pos = transform.position;
+		Vector3 vel = ownRigid.velocity;
+		float above = 1f + Mathf.Max(0f, -vel.y * Time.fixedDeltaTime);
+		RaycastHit hit;
+		if (!Physics.Raycast(pos + Vector3.up * above, Vector3.down, out hit, above + PersonPhysics.HumanRadius, FeetMask, QueryTriggerInteraction.Ignore))
+			return;
+
+		ProxyColliders proxy = hit.rigidbody != null ? hit.rigidbody.GetComponent<ProxyColliders>() : null;
+		Rigidbody carrier = proxy != null ? proxy.LinkedRigid : hit.rigidbody;
+		float surfaceVY = carrier != null ? carrier.GetPointVelocity(hit.point).y : 0f;
+		pos.y = hit.point.y + PersonPhysics.HumanRadius;
+		transform.position = pos;
+		if (vel.y < surfaceVY)
+		{
+			vel.y = surfaceVY;
+			ownRigid.velocity = vel;
+		}
 	}
 
 

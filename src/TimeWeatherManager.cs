@@ -134,6 +134,12 @@ public class TimeWeatherManager : MonoBehaviour
 		// Assign yourself for use in Useful class.
 		Useful.UseTimeWeatherMng = this;
 
+		// Mesh constants: NumDivisions sectors of AngDivision degrees each (clockwise from above,
+		// so the water faces up and the dome inwards), starting forward on the horizon and 45 up.
+		rotDivision = Quaternion.AngleAxis(AngDivision, Vector3.up);
+		dir45H = Vector3.forward;
+		dir45Up = (Vector3.forward + Vector3.up).normalized;
+
 		// In game, delete the water collider (the submarine gameplay is done in 2D).
 		// I like to keep it in the inspector for easy access when working (both as map design and coding).
 		if (Application.isPlaying)

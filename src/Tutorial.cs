@@ -26,6 +26,7 @@ public class Tutorial : MonoBehaviour
 		public BoxButton[] Buttons = new BoxButton[0];
 		public string[] EnterMessages = new string[0];
 		public int AdvanceOnCheckpointId = -1;
+		public string Animation;	// played on this tutorial's Animation while the box is shown
 
 		public UILabel GetMessageLabel()
 		{
@@ -80,6 +81,15 @@ public class Tutorial : MonoBehaviour
 		}
 
 		Box box = CurrentBox;
+		Animation anim = GetComponent<Animation>();
+		if (anim != null)
+		{
+			anim.Stop();
+			if (box != null && !string.IsNullOrEmpty(box.Animation))
+			{
+				anim.Play(box.Animation);
+			}
+		}
 		if (box != null && training != null)
 		{
 			foreach (string message in box.EnterMessages)

@@ -17,6 +17,7 @@ public class UIManager : MonoBehaviour
 	{
 		public GameObject Container;
 		public UILabel InfoLabel;
+		public GameObject VideoButton;		// shown while videos pay (regular ads or a pack)
 
 		/// <summary>
 		/// Shows the offer on the menu (moved under it, keeping its local place), or hides it when
@@ -458,6 +459,10 @@ public class UIManager : MonoBehaviour
 		{
 			ShowMessage("ADS", errorText);
 		}
+		else if (MessageTitle != null && MessageTitle.text == "ADS")
+		{
+			HideMessage();
+		}
 	}
 
 
@@ -484,7 +489,8 @@ public class UIManager : MonoBehaviour
 
 
 	/// <summary>
-	/// What the rewarded ads offer proposes now: the ads left of a pack, else an ad for wings.
+	/// What the rewarded ads offer proposes now: the videos left of a pack, else a video for wings,
+	/// and always a rewarded video (its button); the video button shows while videos are offered.
 	/// </summary>
 	public void RefreshRewardedAdsMode()
 	{
@@ -493,18 +499,23 @@ public class UIManager : MonoBehaviour
 			return;
 		}
 
+		string rewarded = string.Format("REWARDED VIDEO FOR {0} WINGS", AdsSystem.RewardedAdsNumWings);
 		if (AdsSystem.MustShowPackAds)
 		{
-			RewardedAds.InfoLabel.text = string.Format("PACK OF {0} WINGS: {1} OF {2} ADS LEFT",
+			RewardedAds.InfoLabel.text = string.Format("PACK OF {0} WINGS: {1} OF {2} VIDEOS LEFT",
 				AdsSystem.SelPackNumWings, AdsSystem.SelPackCrtNumAds, AdsSystem.SelPackTotalNumAds);
 		}
 		else if (AdsSystem.CanShowRegularAds)
 		{
-			RewardedAds.InfoLabel.text = string.Format("WATCH A VIDEO FOR {0} WINGS", AdsSystem.RegularNumWings);
+			RewardedAds.InfoLabel.text = string.Format("VIDEO FOR {0} WINGS, {1}", AdsSystem.RegularNumWings, rewarded);
 		}
 		else
 		{
-			RewardedAds.InfoLabel.text = string.Format("WATCH A REWARDED VIDEO FOR {0} WINGS", AdsSystem.RewardedAdsNumWings);
+			RewardedAds.InfoLabel.text = rewarded;
+		}
+		if (RewardedAds.VideoButton != null)
+		{
+			RewardedAds.VideoButton.SetActive(AdsSystem.MustShowPackAds || AdsSystem.CanShowRegularAds);
 		}
 	}
 

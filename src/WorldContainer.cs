@@ -16,6 +16,7 @@ public class WorldContainer : MonoBehaviour
 		public float Size;
 		public Color ColorA;
 		public Color ColorB;
+		public float Fade;				// 1 at the viewer, down to 0 at its airport's LightsRange from it
 	}
 
 	public Airport[] Airports;
@@ -27,6 +28,8 @@ public class WorldContainer : MonoBehaviour
 
 	private readonly List<SignalLight> signalLights = new List<SignalLight>();
 	private float lightsTimer;
+	private Vector3 viewerPos;
+	private float crtLightsRange;
 	private IslandGrid[] islands;
 
 	/// <summary>
@@ -70,21 +73,31 @@ public class WorldContainer : MonoBehaviour
 
 	public void AddSignalLight(Vector3 worldContPos, float size, Color colorA, Color colorB)
 	{
-		signalLights.Add(new SignalLight { Position = worldContPos, Size = size, ColorA = colorA, ColorB = colorB });
+		float fade = 1f;
+		if (crtLightsRange > 0f)
+			fade = Mathf.Clamp01(1f - (ConvertToWorldSpace(worldContPos) - viewerPos).magnitude / crtLightsRange);
+		signalLights.Add(new SignalLight { Position = worldContPos, Size = size, ColorA = colorA, ColorB = colorB, Fade = fade });
 	}
 
 
 	/// <summary>
-	/// The signal lights again, of the airports whose lights are in range.
+	/// The signal lights again, of the airports whose lights are in range of the viewer (the main
+	/// camera), each faded by its distance to it.
 	/// </summary>
 	public void RefreshLights()
 	{
 		signalLights.Clear();
+		Camera cam = Camera.main;
+		viewerPos = cam != null ? cam.transform.position : transform.position;
 		foreach (Airport airport in Airports)
 		{
 			if (airport != null && airport.gameObject.activeInHierarchy && airport.LightsCloseFactor <= 0f)
+			{
+				crtLightsRange = airport.LightsRange;
 				airport.RefreshLights(this);
+			}
 		}
+		crtLightsRange = 0f;
 	}
 
 

@@ -45,9 +45,12 @@ public class UIButtonMessage : MonoBehaviour {
     React(Trigger.OnDoubleClick);
   }
 
+  // Non-stock: an OnPress button sends on its release too (the receiver tells them apart through
+  // LatestRecordedOperation), as the game's hold buttons (brakes, guns) have one message each.
   void React(Trigger op) {
     LatestRecordedOperation.Record(gameObject, op);
-    if (op == trigger && enabled && gameObject.activeInHierarchy) Send();
+    bool held = trigger == Trigger.OnPress && op == Trigger.OnRelease;
+    if ((op == trigger || held) && enabled && gameObject.activeInHierarchy) Send();
   }
 
   void Send() {

@@ -8,7 +8,15 @@ using Xunit;
 public abstract class SceneTest : IDisposable {
   protected SceneTest() {
     PlayerPrefs.Open(null);
+    ResetAds();
     Scene.Build();
+  }
+
+  // The ad stand-ins keep static listeners and fills: each scene starts with none.
+  protected static void ResetAds() {
+    ChartboostSDK.ChartboostTestFill.TestOnlyReset();
+    GoogleMobileAds.AdMobTestFill.TestOnlyReset();
+    UnityEngine.Advertisements.UnityAdsTestFill.TestOnlyReset();
   }
 
   public void Dispose() {

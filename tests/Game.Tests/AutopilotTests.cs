@@ -1,0 +1,208 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Issue 6, jobs 1 to 4: the autopilot panel and the AI pilot flying free flight's cargo aircraft
+// (the autopilot item is on by default), from the free-flight menu's start.
+public class AutopilotTests : SceneTest {
+  const string UI = "Scene/Panel/Sub/AutoPilot/UI/";
+
+  static AircraftAIInput Ai { get { return SceneWorld.FreeFlightMission.CrtControllable.GetComponent<AircraftAIInput>(); } }
+
+  // FLY from the approach of runway 36 (or the runway itself), then the autopilot mode and its
+  // panel in the controls drawer.
+  static AircraftAIInput Fly(string location = "Approach 36", bool autopilot = true) {
+    Seconds(0.1f);
+    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
+    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
+    Seconds(0.5f);
+    if (autopilot) {
+      Program.Click(Program.Find("Scene/Panel/Sub/Aircraft/UI/Drawer/Cargo/Modes/Bttns/AutoPilot"));
+      Program.Click(Program.Find("Scene/Panel/Sub/Ctrls/Toggle"));
+      Seconds(0.1f);
+      Program.Click(Program.Find("Scene/Panel/Sub/Ctrls/Content/AutoPilot"));
+      Seconds(0.1f);
+    }
+    return Ai;
+  }
+
+  static void Click(string button) {
+    Program.Click(Program.Find(UI + button));
+  }
+
+  static string Label(string path) {
+    return Program.Find(UI + path).GetComponent<UILabel>().text;
+  }
+
+  static float Flat(Vector3 v) {
+    return new Vector2(v.x, v.z).magnitude;
+  }
+
+  // Job 1: 5% of the screen's height up on speed (5 steps of 10 km/h), 3% on altitude (3 steps of
+  // 100 m), 5% across on heading (10 steps of 5°); the aircraft gets there and holds.
+  [Fact]
+  public void DraggedTargetsAreReachedAndHeld() {
+    AircraftAIInput ai = Fly();
+    AircraftPhysics phys = ai.Aircraft;
+    Assert.True(ai.Active && ai.AutoPilotMode);
+    Assert.Equal("390", Label("Speed/Value"));
+    Program.Drag(Program.Find(UI + "Speed"), new Vector2(0f, Screen.height * 0.05f));
+    Seconds(0.1f);
+    Program.Drag(Program.Find(UI + "Alt"), new Vector2(0f, Screen.height * 0.03f));
+    Seconds(0.1f);
+    Program.Drag(Program.Find(UI + "Heading"), new Vector2(Screen.height * 0.05f, 0f));
+    Assert.Equal(new[] { "440", "km/h", "1000", "m", "50", "NE" },
+      new[] { Label("Speed/Value"), Label("Speed/Unit"), Label("Alt/Value"), Label("Alt/Unit"), Label("Heading/Value"), Label("Heading/Cardinal") });
+    Assert.Equal(440f / 3.6f, ai.APSpeed, 3);
+    Assert.Equal(1000f + ai.APOffsetAltitude, ai.APAltitude, 3);
+    Assert.Equal(50f, ai.APHeading, 3);
+    Seconds(40f);
+    for (int i = 0; i < 3; i++) {
+      Assert.InRange(phys.ForwardSpeed, ai.APSpeed - 1f, ai.APSpeed + 1f);
+      Assert.InRange(phys.Altitude, ai.APAltitude - 5f, ai.APAltitude + 5f);
+      Assert.InRange(Mathf.DeltaAngle(50f, phys.Heading), -2f, 2f);
+      Seconds(5f);
+    }
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // Job 3: loiter circles about the place where it was asked, stabilize then holds the heading
+  // of the moment and the altitude.
+  [Fact]
+  public void LoiterCirclesTheSpotAndStabilizeFliesOnStraight() {
+    AircraftAIInput ai = Fly();
+    Vector3 spot = ai.transform.position;
+    Click("Loiter");
+    Assert.True(ai.IsLoiterPath);
+    float farthest = 0f, nearestAfterLeaving = float.MaxValue;
+    for (int i = 0; i < 24; i++) {
+      Seconds(5f);
+      float d = Flat(ai.transform.position - spot);
+      farthest = Mathf.Max(farthest, d);
+      if (farthest > 1000f)
+        nearestAfterLeaving = Mathf.Min(nearestAfterLeaving, d);
+      Assert.InRange(ai.transform.position.y - spot.y, -60f, 60f);
+    }
+    Assert.InRange(farthest, 1000f, 2500f);
+    Assert.True(nearestAfterLeaving < 600f, "came back to " + nearestAfterLeaving);
+    Assert.True(ai.IsLoiterPath);
+
+    Click("Stabilize");
+    float heading = ai.APHeading;
+    Assert.False(ai.IsLoiterPath);
+    Assert.Equal(Mathf.Round(ai.Aircraft.Heading), Mathf.Round(heading));
+    Seconds(20f);
+    Assert.InRange(Mathf.DeltaAngle(heading, ai.Aircraft.Heading), -2f, 2f);
+    Assert.InRange(ai.Aircraft.Altitude, ai.APAltitude - 10f, ai.APAltitude + 10f);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // Job 3: an orbit around a point on the ground 3 km ahead (the gunship's orbit parameters) keeps
+  // within its radii and its ground distances.
+  [Fact]
+  public void OrbitKeepsItsRadiiAndGroundDistance() {
+    AircraftAIInput ai = Fly();
+    Vector3 pivot = ai.transform.position + ai.transform.forward * 3000f;
+    pivot.y = SceneWorld.TarmacHeight - ScenePrefabs.StandHeight;
+    APOrbitParams prms = new APOrbitParams { SpeedLimit = 350f };
+    ai.SetOrbitPath(pivot, prms);
+    Seconds(60f);
+    for (int i = 0; i < 12; i++) {
+      Vector3 d = ai.transform.position - pivot;
+      Assert.InRange(Flat(d), prms.InnerRadius * 0.9f, prms.OuterRadius * 1.1f);
+      Assert.InRange(ai.Aircraft.GroundDist, prms.GndDistMin, prms.GndDistMax);
+      Seconds(5f);
+    }
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // Job 2: LAND NEAR from above the start of 36's approach, flying along it: the approach is
+  // behind, so the path turns back to join it; the aircraft touches down on the runway and stops.
+  [Fact]
+  public void LandNearJoinsTheApproachTouchesDownAndStops() {
+    AircraftAIInput ai = Fly();
+    AircraftPhysics phys = ai.Aircraft;
+    Runway rw = SceneWorld.Airport.Runways[0];
+    Click("LandNear");
+    Assert.True(ai.IsLandingPath);
+    Path path = TransitPath(ai);
+    Assert.Equal(Approaches(rw.MainDir)[0].Location, path.LastSegment.PointEnd.Position);
+    Assert.Equal(rw.MainDir.PathId, path.LastSegment.FindParam(PathSegment.ParamKind.ChangePath).IntValue());
+    float touchdown = float.NaN;
+    System.Console.Error.WriteLine("DBG start " + Time.time);
+    for (int i = 0; i < 130 && !ai.ReachedFullStop; i++) {
+      Seconds(2f);
+      Vector3 local = rw.transform.InverseTransformPoint(phys.transform.position);
+      if (float.IsNaN(touchdown) && phys.IsGrounded)
+        touchdown = local.z;
+      Assert.True(phys.IsAirborne || Mathf.Abs(local.x) < rw.Width * 0.5f && Mathf.Abs(local.z) < 1210f, "off the runway at " + local);
+    }
+    System.Console.Error.WriteLine("DBG t " + Time.time + " td " + touchdown + " at " + rw.transform.InverseTransformPoint(phys.transform.position));
+    Assert.True(ai.ReachedFullStop);
+    Assert.InRange(touchdown, -900f, 0f);
+    Assert.True(phys.IsGrounded && phys.GearDown);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // The route from the pause menu: SET ROUTE pauses, ROUTE <runway> places the landing checkpoint
+  // at that runway direction's end, RESUME, then FOLLOW ROUTE.
+  static Checkpoint SetRoute(string runway) {
+    Click("SetRoute");
+    Program.Click(Program.Find("Scene/UI/PauseMenu/Route" + runway));
+    Program.Click(Program.Find("Scene/UI/PauseMenu/Resume"));
+    Seconds(0.1f);
+    return SceneWorld.FreeFlightMission.FirstCrtCheckpoint;
+  }
+
+  static Path TransitPath(AircraftAIInput ai) {
+    return Useful.UsePathsManager.FindPath(8000 + ai.MissionObjectUniqueId);
+  }
+
+  static Runway.Approach[] Approaches(Path dir) {
+    return SceneWorld.Airport.Runways[0].Approaches.Where(a => a.Segment.PathParent == dir).ToArray();
+  }
+
+  // Job 3: the route to runway 18 (behind the aircraft, 18 km north) is flown towards its approach.
+  [Fact]
+  public void RouteSetFromThePauseMenuIsFollowed() {
+    AircraftAIInput ai = Fly();
+    Checkpoint cp = SetRoute("18");
+    Runway rw = SceneWorld.Airport.Runways[0];
+    Assert.Equal(Checkpoint.CheckType.Landing, cp.TypeCheckpoint);
+    Assert.Equal(rw.transform.TransformPoint(0f, 0f, -1200f), cp.Position);
+    Assert.Equal(0f, Vector3.Angle(-rw.transform.forward, cp.transform.forward), 2);
+    Click("FollowRoute");
+    Assert.True(ai.IsCheckpointPath);
+    Runway.Approach app = Approaches(rw.BackDir)[0];
+    Path path = TransitPath(ai);
+    Assert.Equal(app.Location, path.LastSegment.PointEnd.Position);
+    Assert.Equal(rw.BackDir.PathId, path.LastSegment.FindParam(PathSegment.ParamKind.ChangePath).IntValue());
+    float before = (app.Location - ai.transform.position).magnitude;
+    Seconds(40f);
+    Assert.True(ai.IsCheckpointPath);
+    Assert.InRange((app.Location - ai.transform.position).magnitude, 0f, before - 2000f);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // The mended approach search: two approaches into 36, the straight-in 3000 m ahead of where the
+  // aircraft will be in 4 s (flying along it, behind its start) and the offset one 2600 m away at
+  // 90°. The straight-in wins: 3000 m against 2600 m and the turn; the approach seen from the wrong
+  // side took the turn penalty and lost.
+  [Fact]
+  public void LandingRouteTakesTheAlignedApproachOverACloserOneNeedingATurn() {
+    AircraftAIInput ai = Fly();
+    SetRoute("36");
+    Runway rw = SceneWorld.Airport.Runways[0];
+    Runway.Approach[] apps = Approaches(rw.MainDir);
+    Vector3 ahead = rw.transform.TransformPoint(0f, 300f, -12000f);
+    Assert.Equal(3000f, (apps[0].Location - ahead).magnitude, 1);
+    Assert.Equal(2600f, (apps[1].Location - ahead).magnitude, 1);
+    Assert.Equal(90f, Vector3.Angle(apps[1].Location - ahead, apps[1].Direction), 1);
+    Rigidbody body = ai.GetComponent<Rigidbody>();
+    body.velocity = rw.transform.forward * ai.Aircraft.Velo;
+    ai.transform.position = ahead - body.velocity * 4f;
+    Click("FollowRoute");
+    Assert.Equal(apps[0].Location, TransitPath(ai).LastSegment.PointEnd.Position);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+}

@@ -1,0 +1,118 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Time of day and weather, blob shadows and hangar darkness, airport lights: from the free-flight menu.
+public class WorldTests : SceneTest {
+  static TimeWeatherManager TW { get { return Useful.UseTimeWeatherMng; } }
+
+  // FLY from runway 36 with the time-of-day item at that index (0 day, 1 night, 2 day with fog).
+  static void Fly(int timeOfDay) {
+    Seconds(0.1f);
+    Program.Click(SceneFreeFlight.Menu.TimeOfDayItems[timeOfDay].Button.gameObject);
+    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/36").gameObject);
+    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
+    Seconds(0.1f);
+  }
+
+  static void AssertNear(Vector3 a, Vector3 b, float tol = 0.01f) {
+    Assert.True((a - b).magnitude < tol, a + " vs " + b);
+  }
+
+  [Fact]
+  public void NightPresetSetsLightSkyAndWater() {
+    Fly(1);
+    TimeWeatherManager.TimeOfDayPreset night = TW.TimeOfDayPresets[1];
+    Transform light = TW.MainLight.transform;
+    Assert.Equal(60f, light.parent.eulerAngles.y, 2);
+    Assert.Equal(20f, light.localEulerAngles.x, 2);
+    AssertNear(light.parent.position - light.forward * 28000f, light.position, 0.5f);
+    Assert.Equal(night.MainLightColor, TW.MainLight.color);
+    Assert.Equal(LightRenderMode.ForceVertex, TW.MainLight.renderMode);
+    Assert.Equal(25f, TW.LimitedLightDir.localEulerAngles.x, 2);
+    Assert.Equal(night.AmbientLightColor, RenderSettings.ambientSkyColor);
+    Assert.Equal(night.FogColor, RenderSettings.fogColor);
+    Assert.Equal("Night", TW.DomeMesh.GetComponent<Renderer>().sharedMaterial.mainTexture.name);
+    Assert.Equal("NightL", TW.WaterMaterial.GetTexture("_ReflectiveLum").name);
+    Assert.Equal(night.WaterHorizonColor, TW.WaterMaterial.GetColor("_Color"));
+    Assert.True(TW.IsNight);
+    Assert.Equal(TimeWeatherManager.TimeOfDayDescr.Night, TW.GetTimeOfDayDescription(null));
+
+    // The dome: the zenith, a ring 45 degrees up, a ring 100 below the horizon, all facing inwards;
+    // the water: a disc out to the dome's radius, facing up.
+    Vector3[] dome = TW.DomeMesh.sharedMesh.vertices, water = TW.WaterMesh.sharedMesh.vertices;
+    Assert.Equal(73, dome.Length);
+    Assert.Equal(73, dome.Select(v => v.ToString()).Distinct().Count());
+    for (int i = 1; i <= 36; i++) {
+      Assert.Equal(28000f, dome[i].magnitude, 0);
+      Assert.Equal(45f, Vector3.Angle(dome[i], new Vector3(dome[i].x, 0f, dome[i].z)), 1);
+      Assert.Equal(-100f, dome[i + 36].y, 2);
+      Assert.Equal(2000f, water[i].magnitude, 0);
+      Assert.Equal(28000f, water[i + 36].magnitude, 0);
+    }
+    AssertFacing(TW.DomeMesh.sharedMesh, (n, centre) => Vector3.Dot(n, centre) < 0f);
+    AssertFacing(TW.WaterMesh.sharedMesh, (n, centre) => n.y > 0.99f);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // Each triangle's face normal (clockwise side) passes the test, given the triangle's centre.
+  static void AssertFacing(Mesh mesh, System.Func<Vector3, Vector3, bool> ok) {
+    Vector3[] v = mesh.vertices;
+    int[] t = mesh.triangles;
+    for (int i = 0; i < t.Length; i += 3) {
+      Vector3 n = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]).normalized;
+      Vector3 centroid = (v[t[i]] + v[t[i + 1]] + v[t[i + 2]]) / 3f;
+      Assert.True(ok(n, centroid), "triangle " + i / 3 + " " + n);
+    }
+  }
+
+  [Fact]
+  public void FogPresetSetsFogWindLowLightAndSound() {
+    Fly(2);
+    Assert.Equal(0.004f, RenderSettings.fogDensity);
+    Assert.True(TW.IsFoggy && TW.LowLighting && !TW.IsNight);
+    Assert.Equal(TimeWeatherManager.VisibilityDescr.Low, TW.GetVisibilityDescription(null));
+    AssertNear(Vector3.right, TW.WindDirection);
+    Assert.Equal(1f, TW.WindStrength, 4);
+    AudioSource wind = Useful.FindSoundSourceByClip(TW.WindySoundClip);
+    Assert.True(wind != null && wind.loop && wind.isPlaying);
+    Assert.Equal(0.1f * TW.WindySoundMaxVolume, Useful.GetSoundSourceVolumeSelf(wind), 4);
+
+    // The waves move with time; the water keeps under the camera.
+    Vector4 offset = TW.WaterMaterial.GetVector("_WaveOffset");
+    Seconds(0.5f);
+    Assert.NotEqual(offset, TW.WaterMaterial.GetVector("_WaveOffset"));
+    Vector3 cam = Camera.main.transform.position;
+    Assert.Equal(cam.x, TW.transform.position.x, 3);
+    Assert.Equal(cam.z, TW.transform.position.z, 3);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // The shadow quad of that object: the one whose centre is nearest below it.
+  static MeshFilter Shadow(MatIllumOcc o) {
+    return SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true).Where(m => m.name.StartsWith("ShadowSurf"))
+      .OrderBy(m => Vector3.Distance(m.sharedMesh.vertices.Aggregate(Vector3.zero, (a, v) => a + v) / 4f, o.transform.position)).First();
+  }
+
+  // On the runway: the lights of the airports in range, fading with the distance to the camera;
+  // none once the viewer is far from both airports.
+  [Fact]
+  public void AirportLightsTurnOnInRangeFadingWithDistance() {
+    Fly(0);
+    Seconds(2.1f);
+    WorldContainer world = SceneWorld.World;
+    Vector3 cam = Camera.main.transform.position;
+    Airport[] inRange = world.Airports.Where(a => a.LightsCloseFactor <= 0f).ToArray();
+    Assert.Contains(SceneWorld.Airport, inRange);
+    Assert.Equal(inRange.Sum(a => a.GetTotalNumLights()), world.SignalLights.Count);
+    foreach (WorldContainer.SignalLight l in world.SignalLights)
+      Assert.Equal(Mathf.Clamp01(1f - (world.ConvertToWorldSpace(l.Position) - cam).magnitude / 4000f), l.Fade, 2);
+    Assert.Contains(world.SignalLights, l => l.Fade > 0.5f);
+    Assert.Contains(world.SignalLights, l => l.Fade < 0.5f);
+
+    SceneWorld.FreeFlightMission.CrtControllable.transform.position += new Vector3(0f, 0f, -20000f);
+    Seconds(2.1f);
+    Assert.Empty(world.SignalLights);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+}
