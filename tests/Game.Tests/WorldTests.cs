@@ -88,6 +88,51 @@ public class WorldTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // The aircraft, parked in the hangar over the runway's start, and the 4x4 at the airport: each
+  // shadow quad lies on the ground along the light from its object; the hangar darkens the aircraft's
+  // body by its level until it rolls out; the shadow goes with the destroyed aircraft.
+  [Fact]
+  public void ShadowsLieUnderAlongTheLightAndHangarDarkens() {
+    Seconds(0.1f);
+    Program.Click(SceneFreeFlight.Menu.VehicleItems[0].Button.gameObject);
+    Fly(0);
+    Mission mission = SceneWorld.FreeFlightMission;
+    MatIllumOcc aircraft = mission.GetComponentOfMissionObject<MatIllumOcc>(0), car = mission.GetComponentOfMissionObject<MatIllumOcc>(1);
+    Vector3 light = TW.LimitedLightDir.forward;
+    // One shadow each: the menu's parked aircraft took its own along at the end of its mission.
+    Assert.Equal(2, SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true).Count(m => m.name.StartsWith("ShadowSurf")));
+    foreach (MatIllumOcc o in new[] { aircraft, car }) {
+      Mesh quad = Shadow(o).sharedMesh;
+      Vector3 c = quad.vertices.Aggregate(Vector3.zero, (a, v) => a + v) / 4f, p = o.transform.position;
+      // Lifted off the ground a little (more the higher the object), where the light from it meets it.
+      float lift = c.y - (SceneWorld.TarmacHeight - ScenePrefabs.StandHeight);
+      Assert.InRange(lift, o.YOffsetMin - 0.001f, o.YOffsetMin + 0.1f);
+      AssertNear(p + light * ((c.y - lift - p.y) / light.y), c - Vector3.up * lift, 0.05f);
+      Assert.Equal(2f * o.RadiusProj * Mathf.Sqrt(2f), (quad.vertices[0] - quad.vertices[2]).magnitude, 2);
+      // The slice under the object maps the quad's centre to the middle of the blob (but for the lift).
+      Vector2 uv = quad.uv.Aggregate(Vector2.zero, (a, v) => a + v) / 4f;
+      Assert.True((uv - new Vector2(0.5f, 0.5f)).magnitude < 0.03f, o.name + " uv " + uv);
+    }
+
+    Renderer body = aircraft.OccludedParts[0].AffectedRenderers[0];
+    Material shared = aircraft.OccludedParts[0].SharedMaterial;
+    Assert.Equal(5, aircraft.LevelOcclusionOnChildren);
+    Assert.NotSame(shared, body.sharedMaterial);
+    Assert.InRange(body.sharedMaterial.GetFloat(CommonMatManager.AmbientOccProperty), 0.7f, 0.99f);
+    Assert.True(body.sharedMaterial.color.r < shared.color.r);
+    Input.SetAxis("Throttle", 1f);
+    Seconds(10f);
+    Input.SetAxis("Throttle", 0f);
+    Assert.Equal(0, aircraft.LevelOcclusionOnChildren);
+    Assert.Same(shared, body.sharedMaterial);
+
+    aircraft.GetComponent<Damageable>().ApplyDamage(Damageable.DamageType.Full, Damageable.DamageMsgParam.______, false);
+    Seconds(0.1f);
+    Assert.False(Shadow(aircraft).gameObject.activeSelf);
+    Assert.True(Shadow(car).gameObject.activeSelf);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
   // The shadow quad of that object: the one whose centre is nearest below it.
   static MeshFilter Shadow(MatIllumOcc o) {
     return SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true).Where(m => m.name.StartsWith("ShadowSurf"))
