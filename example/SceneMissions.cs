@@ -1,23 +1,89 @@
 using UnityEngine;
 
 // The missions of the MISSIONS tab: the basic training (the cargo aircraft in flight, the training
-// module with its tutorial boxes and checkpoints) and the cargo mission. Their prefabs are
-// registered with Resources under these names.
+// module with its tutorial boxes and checkpoints) and the cargo mission, with the player driving the
+// loader or with an AI loader (the cargo director with its checkpoints and paths). Their prefabs and
+// the package (also free flight's PACKAGES) are registered with Resources under these names.
 public static class SceneMissions {
   public const string Training = "Basic Training";
   public const string TrainingModule = "BasicTraining";
-  public const string Checkpoint = "Checkpoint";
-  public const string TrainingAltitude = "3000";
-
   public const string Package = "Package";
+  public const string Cargo = "Cargo Transfer";
+  public const string CargoLoader = "Cargo Loader";
+  public const string CargoModule = "CargoDirector";
 
   public static Mission[] Build(Transform missions) {
     Resources.Register(TrainingModule, BuildTrainingModule());
     Resources.Register(Package, BuildPackage());
-    // Free flight's PACKAGES: three in the hold's middle, in a row.
-    SceneWorld.FreeFlightMission.FreeFlightPackage = Package;
-    SceneWorld.FreeFlightMission.FreeFlightPackages = new[] { new Vector2(2f, 0f), new Vector2(0f, 0f), new Vector2(-2f, 0f) };
-    return new Mission[] { BuildTraining(missions) };
+    Resources.Register(CargoModule, BuildCargoModule());
+    return new Mission[] { BuildTraining(missions), BuildCargo(missions, false), BuildCargo(missions, true) };
+  }
+
+  // The cargo aircraft at MainAirport's stand, its flat door closed, a package in its hold; the
+  // flatbed 26 m behind it (a short reverse from the hold, as free flight's vehicles), two packages on
+  // it; the person by the flatbed's cab, looking at it. The director (in the aircraft's frame) reads
+  // its lines: the player drives; the main vehicle, the loader; the start trigger and those of each
+  // step; the items: id, from, to, place there (longitude, latitude, direction: -1 as it faces), place
+  // here. With AI loaders: the flatbed parked beside the aircraft drives the director's path, the
+  // transfer is final, and it leaves towards the airport's west.
+  static Mission BuildCargo(Transform missions, bool ai) {
+    Mission m = Scene.Add<Mission>(missions, ai ? "CargoLoader" : "Cargo");
+    m.Name = ai ? CargoLoader : Cargo;
+    m.Reward = 200;
+    m.EndWhenAllCollected = true;
+    Vector3 stand, euler;
+    SceneWorld.Airport.GetSpecialPosition(0, out stand, out euler);
+    Quaternion rot = Quaternion.Euler(euler);
+    Vector3 leave = stand + rot * new Vector3(0f, 0f, -200f);
+    if (ai) {
+      m.Objects = new Mission.MsObj[] {
+        Obj(0, ScenePrefabs.CargoAircraft, stand, euler),
+        Obj(1, ScenePrefabs.Flatbed, stand + rot * new Vector3(20f, 0f, -10f), euler + new Vector3(0f, 180f, 0f)),
+        Obj(3, CargoModule, stand, euler, Param(Mission.MsTypeParam.ModMissionData, string.Format(System.Globalization.CultureInfo.InvariantCulture,
+          "Main 0\nLoader 1\nTrigger 20 21 22 23 24 25 26 27\nLeave {0} {1} {2}\nFinal\nItem 10 1 0 1.5 0 -1 5 0\nItem 11 1 0 -1.5 0 -1 2.5 0", leave.x, leave.y, leave.z))),
+        Obj(10, Package, stand, euler), Obj(11, Package, stand, euler)
+      };
+      return m;
+    }
+    m.Objects = new Mission.MsObj[] {
+      Obj(0, ScenePrefabs.CargoAircraft, stand, euler),
+      Obj(1, ScenePrefabs.Flatbed, stand + rot * new Vector3(0f, 0f, -26f), euler + new Vector3(0f, 180f, 0f)),
+      Obj(2, ScenePrefabs.Person, stand + rot * new Vector3(4f, PersonPhysics.HumanRadius - ScenePrefabs.StandHeight, -29f), euler + new Vector3(0f, -90f, 0f)),
+      Obj(3, CargoModule, stand, euler, Param(Mission.MsTypeParam.ModMissionData,
+        "Player\nMain 0\nLoader 1\nTrigger 20 21 22 23 24 25 26 27\nItem 10 1 0 1.5 0 -1 5 0\nItem 11 1 0 -1.5 0 -1 2.5 0\nItem 12 0 1 -3 0 -1 0 0")),
+      Obj(10, Package, stand, euler), Obj(11, Package, stand, euler), Obj(12, Package, stand, euler)
+    };
+    return m;
+  }
+
+  // The start trigger around the stand (the aircraft stands in it), the step triggers, and the
+  // final checkpoint for the emptied flatbed, 70 m behind the aircraft. The loader's path: from beside
+  // the aircraft away behind it, where it waits for the door, then in reverse up to the hold (the
+  // route's stop and arrival). The leave path runs from the aircraft towards the leave place.
+  static GameObject BuildCargoModule() {
+    GameObject go = Prefab(CargoModule);
+    ModCargoDirector director = go.AddComponent<ModCargoDirector>();
+    director.SpiderPath = NewPath(go.transform, "SpiderPath", new Vector3(20f, 0f, -10f), new Vector3(20f, 0f, -20f),
+      new Vector3(0f, 0f, -50f), new Vector3(0f, 0f, -60f), new Vector3(0f, 0f, -15f));
+    PathSegment last = director.SpiderPath.FirstPoint.SegmentsOut[0].PointEnd.SegmentsOut[0].PointEnd.SegmentsOut[0].PointEnd.SegmentsOut[0];
+    last.Params = new[] { new PathSegment.Param(PathSegment.ParamKind.ForwardReverse, "-1") };
+    director.LoaderPoints = new[] { new ChasePoint.RoutePoint { PointId = 2, Message = "OnLoaderStopWait", StopAndWait = true },
+      new ChasePoint.RoutePoint { PointId = 4, Message = "OnLoaderArrived" } };
+    director.LeavePath = NewPath(go.transform, "LeavePath", Vector3.zero, new Vector3(0f, 0f, 200f));
+    for (int id = 20; id <= 28; id++) {
+      Checkpoint cp = id == 28 ? Scene.Add<CheckpointFree>(go.transform, "CP" + id) : (Checkpoint)Scene.Add<CheckpointTrigger>(go.transform, "CP" + id);
+      cp.Id = id;
+      cp.Order = id - 20;
+      if (id != 20 && id != 28) continue;
+      cp.Radius = id == 20 ? 30f : 5f;
+      BoxCollider box = cp.gameObject.AddComponent<BoxCollider>();
+      box.isTrigger = true;
+      box.size = Vector3.one * cp.Radius * 2f;
+    }
+    Checkpoint final = go.transform.Find("CP28").GetComponent<Checkpoint>();
+    final.transform.localPosition = new Vector3(0f, 0f, -70f);
+    final.UsableBy = new[] { PhysTypeSystem.Vehicle };
+    return go;
   }
 
   // The aircraft flies north at 3000 m and 600 km/h; the module's data lines are its two series of
@@ -27,8 +93,8 @@ public static class SceneMissions {
     m.Name = Training;
     m.Reward = 100;
     m.Objects = new Mission.MsObj[] {
-      Obj(0, ScenePrefabs.CargoAircraft, new Vector3(1500f, 3000f, -6000f), Param(Mission.MsTypeParam.InFlightSpeed, "600")),
-      Obj(1, TrainingModule, Vector3.zero, Param(Mission.MsTypeParam.ModMissionData, "11 12 13 14 15\n21 22 23 24"))
+      Obj(0, ScenePrefabs.CargoAircraft, new Vector3(1500f, 3000f, -6000f), Vector3.zero, Param(Mission.MsTypeParam.InFlightSpeed, "600")),
+      Obj(1, TrainingModule, Vector3.zero, Vector3.zero, Param(Mission.MsTypeParam.ModMissionData, "11 12 13 14 15\n21 22 23 24"))
     };
     return m;
   }
@@ -80,7 +146,7 @@ public static class SceneMissions {
     return go;
   }
 
-  // A package (1.2 by 1.2 by 1.6 m) under its parachute, that the person can airdrop from a bay; its
+  // A package (1.6 m long, 1.2 m wide) with its parachute, that the person can airdrop from a bay; its
   // origin StandHeight above its bottom, as a bay carries it.
   static GameObject BuildPackage() {
     GameObject go = Prefab(Package);
@@ -96,6 +162,23 @@ public static class SceneMissions {
     go.AddComponent<PersonCargoInteract>().Items = new[] { new PersonInteraction.InteractiveItem { Params = "PACKAGE",
       ItemType = PersonInteraction.TypeItem.Cargo, Container = t, Spheres = new[] { new Vector4(0f, 0f, 0f, 1f) } } };
     return go;
+  }
+
+  // An inactive path of straight segments through the points (in its parent's frame).
+  static Path NewPath(Transform parent, string name, params Vector3[] points) {
+    Path path = Scene.Add<Path>(parent, name);
+    PathPoint prev = null;
+    foreach (Vector3 at in points) {
+      Vector3 dir = prev == null ? points[1] - at : at - prev.Position;
+      PathPoint pt = PathPoint.Create(path, at, Quaternion.LookRotation(dir), null);
+      path.NextPointId++;
+      path.NumPoints++;
+      if (prev == null) path.FirstPoint = pt;
+      else { prev.LinkToPoint(pt, 0f, null); path.NextSegmentId++; }
+      prev = pt;
+    }
+    path.gameObject.SetActive(false);
+    return path;
   }
 
   static Tutorial.Box Box(Tutorial tut, string name, string text, int advanceOn, string[] enter, params System.Tuple<string, int, bool>[] bttns) {
@@ -120,8 +203,8 @@ public static class SceneMissions {
     return go;
   }
 
-  static Mission.MsObj Obj(int id, string prefab, Vector3 pos, params Mission.MsParam[] prms) {
-    return new Mission.MsObj { UniqueId = id, PrefabName = prefab, Position = pos, Params = prms };
+  static Mission.MsObj Obj(int id, string prefab, Vector3 pos, Vector3 euler, params Mission.MsParam[] prms) {
+    return new Mission.MsObj { UniqueId = id, PrefabName = prefab, Position = pos, Euler = euler, Params = prms };
   }
 
   static Mission.MsParam Param(Mission.MsTypeParam type, string value) {

@@ -512,7 +512,7 @@ public static class ScenePrefabs {
     turret.MinTraverseAngle = -60f;
     turret.MaxTraverseAngle = 60f;
     turret.MinElevationAngle = -80f;
-    turret.MaxElevationAngle = 10f;
+    turret.MaxElevationAngle = 60f;		// as the side view: up to where an orbit's target lies
     turret.Guns = new[] { new Turret.Gun { Name = gunName, Muzzle = Node(turret.ElevationPart, "Muzzle", new Vector3(0f, 0f, 1.5f)),
       AmmoCount = ammo, FireInterval = fireInterval } };
     return turret;

@@ -72,6 +72,9 @@ public static class SceneWorld {
     // origin), its origin a body radius above it, 2 m ahead of the hold's middle.
     FreeFlightMission.FreeFlightPerson = ScenePrefabs.Person;
     FreeFlightMission.FreeFlightPersonPos = new Vector3(0f, 0.5f + PersonPhysics.HumanRadius, 2f);
+    // PACKAGES: three in a row in the hold's middle (longitude, latitude).
+    FreeFlightMission.FreeFlightPackage = SceneMissions.Package;
+    FreeFlightMission.FreeFlightPackages = new[] { new Vector2(2f, 0f), new Vector2(0f, 0f), new Vector2(-2f, 0f) };
     Missions = SceneMissions.Build(missions);
     TempMissionContainer = Scene.Child(root, "TempMission").transform;
   }

@@ -46,8 +46,8 @@ public class Parachute : MonoBehaviour
 	{
 		if (State == ParachuteState.Open)
 			return;
-		if (Body == null)
-			Body = GetComponentInParent<Rigidbody>();
+		// The body is found at the first step: a cargo item deploys while still in its bay, before
+		// it has a rigidbody of its own.
 
 		State = ParachuteState.Open;
 		timeOpen = 0f;

@@ -9,11 +9,11 @@ public class AutopilotTests : SceneTest {
 
   static AircraftAIInput Ai { get { return SceneWorld.FreeFlightMission.CrtControllable.GetComponent<AircraftAIInput>(); } }
 
-  // FLY from the approach of runway 36 (or the runway itself), then the autopilot mode and its
-  // panel in the controls drawer.
-  static AircraftAIInput Fly(string location = "Approach 36", bool autopilot = true) {
+  // FLY from above the start of runway 36's approach, then the autopilot mode and its panel in the
+  // controls drawer.
+  static AircraftAIInput Fly(bool autopilot = true) {
     Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
+    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/Approach 36").gameObject);
     Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
     Seconds(0.5f);
     if (autopilot) {
@@ -129,7 +129,6 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(Approaches(rw.MainDir)[0].Location, path.LastSegment.PointEnd.Position);
     Assert.Equal(rw.MainDir.PathId, path.LastSegment.FindParam(PathSegment.ParamKind.ChangePath).IntValue());
     float touchdown = float.NaN;
-    System.Console.Error.WriteLine("DBG start " + Time.time);
     for (int i = 0; i < 130 && !ai.ReachedFullStop; i++) {
       Seconds(2f);
       Vector3 local = rw.transform.InverseTransformPoint(phys.transform.position);
@@ -137,10 +136,40 @@ public class AutopilotTests : SceneTest {
         touchdown = local.z;
       Assert.True(phys.IsAirborne || Mathf.Abs(local.x) < rw.Width * 0.5f && Mathf.Abs(local.z) < 1210f, "off the runway at " + local);
     }
-    System.Console.Error.WriteLine("DBG t " + Time.time + " td " + touchdown + " at " + rw.transform.InverseTransformPoint(phys.transform.position));
     Assert.True(ai.ReachedFullStop);
     Assert.InRange(touchdown, -900f, 0f);
     Assert.True(phys.IsGrounded && phys.GearDown);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // Job 4: with AUTO RETURN and the 4x4 at the airport, the player leaves the aircraft flying
+  // over 36's approach for the 4x4, 9 km away: the AI takes the aircraft and brings it to the
+  // approach nearest the 4x4 (then lands it as LAND NEAR does).
+  [Fact]
+  public void AutoReturnTakesTheLeftAircraftToTheNearestApproach() {
+    Seconds(0.1f);
+    MenuFreeFlight menu = SceneFreeFlight.Menu;
+    Program.Click(menu.VehicleItems[0].Button.gameObject);
+    Program.Click(menu.AircraftItems[0].Button.gameObject);
+    Program.Click(menu.CustomItems.First(c => c.ItemType == FFParamType.ItemAutoReturn).Button.gameObject);
+    AircraftAIInput ai = Fly(autopilot: false);
+    Controllable aircraft = ai.GetComponent<Controllable>();
+    Assert.False(ai.Active);
+    Seconds(2f);
+    Assert.False(ai.Active);
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Toggle"));
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Content/Mode2"));
+    Assert.NotSame(aircraft, SceneWorld.FreeFlightMission.CrtControllable);
+    Seconds(0.1f);
+    Assert.Equal(ControlStatus.ExternalInput, aircraft.State);
+    Assert.True(ai.Active && ai.AutoPilotMode && ai.IsLandingPath);
+    Runway rw = SceneWorld.Airport.Runways[0];
+    Assert.Equal(Approaches(rw.MainDir)[0].Location, TransitPath(ai).LastSegment.PointEnd.Position);
+    for (int i = 0; i < 45 && ai.IsLandingPath; i++)
+      Seconds(2f);
+    Assert.False(ai.IsLandingPath);
+    Assert.InRange(rw.transform.InverseTransformPoint(ai.transform.position).x, -30f, 30f);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
@@ -162,11 +191,14 @@ public class AutopilotTests : SceneTest {
     return SceneWorld.Airport.Runways[0].Approaches.Where(a => a.Segment.PathParent == dir).ToArray();
   }
 
-  // Job 3: the route to runway 18 (behind the aircraft, 18 km north) is flown towards its approach.
+  // Job 3: the route to runway 18 (set in place of one to 36; 18's approach starts 18 km north) is
+  // flown towards that approach.
   [Fact]
   public void RouteSetFromThePauseMenuIsFollowed() {
     AircraftAIInput ai = Fly();
+    SetRoute("36");
     Checkpoint cp = SetRoute("18");
+    Assert.Equal(1, SceneWorld.FreeFlightMission.NumCheckpoints);
     Runway rw = SceneWorld.Airport.Runways[0];
     Assert.Equal(Checkpoint.CheckType.Landing, cp.TypeCheckpoint);
     Assert.Equal(rw.transform.TransformPoint(0f, 0f, -1200f), cp.Position);

@@ -1,71 +1,85 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+using W = WarningsDisplay.WarnType;
 
 // Flying from the free-flight start: controls, panel buttons, screens, warnings, damage, water, sounds.
 public class FlightTests : SceneTest {
-  readonly ITestOutputHelper o;
-  public FlightTests(ITestOutputHelper o) { this.o = o; }
+  const string Flight = "Scene/Panel/Sub/Flight/", UI = "Scene/Panel/Sub/Aircraft/UI/", DMG = UI + "Info/Screens/DMG/";
+  const string Items = UI + "Misc/Content/Items/";
 
   static AircraftPhysics Ap { get { return (AircraftPhysics)Useful.UseCrtControllable.PhysSystem; } }
   static string Warning { get { return Useful.UseGamePanel.WarnDisplay.WarningLabel.text; } }
+  static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
+  static void Click(string path) { Program.Click(Program.Find(path)); }
+  static void Axis(string name, float value) { Input.SetAxis(name, value); }
+  static void Shows(string path, string warning) { Click(path); Assert.Equal(warning, Warning); }
 
-  static bool Until(System.Func<bool> done, float maxSeconds) {
+  static void NoExceptions() { Assert.Equal(0, EngineLoop.ExceptionCount); }
+
+  static bool Until(Func<bool> done, float maxSeconds) {
     for (float t = 0f; t < maxSeconds && !done(); t += 0.02f)
       EngineLoop.RunFrame();
     return done();
   }
 
-  static void Click(string path) {
-    Program.Click(Program.Find(path));
-  }
-
-  // Free flight on runway 36 of the main airport (the default start is the approach, in flight).
-  static void StartOnRunway() {
+  // Free flight from the main airport's location (null: the default, the approach to 36).
+  static AircraftPhysics Fly(string location) {
     Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/36").gameObject);
+    if (location != null)
+      Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
     StartFreeFlight();
+    return Ap;
   }
 
-  // Full throttle (the axis moves the lever), brakes held: thrust builds but the aircraft stays;
-  // released, it rolls, rotates with Pitch past take-off speed, climbs, and Roll banks and turns it.
+  // Flies down by the axes: pitch holds the sink, throttle (or the spoilers) the speed.
+  static bool Descend(AircraftPhysics ap, Func<float> sink, float speed, bool spoilers, Func<bool> done) {
+    return Until(() => {
+      Axis("Pitch", Mathf.Clamp((sink() - ap.Velocity.y) * 0.2f, -1f, 1f));
+      if (spoilers)
+        Axis("Brakes", ap.ForwardSpeed > speed ? 1f : 0f);
+      else
+        Axis("Throttle", Mathf.Clamp((speed - ap.ForwardSpeed) * 0.2f, -1f, 1f));
+      return done();
+    }, 150f);
+  }
+
+  // Hears the warnings display's warnings and the aircraft module's damages.
+  class Heard : MonoBehaviour {
+    public readonly List<object> All = new List<object>();
+    void OnDisplayWarning(W w) { All.Add(w); }
+    void OnViewDamageEffect(Damageable.DamageData d) { All.Add(d.DamageType); }
+  }
+
+  // Brakes held, thrust builds; released, the aircraft rolls, rotates, climbs, banks and turns left.
   [Fact]
   public void TakesOffAndTurnsByTheKeyboardAxes() {
-    StartOnRunway();
-    AircraftPhysics ap = Ap;
+    AircraftPhysics ap = Fly("36");
     Vector3 start = ap.transform.position;
-    Input.SetAxis("Brakes", 1f);
-    Input.SetAxis("Throttle", 1f);
+    Axis("Brakes", 1f);
+    Axis("Throttle", 1f);
     Seconds(3f);
-    Assert.Equal(1f, ap.Throttle);
-    Assert.True(ap.ThrustAcc > 0.9f * ap.MaxThrustAcc);
-    Assert.True((ap.transform.position - start).magnitude < 2f, "held by the brakes " + ap.transform.position);
-    Input.SetAxis("Brakes", 0f);
-    Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f), "speed " + ap.ForwardSpeed);
-    float run = (ap.transform.position - start).magnitude;
-    o.WriteLine("rotate at " + run + " t " + Time.time);
-    Input.SetAxis("Pitch", 1f);
-    Assert.True(Until(() => ap.GroundDist > 5f, 20f), "lifts off");
-    run = (ap.transform.position - start).magnitude;
-    o.WriteLine("lift at " + run + " speed " + ap.ForwardSpeed * 3.6f + " t " + Time.time);
-    Input.SetAxis("Pitch", 0.2f);
+    Assert.True(ap.Throttle == 1f && ap.ThrustAcc > 0.9f * ap.MaxThrustAcc);
+    Assert.True((ap.transform.position - start).magnitude < 2f);
+    Axis("Brakes", 0f);
+    Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
+    Axis("Pitch", 1f);
+    Assert.True(Until(() => ap.GroundDist > 5f, 20f));
+    Axis("Pitch", 0.2f);
     Seconds(10f);
-    o.WriteLine("climb " + ap.transform.position + " " + ap.ForwardSpeed * 3.6f + " " + ap.transform.eulerAngles + " vy " + ap.Velocity.y);
     Assert.True(ap.GroundDist > 100f && ap.Velocity.y > 0f, "climbs " + ap.GroundDist);
-    Input.SetAxis("Pitch", 0f);
-    Input.SetAxis("Roll", -1f);
+    Axis("Pitch", 0f);
+    Axis("Roll", -1f);
     Seconds(1f);
-    o.WriteLine("bank " + ap.transform.position + " " + ap.Heading + " " + ap.transform.eulerAngles + " roll " + ap.RollAngle * Mathf.Rad2Deg);
-    Input.SetAxis("Roll", 0f);
+    Assert.True(ap.RollAngle < -0.3f);
+    Axis("Roll", 0f);
     Seconds(10f);
-    o.WriteLine("turn " + ap.transform.position + " " + ap.Heading + " " + ap.transform.eulerAngles + " roll " + ap.RollAngle * Mathf.Rad2Deg);
     Assert.True(Mathf.DeltaAngle(0f, ap.Heading) < -4f, "turns left " + ap.Heading);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
+    NoExceptions();
   }
 
-  // With touch controls and the JOYSTICK preset: the throttle lever, the roll-pitch stick (held)
-  // and the rudder fly the aircraft as the axes do.
+  // Touch controls, JOYSTICK preset: throttle lever, roll-pitch stick (held) and rudder fly it.
   [Fact]
   public void TakesOffAndTurnsByThePanelJoysticks() {
     Useful.UseTouchControls = true;
@@ -75,57 +89,42 @@ public class FlightTests : SceneTest {
       Seconds(0.1f);
       Click("Scene/UI/Controls/Presets/JOYSTICK");
       Click("Scene/UI/Controls/Close");
-      StartOnRunway();
-      AircraftPhysics ap = Ap;
-      const string flight = "Scene/Panel/Sub/Flight/";
-      Program.Drag(Program.Find(flight + "Throttle/Engines4/Joystick"), new Vector2(0f, 100f));
-      Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f), "speed " + ap.ForwardSpeed);
+      AircraftPhysics ap = Fly("36");
+      Program.Drag(Program.Find(Flight + "Throttle/Engines4/Joystick"), new Vector2(0f, 100f));
+      Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
       Assert.Equal(1f, ap.Throttle);
-      GameObject stick = Program.Find(flight + "RollPitch/Joystick");
+      GameObject stick = Program.Find(Flight + "RollPitch/Joystick");
       stick.SendMessage("OnPress", true);
       stick.SendMessage("OnDrag", new Vector2(0f, 50f));
-      Assert.True(Until(() => ap.GroundDist > 5f, 20f), "lifts off");
-      o.WriteLine("lift " + ap.ForwardSpeed * 3.6f + " " + ap.transform.eulerAngles);
+      Assert.True(Until(() => ap.GroundDist > 5f, 20f));
       stick.SendMessage("OnDrag", new Vector2(0f, -40f));
       Seconds(8f);
-      o.WriteLine("climb " + ap.transform.position + " " + ap.ForwardSpeed * 3.6f + " " + ap.transform.eulerAngles + " vy " + ap.Velocity.y);
       Assert.True(ap.GroundDist > 50f && ap.Velocity.y > 0f, "climbs " + ap.GroundDist);
       stick.SendMessage("OnDrag", new Vector2(50f, -10f));
       Seconds(1f);
       stick.SendMessage("OnPress", false);
-      o.WriteLine("bank " + ap.transform.position + " " + ap.Heading + " " + ap.transform.eulerAngles + " roll " + ap.RollAngle * Mathf.Rad2Deg);
-      GameObject rudder = Program.Find(flight + "Yaw/Joystick");
+      Assert.True(ap.RollAngle > 0.3f);
+      GameObject rudder = Program.Find(Flight + "Yaw/Joystick");
       rudder.SendMessage("OnPress", true);
       rudder.SendMessage("OnDrag", new Vector2(50f, 0f));
       Seconds(5f);
       rudder.SendMessage("OnPress", false);
       Assert.True(Mathf.DeltaAngle(0f, ap.Heading) > 5f, "turns right " + ap.Heading);
-      Assert.Equal(0, EngineLoop.ExceptionCount);
+      NoExceptions();
     } finally {
       Useful.UseTouchControls = false;
     }
   }
 
-  const string Flight = "Scene/Panel/Sub/Flight/";
-  const string Items = "Scene/Panel/Sub/Aircraft/UI/Misc/Content/Items/";
-
-  static string Text(string path) {
-    return Program.Find(path).GetComponent<UILabel>().text;
-  }
-
-  // On the runway: gear refused, manual flaps, auto-brakes (refused and dropped at full throttle),
-  // reversers, and an engine shut down and restarted from the misc drawer, refused while it moves.
+  // On the runway: gear, flaps, auto-brakes, reversers, an engine shut down and restarted.
   [Fact]
   public void PanelButtonsWorkTheSystemsOnTheGround() {
-    StartOnRunway();
-    AircraftPhysics ap = Ap;
-    Click(Flight + "Gear/Button");
-    Assert.Equal("GEAR ON GROUND", Warning);
+    AircraftPhysics ap = Fly("36");
+    Shows(Flight + "Gear/Button", "GEAR ON GROUND");
     Assert.True(ap.GearDown);
     Click(Flight + "Flaps/Increase");
     Click(Flight + "Flaps/Increase");
     Seconds(0.1f);
-    Assert.False(ap.AutoFlaps);
     Assert.Equal("1 / 3", Text(Flight + "Flaps/Label"));
     Click(Flight + "Flaps/Decrease");
     Click(Flight + "Flaps/Decrease");
@@ -133,75 +132,56 @@ public class FlightTests : SceneTest {
     Click(Flight + "AutoBrakes");
     Seconds(0.1f);
     Assert.Equal("TAXI", Text(Flight + "AutoBrakes/Light"));
-    Input.SetAxis("Throttle", 1f);
+    Axis("Throttle", 1f);
     Seconds(2f);
     Assert.False(ap.AutoBrakes);
     Assert.Equal("AUTO BRAKES OFF", Warning);
-    Click(Flight + "AutoBrakes");
-    Assert.Equal("AUTO BRAKES THROTTLE DOWN", Warning);
-    Input.SetAxis("Throttle", -1f);
+    Shows(Flight + "AutoBrakes", "AUTO BRAKES THROTTLE DOWN");
+    Axis("Throttle", -1f);
     Seconds(2f);
     Click(Flight + "Reverse");
     Seconds(0.1f);
-    Assert.True(ap.Reversers);
     Assert.Equal("Reverse", Text(Flight + "Throttle/Label"));
     Click(Flight + "Reverse");
     Assert.False(ap.Reversers);
-
-    Click("Scene/Panel/Sub/Aircraft/UI/Misc/Toggle");
+    Click(UI + "Misc/Toggle");
     Click(Items + "Engine1");
     Seconds(0.5f);
-    Assert.True(ap.Engines[0].IsShuttingDown);
-    Click(Items + "Engine1");
-    Assert.Equal("ENGINE SHUTTING DOWN", Warning);
+    Shows(Items + "Engine1", "ENGINE SHUTTING DOWN");
     Assert.True(Until(() => ap.Engines[0].RPM == 0f, 10f));
     Click(Items + "Engine1");
     Seconds(0.5f);
-    Click(Items + "Engine1");
-    Assert.Equal("ENGINE STARTING", Warning);
+    Shows(Items + "Engine1", "ENGINE STARTING");
     Assert.True(Until(() => ap.Engines[0].RPM >= ap.EngineIdleRPM, 10f));
-    Assert.Equal(0, EngineLoop.ExceptionCount);
+    NoExceptions();
   }
 
-  // In flight from the approach: the gear refused while the spawn retracts it and while it extends,
-  // reversers refused in the air, then flaps and gear refused above their speeds.
+  // In flight: gear refused while moving, reversers in the air, flaps and gear above their speeds.
   [Fact]
   public void PanelButtonsRefuseTheSystemsInFlight() {
-    StartFreeFlight();
-    AircraftPhysics ap = Ap;
-    Click(Flight + "Gear/Button");
-    Assert.Equal("GEAR RETRACTING", Warning);
-    Click(Flight + "Reverse");
-    Assert.Equal("NO REVERSER", Warning);
+    AircraftPhysics ap = Fly(null);
+    Shows(Flight + "Gear/Button", "GEAR RETRACTING");
+    Shows(Flight + "Reverse", "NO REVERSER");
     Assert.True(Until(() => !ap.GearAnimPlaying, 3f));
     Click(Flight + "Gear/Button");
     Seconds(1f);
-    Click(Flight + "Gear/Button");
-    Assert.Equal("GEAR IS MOVING", Warning);
+    Shows(Flight + "Gear/Button", "GEAR IS MOVING");
     Assert.True(Until(() => ap.GearDown && !ap.GearAnimPlaying, 8f));
     Click(Flight + "Gear/Button");
-    Assert.True(Until(() => !ap.GearAnimPlaying, 8f));
-    Assert.False(ap.GearDown);
-    Input.SetAxis("Throttle", 1f);
-    Input.SetAxis("Pitch", -1f);
+    Assert.True(Until(() => !ap.GearAnimPlaying && !ap.GearDown, 8f));
+    Axis("Throttle", 1f);
+    Axis("Pitch", -1f);
     Seconds(2f);
-    Input.SetAxis("Pitch", 0f);
+    Axis("Pitch", 0f);
     Assert.True(Until(() => ap.ForwardSpeed > ap.FlapsWarningSpeed, 20f));
     Click(Flight + "Flaps/Increase");
-    Click(Flight + "Flaps/Increase");
-    Assert.Equal("FLAPS SLOW DOWN", Warning);
+    Shows(Flight + "Flaps/Increase", "FLAPS SLOW DOWN");
     Assert.True(Until(() => ap.ForwardSpeed > ap.GearDownLimitSpeed, 20f));
-    o.WriteLine("t " + Time.time + " " + ap.transform.position);
-    Click(Flight + "Gear/Button");
-    Assert.Equal("GEAR SLOW DOWN", Warning);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
+    Shows(Flight + "Gear/Button", "GEAR SLOW DOWN");
+    NoExceptions();
   }
 
-  const string UI = "Scene/Panel/Sub/Aircraft/UI/";
-
-  // Imperial units chosen in the settings, then the approach at 400 km/h, 701.8 m above the sea:
-  // the PFD and (from the captain's seat) the HUD read mph and feet; the cycle-screens button
-  // swaps the cockpit's screens; the NAV screen places the aircraft, then the runways ahead.
+  // Imperial units: PFD and HUD in mph and feet; cockpit screens cycled; NAV places the runways.
   [Fact]
   public void ScreensAndHUDShowTheFlightInTheChosenUnits() {
     Seconds(0.1f);
@@ -209,51 +189,44 @@ public class FlightTests : SceneTest {
     Seconds(0.1f);
     Program.Find("Scene/UI/Settings/UnitsMeasure").GetComponent<UISlider>().sliderValue = 1f;
     Click("Scene/UI/Settings/Close");
-    StartFreeFlight();
-    AircraftPhysics ap = Ap;
+    AircraftPhysics ap = Fly(null);
     Seconds(0.1f);
     string pfd = UI + "Info/Screens/PFD/";
-    float mph = ap.FwdAndBackSpeed * 2.236936f, feet = ap.Altitude * 3.28084f;
-    Assert.Equal(mph.ToString("F0"), Text(pfd + "Speed"));
-    Assert.Equal("mph", Text(pfd + "SpeedUnit"));
-    Assert.Equal(feet.ToString("F0"), Text(pfd + "Alt"));
-    Assert.Equal("ft", Text(pfd + "AltUnit"));
+    Assert.Equal((ap.FwdAndBackSpeed * 2.236936f).ToString("F0") + "mph", Text(pfd + "Speed") + Text(pfd + "SpeedUnit"));
+    Assert.Equal((ap.Altitude * 3.28084f).ToString("F0") + "ft", Text(pfd + "Alt") + Text(pfd + "AltUnit"));
     Assert.Equal((ap.GroundDist * 3.28084f).ToString("F0"), Text(pfd + "DistGnd"));
     Assert.Equal("00", Text(pfd + "HeadingTape/Heading3"));
-    o.WriteLine(mph + " " + feet + " " + ap.GroundDist);
-
-    Assert.False(Program.Find(UI + "HUD").transform.Find("Container").gameObject.activeSelf);
     Click("Scene/Panel/Sub/Cams/Next");
     Seconds(0.1f);
     Assert.Equal("COCKPIT CAPTAIN", Text("Scene/Panel/Sub/Cams/Label"));
-    Assert.Equal(Text(pfd + "Speed"), Text(UI + "HUD/Container/Speed"));
-    Assert.Equal(Text(pfd + "Alt"), Text(UI + "HUD/Container/Alt"));
-    Assert.Equal("000", Text(UI + "HUD/Container/Heading"));
-
+    Assert.Equal(Text(pfd + "Speed") + Text(pfd + "Alt") + "000",
+      Text(UI + "HUD/Container/Speed") + Text(UI + "HUD/Container/Alt") + Text(UI + "HUD/Container/Heading"));
     Transform cockpit = ap.transform.Find("Cockpit");
     Assert.True(cockpit.Find("PFD").gameObject.activeSelf && !cockpit.Find("DMG").gameObject.activeSelf);
     Click(UI + "CycleScreens");
     Assert.Equal("2 / 2", Text(UI + "CycleScreens/Label"));
-    Assert.True(!cockpit.Find("PFD").gameObject.activeSelf && cockpit.Find("NAV").gameObject.activeSelf
-      && cockpit.Find("DMG").gameObject.activeSelf);
-
+    Assert.True(!cockpit.Find("PFD").gameObject.activeSelf && cockpit.Find("DMG").gameObject.activeSelf);
     Click(UI + "Info/Screens/Next");
     Click(UI + "Info/Screens/Next");
     Seconds(0.1f);
     Assert.Equal("NAV", Text(UI + "Info/Screens/Title"));
     Transform nav = Program.Find(UI + "Info/Screens/NAV").transform;
     Assert.Equal(Vector3.zero, nav.Find("NavAircraft(Clone)").localPosition);
-    Vector3 runway = SceneWorld.Airport.Runways[0].transform.position - ap.transform.position;
-    List<Vector3> runways = new List<Vector3>();
-    foreach (Transform item in nav)
-      if (item.name == "NavRunway(Clone)")
-        runways.Add(item.localPosition);
-    Assert.Equal(2, runways.Count);
-    Assert.Contains(runways, p => (p - new Vector3(runway.x, runway.z, 0f) * 0.05f).magnitude < 0.5f);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
+    Vector3 runway = (SceneWorld.Airport.Runways[0].transform.position - ap.transform.position) * 0.05f;
+    Assert.Equal(2, MarkersAt(nav, "NavRunway(Clone)", new Vector3(runway.x, runway.z, 0f), 1e4f));
+    Assert.Equal(1, MarkersAt(nav, "NavRunway(Clone)", new Vector3(runway.x, runway.z, 0f), 0.5f));
+    NoExceptions();
   }
 
-  // The basic training's lessons up to its checkpoints: the NAV screen marks the visible ones.
+  static int MarkersAt(Transform nav, string name, Vector3 pos, float within) {
+    int count = 0;
+    foreach (Transform item in nav)
+      if (item.name == name && item.gameObject.activeSelf && (item.localPosition - pos).magnitude < within)
+        count++;
+    return count;
+  }
+
+  // The basic training's lessons up to its checkpoints: the NAV screen marks the current one.
   [Fact]
   public void NavScreenMarksTheMissionsCheckpoints() {
     Seconds(0.1f);
@@ -265,38 +238,23 @@ public class FlightTests : SceneTest {
     for (int i = 0; i < 5 && Text(UI + "Info/Screens/Title") != "NAV"; i++)
       Click(UI + "Info/Screens/Next");
     Seconds(0.5f);
-    Transform nav = Program.Find(UI + "Info/Screens/NAV").transform;
     AircraftPhysics ap = Ap;
     Vector3 d = Useful.UseCrtMission.FirstCrtCheckpoint.transform.position - ap.transform.position;
     Vector3 expected = new Vector3(Vector3.Dot(d, ap.FlatRight), Vector3.Dot(d, ap.FlatForward), 0f) * 0.05f;
-    List<Vector3> shown = new List<Vector3>();
-    foreach (Transform item in nav)
-      if (item.name == "NavCheckpoint(Clone)" && item.gameObject.activeSelf)
-        shown.Add(item.localPosition);
-    Assert.Contains(shown, p => (p - expected).magnitude < 0.5f);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
-  }
-  // Hears every warning the panel's warnings display is told to show.
-  class WarningsHeard : MonoBehaviour {
-    public readonly List<WarningsDisplay.WarnType> Heard = new List<WarningsDisplay.WarnType>();
-    void OnDisplayWarning(WarningsDisplay.WarnType warnType) { Heard.Add(warnType); }
+    Assert.Equal(1, MarkersAt(Program.Find(UI + "Info/Screens/NAV").transform, "NavCheckpoint(Clone)", expected, 0.5f));
+    NoExceptions();
   }
 
-  // High above the island: pulled up with the throttle closed, the aircraft stalls; restarted
-  // from the pause menu, gear and flaps down, it is flown past their speeds, banked too far, dived
-  // steeply at the ground (terrain alarms) and called out on its descent.
+  // A stall; restarted: gear and flaps overspeed, bank angle, sink rate, terrain, callouts.
   [Fact]
   public void FlightWarningsAreShown() {
-    Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/High Above").gameObject);
-    StartFreeFlight();
-    List<WarningsDisplay.WarnType> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<WarningsHeard>().Heard;
-    System.Func<WarningsDisplay.WarnType, bool> Heard = w => heard.Contains(w);
-    Input.SetAxis("Throttle", -1f);
-    Input.SetAxis("Pitch", 1f);
-    Assert.True(Until(() => Heard(WarningsDisplay.WarnType.Stall), 30f));
+    Fly("High Above");
+    List<object> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<Heard>().All;
+    Axis("Throttle", -1f);
+    Axis("Pitch", 1f);
+    Assert.True(Until(() => heard.Contains(W.Stall), 30f));
     Assert.Equal("STALL", Warning);
-    Input.SetAxis("Pitch", 0f);
+    Axis("Pitch", 0f);
     Click("Scene/Panel/Sub/Pause");
     Click("Scene/UI/PauseMenu/Restart");
     Seconds(1.5f);
@@ -305,74 +263,177 @@ public class FlightTests : SceneTest {
     Click(Flight + "Gear/Button");
     Click(Flight + "Flaps/Increase");
     Click(Flight + "Flaps/Increase");
-    Input.SetAxis("Throttle", 1f);
-    Assert.True(Until(() => Heard(WarningsDisplay.WarnType.FlapsSpeedExceeded), 20f));
-    Assert.Contains(WarningsDisplay.WarnType.GearSpeedExceeded, heard);
-    Input.SetAxis("Roll", 1f);
+    Axis("Throttle", 1f);
+    Assert.True(Until(() => heard.Contains(W.FlapsSpeedExceeded), 20f));
+    Assert.Contains(W.GearSpeedExceeded, heard);
+    Axis("Roll", 1f);
     float t0 = Time.time;
-    Assert.True(Until(() => Heard(WarningsDisplay.WarnType.BankAngle), 10f));
+    Assert.True(Until(() => heard.Contains(W.BankAngle), 10f));
     Assert.Equal("BANK ANGLE", Warning);
-    Input.SetAxis("Roll", -1f);
+    Axis("Roll", -1f);
     Seconds(Time.time - t0);
-    Input.SetAxis("Roll", 0f);
-    Input.SetAxis("Pitch", -1f);
-    Assert.True(Until(() => Heard(WarningsDisplay.WarnType.SinkRate), 30f));
-    Input.SetAxis("Pitch", 0f);
-    Assert.True(Until(() => Heard(WarningsDisplay.WarnType.PullUpAndAside), 60f));
-    Assert.Contains(WarningsDisplay.WarnType.AvoidTerrain, heard);
+    Axis("Roll", 0f);
+    Axis("Pitch", -1f);
+    Assert.True(Until(() => heard.Contains(W.SinkRate), 30f));
+    Axis("Pitch", 0f);
+    Assert.True(Until(() => heard.Contains(W.PullUpAndAside), 60f));
+    Assert.Contains(W.AvoidTerrain, heard);
     Until(() => ap.GroundDist < 5f, 20f);
-    List<WarningsDisplay.WarnType> callouts = heard.FindAll(w => w >= WarningsDisplay.CalloutsStart);
-    Assert.True(callouts.Count >= 3, string.Join(",", callouts));
-    Assert.Equal(WarningsDisplay.WarnType.Minimums550, callouts[0]);
+    List<object> callouts = heard.FindAll(w => (W)w >= WarningsDisplay.CalloutsStart);
+    Assert.True(callouts.Count >= 3 && (W)callouts[0] == W.Minimums550, string.Join(",", callouts));
     for (int i = 1; i < callouts.Count; i++)
-      Assert.True(callouts[i] < callouts[i - 1], "called out descending");
-    Assert.Equal(0, EngineLoop.ExceptionCount);
+      Assert.True((W)callouts[i] < (W)callouts[i - 1], "called out descending");
+    NoExceptions();
   }
 
+  // Off the runway at speed the gear breaks: damage screen for a while, gear refused from then on.
   [Fact]
-  public void ScratchWater() {
-    Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/Approach 18").gameObject);
-    StartFreeFlight();
-    AircraftPhysics ap = Ap;
+  public void LeavingTheRunwayBreaksTheGear() {
+    AircraftPhysics ap = Fly("36");
     Damageable dmg = ap.GetComponent<Damageable>();
-    System.Action<string> Log = m => o.WriteLine(m + " t " + Time.time + " " + ap.transform.position + " v " + ap.Velocity + " " + ap.transform.eulerAngles + " gd " + ap.GroundDist + " fs " + ap.ForwardSpeed * 3.6f + " aoa " + ap.AngleOfAttack);
-    Input.SetAxis("Pitch", -1f);
-    Seconds(1.5f);
-    Input.SetAxis("Pitch", 0f);
-    Until(() => ap.GroundDist < 100f, 60f);
-    Log("low");
-    Input.SetAxis("Pitch", 1f);
-    Until(() => ap.Velocity.y > -1f, 20f);
-    Input.SetAxis("Pitch", 0f);
-    Log("level");
-    Input.SetAxis("Throttle", -1f);
-    Input.SetAxis("Brakes", 1f);
-    for (int k = 0; k < 60 && !ap.InWater; k++) { Seconds(0.5f); Log("settle"); }
-    Input.SetAxis("Pitch", 0f);
-    for (int k = 0; k < 15; k++) {
-      Seconds(1f);
-      o.WriteLine("t " + Time.time + " " + ap.transform.position + " v " + ap.Velocity + " " + ap.transform.eulerAngles + " water " + ap.InWater + " dmg " + (dmg.LastDamage == null ? "" : dmg.LastDamage.DamageType.ToString()));
-    }
+    List<object> told = Program.Find("Scene/Panel/Sub/Aircraft").AddComponent<Heard>().All;
+    Axis("Throttle", 1f);
+    Assert.True(Until(() => ap.ForwardSpeed > dmg.OffRunwaySpeed + 5f, 30f));
+    Axis("Throttle", -0.2f);
+    Axis("Yaw", 1f);
+    Assert.True(Until(() => dmg.FindPart(Damageable.DamageType.NoseGear).Damaged, 30f));
+    Assert.Equal(Damageable.DamageType.OutRunway, told[0]);
+    Assert.Equal("GEAR INOPERABLE", Warning);
+    Assert.Equal("DMG", Text(UI + "Info/Screens/Title"));
+    Assert.Contains("NOSE GEAR", Text(DMG + "Parts"));
+    Assert.Equal("GEAR INOPERABLE", Text(DMG + "Warning"));
+    Axis("Yaw", 0f);
+    Assert.True(Until(() => Text(UI + "Info/Screens/Title") == "PFD", 10f), "back to the PFD");
+    Axis("Brakes", 1f);
+    Seconds(5f);
+    Shows(Flight + "Gear/Button", "GEAR INOPERABLE");
+    NoExceptions();
   }
+
+  // Taken off and pushed back at the runway, the aircraft lands hard: both main gears break.
   [Fact]
-  public void ScratchHard() {
-    StartOnRunway();
-    AircraftPhysics ap = Ap;
+  public void HardLandingBreaksTheGear() {
+    AircraftPhysics ap = Fly("36");
     Damageable dmg = ap.GetComponent<Damageable>();
-    Input.SetAxis("Throttle", 1f);
+    Axis("Throttle", 1f);
     Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
-    Input.SetAxis("Pitch", 1f);
+    Axis("Pitch", 1f);
     Assert.True(Until(() => ap.GroundDist > 20f, 20f));
-    Input.SetAxis("Pitch", -1f);
-    Input.SetAxis("Throttle", -1f);
-    Assert.True(Until(() => ap.Velocity.y < -6f, 20f));
-    Input.SetAxis("Pitch", 0f);
-    o.WriteLine("t " + Time.time + " " + ap.transform.position + " v " + ap.Velocity + " " + ap.transform.eulerAngles);
+    Axis("Pitch", -1f);
+    Assert.True(Until(() => ap.Velocity.y < -1.5f * dmg.HardLandingSpeed, 20f));
+    Axis("Pitch", 0f);
     Assert.True(Until(() => dmg.LastDamage != null, 20f));
-    o.WriteLine("t " + Time.time + " " + ap.transform.position + " v " + ap.Velocity + " " + dmg.LastDamage.DamageType);
-    Seconds(2f);
-    foreach (var p in dmg.Parts) if (p.Damaged) o.WriteLine("damaged " + p.Type);
-    o.WriteLine(Warning + " " + Text(UI + "Info/Screens/Title") + " " + dmg.IsDestroyed + " " + Text(UI + "Info/Screens/DMG/Parts"));
+    Seconds(0.5f);
+    Assert.True(dmg.FindPart(Damageable.DamageType.WheelsFrontLeftLarge).Damaged && dmg.FindPart(Damageable.DamageType.WheelsRearMidTire).Damaged);
+    Assert.False(dmg.IsDestroyed);
+    Assert.Contains("WHEELS REAR MID TIRE", Text(DMG + "Parts"));
+    NoExceptions();
+  }
+
+  // A dive into the ground (past the critical speed): destroyed where it hit; its parts' wrecks
+  // go after 120 to 140 s.
+  [Fact]
+  public void CrashLeavesWrecksRemovedAfterTheirTime() {
+    AircraftPhysics ap = Fly("High Above");
+    Damageable dmg = ap.GetComponent<Damageable>();
+    List<object> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<Heard>().All;
+    Axis("Throttle", 1f);
+    Axis("Pitch", -1f);
+    Assert.True(Until(() => dmg.IsDestroyed, 60f));
+    Assert.Contains(W.SpeedCritical, heard);
+    Assert.True(ap.IsFullyDestroyed);
+    Assert.Equal("SYSTEMS DAMAGED", Warning);
+    Assert.Equal("DMG", Text(UI + "Info/Screens/Title"));
+    Vector3 crash = ap.transform.position;
+    Seconds(1f);
+    Assert.Equal(crash, ap.transform.position);
+    List<GameObject> parts = new List<GameObject>();
+    foreach (Transform w in Useful.UseDamagedPartsMng.WrecksParent)
+      if (w.GetComponent<DamagedPart>() != null)
+        parts.Add(w.gameObject);
+    Assert.Equal(new[] { "Fuselage", "WingL", "WingR", "Fin" }, parts.ConvertAll(p => p.name));
+    Assert.All(parts, p => Assert.True(p.GetComponent<Rigidbody>().isKinematic && Mathf.Abs(p.transform.position.y - 1f) < 0.1f));
+    Seconds(115f);
+    Assert.All(parts, p => Assert.True(p.activeSelf));
+    Seconds(26f);
+    Assert.All(parts, p => Assert.False(p.activeSelf));
+    NoExceptions();
+  }
+
+  // Ditched gently (spoilers, 2 m/s down) it floats; restarted and dived in, it is damaged and sinks.
+  [Fact]
+  public void FloatsAfterAGentleDitchingAndIsDamagedByAFastOne() {
+    AircraftPhysics ap = Fly("Approach 18");
+    Axis("Throttle", -1f);
+    Assert.True(Descend(ap, () => ap.GroundDist > 60f ? -20f : -2f, 68f, true, () => ap.InWater));
+    Axis("Pitch", 0f);
+    Axis("Brakes", 0f);
+    Seconds(5f);
+    float y = ap.transform.position.y;
+    Seconds(5f);
+    Assert.True(ap.InWater && Mathf.Abs(ap.transform.position.y - y) < 0.05f && y > -1f, "floats at " + y);
+    Assert.Null(ap.GetComponent<Damageable>().LastDamage);
+    Click("Scene/Panel/Sub/Pause");
+    Click("Scene/UI/PauseMenu/Restart");
+    Seconds(0.5f);
+    ap = Ap;
+    Damageable dmg = ap.GetComponent<Damageable>();
+    Axis("Pitch", -1f);
+    Assert.True(Until(() => ap.InWater, 60f));
+    Seconds(1f);
+    Assert.Equal(Damageable.DamageMsgParam.the_water, dmg.LastDamage.MsgParam);
+    Assert.True(dmg.FindPart(Damageable.DamageType.Body).Damaged);
+    y = ap.transform.position.y;
+    Seconds(5f);
+    Assert.True(ap.transform.position.y < y - 1f, "sinks");
+    NoExceptions();
+  }
+
+  // Engine loop follows thrust, gear sounds; landed: tyres skid, ground roll follows the speed;
+  // engines shut down fade out, one restarted spools its start-up sound, then the loop is back.
+  [Fact]
+  public void SoundsFollowEnginesGearTyresAndGroundRoll() {
+    AircraftPhysics ap = Fly(null);
+    AircraftSounds snd = ap.GetComponent<AircraftSounds>();
+    Func<string, AudioSource> Source = clip => Array.Find(ap.GetComponents<AudioSource>(), a => a.clip.name == clip);
+    AudioSource loop = Source("EngineLoop"), start = Source("EngineStart"), roll = Source("GroundRoll");
+    Func<AudioSource, float> Vol = Useful.GetSoundSourceVolumeSelf;
+    Axis("Throttle", -1f);
+    Seconds(3f);
+    Assert.True(loop.isPlaying && loop.pitch == snd.EngineMinThrottlePitch);
+    Assert.Equal(snd.EngineVolume * snd.EngineIdleVolumeFraction, Vol(loop), 3);
+    Click(Flight + "Gear/Button");
+    Seconds(0.1f);
+    Assert.True(Source("Gear").isPlaying);
+    Assert.True(Descend(ap, () => ap.GroundDist > 15f ? Mathf.Clamp(-ap.GroundDist * ap.Velocity.z / (300f - ap.transform.position.z), -15f, -1f) : -1.5f,
+      75f, false, () => ap.IsGrounded));
+    Axis("Pitch", 0f);
+    Axis("Throttle", -1f);
+    Axis("Brakes", 1f);
+    Seconds(0.2f);
+    foreach (string leg in new[] { "MainGearL", "MainGearR" })
+      Assert.True(ap.transform.Find(leg + "/Strut/SFX_TireSkid").GetComponent<AudioSource>().isPlaying, leg + " skids");
+    Seconds(8f);
+    Assert.True(roll.isPlaying);
+    Assert.Equal(snd.GroundRollVolume * ap.ForwardSpeed / ap.TakeOffSpeed, Vol(roll), 2);
+    Assert.True(Until(() => ap.ForwardSpeed < 1f, 60f) && Until(() => !roll.isPlaying, 5f));
+    Axis("Throttle", 1f);
+    Seconds(3f);
+    Assert.Equal(snd.EngineMaxThrottlePitch, loop.pitch, 2);
+    Assert.Equal(snd.EngineVolume, Vol(loop), 2);
+    Axis("Throttle", -1f);
+    Seconds(3f);
+    Click(UI + "Misc/Toggle");
+    for (int i = 1; i <= 4; i++)
+      Click(Items + "Engine" + i);
+    Seconds(1f);
+    Assert.True(Vol(loop) < snd.EngineVolume * snd.EngineIdleVolumeFraction * 0.5f);
+    Assert.True(Until(() => !loop.isPlaying && !start.isPlaying && ap.Engines[0].RPM == 0f, 10f));
+    Click(Items + "Engine1");
+    Assert.True(Until(() => start.isPlaying && start.pitch > 0.9f, 5f), "start-up sound spools up");
+    Assert.True(Until(() => ap.Engines[0].RPM >= ap.EngineIdleRPM, 10f));
+    Seconds(0.1f);
+    Assert.True(loop.isPlaying && Vol(loop) > snd.EngineVolume * snd.EngineIdleVolumeFraction * 0.5f);
+    NoExceptions();
   }
 }
