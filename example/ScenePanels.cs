@@ -36,6 +36,8 @@ public static class ScenePanels {
 
   static PanelMainGame BuildMain(Transform root) {
     PanelMainGame panel = Panel<PanelMainGame>(root, "Panel");
+    // The testing keys: Utilitary hands the aircraft to the AI pilot and back, Y pauses.
+    panel.TestingWithKeysInput = true;
     Transform sub = panel.SubPanel.transform;
     GameObject pg = panel.gameObject;
 

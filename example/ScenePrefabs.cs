@@ -156,6 +156,8 @@ public static class ScenePrefabs {
 
     AircraftAIInput ai = go.AddComponent<AircraftAIInput>();
     ai.PathPivot = Node(t, "PathPivot", new Vector3(0f, -StandHeight, 0f));
+    // Handed to the AI on 36 (the panel's testing key), it takes off along the take-off path.
+    ai.Route = new List<ChasePoint.RoutePoint> { new ChasePoint.RoutePoint { PathId = SceneWorld.TakeOffPathId, PointId = 2 } };
     // Deceleration [m/s², negative] by speed [km/h].
     ai.SpeedDecel = new[] { new Vector2(0f, -3f), new Vector2(200f, -2.5f), new Vector2(400f, -2f) };
     // Row 0: minimum AI speed [km/h] and braking distance [m]; then turn radius [m], speed [km/h],

@@ -20,7 +20,7 @@ public static class SceneWorld {
 
   public static void Build(Transform root) {
     World = Scene.Add<WorldContainer>(root, "World");
-    Scene.Add<PathsManager>(World.transform, "Paths");
+    PathsManager paths = Scene.Add<PathsManager>(World.transform, "Paths");
     IslandGrid island = Scene.Add<IslandGrid>(World.transform, "Island");
     BoxCollider ground = Scene.Add<BoxCollider>(island.transform, "Ground");
     ground.gameObject.layer = Useful.TerrainsLayer;
@@ -28,6 +28,7 @@ public static class SceneWorld {
     ground.size = new Vector3(12000f, 20f, 12000f);
     Airport = BuildAirport(island.transform, "MainAirport", new Vector3(1500f, 0f, 1000f), "", 1, true);
     OffsetApproach(Airport.Runways[0].MainDir);
+    paths.ScenePaths = new[] { TakeOffPath(Airport.Runways[0]) };
     LockedAirport = BuildAirport(island.transform, "NorthAirport", new Vector3(-1500f, 0f, 4000f), LockedAirportId, 3, false);
     // A hangar over runway 36's start, its door towards the runway: a trigger tagged "Occ" whose
     // name holds its darkness level (5) at index 4, on the engine's Ignore Raycast layer (2).
@@ -141,6 +142,24 @@ public static class SceneWorld {
     Link(path, start, turn, false);
     Link(path, turn, final, false);
     Link(path, final, path.FirstPoint.SegmentsOut[0].PointEnd, false);
+  }
+
+  // The AI's take-off from 36: along the runway's first half (the take-off starts at once), then a
+  // climb-out to 600 m, 5000 m on, that grows on as the aircraft nears its end.
+  public const int TakeOffPathId = 5;
+  static Path TakeOffPath(Runway runway) {
+    Path path = Scene.Add<Path>(runway.transform, "TakeOff");
+    path.PathId = TakeOffPathId;
+    Transform rw = runway.transform;
+    PathPoint start = Point(path, rw.TransformPoint(0f, 0f, -1200f), rw.forward);
+    PathPoint end = Point(path, rw.TransformPoint(0f, 0f, 0f), rw.forward);
+    PathPoint climb = Point(path, rw.TransformPoint(0f, 600f, 5000f), rw.forward);
+    path.FirstPoint = start;
+    Link(path, start, end, true);
+    start.SegmentsOut[0].AppendModifyParams(new PathSegment.Param(PathSegment.ParamKind.StartTakeOff, ""), true);
+    Link(path, end, climb, false);
+    end.SegmentsOut[0].Params = new[] { new PathSegment.Param(PathSegment.ParamKind.ExtendPath, "5000") };
+    return path;
   }
 
   static PathPoint Point(Path path, Vector3 pos, Vector3 fwd) {

@@ -142,6 +142,29 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // Job 4: on 36, the panel's testing key (Utilitary) hands the aircraft to the AI pilot, whose route
+  // starts on 36's take-off path: it rolls, lifts off past take-off speed, raises the gear once
+  // clear and climbs out along the runway's line.
+  [Fact]
+  public void AITakesOffFromTheRunwayAndClimbsOut() {
+    Seconds(0.1f);
+    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/36").gameObject);
+    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
+    Seconds(0.5f);
+    AircraftAIInput ai = Ai;
+    AircraftPhysics phys = ai.Aircraft;
+    Input.SimulateButtonDown("Utilitary");
+    Seconds(12f);
+    Assert.True(ai.Active && phys.IsGrounded && phys.GearDown);
+    Assert.InRange(phys.ForwardSpeed, 40f, phys.TakeOffSpeed);
+    Seconds(30f);
+    Transform rw = SceneWorld.Airport.Runways[0].transform;
+    Vector3 at = rw.InverseTransformPoint(ai.transform.position);
+    Assert.False(phys.GearDown);
+    Assert.True(phys.ForwardSpeed > phys.TakeOffSpeed && at.y > 200f && at.z > 1500f && Mathf.Abs(at.x) < 30f, at.ToString());
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
   // Job 4: with AUTO RETURN and the 4x4 at the airport, the player leaves the aircraft flying
   // over 36's approach for the 4x4, 9 km away: the AI takes the aircraft and brings it to the
   // approach nearest the 4x4 (then lands it as LAND NEAR does).
