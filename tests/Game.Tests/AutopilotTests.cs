@@ -167,9 +167,9 @@ public class AutopilotTests : SceneTest {
 
   // Job 4: with AUTO RETURN and the 4x4 at the airport, the player leaves the aircraft flying
   // over 36's approach for the 4x4, 9 km away: the AI takes the aircraft and brings it to the
-  // approach nearest the 4x4 (then lands it as LAND NEAR does).
+  // approach nearest the 4x4 and lands it on the runway.
   [Fact]
-  public void AutoReturnTakesTheLeftAircraftToTheNearestApproach() {
+  public void AutoReturnLandsTheLeftAircraftFromTheNearestApproach() {
     Seconds(0.1f);
     MenuFreeFlight menu = SceneFreeFlight.Menu;
     Program.Click(menu.VehicleItems[0].Button.gameObject);
@@ -193,6 +193,15 @@ public class AutopilotTests : SceneTest {
       Seconds(2f);
     Assert.False(ai.IsLandingPath);
     Assert.InRange(rw.transform.InverseTransformPoint(ai.transform.position).x, -30f, 30f);
+    float touchdown = float.NaN;
+    for (int i = 0; i < 110 && !ai.ReachedFullStop; i++) {
+      Seconds(2f);
+      if (float.IsNaN(touchdown) && ai.Aircraft.IsGrounded)
+        touchdown = rw.transform.InverseTransformPoint(ai.transform.position).z;
+    }
+    Assert.True(ai.ReachedFullStop && ai.Aircraft.IsGrounded);
+    Assert.InRange(touchdown, -900f, 0f);
+    Assert.InRange(rw.transform.InverseTransformPoint(ai.transform.position).z, 0f, 1210f);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
