@@ -281,7 +281,8 @@ public static class ScenePrefabs {
     go.AddComponent<Rigidbody>().isKinematic = true;
     Transform t = go.transform;
     Box(t, "Floor", new Vector3(0f, HoldFloorY - 0.1f, 0f), new Vector3(4f, 0.2f, 17f));
-    Box(t, "RampFlat", new Vector3(0f, HoldFloorY - 0.1f, -9.75f), new Vector3(4f, 0.2f, 2.5f));
+    // the ramp lowered to the ground
+    Box(Node(t, "RampLowered", new Vector3(0f, HoldFloorY, -8.5f), new Vector3(-15f, 0f, 0f)), "Ramp", new Vector3(0f, -0.1f, -2.7f), new Vector3(4f, 0.2f, 5.4f));
     Box(t, "WallL", new Vector3(-2.1f, 2.4f, 0f), new Vector3(0.2f, 3.8f, 17f));
     Box(t, "WallR", new Vector3(2.1f, 2.4f, 0f), new Vector3(0.2f, 3.8f, 17f));
     Box(t, "Roof", new Vector3(0f, 4.4f, 0f), new Vector3(4f, 0.2f, 17f));

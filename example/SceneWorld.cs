@@ -69,10 +69,12 @@ public static class SceneWorld {
     FreeFlightMission = Scene.Add<Mission>(missions, "FreeFlight");
     FreeFlightMission.Name = "Free Flight";
     FreeFlightMission.TypeOfMission = Mission.TypeGameplay.FreeFlight;
-    // With IN PERSON the person rides in the cargo aircraft's hold: on its floor (0.5 above the
-    // origin), its origin a body radius above it, 2 m ahead of the hold's middle.
+    // With IN PERSON the person rides in the cargo aircraft's hold in flight: on its floor (0.5
+    // above the origin), its origin a body radius above it, 2 m ahead of the hold's middle.
     FreeFlightMission.FreeFlightPerson = ScenePrefabs.Person;
     FreeFlightMission.FreeFlightPersonPos = new Vector3(0f, 0.5f + PersonPhysics.HumanRadius, 2f);
+    // On the ground the person stands beside the aircraft, on its left, level with the ramp.
+    FreeFlightMission.FreeFlightPersonPosGround = new Vector3(-5f, PersonPhysics.HumanRadius - ScenePrefabs.StandHeight, -10f);
     // PACKAGES: three in a row in the hold's middle (longitude, latitude).
     FreeFlightMission.FreeFlightPackage = SceneMissions.Package;
     FreeFlightMission.FreeFlightPackages = new[] { new Vector2(2f, 0f), new Vector2(0f, 0f), new Vector2(-2f, 0f) };

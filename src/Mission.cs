@@ -136,6 +136,7 @@ public class Mission : MonoBehaviour
 	public float FreeFlightInFlightSpeed = 400f;	// [km/h] start speed of a free flight aircraft in the air
 	public string FreeFlightPerson;				// with the IN PERSON item: the person's prefab, riding in
 	public Vector3 FreeFlightPersonPos;			// the aircraft at this place of its frame (its hold)
+	public Vector3 FreeFlightPersonPosGround;	// or, when it starts on the ground, beside it at this place
 	public string FreeFlightPackage;			// with the PACKAGES item: this prefab in the aircraft's bay,
 	public Vector2[] FreeFlightPackages = new Vector2[0];	// at each of these longitudes and latitudes
 	[Space(5)]
@@ -312,7 +313,8 @@ public class Mission : MonoBehaviour
 		if (!string.IsNullOrEmpty(FreeFlightPerson) && Array.Exists(aircraft.Params, (FFParam p) => p.PType == FFParamType.ItemInPerson && p.HasValue))
 		{
 			MsObj personObj = new MsObj { UniqueId = objects.Count, PrefabName = FreeFlightPerson, Euler = aircraftObj.Euler };
-			personObj.Position = aircraftObj.Position + Quaternion.Euler(aircraftObj.Euler) * FreeFlightPersonPos;
+			Vector3 personPos = aircraft.Params[0].PType == FFParamType.LocationInFlight ? FreeFlightPersonPos : FreeFlightPersonPosGround;
+			personObj.Position = aircraftObj.Position + Quaternion.Euler(aircraftObj.Euler) * personPos;
 			objects.Add(personObj);
 		}
 

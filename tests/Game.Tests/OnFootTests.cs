@@ -4,8 +4,9 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// On foot and driving, in free flight with IN PERSON bought: the person riding in the hold, the
-// parachute, looking at vehicles and cargo, driving from the panel, AI vehicles on a route.
+// On foot and driving, in free flight with IN PERSON bought: the person beside the aircraft or in
+// its hold, the parachute, looking at vehicles and cargo, driving from the panel, AI vehicles on a
+// route.
 public class OnFootTests : SceneTest, IDisposable {
   static MenuFreeFlight Menu => SceneFreeFlight.Menu;
   static Mission M => SceneWorld.FreeFlightMission;
@@ -82,36 +83,34 @@ public class OnFootTests : SceneTest, IDisposable {
     TurnTo(target.position);
   }
 
+  // On the ground the person starts beside the aircraft; then round behind it and up the lowered
+  // ramp into the hold.
   [Fact]
-  public void InPersonWalksStrafesTurnsAndJumpsInTheHoldThenOnTheGround() {
+  public void InPersonStartsBesideTheAircraftWalksStrafesTurnsJumpsAndBoardsUpTheRamp() {
     Fly("36");
     InPerson();
     Vector3 at = InHold;
-    Assert.True((M.FreeFlightPersonPos - at).magnitude < 0.05f);
+    Assert.True((M.FreeFlightPersonPosGround - at).magnitude < 0.05f && !P.IsOnProxyCollider);
+    Assert.Equal(Ground, P.Position.y, 1);
     Axis("Pitch", 1f, 1f);
     Assert.InRange(InHold.z - at.z, 4.5f, 6.5f);
     Axis("Roll", 1f, 0.4f);
-    Assert.InRange(InHold.x, 0.8f, 1.9f);
-    Assert.True(P.IsOnProxyCollider && Mathf.Abs(at.y - InHold.y) < 0.05f);
+    Assert.InRange(InHold.x - at.x, 0.8f, 1.9f);
     Click("Person/UI/Jump");
     Seconds(0.3f);
-    Assert.True(InHold.y > at.y + 1f);
+    Assert.True(P.Position.y > Ground + 1f);
     Seconds(1f);
-    Assert.Equal(at.y, InHold.y, 1);
-    // Backwards off the ramp, down on the ground behind the aircraft.
-    Input.SetAxis("Pitch", -1f);
-    for (int i = 0; i < 100 && P.Position.y > Ground + 0.1f; i++)
-      Seconds(0.1f);
-    Axis("Pitch", 0f, 0.5f);
-    Assert.True(!P.IsOnProxyCollider && InHold.z < -11f);
     Assert.Equal(Ground, P.Position.y, 1);
     float yaw = P.transform.eulerAngles.y;
     Hold("Person/UI/Rotate", 30f, 0f, 0.5f);
     Assert.Equal(85f, Mathf.DeltaAngle(yaw, P.transform.eulerAngles.y), 0);
-    Vector3 from = P.Position;
-    Axis("Pitch", 1f, 1f);
-    Assert.InRange(Vector3.Dot(P.Position - from, P.transform.forward), 4.5f, 6.5f);
-    Assert.Equal(Ground, P.Position.y, 1);
+    Transform behind = Scene.Child(Aircraft, "Behind").transform;
+    behind.localPosition = new Vector3(0f, 0f, -17f);
+    WalkTo(behind, 1f);
+    behind.localPosition = Vector3.zero;
+    WalkTo(behind, 4f);
+    Assert.True(P.IsOnProxyCollider && InHold.z > -6f);
+    Assert.Equal(0.5f + PersonPhysics.HumanRadius, InHold.y, 1);
   }
 
   [Fact]
@@ -122,7 +121,7 @@ public class OnFootTests : SceneTest, IDisposable {
     InPerson();
     Assert.False(Ui("Person/UI/Parachute").activeSelf);
     Input.SetAxis("Pitch", -1f);
-    for (int i = 0; i < 100 && InHold.z > -12f; i++)
+    for (int i = 0; i < 100 && InHold.z > -14f; i++)
       Seconds(0.1f);
     Axis("Pitch", 0f, 1.5f);
     Assert.True(Ui("Person/UI/Parachute").activeSelf && !Ui("Person/UI/Jump").activeSelf);
