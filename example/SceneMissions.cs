@@ -169,12 +169,9 @@ public static class SceneMissions {
     Path path = Scene.Add<Path>(parent, name);
     PathPoint prev = null;
     foreach (Vector3 at in points) {
-      Vector3 dir = prev == null ? points[1] - at : at - prev.Position;
-      PathPoint pt = PathPoint.Create(path, at, Quaternion.LookRotation(dir), null);
-      path.NextPointId++;
-      path.NumPoints++;
+      PathPoint pt = SceneWorld.Point(path, at, prev == null ? points[1] - at : at - prev.Position);
       if (prev == null) path.FirstPoint = pt;
-      else { prev.LinkToPoint(pt, 0f, null); path.NextSegmentId++; }
+      else SceneWorld.Link(path, prev, pt, false);
       prev = pt;
     }
     path.gameObject.SetActive(false);

@@ -164,14 +164,14 @@ public static class SceneWorld {
     return path;
   }
 
-  static PathPoint Point(Path path, Vector3 pos, Vector3 fwd) {
+  internal static PathPoint Point(Path path, Vector3 pos, Vector3 fwd) {
     PathPoint p = PathPoint.Create(path, pos, Quaternion.LookRotation(fwd), null);
     path.NextPointId++;
     path.NumPoints++;
     return p;
   }
 
-  static void Link(Path path, PathPoint from, PathPoint to, bool runway) {
+  internal static void Link(Path path, PathPoint from, PathPoint to, bool runway) {
     PathSegment seg = from.LinkToPoint(to, 0f, null);
     path.NextSegmentId++;
     if (runway)
