@@ -11,27 +11,12 @@ public class AutopilotTests : SceneTest {
 
   // FLY from above the start of runway 36's approach, then the autopilot mode and its panel in the
   // controls drawer.
-  static AircraftAIInput Fly(bool autopilot = true) {
-    Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/Approach 36").gameObject);
-    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
-    Seconds(0.5f);
-    if (autopilot) {
-      Program.Click(Program.Find("Scene/Panel/Sub/Aircraft/UI/Drawer/Cargo/Modes/Bttns/AutoPilot"));
-      Program.Click(Program.Find("Scene/Panel/Sub/Ctrls/Toggle"));
-      Seconds(0.1f);
-      Program.Click(Program.Find("Scene/Panel/Sub/Ctrls/Content/AutoPilot"));
-      Seconds(0.1f);
-    }
+  static AircraftAIInput Autopilot() {
+    Fly("Approach 36", 0.5f);
+    Click("Scene/Panel/Sub/Aircraft/UI/Drawer/Cargo/Modes/Bttns/AutoPilot");
+    Click("Scene/Panel/Sub/Ctrls/Toggle", 0.1f);
+    Click("Scene/Panel/Sub/Ctrls/Content/AutoPilot", 0.1f);
     return Ai;
-  }
-
-  static void Click(string button) {
-    Program.Click(Program.Find(UI + button));
-  }
-
-  static string Label(string path) {
-    return Program.Find(UI + path).GetComponent<UILabel>().text;
   }
 
   static float Flat(Vector3 v) {
@@ -42,17 +27,17 @@ public class AutopilotTests : SceneTest {
   // 100 m), 5% across on heading (10 steps of 5°); the aircraft gets there and holds.
   [Fact]
   public void DraggedTargetsAreReachedAndHeld() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     AircraftPhysics phys = ai.Aircraft;
     Assert.True(ai.Active && ai.AutoPilotMode);
-    Assert.Equal("390", Label("Speed/Value"));
+    Assert.Equal("390", Text(UI + "Speed/Value"));
     Program.Drag(Program.Find(UI + "Speed"), new Vector2(0f, Screen.height * 0.05f));
     Seconds(0.1f);
     Program.Drag(Program.Find(UI + "Alt"), new Vector2(0f, Screen.height * 0.03f));
     Seconds(0.1f);
     Program.Drag(Program.Find(UI + "Heading"), new Vector2(Screen.height * 0.05f, 0f));
     Assert.Equal(new[] { "440", "km/h", "1000", "m", "50", "NE" },
-      new[] { Label("Speed/Value"), Label("Speed/Unit"), Label("Alt/Value"), Label("Alt/Unit"), Label("Heading/Value"), Label("Heading/Cardinal") });
+      new[] { Text(UI + "Speed/Value"), Text(UI + "Speed/Unit"), Text(UI + "Alt/Value"), Text(UI + "Alt/Unit"), Text(UI + "Heading/Value"), Text(UI + "Heading/Cardinal") });
     Assert.Equal(440f / 3.6f, ai.APSpeed, 3);
     Assert.Equal(1000f + ai.APOffsetAltitude, ai.APAltitude, 3);
     Assert.Equal(50f, ai.APHeading, 3);
@@ -70,9 +55,9 @@ public class AutopilotTests : SceneTest {
   // of the moment and the altitude.
   [Fact]
   public void LoiterCirclesTheSpotAndStabilizeFliesOnStraight() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     Vector3 spot = ai.transform.position;
-    Click("Loiter");
+    Click(UI + "Loiter");
     Assert.True(ai.IsLoiterPath);
     float farthest = 0f, nearestAfterLeaving = float.MaxValue;
     for (int i = 0; i < 24; i++) {
@@ -87,7 +72,7 @@ public class AutopilotTests : SceneTest {
     Assert.True(nearestAfterLeaving < 600f, "came back to " + nearestAfterLeaving);
     Assert.True(ai.IsLoiterPath);
 
-    Click("Stabilize");
+    Click(UI + "Stabilize");
     float heading = ai.APHeading;
     Assert.False(ai.IsLoiterPath);
     Assert.Equal(Mathf.Round(ai.Aircraft.Heading), Mathf.Round(heading));
@@ -101,7 +86,7 @@ public class AutopilotTests : SceneTest {
   // within its radii and its ground distances.
   [Fact]
   public void OrbitKeepsItsRadiiAndGroundDistance() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     Vector3 pivot = ai.transform.position + ai.transform.forward * 3000f;
     pivot.y = SceneWorld.TarmacHeight - ScenePrefabs.StandHeight;
     APOrbitParams prms = new APOrbitParams { SpeedLimit = 350f };
@@ -120,10 +105,10 @@ public class AutopilotTests : SceneTest {
   // behind, so the path turns back to join it; the aircraft touches down on the runway and stops.
   [Fact]
   public void LandNearJoinsTheApproachTouchesDownAndStops() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     AircraftPhysics phys = ai.Aircraft;
     Runway rw = SceneWorld.Airport.Runways[0];
-    Click("LandNear");
+    Click(UI + "LandNear");
     Assert.True(ai.IsLandingPath);
     Path path = TransitPath(ai);
     Assert.Equal(Approaches(rw.MainDir)[0].Location, path.LastSegment.PointEnd.Position);
@@ -147,10 +132,7 @@ public class AutopilotTests : SceneTest {
   // clear and climbs out along the runway's line.
   [Fact]
   public void AITakesOffFromTheRunwayAndClimbsOut() {
-    Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/36").gameObject);
-    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
-    Seconds(0.5f);
+    Fly("36", 0.5f);
     AircraftAIInput ai = Ai;
     AircraftPhysics phys = ai.Aircraft;
     Input.SimulateButtonDown("Utilitary");
@@ -170,12 +152,8 @@ public class AutopilotTests : SceneTest {
   // approach nearest the 4x4 and lands it on the runway.
   [Fact]
   public void AutoReturnLandsTheLeftAircraftFromTheNearestApproach() {
-    Seconds(0.1f);
-    MenuFreeFlight menu = SceneFreeFlight.Menu;
-    Program.Click(menu.VehicleItems[0].Button.gameObject);
-    Program.Click(menu.AircraftItems[0].Button.gameObject);
-    Program.Click(menu.CustomItems.First(c => c.ItemType == FFParamType.ItemAutoReturn).Button.gameObject);
-    AircraftAIInput ai = Fly(autopilot: false);
+    Fly("Approach 36", 0.5f, Menu.VehicleItems[0].Button, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemAutoReturn));
+    AircraftAIInput ai = Ai;
     Controllable aircraft = ai.GetComponent<Controllable>();
     Assert.False(ai.Active);
     Seconds(2f);
@@ -208,7 +186,7 @@ public class AutopilotTests : SceneTest {
   // The route from the pause menu: SET ROUTE pauses, ROUTE <runway> places the landing checkpoint
   // at that runway direction's end, RESUME, then FOLLOW ROUTE.
   static Checkpoint SetRoute(string runway) {
-    Click("SetRoute");
+    Click(UI + "SetRoute");
     Program.Click(Program.Find("Scene/UI/PauseMenu/Route" + runway));
     Program.Click(Program.Find("Scene/UI/PauseMenu/Resume"));
     Seconds(0.1f);
@@ -227,7 +205,7 @@ public class AutopilotTests : SceneTest {
   // flown towards that approach.
   [Fact]
   public void RouteSetFromThePauseMenuIsFollowed() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     SetRoute("36");
     Checkpoint cp = SetRoute("18");
     Assert.Equal(1, SceneWorld.FreeFlightMission.NumCheckpoints);
@@ -235,7 +213,7 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(Checkpoint.CheckType.Landing, cp.TypeCheckpoint);
     Assert.Equal(rw.transform.TransformPoint(0f, 0f, -1200f), cp.Position);
     Assert.Equal(0f, Vector3.Angle(-rw.transform.forward, cp.transform.forward), 2);
-    Click("FollowRoute");
+    Click(UI + "FollowRoute");
     Assert.True(ai.IsCheckpointPath);
     Runway.Approach app = Approaches(rw.BackDir)[0];
     Path path = TransitPath(ai);
@@ -254,7 +232,7 @@ public class AutopilotTests : SceneTest {
   // side took the turn penalty and lost.
   [Fact]
   public void LandingRouteTakesTheAlignedApproachOverACloserOneNeedingATurn() {
-    AircraftAIInput ai = Fly();
+    AircraftAIInput ai = Autopilot();
     SetRoute("36");
     Runway rw = SceneWorld.Airport.Runways[0];
     Runway.Approach[] apps = Approaches(rw.MainDir);
@@ -265,7 +243,7 @@ public class AutopilotTests : SceneTest {
     Rigidbody body = ai.GetComponent<Rigidbody>();
     body.velocity = rw.transform.forward * ai.Aircraft.Velo;
     ai.transform.position = ahead - body.velocity * 4f;
-    Click("FollowRoute");
+    Click(UI + "FollowRoute");
     Assert.Equal(apps[0].Location, TransitPath(ai).LastSegment.PointEnd.Position);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }

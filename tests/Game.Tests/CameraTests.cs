@@ -8,19 +8,9 @@ public class CameraTests : SceneTest {
   static FollowCams Cams { get { return SceneWorld.Cams; } }
   static PanelGame Panel { get { return Useful.UseGamePanel; } }
   static Mission Mission { get { return SceneWorld.FreeFlightMission; } }
-  static MenuFreeFlight Menu { get { return SceneFreeFlight.Menu; } }
-
-  static void Click(string path) {
-    Program.Click(Program.Find(path));
-    Seconds(0.1f);
-  }
 
   static bool Active(string path) {
     return GameObject.Find(path) != null;
-  }
-
-  static string Text(string path) {
-    return GameObject.Find(path).GetComponent<UILabel>().text;
   }
 
   // From the main menu: the gunship bought with the starting wings and chosen, the 4x4 at the
@@ -28,7 +18,7 @@ public class CameraTests : SceneTest {
   static void FlyGunshipWith4x4() {
     Seconds(0.1f);
     Program.Click(Menu.AircraftItems[1].Button.gameObject);
-    Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+    Click("Scene/UI/MessageBox/UnlockButtons/Unlock", 0.1f);
     Program.Click(Menu.AircraftItems[1].Button.gameObject);
     Program.Click(Menu.VehicleItems[0].Button.gameObject);
     Program.Click(Menu.VehicleLocAtAirport.gameObject);
@@ -48,15 +38,15 @@ public class CameraTests : SceneTest {
   [Fact]
   public void CamerasFollowTheControlledAndStepInTheSettingsOrder() {
     Seconds(0.1f);
-    Click("Scene/UI/MainMenu/Settings");
+    Click("Scene/UI/MainMenu/Settings", 0.1f);
     foreach (string move in new[] { "8/Up", "7/Up", "6/Up", "5/Up", "1/Down", "2/Down", "3/Down", "1/Down" })
-      Click("Scene/UI/Settings/CamFlavours/Cam" + move);
+      Click("Scene/UI/Settings/CamFlavours/Cam" + move, 0.1f);
     Assert.Equal("COCKPIT CLOSE CAPTAIN", Text("Scene/UI/Settings/CamFlavours/Cam1/Label"));
-    Click("Scene/UI/Settings/Close");
+    Click("Scene/UI/Settings/Close", 0.1f);
     SceneMenus.MissionsMng.AddW(500, false);
     Program.Click(Menu.AircraftItems[0].Button.gameObject);
     Program.Click(Menu.CustomItems[Menu.CustomItems.Length - 1].Button.gameObject);
-    Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+    Click("Scene/UI/MessageBox/UnlockButtons/Unlock", 0.1f);
     Program.Click(Menu.VehicleItems[0].Button.gameObject);
     Program.Click(Menu.VehicleLocAtAirport.gameObject);
     StartFreeFlight();
@@ -64,7 +54,7 @@ public class CameraTests : SceneTest {
     // The stored ATTACK PRIMARY A isn't on the cargo aircraft: the first used flavour it has.
     Controllable aircraft = Mission.Controllables[0], car = Mission.Controllables[1];
     AssertView("COCKPIT CLOSE CAPTAIN", aircraft);
-    Click(Sub + "Cams/Next");
+    Click(Sub + "Cams/Next", 0.1f);
     AssertView("COCKPIT CAPTAIN", aircraft);
     Seconds(1f);
     AssertView("COCKPIT CAPTAIN", aircraft);
@@ -73,13 +63,13 @@ public class CameraTests : SceneTest {
     AssertView("COCKPIT CLOSE CAPTAIN", aircraft);
 
     // The vehicle has no CLOSE CAPTAIN: its CAPTAIN; its floating view, not used, is skipped.
-    Click(Sub + "Modes/Toggle");
-    Click(Sub + "Modes/Content/Mode2");
+    Click(Sub + "Modes/Toggle", 0.1f);
+    Click(Sub + "Modes/Content/Mode2", 0.1f);
     AssertView("COCKPIT CAPTAIN", car);
-    Click(Sub + "Cams/Next");
+    Click(Sub + "Cams/Next", 0.1f);
     Seconds(1f);
     AssertView("COCKPIT CAPTAIN", car);
-    Click(Sub + "Modes/Content/Mode3");
+    Click(Sub + "Modes/Content/Mode3", 0.1f);
     AssertView("IN PERSON", Mission.Controllables[2]);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
@@ -94,8 +84,8 @@ public class CameraTests : SceneTest {
     Transform aim = fire.AimPoint.transform;
     Useful.UseTouchControls = true;
     try {
-      Click(Sub + "Modes/Toggle");
-      Click(Sub + "Modes/Content/SubMode1");
+      Click(Sub + "Modes/Toggle", 0.1f);
+      Click(Sub + "Modes/Content/SubMode1", 0.1f);
       AssertView("GUNSHIP AIM", gunship);
       Assert.Equal(40f, Cams.MainCamera.fieldOfView, 1);
       Assert.Equal(Useful.UseOriginY, aim.position.y, 1);
@@ -122,18 +112,18 @@ public class CameraTests : SceneTest {
       Input.SetAxis("Mouse ScrollWheel", 0f);
       Assert.Equal(0.2f, fire.NextZoomLevel, 3);
 
-      Click(Sub + "Aim/UI/Weapons/Fire1");
-      Click(Sub + "Aim/UI/Weapons/Fire2");
+      Click(Sub + "Aim/UI/Weapons/Fire1", 0.1f);
+      Click(Sub + "Aim/UI/Weapons/Fire2", 0.1f);
       Assert.Equal("39", Text(Sub + "Aim/UI/Weapons/Fire1/Ammo"));
       Assert.Equal("199", Text(Sub + "Aim/UI/Weapons/Fire2/Ammo"));
 
       // A tap on the panning area brings the default view back. Orbit: over 20 s the gunship goes a
       // quarter round the target at the orbit's radii, the view holding the target.
-      Click(Sub + "Pan");
+      Click(Sub + "Pan", 0.1f);
       Seconds(1f);
       Assert.InRange(gunship.position.x - aim.position.x, 500f, 900f);
-      Click(Sub + "Aim/UI/SwitchAim");
-      Click(Sub + "Aim/UI/Orbit/Orbit");
+      Click(Sub + "Aim/UI/SwitchAim", 0.1f);
+      Click(Sub + "Aim/UI/Orbit/Orbit", 0.1f);
       Assert.True(fire.IsInOrbit);
       Vector3 target = aim.position, from = gunship.position - target;
       Seconds(20f);
@@ -152,12 +142,12 @@ public class CameraTests : SceneTest {
   [Fact]
   public void PanningTurnsTheViewByTheDragsShareOfTheScreen() {
     StartFreeFlight();
-    Click(Sub + "Cams/Next");
+    Click(Sub + "Cams/Next", 0.1f);
     Transform pivot = Cams.CrtCamPivot.transform;
     Program.Drag(Program.Find(Sub + "Pan"), new Vector2(Screen.height * 0.5f, 0f));
     Seconds(0.1f);
     Assert.Equal(90f, Vector3.Angle(pivot.forward, Cams.transform.forward), 1);
-    Click(Sub + "Pan");
+    Click(Sub + "Pan", 0.1f);
     Assert.Equal(0f, Vector3.Angle(pivot.forward, Cams.transform.forward), 1);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
@@ -170,50 +160,50 @@ public class CameraTests : SceneTest {
     Controllable gunship = Mission.Controllables[0], car = Mission.Controllables[1];
     string modes = Sub + "Modes/Content/";
     Assert.False(Active(modes));
-    Click(Sub + "Modes/Toggle");
+    Click(Sub + "Modes/Toggle", 0.1f);
     Assert.Equal("Gunship", Text(modes + "Mode1/Label"));
     Assert.Equal("Vehicle4x4", Text(modes + "Mode2/Label"));
     Assert.Equal("GUNSHIP", Text(modes + "SubMode1/Label"));
     Assert.False(Active(modes + "Mode3") || Active(modes + "SubMode2"));
 
-    Click(modes + "Mode2");
+    Click(modes + "Mode2", 0.1f);
     Assert.Equal(ControlStatus.Active, car.State);
     Assert.Equal(ControlStatus.NoUserInput, gunship.State);
     Assert.Equal(PanelGame.UIMechanism.VehicleDrive, Panel.CrtUIMechanism);
     Assert.True(Active(Sub + "Vehicle/UI") && !Active(Sub + "Flight") && !Active(modes + "SubMode1"));
-    Click(modes + "Mode1");
+    Click(modes + "Mode1", 0.1f);
     Assert.Equal(ControlStatus.Active, gunship.State);
     Assert.True(Active(Sub + "Flight") && !Active(Sub + "Vehicle/UI") && Active(modes + "SubMode1"));
-    Click(modes + "SubMode1");
+    Click(modes + "SubMode1", 0.1f);
     Assert.Equal(ControlStatus.ExternalInput, gunship.State);
     Assert.Equal(PanelGame.UIMechanism.AircraftAimWeapons, Panel.CrtUIMechanism);
     Assert.True(Active(Sub + "Aim/UI") && !Active(Sub + "Flight"));
-    Click(modes + "Mode1");
+    Click(modes + "Mode1", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);
     Assert.False(Active(Sub + "Aim/UI"));
 
     string shelf = Sub + "Aircraft/UI/Drawer/Modes/Bttns/";
-    Click(shelf + "AutoPilot");
+    Click(shelf + "AutoPilot", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftAutoPilot, Panel.CrtUIMechanism);
     Assert.Equal(ControlStatus.ExternalInput, gunship.State);
-    Click(shelf + "Pilot");
+    Click(shelf + "Pilot", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);
     Assert.Equal(ControlStatus.Active, gunship.State);
 
-    Click(Sub + "Modes/Toggle");
+    Click(Sub + "Modes/Toggle", 0.1f);
     Seconds(0.5f);
     Assert.False(Active(modes));
     Assert.True(Active(Sub + "Modes/Toggle"));
 
     // The screens and the autopilot share a place: opening one closes the other, and its button.
     string groups = Sub + "Ctrls/Content/", screens = Sub + "Aircraft/UI/Info/Screens";
-    Click(Sub + "Ctrls/Toggle");
+    Click(Sub + "Ctrls/Toggle", 0.1f);
     Assert.True(Active(screens) && !Active(Sub + "AutoPilot"));
-    Click(groups + "AutoPilot");
+    Click(groups + "AutoPilot", 0.1f);
     Assert.True(Active(Sub + "AutoPilot") && !Active(screens));
-    Click(groups + "Screens");
+    Click(groups + "Screens", 0.1f);
     Assert.True(Active(screens) && !Active(Sub + "AutoPilot"));
-    Click(groups + "Screens");
+    Click(groups + "Screens", 0.1f);
     Assert.False(Active(screens));
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
@@ -233,10 +223,10 @@ public class CameraTests : SceneTest {
     Mission.Controllables[1].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.SystemsDamaged);
     Assert.Equal(WarningsDisplay.GetDefaultText(WarningsDisplay.WarnType.SystemsDamaged), Text(warning));
 
-    Click("Scene/GunshipPanel/Sub/SwitchModes");
+    Click("Scene/GunshipPanel/Sub/SwitchModes", 0.1f);
     Assert.Equal("GUNSHIP AIM", Panel.CamLabel.text);
     Assert.True(Active("Scene/GunshipPanel/Sub/Aim/UI"));
-    Click("Scene/GunshipPanel/Sub/SwitchModes");
+    Click("Scene/GunshipPanel/Sub/SwitchModes", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);
     Assert.False(Active("Scene/GunshipPanel/Sub/Aim/UI"));
     Assert.Equal(0, EngineLoop.ExceptionCount);

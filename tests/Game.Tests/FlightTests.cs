@@ -10,28 +10,10 @@ public class FlightTests : SceneTest {
   const string Items = UI + "Misc/Content/Items/";
 
   static AircraftPhysics Ap { get { return (AircraftPhysics)Useful.UseCrtControllable.PhysSystem; } }
-  static string Warning { get { return Useful.UseGamePanel.WarnDisplay.WarningLabel.text; } }
-  static string Text(string path) { return Program.Find(path).GetComponent<UILabel>().text; }
-  static void Click(string path) { Program.Click(Program.Find(path)); }
   static void Axis(string name, float value) { Input.SetAxis(name, value); }
   static void Shows(string path, string warning) { Click(path); Assert.Equal(warning, Warning); }
 
   static void NoExceptions() { Assert.Equal(0, EngineLoop.ExceptionCount); }
-
-  static bool Until(Func<bool> done, float maxSeconds) {
-    for (float t = 0f; t < maxSeconds && !done(); t += 0.02f)
-      EngineLoop.RunFrame();
-    return done();
-  }
-
-  // Free flight from the main airport's location (null: the default, the approach to 36).
-  static AircraftPhysics Fly(string location) {
-    Seconds(0.1f);
-    if (location != null)
-      Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
-    StartFreeFlight();
-    return Ap;
-  }
 
   // Flies down by the axes: pitch holds the sink, throttle (or the spoilers) the speed.
   static bool Descend(AircraftPhysics ap, Func<float> sink, float speed, bool spoilers, Func<bool> done) {
@@ -55,7 +37,8 @@ public class FlightTests : SceneTest {
   // Brakes held, thrust builds; released, the aircraft rolls, rotates, climbs, banks and turns left.
   [Fact]
   public void TakesOffAndTurnsByTheKeyboardAxes() {
-    AircraftPhysics ap = Fly("36");
+    Fly("36", 0.1f);
+    AircraftPhysics ap = Ap;
     Vector3 start = ap.transform.position;
     Axis("Brakes", 1f);
     Axis("Throttle", 1f);
@@ -89,7 +72,8 @@ public class FlightTests : SceneTest {
       Seconds(0.1f);
       Click("Scene/UI/Controls/Presets/JOYSTICK");
       Click("Scene/UI/Controls/Close");
-      AircraftPhysics ap = Fly("36");
+      Fly("36", 0.1f);
+      AircraftPhysics ap = Ap;
       Program.Drag(Program.Find(Flight + "Throttle/Engines4/Joystick"), new Vector2(0f, 100f));
       Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
       Assert.Equal(1f, ap.Throttle);
@@ -119,7 +103,8 @@ public class FlightTests : SceneTest {
   // On the runway: gear, flaps, auto-brakes, reversers, an engine shut down and restarted.
   [Fact]
   public void PanelButtonsWorkTheSystemsOnTheGround() {
-    AircraftPhysics ap = Fly("36");
+    Fly("36", 0.1f);
+    AircraftPhysics ap = Ap;
     Shows(Flight + "Gear/Button", "GEAR ON GROUND");
     Assert.True(ap.GearDown);
     Click(Flight + "Flaps/Increase");
@@ -159,7 +144,8 @@ public class FlightTests : SceneTest {
   // In flight: gear refused while moving, reversers in the air, flaps and gear above their speeds.
   [Fact]
   public void PanelButtonsRefuseTheSystemsInFlight() {
-    AircraftPhysics ap = Fly(null);
+    Fly(null, 0.1f);
+    AircraftPhysics ap = Ap;
     Shows(Flight + "Gear/Button", "GEAR RETRACTING");
     Shows(Flight + "Reverse", "NO REVERSER");
     Assert.True(Until(() => !ap.GearAnimPlaying, 3f));
@@ -189,7 +175,8 @@ public class FlightTests : SceneTest {
     Seconds(0.1f);
     Program.Find("Scene/UI/Settings/UnitsMeasure").GetComponent<UISlider>().sliderValue = 1f;
     Click("Scene/UI/Settings/Close");
-    AircraftPhysics ap = Fly(null);
+    Fly(null, 0.1f);
+    AircraftPhysics ap = Ap;
     Seconds(0.1f);
     string pfd = UI + "Info/Screens/PFD/";
     Assert.Equal((ap.FwdAndBackSpeed * 2.236936f).ToString("F0") + "mph", Text(pfd + "Speed") + Text(pfd + "SpeedUnit"));
@@ -248,7 +235,7 @@ public class FlightTests : SceneTest {
   // A stall; restarted: gear and flaps overspeed, bank angle, sink rate, terrain, callouts.
   [Fact]
   public void FlightWarningsAreShown() {
-    Fly("High Above");
+    Fly("High Above", 0.1f);
     List<object> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<Heard>().All;
     Axis("Throttle", -1f);
     Axis("Pitch", 1f);
@@ -289,7 +276,8 @@ public class FlightTests : SceneTest {
   // Off the runway at speed the gear breaks: damage screen for a while, gear refused from then on.
   [Fact]
   public void LeavingTheRunwayBreaksTheGear() {
-    AircraftPhysics ap = Fly("36");
+    Fly("36", 0.1f);
+    AircraftPhysics ap = Ap;
     Damageable dmg = ap.GetComponent<Damageable>();
     List<object> told = Program.Find("Scene/Panel/Sub/Aircraft").AddComponent<Heard>().All;
     Axis("Throttle", 1f);
@@ -313,7 +301,8 @@ public class FlightTests : SceneTest {
   // Taken off and pushed back at the runway, the aircraft lands hard: both main gears break.
   [Fact]
   public void HardLandingBreaksTheGear() {
-    AircraftPhysics ap = Fly("36");
+    Fly("36", 0.1f);
+    AircraftPhysics ap = Ap;
     Damageable dmg = ap.GetComponent<Damageable>();
     Axis("Throttle", 1f);
     Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
@@ -334,7 +323,8 @@ public class FlightTests : SceneTest {
   // go after 120 to 140 s.
   [Fact]
   public void CrashLeavesWrecksRemovedAfterTheirTime() {
-    AircraftPhysics ap = Fly("High Above");
+    Fly("High Above", 0.1f);
+    AircraftPhysics ap = Ap;
     Damageable dmg = ap.GetComponent<Damageable>();
     List<object> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<Heard>().All;
     Axis("Throttle", 1f);
@@ -363,7 +353,8 @@ public class FlightTests : SceneTest {
   // Ditched gently (spoilers, 2 m/s down) it floats; restarted and dived in, it is damaged and sinks.
   [Fact]
   public void FloatsAfterAGentleDitchingAndIsDamagedByAFastOne() {
-    AircraftPhysics ap = Fly("Approach 18");
+    Fly("Approach 18", 0.1f);
+    AircraftPhysics ap = Ap;
     Axis("Throttle", -1f);
     Assert.True(Descend(ap, () => ap.GroundDist > 60f ? -20f : -2f, 68f, true, () => ap.InWater));
     Axis("Pitch", 0f);
@@ -393,7 +384,8 @@ public class FlightTests : SceneTest {
   // engines shut down fade out, one restarted spools its start-up sound, then the loop is back.
   [Fact]
   public void SoundsFollowEnginesGearTyresAndGroundRoll() {
-    AircraftPhysics ap = Fly(null);
+    Fly(null, 0.1f);
+    AircraftPhysics ap = Ap;
     AircraftSounds snd = ap.GetComponent<AircraftSounds>();
     Func<string, AudioSource> Source = clip => Array.Find(ap.GetComponents<AudioSource>(), a => a.clip.name == clip);
     AudioSource loop = Source("EngineLoop"), start = Source("EngineStart"), roll = Source("GroundRoll");

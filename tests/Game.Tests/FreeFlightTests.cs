@@ -4,16 +4,6 @@ using Xunit;
 
 // The free-flight set-up, driven through the menu's buttons from the main menu.
 public class FreeFlightTests : SceneTest {
-  static MenuFreeFlight Menu { get { return SceneFreeFlight.Menu; } }
-
-  static void Click(MenuFreeFlight.BaseItem item) {
-    Program.Click(item.Button.gameObject);
-  }
-
-  static void Fly() {
-    Program.Click(Menu.transform.Find("Fly").gameObject);
-  }
-
   // Cargo aircraft with slippery runways, the 4x4 at the airport, the flatbed in the hold, night,
   // then the location chosen.
   [Theory]
@@ -22,15 +12,8 @@ public class FreeFlightTests : SceneTest {
   [InlineData("Turned OFF")]
   [InlineData("High Above")]
   public void StartSpawnsTheChoicesWhereChosen(string location) {
-    Seconds(0.1f);
-    Click(Menu.AircraftItems[0]);
-    Click(Menu.CustomItems.First(c => c.ItemType == FFParamType.ItemSlipperyRunways));
-    Click(Menu.VehicleItems[0]);
-    Click(Menu.VehicleItems[1]);
-    Program.Click(Menu.VehicleLocInTransport.gameObject);
-    Click(Menu.TimeOfDayItems[1]);
-    Program.Click(Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
-    Fly();
+    Fly(location, 0f, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemSlipperyRunways), Menu.VehicleItems[0].Button,
+      Menu.VehicleItems[1].Button, Menu.VehicleLocInTransport, Menu.TimeOfDayItems[1].Button);
 
     Airport airport = SceneWorld.Airport;
     Path runway = airport.Runways[0].MainDir;
@@ -64,10 +47,7 @@ public class FreeFlightTests : SceneTest {
   // The 4x4 alone in the hold keeps the place computed for it at the back of the bay.
   [Fact]
   public void The4x4AloneInTheHoldKeepsItsPlace() {
-    Seconds(0.1f);
-    Click(Menu.VehicleItems[0]);
-    Program.Click(Menu.VehicleLocInTransport.gameObject);
-    Fly();
+    Fly(null, 0f, Menu.VehicleItems[0].Button, Menu.VehicleLocInTransport);
     MissionsManager.VehiclePrepPrms bay = SceneMenus.MissionsMng.FindVehiclePrep(ScenePrefabs.CargoAircraft);
     float length = SceneMenus.MissionsMng.FindVehiclePrep(ScenePrefabs.Vehicle4x4).Length;
     Assert.Equal(bay.CargoMaxLongitude - (length + 0.8f) * 0.5f, Menu.VehicleItems[0].Params[0].GetFloatValue(), 3);

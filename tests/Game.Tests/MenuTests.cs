@@ -5,23 +5,10 @@ using Xunit;
 // The main menu, unlocks, settings and controls, pause and end of mission, through the scene.
 public class MenuTests : SceneTest {
   static UIManager UI { get { return SceneMenus.UI; } }
-  static MenuFreeFlight FreeFlight { get { return SceneFreeFlight.Menu; } }
-
-  static void Click(string path) {
-    Program.Click(Program.Find("Scene/UI/" + path));
-  }
 
   static void Key(string key) {
     Program.Execute("key " + key, TextWriter.Null);
     EngineLoop.RunFrame();
-  }
-
-  // Each start runs on the settings store of the file, saved before the next start.
-  static void Start(string prefs) {
-    PlayerPrefs.Save();
-    PlayerPrefs.Open(prefs);
-    Scene.Build();
-    Seconds(0.1f);
   }
 
   static void AssertMessage(string title, string price, bool canUnlock) {
@@ -36,7 +23,7 @@ public class MenuTests : SceneTest {
     StringWriter output = new StringWriter();
     Program.Execute("frames 30", output);
     Program.Execute("screen", output);
-    Click("MainMenu/Tabs/WINGS");
+    Click("Scene/UI/MainMenu/Tabs/WINGS");
     Program.Execute("frames 1", output);
     Program.Execute("screen", output);
     string text = output.ToString();
@@ -46,7 +33,7 @@ public class MenuTests : SceneTest {
     Assert.Contains("Scene/UI/MainMenu/FreeFlight/Fly/Label: FLY", text);
     Assert.Contains("Scene/UI/MainMenu/WingsMenu/SystemReady: CHARTBOOST INITIALIZED", text);
     Assert.Contains("Scene/UI/MainMenu/WingsMenu/RewardedAds/Info: ", text);
-    Assert.False(FreeFlight.gameObject.activeSelf);
+    Assert.False(Menu.gameObject.activeSelf);
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
@@ -55,24 +42,24 @@ public class MenuTests : SceneTest {
   public void LockedItemsAreBoughtWithWingsAndStayBought() {
     string prefs = System.IO.Path.GetTempFileName();
     try {
-      Start(prefs);
-      Program.Click(FreeFlight.AircraftItems[1].Button.gameObject);
+      StartWith(prefs);
+      Program.Click(Menu.AircraftItems[1].Button.gameObject);
       AssertMessage("UNLOCK", "300", true);
-      Click("MessageBox/UnlockButtons/Unlock");
-      Assert.Null(FreeFlight.AircraftItems[1].Lock);
-      Click("MainMenu/FreeFlight/Locations/NorthAirport");
+      Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+      Assert.Null(Menu.AircraftItems[1].Lock);
+      Click("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport");
       AssertMessage("UNLOCK", "200", true);
-      Click("MessageBox/UnlockButtons/Unlock");
+      Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
       Assert.Equal("0", UI.WingsLabel.text);
-      Program.Click(FreeFlight.VehicleItems[2].Button.gameObject);
+      Program.Click(Menu.VehicleItems[2].Button.gameObject);
       AssertMessage("LOCKED", "1000", false);
-      Click("MessageBox/Ok");
+      Click("Scene/UI/MessageBox/Ok");
       Assert.False(UI.MessageBox.activeSelf);
 
-      Start(prefs);
-      Assert.Null(FreeFlight.AircraftItems[1].Lock);
+      StartWith(prefs);
+      Assert.Null(Menu.AircraftItems[1].Lock);
       Assert.Null(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Lock"));
-      Assert.NotNull(FreeFlight.VehicleItems[2].Lock);
+      Assert.NotNull(Menu.VehicleItems[2].Lock);
       Assert.Equal("0", UI.WingsLabel.text);
       Assert.Equal(0, EngineLoop.ExceptionCount);
     } finally {
@@ -84,8 +71,8 @@ public class MenuTests : SceneTest {
   public void SettingsAndControlsAreAppliedSavedAndRestored() {
     string prefs = System.IO.Path.GetTempFileName();
     try {
-      Start(prefs);
-      Click("MainMenu/Settings");
+      StartWith(prefs);
+      Click("Scene/UI/MainMenu/Settings");
       Seconds(0.1f);
       MenuSettings s = UI.SettingsMenu;
       s.MasterVolumeSlider.sliderValue = 0.6f;
@@ -93,19 +80,19 @@ public class MenuTests : SceneTest {
       s.CollisionWarnTimeSlider.sliderValue = 0.25f;
       s.HUDTransparencySlider.sliderValue = 0.5f;
       s.UnitsMeasureSlider.sliderValue = 1f;
-      Click("Settings/FPSLimit40");
-      Click("Settings/TerrainBump");
-      Click("Settings/BlobShadow");
-      Click("Settings/CamFlavours/Cam0/Down");
-      Click("Settings/Close");
-      Click("MainMenu/Controls");
+      Click("Scene/UI/Settings/FPSLimit40");
+      Click("Scene/UI/Settings/TerrainBump");
+      Click("Scene/UI/Settings/BlobShadow");
+      Click("Scene/UI/Settings/CamFlavours/Cam0/Down");
+      Click("Scene/UI/Settings/Close");
+      Click("Scene/UI/MainMenu/Controls");
       Seconds(0.1f);
-      Click("Controls/Presets/JOYSTICK");
+      Click("Scene/UI/Controls/Presets/JOYSTICK");
       UI.ControlsMenu.RollSensitivitySlider.sliderValue = 0.8f;
-      Click("Controls/PitchInvert");
+      Click("Scene/UI/Controls/PitchInvert");
       for (int start = 0; start < 2; start++) {
         if (start == 1)
-          Start(prefs);
+          StartWith(prefs);
         s = UI.SettingsMenu;
         Assert.Equal(0.6f, Useful.SoundMasterVolume, 3);
         Assert.Equal(0.3f, UI.GamePanel.WarnDisplay.MasterWarningsVolume, 3);
@@ -132,7 +119,7 @@ public class MenuTests : SceneTest {
   public void PauseAndEndOfMissionShowTheirMenus() {
     SceneWorld.FreeFlightMission.Reward = 150;
     Seconds(0.1f);
-    Click("MainMenu/FreeFlight/Fly");
+    Click("Scene/UI/MainMenu/FreeFlight/Fly");
     Seconds(0.1f);
     Key("Escape");
     Assert.True(UI.PauseMenu.gameObject.activeSelf);
@@ -148,10 +135,10 @@ public class MenuTests : SceneTest {
     Assert.Equal("LEVEL COMPLETED", end.GeneralInfoLabel.text);
     Assert.Equal("+150", end.ProgressValLabels[4].text);
     Assert.Equal("650", end.ProgressValLabels[3].text);
-    Click("EndMenu/Next");
+    Click("Scene/UI/EndMenu/Next");
     Assert.True(UI.MainMenuRoot.activeSelf);
 
-    Click("MainMenu/FreeFlight/Fly");
+    Click("Scene/UI/MainMenu/FreeFlight/Fly");
     UI.MissionsMng.OnMissionOver(false);
     Seconds(UI.EndMenuDelay + 0.1f);
     Assert.Equal("LEVEL FAILED", end.GeneralInfoLabel.text);

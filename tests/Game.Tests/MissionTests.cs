@@ -6,10 +6,7 @@ using Xunit;
 
 // The MISSIONS tab's missions, and cargo transfers and airdrops in free flight, from the main menu.
 public class MissionTests : SceneTest, IDisposable {
-  static MenuFreeFlight Menu { get { return SceneFreeFlight.Menu; } }
-  static MissionsManager Mng { get { return SceneMenus.MissionsMng; } }
   static string Title { get { return Scene.Messages.Title.text; } }
-  static string Warning { get { return Text("Panel/Warnings/Label"); } }
   static bool FlightControls { get { return Useful.UseGamePanel.UIBlocks[(int)PanelGame.UIBlock.RollPitch].activeSelf; } }
 
   void IDisposable.Dispose() {
@@ -17,58 +14,20 @@ public class MissionTests : SceneTest, IDisposable {
     Dispose();
   }
 
-  static void Click(string path) { Program.Click(Program.Find("Scene/" + path)); }
-  static void Sub(string path) { Click("Panel/Sub/" + path); }
-  static void Tut(string path) { Click("Panel/Tutorial/" + path); }
-  static string Text(string path) { return Program.Find("Scene/" + path).GetComponent<UILabel>().text; }
+  static void Sub(string path) { Click("Scene/Panel/Sub/" + path); }
+  static void Tut(string path) { Click("Scene/Panel/Tutorial/" + path); }
   static void Pedal(float v, float s) { Input.SetAxis("Pitch", v); Seconds(s); Input.SetAxis("Pitch", 0f); }
-
-  static void Until(Func<bool> done, float s) {
-    for (float t = 0f; t < s && !done(); t += 0.5f) Seconds(0.5f);
-    Assert.True(done());
-  }
 
   static Mission Play(string mission) {
     Seconds(0.1f);
-    Click("UI/MainMenu/Tabs/MISSIONS");
-    Click("UI/MainMenu/MissionsMenu/" + mission);
+    Click("Scene/UI/MainMenu/Tabs/MISSIONS");
+    Click("Scene/UI/MainMenu/MissionsMenu/" + mission);
     Seconds(0.5f);
     return Mng.CrtMission;
   }
 
-  // Free flight with the items (or places) clicked, IN PERSON bought (for person), from the location.
-  static Mission FreeFlight(string location, bool person, params object[] clicks) {
-    Seconds(0.1f);
-    Mng.AddW(500, false);
-    Program.Click(Menu.AircraftItems[0].Button.gameObject);
-    if (person) {
-      Program.Click(Custom(FFParamType.ItemInPerson).Button.gameObject);
-      Click("UI/MessageBox/UnlockButtons/Unlock");
-    }
-    foreach (object c in clicks)
-      Program.Click(c is MenuFreeFlight.BaseItem item ? item.Button.gameObject : ((Component)c).gameObject);
-    Program.Click(Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
-    Program.Click(Menu.transform.Find("Fly").gameObject);
-    Seconds(0.2f);
-    return SceneWorld.FreeFlightMission;
-  }
-
-  static MenuFreeFlight.CustomItem Custom(FFParamType type) { return Menu.CustomItems.First(c => c.ItemType == type); }
-
   static void OpenFlatDoor() { Sub("Aircraft/UI/Misc/Toggle"); Sub("Aircraft/UI/Misc/Content/Items/Item2"); Seconds(3.5f); }
   static void Mode(int n) { Sub("Modes/Toggle"); Sub("Modes/Content/Mode" + n); Seconds(0.1f); }
-
-  // The person turns to look at the point (the rotate joystick: 170 degrees over its radius, 60).
-  static void LookAt(Mission m, Vector3 target) {
-    Transform p = m.CrtControllable.transform;
-    GameObject rotate = Program.Find("Scene/Panel/Sub/Person/UI/Rotate");
-    float angle = Vector3.SignedAngle(p.forward, Useful.GetPlanarVector(target - p.position), Vector3.up);
-    rotate.SendMessage("OnPress", true);
-    rotate.SendMessage("OnDrag", new Vector2(angle / 170f * 60f, 0f));
-    Seconds(0.5f);
-    rotate.SendMessage("OnPress", false);
-    Seconds(0.3f);
-  }
 
   // The driven vehicle rolls (in reverse: toggled) with the pedal for s seconds, then brakes.
   static void Drive(float pedal, float s, bool reverse = false) {
@@ -110,14 +69,14 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(LimitedControl.Rudder, input.Limited);
     Tut("Yaw/NEXT");
     Assert.Equal(LimitedControl.Unlimited, input.Limited);
-    Until(() => tut.CurrentBox.Container.name == "Method", 40f);
+    Assert.True(Until(() => tut.CurrentBox.Container.name == "Method", 40f));
     Assert.Equal(Useful.MobileControlMethod.Joystick, Useful.PitchInputType);
     Tut("Method/TILT");
     Assert.Equal(Useful.MobileControlMethod.Tilt, Useful.PitchInputType);
     Assert.Equal(0.8f, slider.sliderValue, 4);
     Tut("Method/MIXED");
     Tut("Method/NEXT");
-    Until(() => tut.CurrentBox.Container.name == "End", 40f);
+    Assert.True(Until(() => tut.CurrentBox.Container.name == "End", 40f));
     Assert.Equal(new[] { 11, 12, 13, 14, 15, 21, 22, 23, 24 }, collected);
     int wings = Mng.CrtW;
     Tut("End/FINISH");
@@ -145,16 +104,16 @@ public class MissionTests : SceneTest, IDisposable {
     Drive(0.5f, 4.5f, true);
     Assert.Equal("TRANSFER CARGO", Title);
     Sub("Vehicle/UI/Transfer");
-    Until(() => Title == "REPEAT", 20f);
+    Assert.True(Until(() => Title == "REPEAT", 20f));
     Assert.Equal(3, hold.Items.Count);
     Drive(1f, 2f);
     Sub("Vehicle/UI/InPerson");
     Seconds(0.5f);
-    LookAt(m, truck.transform.position);
+    TurnTo(truck.transform.position);
     Sub("Person/UI/Interact/Button1");
     Drive(0.5f, 4f, true);
     Sub("Vehicle/UI/Transfer");
-    Until(() => Title == "CARGO OPERATION COMPLETED", 20f);
+    Assert.True(Until(() => Title == "CARGO OPERATION COMPLETED", 20f));
     Assert.Equal(new[] { 2, 1 }, new[] { hold.Items.Count, truck.Items.Count });
     Assert.True(FlightControls);
     Assert.Equal(Interior.DoorState.Open, hold.GetFlatDoorStatus().CrtDoorState);
@@ -171,16 +130,16 @@ public class MissionTests : SceneTest, IDisposable {
     Transform aircraft = m.Controllables[0].transform;
     CargoBay truck = m.Controllables[1].GetComponent<CargoBay>();
     VehicleAIInput ai = truck.GetComponent<VehicleAIInput>();
-    Until(() => ai.Chase.IsWaiting, 15f);
+    Assert.True(Until(() => ai.Chase.IsWaiting, 15f));
     Assert.InRange(aircraft.InverseTransformPoint(truck.transform.position).z, -52f, -48f);
     Assert.Equal("OPEN CARGO DOOR", Title);
     Assert.False(FlightControls);
     Seconds(2f);
     OpenFlatDoor();
-    Until(() => aircraft.GetComponent<CargoBay>().Items.Count == 2, 40f);
+    Assert.True(Until(() => aircraft.GetComponent<CargoBay>().Items.Count == 2, 40f));
     Vector3 at = aircraft.InverseTransformPoint(truck.transform.position);
     Assert.True(Mathf.Abs(at.x) < 0.5f && Mathf.Abs(at.z + 15f) < 1f, at.ToString());
-    Until(() => Mng.MissionOver != 0, 20f);
+    Assert.True(Until(() => Mng.MissionOver != 0, 20f));
     Assert.Equal(1, Mng.MissionOver);
     Assert.True(FlightControls);
     Assert.Equal(0, EngineLoop.ExceptionCount);
@@ -190,7 +149,8 @@ public class MissionTests : SceneTest, IDisposable {
   // then with it open the packages move over, each to the mirror of its place.
   [Fact]
   public void TransferMovesThePackagesToTheAlignedFlatbed() {
-    Mission m = FreeFlight("Turned OFF", false, Custom(FFParamType.ItemPlanePackages), Menu.VehicleItems[1]);
+    Fly("Turned OFF", 0.2f, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemPlanePackages), Menu.VehicleItems[1].Button);
+    Mission m = SceneWorld.FreeFlightMission;
     CargoBay hold = m.Controllables[0].GetComponent<CargoBay>(), flatbed = m.Controllables[1].GetComponent<CargoBay>();
     Mode(2);
     Sub("Vehicle/UI/Transfer");
@@ -216,7 +176,7 @@ public class MissionTests : SceneTest, IDisposable {
   [InlineData(false, "NOTHING TO TRANSFER CARGO WITH")]
   [InlineData(true, "NO SPACE FOR THE CARGO")]
   public void TransferWarnsWithoutCargoOrSpace(bool vehicleInHold, string warning) {
-    FreeFlight("Turned OFF", false, Menu.VehicleItems[1], Menu.VehicleItems[0], vehicleInHold ? Menu.VehicleLocInTransport : Menu.VehicleItems[0]);
+    Fly("Turned OFF", 0.2f, Menu.VehicleItems[1].Button, Menu.VehicleItems[0].Button, vehicleInHold ? Menu.VehicleLocInTransport : Menu.VehicleItems[0].Button);
     Mode(3);
     Sub("Vehicle/UI/Transfer");
     Assert.Equal(warning, Warning);
@@ -226,14 +186,16 @@ public class MissionTests : SceneTest, IDisposable {
   // leave with the bay's velocity and descend under their parachutes; the aircraft flies on.
   [Fact]
   public void AirdropSlidesTiltsAndReleasesThePackagesUnderTheirParachutes() {
-    Mission m = FreeFlight("Approach 36", true, Custom(FFParamType.ItemPlanePackages));
+    BuyInPerson();
+    Fly("Approach 36", 0.2f, Custom(FFParamType.ItemPlanePackages));
+    Mission m = SceneWorld.FreeFlightMission;
     CargoBay hold = m.Controllables[0].GetComponent<CargoBay>();
     CargoItem[] items = hold.Items.ToArray();
     OpenFlatDoor();
     Sub("Aircraft/UI/InPerson");
     Seconds(0.5f);
-    LookAt(m, hold.transform.position - hold.transform.forward * 20f);
-    Assert.Equal("AIRDROP", Text("Panel/Sub/Person/UI/Interact/Button1/Label"));
+    TurnTo(hold.transform.position - hold.transform.forward * 20f);
+    Assert.Equal("AIRDROP", Text("Scene/Panel/Sub/Person/UI/Interact/Button1/Label"));
     Sub("Person/UI/Interact/Button1");
     bool tilted = false;
     HashSet<CargoItem> released = new HashSet<CargoItem>();
@@ -262,20 +224,22 @@ public class MissionTests : SceneTest, IDisposable {
   // Dropped over the island, the 4x4 lands under its parachute, which packs, and drives away.
   [Fact]
   public void AnAirdroppedVehicleLandsAndCanBeDriven() {
-    Mission m = FreeFlight("Approach 36", true, Menu.VehicleItems[0], Menu.VehicleLocInTransport, Custom(FFParamType.Item4x4Parachute));
+    BuyInPerson();
+    Fly("Approach 36", 0.2f, Menu.VehicleItems[0].Button, Menu.VehicleLocInTransport, Custom(FFParamType.Item4x4Parachute));
+    Mission m = SceneWorld.FreeFlightMission;
     VehiclePhysics vehicle = m.Controllables[1].GetComponent<VehiclePhysics>();
     Parachute parachute = vehicle.GetComponent<Parachute>();
     OpenFlatDoor();
-    Until(() => m.Controllables[0].transform.position.z > -5500f, 40f);  // over the island
+    Assert.True(Until(() => m.Controllables[0].transform.position.z > -5500f, 40f));  // over the island
     Sub("Aircraft/UI/InPerson");
     Seconds(0.5f);
-    LookAt(m, vehicle.transform.position);
+    TurnTo(vehicle.transform.position);
     Pedal(1f, 0.8f);
-    LookAt(m, vehicle.transform.position);
+    TurnTo(vehicle.transform.position);
     Sub("Person/UI/Interact/Button2");
     Seconds(3f);
     Assert.True(parachute.IsOpen);
-    Until(() => !parachute.IsOpen, 150f);
+    Assert.True(Until(() => !parachute.IsOpen, 150f));
     Assert.Equal(SceneWorld.TarmacHeight, vehicle.transform.position.y, 1);
     Mode(2);
     Pedal(1f, 2f);

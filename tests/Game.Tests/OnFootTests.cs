@@ -8,7 +8,6 @@ using Xunit;
 // its hold, the parachute, looking at vehicles and cargo, driving from the panel, AI vehicles on a
 // route.
 public class OnFootTests : SceneTest, IDisposable {
-  static MenuFreeFlight Menu => SceneFreeFlight.Menu;
   static Mission M => SceneWorld.FreeFlightMission;
   static PersonPhysics P => M.GetComponentsOfMissionObjects<PersonPhysics>().FirstOrDefault();
   static Transform Aircraft => M.Controllables[0].transform;
@@ -24,28 +23,11 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.Equal(0, exceptions);
   }
 
+  const string Sub = "Scene/Panel/Sub/";
   static GameObject Ui(string path) => Program.Find("Scene/Panel/Sub").transform.Find(path).gameObject;
-  static void Click(string path) { Program.Click(Ui(path)); }
-  static string Text(string path) => Ui(path).GetComponent<UILabel>().text;
-  static string Warning => Program.Find("Scene/Panel/Warnings/Label").GetComponent<UILabel>().text;
-  static GameObject Custom(FFParamType type) => Menu.CustomItems.First(c => c.ItemType == type).Button.gameObject;
-
-  // IN PERSON bought with wings earned (as a won mission adds them), then the choices; FLY.
-  static void Fly(string location, params GameObject[] choices) {
-    Seconds(0.1f);
-    SceneMenus.MissionsMng.AddW(500, false);
-    Program.Click(Menu.AircraftItems[0].Button.gameObject);
-    Program.Click(Custom(FFParamType.ItemInPerson));
-    Program.Click(Program.Find("Scene/UI/MessageBox/UnlockButtons/Unlock"));
-    foreach (GameObject choice in choices)
-      Program.Click(choice);
-    Program.Click(Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
-    Program.Click(Menu.transform.Find("Fly").gameObject);
-    Seconds(0.5f);
-  }
 
   static void InPerson() {
-    Click("Aircraft/UI/InPerson");
+    Click(Sub + "Aircraft/UI/InPerson");
     Seconds(0.5f);
     Assert.Same(P.GetComponent<PersonUserInput>(), M.CrtControllable);
   }
@@ -69,11 +51,6 @@ public class OnFootTests : SceneTest, IDisposable {
     Seconds(0.2f);
   }
 
-  // The rotate joystick turns the person by up to 170 degrees, over its radius (60).
-  static void TurnTo(Vector3 target) {
-    Hold("Person/UI/Rotate", Vector3.SignedAngle(P.transform.forward, Useful.GetPlanarVector(target - P.Position), Vector3.up) / 170f * 60f, 0f, 0.5f);
-  }
-
   static void WalkTo(Transform target, float dist) {
     TurnTo(target.position);
     Input.SetAxis("Pitch", 1f);
@@ -87,7 +64,8 @@ public class OnFootTests : SceneTest, IDisposable {
   // ramp into the hold.
   [Fact]
   public void InPersonStartsBesideTheAircraftWalksStrafesTurnsJumpsAndBoardsUpTheRamp() {
-    Fly("36");
+    BuyInPerson();
+    Fly("36", 0.5f);
     InPerson();
     Vector3 at = InHold;
     Assert.True((M.FreeFlightPersonPosGround - at).magnitude < 0.05f && !P.IsOnProxyCollider);
@@ -96,7 +74,7 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.InRange(InHold.z - at.z, 4.5f, 6.5f);
     Axis("Roll", 1f, 0.4f);
     Assert.InRange(InHold.x - at.x, 0.8f, 1.9f);
-    Click("Person/UI/Jump");
+    Click(Sub + "Person/UI/Jump");
     Seconds(0.3f);
     Assert.True(P.Position.y > Ground + 1f);
     Seconds(1f);
@@ -115,7 +93,8 @@ public class OnFootTests : SceneTest, IDisposable {
 
   [Fact]
   public void JumpingInFlightTheParachuteOpensPastItsFallSpeedSteersAndLands() {
-    Fly("Approach 36");
+    BuyInPerson();
+    Fly("Approach 36", 0.5f);
     while (Aircraft.position.z < -5800f)  // over the island
       Seconds(1f);
     InPerson();
@@ -127,7 +106,7 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.True(Ui("Person/UI/Parachute").activeSelf && !Ui("Person/UI/Jump").activeSelf);
     while (P.Position.y > 60f)
       Seconds(0.5f);
-    Click("Person/UI/Parachute");
+    Click(Sub + "Person/UI/Parachute");
     Seconds(3f);
     PersonUserInput input = P.GetComponent<PersonUserInput>();
     Assert.True(input.InParachuteMode && -P.Velocity.y > 4f && -P.Velocity.y < 6f);
@@ -148,25 +127,26 @@ public class OnFootTests : SceneTest, IDisposable {
 
   [Fact]
   public void LookingAtAVehicleOffersDriveAndItIsLeftOnlyWhenStill() {
-    Fly("Turned OFF", Menu.VehicleItems[0].Button.gameObject);
+    BuyInPerson();
+    Fly("Turned OFF", 0.5f, Menu.VehicleItems[0].Button);
     InPerson();
     VehiclePhysics v = Vehicle;
     WalkTo(v.transform, 5f);
-    Assert.Equal("4X4", Text("Person/UI/Interact/Title"));
-    Assert.Equal("DRIVE", Text("Person/UI/Interact/Button1/Label"));
-    Click("Person/UI/Interact/Button1");
+    Assert.Equal("4X4", Text(Sub + "Person/UI/Interact/Title"));
+    Assert.Equal("DRIVE", Text(Sub + "Person/UI/Interact/Button1/Label"));
+    Click(Sub + "Person/UI/Interact/Button1");
     Seconds(0.2f);
     Assert.Same(v.GetComponent<VehicleUserInput>(), M.CrtControllable);
     Assert.False(Ui("Vehicle/UI/Transfer").activeSelf);
     Input.SetAxis("Pitch", 1f);
     Seconds(2f);
-    Click("Vehicle/UI/InPerson");
+    Click(Sub + "Vehicle/UI/InPerson");
     Input.SetAxis("Pitch", 0f);
     Seconds(0.2f);
     Assert.Equal("CAN'T LEAVE THE VEHICLE HERE", Warning);
     Assert.Same(v.GetComponent<VehicleUserInput>(), M.CrtControllable);
     Seconds(4f);
-    Click("Vehicle/UI/InPerson");
+    Click(Sub + "Vehicle/UI/InPerson");
     Seconds(0.5f);
     Assert.Same(P.GetComponent<PersonUserInput>(), M.CrtControllable);
     Assert.True((P.Position - v.transform.Find("ExitLeft").position).magnitude < 0.3f);
@@ -174,12 +154,13 @@ public class OnFootTests : SceneTest, IDisposable {
 
   [Fact]
   public void DrivingFromThePanelSteersThrottlesBrakesReversesAndLights() {
-    Fly("Turned OFF", Menu.VehicleItems[1].Button.gameObject);
+    BuyInPerson();
+    Fly("Turned OFF", 0.5f, Menu.VehicleItems[1].Button);
     InPerson();
     VehiclePhysics v = Vehicle;
     WalkTo(v.transform, 6f);
     Useful.UseTouchControls = true;
-    Click("Person/UI/Interact/Button1");
+    Click(Sub + "Person/UI/Interact/Button1");
     Seconds(0.2f);
     Assert.True(Ui("Vehicle/UI/Transfer").activeSelf);  // the flatbed has a bay
     Vector3 start = v.Position;
@@ -194,7 +175,7 @@ public class OnFootTests : SceneTest, IDisposable {
     Ui("Vehicle/UI/Steer").SendMessage("OnPress", false);
     Ui("Vehicle/UI/Throttle").SendMessage("OnPress", false);
     Assert.True(Vector3.Dot(v.Position - start, v.transform.forward) > 5f);
-    Click("Vehicle/UI/AutoBrakes");
+    Click(Sub + "Vehicle/UI/AutoBrakes");
     Assert.Equal(0, v.AutoBrakes);
     float speed = v.FwdAndBackSpeed;
     Seconds(0.5f);
@@ -203,29 +184,30 @@ public class OnFootTests : SceneTest, IDisposable {
     Seconds(2f);
     Assert.True(Mathf.Abs(v.FwdAndBackSpeed) < 0.5f);
     Ui("Vehicle/UI/Brakes").SendMessage("OnPress", false);
-    Click("Vehicle/UI/Reverse");
+    Click(Sub + "Vehicle/UI/Reverse");
     Hold("Vehicle/UI/Throttle", 0f, 100f, 2f);
     Assert.True(v.Reverse && v.FwdAndBackSpeed < -1f);
-    Click("Vehicle/UI/Lights");
+    Click(Sub + "Vehicle/UI/Lights");
     Assert.True(v.GetComponent<ObjectLights>().AnyOn);
-    Click("Vehicle/UI/FreeLook");
+    Click(Sub + "Vehicle/UI/FreeLook");
     Assert.False(SceneWorld.Cams.AutoRotateAroundTarget);
   }
 
   [Fact]
   public void LookingAtCargoInFlightOffersAirdropAndDropsIt() {
-    Fly("Approach 36", Menu.VehicleItems[0].Button.gameObject, Menu.VehicleLocInTransport.gameObject, Custom(FFParamType.Item4x4Parachute));
-    Click("Aircraft/UI/Misc/Toggle");
-    Click("Aircraft/UI/Misc/Content/Items/Item2");  // the flat door
+    BuyInPerson();
+    Fly("Approach 36", 0.5f, Menu.VehicleItems[0].Button, Menu.VehicleLocInTransport, Custom(FFParamType.Item4x4Parachute));
+    Click(Sub + "Aircraft/UI/Misc/Toggle");
+    Click(Sub + "Aircraft/UI/Misc/Content/Items/Item2");  // the flat door
     Seconds(3.5f);
     InPerson();
     VehiclePhysics v = Vehicle;
     WalkTo(v.transform, 4f);
-    Assert.Equal("AIRDROP", Text("Person/UI/Interact/Button2/Label"));
-    Click("Person/UI/Interact/Button1");
+    Assert.Equal("AIRDROP", Text(Sub + "Person/UI/Interact/Button2/Label"));
+    Click(Sub + "Person/UI/Interact/Button1");
     Seconds(0.2f);
     Assert.Equal("CAN'T LEAVE THE CARGO BAY NOW", Warning);
-    Click("Person/UI/Interact/Button2");
+    Click(Sub + "Person/UI/Interact/Button2");
     Seconds(0.2f);
     Assert.True(v.GetComponent<CargoItem>().InDropOut);
     Seconds(5f);
@@ -236,7 +218,8 @@ public class OnFootTests : SceneTest, IDisposable {
   // Of two items on the view's line, the nearer is selected, though the farther comes first.
   [Fact]
   public void TheNearestItemHitIsSelected() {
-    Fly("36");
+    BuyInPerson();
+    Fly("36", 0.5f);
     InPerson();
     GameObject go = new GameObject("Crates");
     go.SetActive(false);
@@ -247,7 +230,7 @@ public class OnFootTests : SceneTest, IDisposable {
       ItemType = PersonInteraction.TypeItem.Cargo, Container = go.transform, Spheres = new[] { new Vector4(0f, 0f, d, 0.5f) } }).ToArray();
     go.SetActive(true);
     Seconds(0.5f);
-    Assert.Equal("NEAR", Text("Person/UI/Interact/Title"));
+    Assert.Equal("NEAR", Text(Sub + "Person/UI/Interact/Title"));
   }
 
   // Without enough wings IN PERSON stays locked: no person, no button to switch to one.
@@ -255,7 +238,7 @@ public class OnFootTests : SceneTest, IDisposable {
   public void InPersonStaysLockedWithoutEnoughWings() {
     Seconds(0.1f);
     Program.Click(Menu.AircraftItems[0].Button.gameObject);
-    Program.Click(Custom(FFParamType.ItemInPerson));
+    Program.Click(Custom(FFParamType.ItemInPerson).gameObject);
     Assert.Equal("LOCKED", SceneMenus.UI.MessageTitle.text);
     Assert.Contains("800 wings", SceneMenus.UI.MessageText.text);
     StartFreeFlight();
@@ -273,7 +256,8 @@ public class OnFootTests : SceneTest, IDisposable {
   // that stops at the turn and arrives at the end.
   [Fact]
   public void AIVehicleFollowsItsRouteWaitsResumesAndTellsItsReceiver() {
-    Fly("Turned OFF", Menu.VehicleItems[0].Button.gameObject);
+    BuyInPerson();
+    Fly("Turned OFF", 0.5f, Menu.VehicleItems[0].Button);
     VehiclePhysics v = Vehicle;
     Transform t = v.transform;
     GameObject road = new GameObject("Road");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -23,11 +24,78 @@ public abstract class SceneTest : IDisposable {
     EngineLoop.Reset();
   }
 
+  protected static MenuFreeFlight Menu { get { return SceneFreeFlight.Menu; } }
+  protected static MissionsManager Mng { get { return SceneMenus.MissionsMng; } }
+  protected static string Warning { get { return Useful.UseGamePanel.WarnDisplay.WarningLabel.text; } }
+
   // From the main menu, the free-flight menu's FLY with its first choices.
   protected static void StartFreeFlight() {
+    Fly(null, 0.1f);
+  }
+
+  // From the main menu: the free-flight menu's choices clicked, the main airport's location (null:
+  // the default, the approach to 36), FLY; then s seconds.
+  protected static void Fly(string location, float s, params Component[] choices) {
     Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
+    foreach (Component choice in choices)
+      Program.Click(choice.gameObject);
+    if (location != null)
+      Program.Click(Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
+    Program.Click(Menu.transform.Find("Fly").gameObject);
+    Seconds(s);
+  }
+
+  protected static UIButtonMessage Custom(FFParamType type) {
+    return Menu.CustomItems.First(c => c.ItemType == type).Button;
+  }
+
+  // IN PERSON bought with wings earned (as a won mission adds them), for the cargo aircraft.
+  protected static void BuyInPerson() {
     Seconds(0.1f);
+    Mng.AddW(500, false);
+    Program.Click(Menu.AircraftItems[0].Button.gameObject);
+    Program.Click(Custom(FFParamType.ItemInPerson).gameObject);
+    Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+  }
+
+  // Each start runs on the settings store of the file, saved before the next start (resetFunds: the
+  // testing switch that starts again from the default funds).
+  protected static void StartWith(string prefs, bool resetFunds = false) {
+    PlayerPrefs.Save();
+    PlayerPrefs.Open(prefs);
+    ResetAds();
+    Scene.Build();
+    Mng.ResetFunds = resetFunds;
+    Seconds(0.1f);
+  }
+
+  // Clicks the active object at the path, then runs s seconds.
+  protected static void Click(string path, float s = 0f) {
+    Program.Click(Program.Find(path));
+    Seconds(s);
+  }
+
+  protected static string Text(string path) {
+    return Program.Find(path).GetComponent<UILabel>().text;
+  }
+
+  // The person turns to look at the point (the rotate joystick: 170 degrees over its radius, 60).
+  protected static void TurnTo(Vector3 target) {
+    Transform p = Useful.UseCrtControllable.transform;
+    GameObject rotate = Program.Find("Scene/Panel/Sub/Person/UI/Rotate");
+    float angle = Vector3.SignedAngle(p.forward, Useful.GetPlanarVector(target - p.position), Vector3.up);
+    rotate.SendMessage("OnPress", true);
+    rotate.SendMessage("OnDrag", new Vector2(angle / 170f * 60f, 0f));
+    Seconds(0.5f);
+    rotate.SendMessage("OnPress", false);
+    Seconds(0.3f);
+  }
+
+  // Runs frames until done, at most s seconds; tells whether it is done.
+  protected static bool Until(Func<bool> done, float s) {
+    for (float t = 0f; t < s && !done(); t += 0.02f)
+      EngineLoop.RunFrame();
+    return done();
   }
 
   protected static void Seconds(float s) {

@@ -9,18 +9,12 @@ using Xunit;
 // Wings and ads through the scene: the balance and its saving, the ad buttons with the stand-in
 // networks (an ad exists only when the test fills one), ad packs, the coins test panel, the offer.
 public class WingsTests : SceneTest {
-  const string Wings = "MainMenu/WingsMenu/";
+  const string Wings = "Scene/UI/MainMenu/WingsMenu/";
   static UIManager UI { get { return SceneMenus.UI; } }
-  static MissionsManager Mng { get { return SceneMenus.MissionsMng; } }
-
-  static void Click(string path) {
-    Program.Click(Program.Find("Scene/UI/" + path));
-    Seconds(0.1f);
-  }
 
   static void OpenWings() {
     Seconds(0.1f);
-    Click("MainMenu/Tabs/WINGS");
+    Click("Scene/UI/MainMenu/Tabs/WINGS", 0.1f);
   }
 
   static void RunTo(float time) {
@@ -31,37 +25,28 @@ public class WingsTests : SceneTest {
   static void AssertAdsError(string text) {
     Assert.Equal("ADS", UI.MessageTitle.text);
     Assert.StartsWith(text, UI.MessageText.text);
-    Click("MessageBox/Ok");
-  }
-
-  static void Start(string prefs, bool resetFunds = false) {
-    PlayerPrefs.Save();
-    PlayerPrefs.Open(prefs);
-    ResetAds();
-    Scene.Build();
-    Mng.ResetFunds = resetFunds;
-    Seconds(0.1f);
+    Click("Scene/UI/MessageBox/Ok", 0.1f);
   }
 
   [Fact]
   public void WingsStartFromDefaultFundsChangeAndAreRestored() {
     string prefs = System.IO.Path.GetTempFileName();
     try {
-      Start(prefs);
+      StartWith(prefs);
       Assert.Equal("500", UI.WingsLabel.text);
       SceneWorld.FreeFlightMission.Reward = 150;
       StartFreeFlight();
       Mng.OnMissionOver(true);
       Seconds(UI.EndMenuDelay + 0.1f);
-      Click("EndMenu/Next");
+      Click("Scene/UI/EndMenu/Next", 0.1f);
       Program.Click(SceneFreeFlight.Menu.AircraftItems[1].Button.gameObject);
-      Click("MessageBox/UnlockButtons/Unlock");
+      Click("Scene/UI/MessageBox/UnlockButtons/Unlock", 0.1f);
       Assert.Equal("350", UI.WingsLabel.text);
 
-      Start(prefs);
+      StartWith(prefs);
       Assert.Equal(new[] { 350, 650, 0 }, new[] { Mng.CrtW, Mng.TotalW, Mng.PurchasedW });
       Assert.Equal("350", UI.WingsLabel.text);
-      Start(prefs, true);  // the testing switch starts again from the default funds
+      StartWith(prefs, true);  // the testing switch starts again from the default funds
       Assert.Equal(new[] { 500, 500 }, new[] { Mng.CrtW, Mng.TotalW });
       Assert.Equal(0, EngineLoop.ExceptionCount);
     } finally {
@@ -79,11 +64,11 @@ public class WingsTests : SceneTest {
     Console.SetError(log);
     try {
       OpenWings();
-      Click(Wings + "WatchStatic");
+      Click(Wings + "WatchStatic", 0.1f);
       AssertAdsError("Could not show static ad!");
-      Click(Wings + "WatchVideo");
+      Click(Wings + "WatchVideo", 0.1f);
       AssertAdsError("Could not show video ad!");
-      Click(Wings + "RewardedAds/Watch");
+      Click(Wings + "RewardedAds/Watch", 0.1f);
       AssertAdsError("Could not show rewarded video ad!");
       Assert.Equal(500, Mng.CrtW);
 
@@ -110,23 +95,23 @@ public class WingsTests : SceneTest {
     ChartboostTestFill.TestOnlyFillNextAd(CBLocation.ItemStore);
     AdMobTestFill.TestOnlyFillNextAd("stand-in-video");
     OpenWings();
-    Click(Wings + "WatchStatic");  // not cached yet: its error stays until an ad shows
+    Click(Wings + "WatchStatic", 0.1f);  // not cached yet: its error stays until an ad shows
     RunTo(9.3f);
     string[] buttons = { "WatchStatic", "WatchVideo", "RewardedAds/Watch" };
     int[] rewards = { AdsSystem.StaticAdsNumWings, AdsSystem.RegularNumWings, AdsSystem.RewardedAdsNumWings };
     int wings = 500;
     for (int i = 0; i < buttons.Length; i++) {
-      Click(Wings + buttons[i]);
+      Click(Wings + buttons[i], 0.1f);
       Assert.False(UI.MessageBox.activeSelf);
       Assert.Equal(wings, Mng.CrtW);
       Seconds(UI.AdsSystem.FreezeUpdateTime);
       wings += rewards[i];
       Assert.Equal(wings, Mng.CrtW);
       Assert.Equal("You earned " + rewards[i] + " wings!", UI.MessageText.text);
-      Click("MessageBox/Ok");
+      Click("Scene/UI/MessageBox/Ok", 0.1f);
     }
     Seconds(5f);
-    Click(Wings + "WatchStatic");
+    Click(Wings + "WatchStatic", 0.1f);
     AssertAdsError("Could not show static ad!");
     Assert.Equal(950, Mng.CrtW);
     Assert.Equal("950", UI.WingsLabel.text);
@@ -141,10 +126,10 @@ public class WingsTests : SceneTest {
     AdMobTestFill.TestOnlyFillNextAd("stand-in-video");
     OpenWings();
     RunTo(9.3f);
-    Click(Wings + "PackSmall");
+    Click(Wings + "PackSmall", 0.1f);
     Assert.Equal(1000, Mng.CrtW);
     for (int left = 3; left >= 0; left--) {
-      Click(Wings + "RewardedAds/Video");
+      Click(Wings + "RewardedAds/Video", 0.1f);
       AdMobTestFill.TestOnlyFillNextAd("stand-in-video");  // cached after the freeze, for the next one
       Seconds(UI.AdsSystem.FreezeUpdateTime);
       Assert.Equal("Thank you for watching.", UI.MessageText.text);
@@ -166,13 +151,13 @@ public class WingsTests : SceneTest {
     Assert.Same(UI.EndMenu.transform, offer.transform.parent);
     Assert.True(offer.activeInHierarchy);
     Assert.Equal("VIDEO FOR 150 WINGS, REWARDED VIDEO FOR 250 WINGS", UI.RewardedAds.InfoLabel.text);
-    Click("EndMenu/RewardedAds/Watch");
+    Click("Scene/UI/EndMenu/RewardedAds/Watch", 0.1f);
     AssertAdsError("Could not show rewarded video ad!");
-    Click("EndMenu/Cancel/Quit");
+    Click("Scene/UI/EndMenu/Cancel/Quit", 0.1f);
     Assert.False(offer.activeSelf);
 
     ChartboostTestFill.TestOnlyFillNextAd(CBLocation.MainMenu);
-    Click("MainMenu/Tabs/WINGS");
+    Click("Scene/UI/MainMenu/Tabs/WINGS", 0.1f);
     Assert.Same(UI.CoinsMenu.transform, offer.transform.parent);
     Assert.True(offer.activeInHierarchy);
     MenuTestCoins coins = (MenuTestCoins)UI.CoinsMenu;

@@ -8,11 +8,7 @@ public class WorldTests : SceneTest {
 
   // FLY from runway 36 with the time-of-day item at that index (0 day, 1 night, 2 day with fog).
   static void Fly(int timeOfDay) {
-    Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.TimeOfDayItems[timeOfDay].Button.gameObject);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/36").gameObject);
-    Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
-    Seconds(0.1f);
+    Fly("36", 0.1f, Menu.TimeOfDayItems[timeOfDay].Button);
   }
 
   static void AssertNear(Vector3 a, Vector3 b, float tol = 0.01f) {
