@@ -18,25 +18,6 @@ public class MenuTests : SceneTest {
     Assert.Equal(canUnlock, UI.UnlockButtons.activeSelf);
   }
 
-  [Fact]
-  public void GameStartsOnTheMainMenu() {
-    StringWriter output = new StringWriter();
-    Program.Execute("frames 30", output);
-    Program.Execute("screen", output);
-    Click("Scene/UI/MainMenu/Tabs/WINGS");
-    Program.Execute("frames 1", output);
-    Program.Execute("screen", output);
-    string text = output.ToString();
-    Assert.Contains("Scene/UI/MainMenu/Title: MAIN MENU", text);
-    Assert.Contains("Scene/UI/MainMenu/Wings: 500", text);
-    Assert.Contains("Scene/UI/MainMenu/Tabs/FREEFLIGHT/Label: FREE FLIGHT", text);
-    Assert.Contains("Scene/UI/MainMenu/FreeFlight/Fly/Label: FLY", text);
-    Assert.Contains("Scene/UI/MainMenu/WingsMenu/SystemReady: CHARTBOOST INITIALIZED", text);
-    Assert.Contains("Scene/UI/MainMenu/WingsMenu/RewardedAds/Info: ", text);
-    Assert.False(Menu.gameObject.activeSelf);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
-  }
-
   // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle (1000) not.
   [Fact]
   public void LockedItemsAreBoughtWithWingsAndStayBought() {

@@ -221,7 +221,8 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Dropped over the island, the 4x4 lands under its parachute, which packs, and drives away.
+  // The 4x4 in the hold can't be driven out in flight; dropped over the island, it lands under its
+  // parachute, which packs, and drives away.
   [Fact]
   public void AnAirdroppedVehicleLandsAndCanBeDriven() {
     BuyInPerson();
@@ -236,6 +237,9 @@ public class MissionTests : SceneTest, IDisposable {
     TurnTo(vehicle.transform.position);
     Pedal(1f, 0.8f);
     TurnTo(vehicle.transform.position);
+    Sub("Person/UI/Interact/Button1");
+    Seconds(0.2f);
+    Assert.Equal("CAN'T LEAVE THE CARGO BAY NOW", Warning);
     Sub("Person/UI/Interact/Button2");
     Seconds(3f);
     Assert.True(parachute.IsOpen);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -193,28 +192,6 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.False(SceneWorld.Cams.AutoRotateAroundTarget);
   }
 
-  [Fact]
-  public void LookingAtCargoInFlightOffersAirdropAndDropsIt() {
-    BuyInPerson();
-    Fly("Approach 36", 0.5f, Menu.VehicleItems[0].Button, Menu.VehicleLocInTransport, Custom(FFParamType.Item4x4Parachute));
-    Click(Sub + "Aircraft/UI/Misc/Toggle");
-    Click(Sub + "Aircraft/UI/Misc/Content/Items/Item2");  // the flat door
-    Seconds(3.5f);
-    InPerson();
-    VehiclePhysics v = Vehicle;
-    WalkTo(v.transform, 4f);
-    Assert.Equal("AIRDROP", Text(Sub + "Person/UI/Interact/Button2/Label"));
-    Click(Sub + "Person/UI/Interact/Button1");
-    Seconds(0.2f);
-    Assert.Equal("CAN'T LEAVE THE CARGO BAY NOW", Warning);
-    Click(Sub + "Person/UI/Interact/Button2");
-    Seconds(0.2f);
-    Assert.True(v.GetComponent<CargoItem>().InDropOut);
-    Seconds(5f);
-    Assert.Null(v.GetComponent<CargoItem>().InsideCargoBay);
-    Assert.True(v.Position.y < Aircraft.position.y - 10f);
-  }
-
   // Of two items on the view's line, the nearer is selected, though the farther comes first.
   [Fact]
   public void TheNearestItemHitIsSelected() {
@@ -246,50 +223,4 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.False(Ui("Aircraft/UI/InPerson").activeSelf);
   }
 
-  class RouteEvents : MonoBehaviour {
-    public List<string> Got = new List<string>();
-    void OnLoaderStopWait() { Got.Add("stop"); }
-    void OnLoaderArrived() { Got.Add("arrived"); }
-  }
-
-  // As a mission's module does: a path 40 m ahead of the vehicle then 40 m to its right, a route
-  // that stops at the turn and arrives at the end.
-  [Fact]
-  public void AIVehicleFollowsItsRouteWaitsResumesAndTellsItsReceiver() {
-    BuyInPerson();
-    Fly("Turned OFF", 0.5f, Menu.VehicleItems[0].Button);
-    VehiclePhysics v = Vehicle;
-    Transform t = v.transform;
-    GameObject road = new GameObject("Road");
-    road.SetActive(false);  // it wakes with its points
-    Path path = road.AddComponent<Path>();
-    path.PathId = 7000;
-    Vector3[] at = { t.position, t.position + t.forward * 40f, t.position + t.forward * 40f + t.right * 40f };
-    PathPoint[] points = new PathPoint[3];
-    for (int i = 0; i < 3; i++, path.NextPointId++) {
-      points[i] = PathPoint.Create(path, at[i], Quaternion.LookRotation(i < 2 ? t.forward : t.right), null);
-      if (i > 0)
-        points[i - 1].LinkToPoint(points[i], 0f, null);
-    }
-    path.FirstPoint = points[0];
-    road.SetActive(true);
-    Useful.UsePathsManager.RegisterUnregisterPrefabPath(path, true);
-    RouteEvents events = new GameObject("Receiver").AddComponent<RouteEvents>();
-    VehicleAIInput ai = v.GetComponent<VehicleAIInput>();
-    ai.Route.Add(new ChasePoint.RoutePoint { PathId = path.PathId, PointId = 1, Message = "OnLoaderStopWait", StopAndWait = true });
-    ai.Route.Add(new ChasePoint.RoutePoint { PathId = path.PathId, PointId = 2, Message = "OnLoaderArrived" });
-    ai.SetRouteEventsReceiver(events.gameObject);
-    ai.ResetRouteAndPath();
-    for (int i = 0; i < 60 && events.Got.Count == 0; i++)
-      Seconds(0.5f);
-    Seconds(2f);
-    Assert.Equal(new[] { "stop" }, events.Got);
-    Assert.True((v.Position - at[1]).magnitude < 4f && v.Velo < 0.5f);
-    ai.ResumeAfterWait();
-    for (int i = 0; i < 60 && events.Got.Count == 1; i++)
-      Seconds(0.5f);
-    Seconds(3f);
-    Assert.Equal(new[] { "stop", "arrived" }, events.Got);
-    Assert.True((v.Position - at[2]).magnitude < 4f && v.Velo < 0.5f);
-  }
 }

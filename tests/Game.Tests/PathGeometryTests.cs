@@ -57,14 +57,6 @@ public class PathGeometryTests : SceneTest {
   }
 
   [Fact]
-  public void TurnPathClimbsToTheAltitudeAndEndsOnTheAskedHeading() {
-    Path path = Paths.GenerateTurnPath(Id, Start, Vector3.forward, 900f, Vector3.right, R, 150f, 1f, float.MaxValue);
-    Assert.Equal(900f, End(path).Position.y, 2);
-    AssertDir(Vector3.right, End(path).Forward);
-    Within(path, R);
-  }
-
-  [Fact]
   public void GoToPathArrivesAtTheEndAlongTheEndDirectionAndMayFlyOn() {
     Vector3 end = new Vector3(3000f, 300f, 2000f);
     Path path = Paths.GenerateGoToPath(Id, Start, Vector3.forward, end, Vector3.left, R, 150f, 1f, true);

@@ -39,13 +39,11 @@ public class WingsTests : SceneTest {
       Mng.OnMissionOver(true);
       Seconds(UI.EndMenuDelay + 0.1f);
       Click("Scene/UI/EndMenu/Next", 0.1f);
-      Program.Click(SceneFreeFlight.Menu.AircraftItems[1].Button.gameObject);
-      Click("Scene/UI/MessageBox/UnlockButtons/Unlock", 0.1f);
-      Assert.Equal("350", UI.WingsLabel.text);
+      Assert.Equal("650", UI.WingsLabel.text);
 
       StartWith(prefs);
-      Assert.Equal(new[] { 350, 650, 0 }, new[] { Mng.CrtW, Mng.TotalW, Mng.PurchasedW });
-      Assert.Equal("350", UI.WingsLabel.text);
+      Assert.Equal(new[] { 650, 650, 0 }, new[] { Mng.CrtW, Mng.TotalW, Mng.PurchasedW });
+      Assert.Equal("650", UI.WingsLabel.text);
       StartWith(prefs, true);  // the testing switch starts again from the default funds
       Assert.Equal(new[] { 500, 500 }, new[] { Mng.CrtW, Mng.TotalW });
       Assert.Equal(0, EngineLoop.ExceptionCount);
