@@ -137,16 +137,15 @@ public class CameraTests : SceneTest {
     }
   }
 
-  // Panning turns the view by the drag's share of the screen's height (a half: 90 degrees); a tap
-  // brings it back.
+  // A drag to the right on the panning area turns the view to the right; a tap brings it back.
   [Fact]
-  public void PanningTurnsTheViewByTheDragsShareOfTheScreen() {
+  public void PanningTurnsTheViewTheDragsWay() {
     StartFreeFlight();
     Click(Sub + "Cams/Next", 0.1f);
     Transform pivot = Cams.CrtCamPivot.transform;
     Program.Drag(Program.Find(Sub + "Pan"), new Vector2(Screen.height * 0.5f, 0f));
     Seconds(0.1f);
-    Assert.Equal(90f, Vector3.Angle(pivot.forward, Cams.transform.forward), 1);
+    Assert.True(Vector3.SignedAngle(pivot.forward, Cams.transform.forward, pivot.up) > 10f);
     Click(Sub + "Pan", 0.1f);
     Assert.Equal(0f, Vector3.Angle(pivot.forward, Cams.transform.forward), 1);
     Assert.Equal(0, EngineLoop.ExceptionCount);

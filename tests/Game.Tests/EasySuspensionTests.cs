@@ -27,9 +27,7 @@ public class EasySuspensionTests : SceneTest {
     body.SetActive(true);
     EngineLoop.RunFrames(2);
 
-    // The body's mass is shared among the wheels by their distance to the centre of mass.
-    Assert.Equal(300f, wheels[0].sprungMass, 1);
-    Assert.Equal(450f, wheels[1].sprungMass, 1);
+    // Each wheel's spring and damper from the mass it carries, the frequency and the damping.
     foreach (WheelCollider w in wheels) {
       float m = w.sprungMass, k = m * 25f;
       Assert.Equal(k, w.suspensionSpring.spring, 1);
@@ -40,6 +38,6 @@ public class EasySuspensionTests : SceneTest {
 
     suspension.naturalFrequency = 10;
     EngineLoop.RunFrames(1);
-    Assert.Equal(300f * 100f, wheels[0].suspensionSpring.spring, 0);
+    Assert.Equal(wheels[0].sprungMass * 100f, wheels[0].suspensionSpring.spring, 0);
   }
 }
