@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 6, jobs 1 to 4: the autopilot panel and the AI pilot flying free flight's cargo aircraft
+// The autopilot panel and the AI pilot flying free flight's cargo aircraft
 // (the autopilot item is on by default), from the free-flight menu's start.
 public class AutopilotTests : SceneTest {
   const string UI = "Scene/Panel/Sub/AutoPilot/UI/";
@@ -23,7 +23,7 @@ public class AutopilotTests : SceneTest {
     return new Vector2(v.x, v.z).magnitude;
   }
 
-  // Job 1: 5% of the screen's height up on speed (5 steps of 10 km/h), 3% on altitude (3 steps of
+  // 5% of the screen's height up on speed (5 steps of 10 km/h), 3% on altitude (3 steps of
   // 100 m), 5% across on heading (10 steps of 5°); the aircraft gets there and holds.
   [Fact]
   public void DraggedTargetsAreReachedAndHeld() {
@@ -51,7 +51,7 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Job 3: loiter circles about the place where it was asked, stabilize then holds the heading
+  // Loiter circles about the place where it was asked, stabilize then holds the heading
   // of the moment and the altitude.
   [Fact]
   public void LoiterCirclesTheSpotAndStabilizeFliesOnStraight() {
@@ -82,7 +82,7 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Job 2: LAND NEAR from above the start of 36's approach, flying along it: the approach is
+  // LAND NEAR from above the start of 36's approach, flying along it: the approach is
   // behind, so the path turns back to join it; the aircraft touches down on the runway and stops.
   [Fact]
   public void LandNearJoinsTheApproachTouchesDownAndStops() {
@@ -108,7 +108,7 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Job 4: on 36, the panel's testing key (Utilitary) hands the aircraft to the AI pilot, whose route
+  // On 36, the panel's testing key (Utilitary) hands the aircraft to the AI pilot, whose route
   // starts on 36's take-off path: it rolls, lifts off past take-off speed, raises the gear once
   // clear and climbs out along the runway's line.
   [Fact]
@@ -128,7 +128,7 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Job 4: with AUTO RETURN and the 4x4 at the airport, the player leaves the aircraft flying
+  // With AUTO RETURN and the 4x4 at the airport, the player leaves the aircraft flying
   // over 36's approach for the 4x4, 9 km away: the AI takes the aircraft and joins the approach
   // nearest the 4x4, in line with the runway.
   [Fact]
@@ -173,7 +173,7 @@ public class AutopilotTests : SceneTest {
     return SceneWorld.Airport.Runways[0].Approaches.Where(a => a.Segment.PathParent == dir).ToArray();
   }
 
-  // Job 3: the route to runway 18 (set in place of one to 36; 18's approach starts 18 km north) is
+  // The route to runway 18 (set in place of one to 36; 18's approach starts 18 km north) is
   // flown towards that approach.
   [Fact]
   public void RouteSetFromThePauseMenuIsFollowed() {
@@ -198,10 +198,9 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // The mended approach search: two approaches into 36, the straight-in 3000 m ahead of where the
+  // The approach search: two approaches into 36, the straight-in 3000 m ahead of where the
   // aircraft will be in 4 s (flying along it, behind its start) and the offset one 2600 m away at
-  // 90°. The straight-in wins: 3000 m against 2600 m and the turn; the approach seen from the wrong
-  // side took the turn penalty and lost.
+  // 90°. The straight-in wins: 3000 m against 2600 m and the turn.
   [Fact]
   public void LandingRouteTakesTheAlignedApproachOverACloserOneNeedingATurn() {
     AircraftAIInput ai = Autopilot();

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 5: the paths the AI pilot flies, made by the scene's PathsManager from GenPathGeom's points,
+// The paths the AI pilot flies, made by the scene's PathsManager from GenPathGeom's points,
 // and a Path's own search and growth.
 public class PathGeometryTests : SceneTest {
   const int Id = 8000;
