@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using UnityEngine;
@@ -13,7 +14,7 @@ public static class Program {
       prefs = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "flightgame", "prefs.txt");
     Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(prefs)));
     PlayerPrefs.Open(prefs);
-    Scene.Build();
+    Scene.Build(Array.IndexOf(args, "touch") >= 0, Array.IndexOf(args, "gunship") >= 0);
     string line;
     while ((line = Console.In.ReadLine()) != null) {
       try {
@@ -22,6 +23,9 @@ public static class Program {
         Console.Error.WriteLine("error: " + line + ": " + e.Message);
       }
     }
+    // As the engine does on quit.
+    foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+      go.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver);
     PlayerPrefs.Save();
     return EngineLoop.ExceptionCount == 0 ? 0 : 1;
   }
@@ -43,7 +47,7 @@ public static class Program {
         Find(PathArg(1)).GetComponent<UISlider>().sliderValue = float.Parse(w[w.Length - 1], Inv);
         break;
       case "axis":
-        Input.SetAxis(w[1], float.Parse(w[2], Inv));
+        Input.SetAxis(PathArg(1), float.Parse(w[w.Length - 1], Inv));
         break;
       case "key":
         if (Enum.TryParse(w[1], true, out KeyCode code))
@@ -53,6 +57,12 @@ public static class Program {
         break;
       case "drag":
         Drag(Find(PathArg(2)), new Vector2(float.Parse(w[w.Length - 2], Inv), float.Parse(w[w.Length - 1], Inv)));
+        break;
+      case "hold":
+        Hold(Find(PathArg(2)), new Vector2(float.Parse(w[w.Length - 2], Inv), float.Parse(w[w.Length - 1], Inv)));
+        break;
+      case "release":
+        Release(Find(PathArg(0)));
         break;
       case "screen":
         Screen(output);
@@ -65,16 +75,42 @@ public static class Program {
     }
   }
 
+  // NGUI's camera hits no disabled button.
+  static bool Disabled(GameObject go) {
+    UIButton bttn = go.GetComponent<UIButton>();
+    return bttn != null && !bttn.isEnabled;
+  }
+
   // As NGUI's camera does for a touch that goes down and up on the same object.
   public static void Click(GameObject go) {
+    if (Disabled(go))
+      return;
     go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
     go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
     go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
   }
 
   public static void Drag(GameObject go, Vector2 delta) {
+    if (Disabled(go))
+      return;
     go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
     go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+  }
+
+  // A touch that stays down until released: pressed once, then each hold drags it on.
+  static readonly HashSet<GameObject> Held = new HashSet<GameObject>();
+
+  static void Hold(GameObject go, Vector2 delta) {
+    if (Disabled(go))
+      return;
+    if (Held.Add(go))
+      go.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+    go.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+  }
+
+  static void Release(GameObject go) {
+    Held.Remove(go);
     go.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
   }
 

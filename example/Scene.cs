@@ -8,8 +8,10 @@ public static class Scene {
   public static GameObject Root;
   public static MessageDisplay Messages;
 
-  public static GameObject Build() {
+  // touch: the phone build (touch controls); gunship: the gunship game's scene, its panel UIManager's.
+  public static GameObject Build(bool touch = false, bool gunship = false) {
     EngineLoop.Reset();
+    Useful.UseTouchControls = touch;
     DefineLayers();
     Root = new GameObject("Scene");
     Root.SetActive(false);
@@ -17,6 +19,8 @@ public static class Scene {
     SceneWorld.Build(Root.transform);
     ScenePanels.Build(Root.transform);
     SceneMenus.Build(Root.transform);
+    if (gunship)
+      SceneMenus.UI.GamePanel = ScenePanels.GunshipPanel;
     Root.SetActive(true);
     return Root;
   }

@@ -1,4 +1,3 @@
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -68,7 +67,7 @@ public class CameraTests : SceneTest {
     AssertView("COCKPIT CAPTAIN", aircraft);
     Seconds(1f);
     AssertView("COCKPIT CAPTAIN", aircraft);
-    Program.Execute("key Camera", TextWriter.Null);
+    Run("key Camera");
     Seconds(0.1f);
     AssertView("COCKPIT CLOSE CAPTAIN", aircraft);
 
@@ -85,66 +84,57 @@ public class CameraTests : SceneTest {
   }
 
   // The main panel's GUNSHIP sub-mode: the side view aims at the sea left of the gunship, and holds
-  // that point while the gunship orbits it. The zoom joystick reaches the aim with touch controls.
+  // that point while the gunship orbits it. The touch build's zoom joystick reaches the aim.
   [Fact]
   public void GunshipAimsZoomsFiresAndOrbitsTheTarget() {
+    Build(touch: true);
     FlyGunshipWith4x4();
     Transform gunship = Mission.CrtControllable.transform;
     GunshipFireCtrl fire = gunship.GetComponent<GunshipFireCtrl>();
     Transform aim = fire.AimPoint.transform;
-    Useful.UseTouchControls = true;
-    try {
-      Click(Sub + "Modes/Toggle");
-      Click(Sub + "Modes/Content/SubMode1");
-      AssertView("GUNSHIP AIM", gunship);
-      Assert.Equal(40f, Cams.MainCamera.fieldOfView, 1);
-      Assert.Equal(Useful.UseOriginY, aim.position.y, 1);
-      Assert.InRange(gunship.position.x - aim.position.x, 500f, 900f);
-      Transform marker = Panel.MarkDisplay.transform.Find("AimMarker(Clone)");
-      Assert.True(marker.gameObject.activeSelf);
-      Assert.True(marker.localPosition.magnitude < 20f, marker.localPosition.ToString());
+    Click(Sub + "Modes/Toggle");
+    Click(Sub + "Modes/Content/SubMode1");
+    AssertView("GUNSHIP AIM", gunship);
+    Assert.Equal(40f, Cams.MainCamera.fieldOfView, 1);
+    Assert.Equal(Useful.UseOriginY, aim.position.y, 1);
+    Assert.InRange(gunship.position.x - aim.position.x, 500f, 900f);
+    Transform marker = Panel.MarkDisplay.transform.Find("AimMarker(Clone)");
+    Assert.True(marker.gameObject.activeSelf);
+    Assert.True(marker.localPosition.magnitude < 20f, marker.localPosition.ToString());
 
-      // A drag down of twice the screen's height would lower the view 80 degrees: it stops at its
-      // limit (then the view keeps the aim point as the gunship flies on).
-      float dist = (aim.position - gunship.position).magnitude;
-      Program.Drag(Program.Find(Sub + "Pan"), new Vector2(0f, -2f * Screen.height));
-      Seconds(1f);
-      Assert.InRange(fire.NextElevationNormalized, 0f, 0.05f);
-      Assert.True((aim.position - gunship.position).magnitude < dist - 100f);
+    // A drag down of twice the screen's height would lower the view 80 degrees: it stops at its
+    // limit (then the view keeps the aim point as the gunship flies on).
+    float dist = (aim.position - gunship.position).magnitude;
+    Program.Drag(Program.Find(Sub + "Pan"), new Vector2(0f, -2f * Screen.height));
+    Seconds(1f);
+    Assert.InRange(fire.NextElevationNormalized, 0f, 0.05f);
+    Assert.True((aim.position - gunship.position).magnitude < dist - 100f);
 
-      Program.Drag(Program.Find(Sub + "Aim/UI/Weapons/Zoom"), new Vector2(0f, 50f));
-      Seconds(1f);
-      Assert.Equal(0.5f, fire.NextZoomLevel, 3);
-      Assert.InRange(Cams.MainCamera.fieldOfView, 40f / 3f, 40f / 2f);
-      Useful.UseTouchControls = false;
-      Input.SetAxis("Mouse ScrollWheel", -0.005f);
-      EngineLoop.RunFrame();
-      Input.SetAxis("Mouse ScrollWheel", 0f);
-      Assert.Equal(0.2f, fire.NextZoomLevel, 3);
+    Program.Drag(Program.Find(Sub + "Aim/UI/Weapons/Zoom"), new Vector2(0f, 50f));
+    Seconds(1f);
+    Assert.Equal(0.5f, fire.NextZoomLevel, 3);
+    Assert.InRange(Cams.MainCamera.fieldOfView, 40f / 3f, 40f / 2f);
 
-      Click(Sub + "Aim/UI/Weapons/Fire1");
-      Click(Sub + "Aim/UI/Weapons/Fire2");
-      Assert.Equal("39", Text(Sub + "Aim/UI/Weapons/Fire1/Ammo"));
-      Assert.Equal("199", Text(Sub + "Aim/UI/Weapons/Fire2/Ammo"));
+    Click(Sub + "Aim/UI/Weapons/Fire1");
+    Click(Sub + "Aim/UI/Weapons/Fire2");
+    Assert.Equal("39", Text(Sub + "Aim/UI/Weapons/Fire1/Ammo"));
+    Assert.Equal("199", Text(Sub + "Aim/UI/Weapons/Fire2/Ammo"));
 
-      // A tap on the panning area brings the default view back. Orbit: over 20 s the gunship goes a
-      // quarter round the target at the orbit's radii, the view holding the target.
-      Click(Sub + "Pan");
-      Seconds(1f);
-      Assert.InRange(gunship.position.x - aim.position.x, 500f, 900f);
-      Click(Sub + "Aim/UI/SwitchAim");
-      Click(Sub + "Aim/UI/Orbit/Orbit");
-      Assert.True(fire.IsInOrbit);
-      Vector3 target = aim.position, from = gunship.position - target;
-      Seconds(20f);
-      Vector3 to = gunship.position - target;
-      Assert.InRange(new Vector2(to.x, to.z).magnitude, fire.OrbitParams.InnerRadius * 0.9f, fire.OrbitParams.OuterRadius);
-      Assert.True(Vector3.Angle(new Vector3(from.x, 0f, from.z), new Vector3(to.x, 0f, to.z)) > 90f);
-      Assert.True((aim.position - target).magnitude < 50f);
-      Assert.Equal(0, EngineLoop.ExceptionCount);
-    } finally {
-      Useful.UseTouchControls = false;
-    }
+    // A tap on the panning area brings the default view back. Orbit: over 20 s the gunship goes a
+    // quarter round the target at the orbit's radii, the view holding the target.
+    Click(Sub + "Pan");
+    Seconds(1f);
+    Assert.InRange(gunship.position.x - aim.position.x, 500f, 900f);
+    Click(Sub + "Aim/UI/SwitchAim");
+    Click(Sub + "Aim/UI/Orbit/Orbit");
+    Assert.True(fire.IsInOrbit);
+    Vector3 target = aim.position, from = gunship.position - target;
+    Seconds(20f);
+    Vector3 to = gunship.position - target;
+    Assert.InRange(new Vector2(to.x, to.z).magnitude, fire.OrbitParams.InnerRadius * 0.9f, fire.OrbitParams.OuterRadius);
+    Assert.True(Vector3.Angle(new Vector3(from.x, 0f, from.z), new Vector3(to.x, 0f, to.z)) > 90f);
+    Assert.True((aim.position - target).magnitude < 50f);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
   // Panning turns the view by the drag's share of the screen's height (a half: 90 degrees); a tap
@@ -218,16 +208,17 @@ public class CameraTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // A gunship game's scene gives UIManager the gunship panel: its one warnings display shows every
-  // controllable's warnings; its switch goes between flying and aiming.
+  // The gunship scene (the start's `gunship`) gives UIManager the gunship panel: its one warnings
+  // display shows every controllable's warnings; its switch goes between flying and aiming, where
+  // the mouse wheel zooms in; flying, the forward gun fires.
   [Fact]
-  public void GunshipPanelShowsEveryControllablesWarnings() {
-    SceneMenus.UI.GamePanel = ScenePanels.GunshipPanel;
+  public void GunshipSceneShowsWarningsAimsZoomsAndFiresTheForwardGun() {
+    Build(gunship: true);
     FlyGunshipWith4x4();
     Assert.Same(ScenePanels.GunshipPanel, Panel);
     string warning = "Scene/GunshipPanel/Warnings/Label";
     // The gear key (the gunship's warning), then one of the 4x4's (none of its systems sends any yet).
-    Program.Execute("key G", TextWriter.Null);
+    Run("key G");
     Seconds(0.5f);
     Assert.Equal("GEAR RETRACTING", Text(warning));
     Mission.Controllables[1].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.SystemsDamaged);
@@ -236,9 +227,13 @@ public class CameraTests : SceneTest {
     Click("Scene/GunshipPanel/Sub/SwitchModes");
     Assert.Equal("GUNSHIP AIM", Panel.CamLabel.text);
     Assert.True(Active("Scene/GunshipPanel/Sub/Aim/UI"));
+    Run("axis Mouse ScrollWheel 0.005", "frames 1", "axis Mouse ScrollWheel 0", "frames 50");
+    Assert.InRange(Cams.MainCamera.fieldOfView, 20f, 30f);
     Click("Scene/GunshipPanel/Sub/SwitchModes");
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);
     Assert.False(Active("Scene/GunshipPanel/Sub/Aim/UI"));
+    Run("click Scene/GunshipPanel/Sub/SwitchFwdGun", "click Scene/GunshipPanel/Sub/FwdGun/Fire", "frames 1");
+    Assert.Equal("1499", Text("Scene/GunshipPanel/Sub/FwdGun/Ammo"));
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 }

@@ -79,41 +79,28 @@ public class FlightTests : SceneTest {
     NoExceptions();
   }
 
-  // Touch controls, JOYSTICK preset: throttle lever, roll-pitch stick (held) and rudder fly it.
+  // The touch build, JOYSTICK preset: throttle lever, roll-pitch stick (held) and rudder fly it.
   [Fact]
   public void TakesOffAndTurnsByThePanelJoysticks() {
-    Useful.UseTouchControls = true;
-    try {
-      Seconds(0.1f);
-      Click("Scene/UI/MainMenu/Controls");
-      Seconds(0.1f);
-      Click("Scene/UI/Controls/Presets/JOYSTICK");
-      Click("Scene/UI/Controls/Close");
-      AircraftPhysics ap = Fly("36");
-      Program.Drag(Program.Find(Flight + "Throttle/Engines4/Joystick"), new Vector2(0f, 100f));
-      Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
-      Assert.Equal(1f, ap.Throttle);
-      GameObject stick = Program.Find(Flight + "RollPitch/Joystick");
-      stick.SendMessage("OnPress", true);
-      stick.SendMessage("OnDrag", new Vector2(0f, 50f));
-      Assert.True(Until(() => ap.GroundDist > 5f, 20f));
-      stick.SendMessage("OnDrag", new Vector2(0f, -40f));
-      Seconds(8f);
-      Assert.True(ap.GroundDist > 50f && ap.Velocity.y > 0f, "climbs " + ap.GroundDist);
-      stick.SendMessage("OnDrag", new Vector2(50f, -10f));
-      Seconds(1f);
-      stick.SendMessage("OnPress", false);
-      Assert.True(ap.RollAngle > 0.3f);
-      GameObject rudder = Program.Find(Flight + "Yaw/Joystick");
-      rudder.SendMessage("OnPress", true);
-      rudder.SendMessage("OnDrag", new Vector2(50f, 0f));
-      Seconds(5f);
-      rudder.SendMessage("OnPress", false);
-      Assert.True(Mathf.DeltaAngle(0f, ap.Heading) > 5f, "turns right " + ap.Heading);
-      NoExceptions();
-    } finally {
-      Useful.UseTouchControls = false;
-    }
+    Build(touch: true);
+    Seconds(0.1f);
+    Click("Scene/UI/MainMenu/Controls");
+    Seconds(0.1f);
+    Click("Scene/UI/Controls/Presets/JOYSTICK");
+    Click("Scene/UI/Controls/Close");
+    AircraftPhysics ap = Fly("36");
+    Run("drag " + Flight + "Throttle/Engines4/Joystick 0 100");
+    Assert.True(Until(() => ap.ForwardSpeed > ap.TakeOffSpeed * 1.1f, 40f));
+    Assert.Equal(1f, ap.Throttle);
+    Run("hold " + Flight + "RollPitch/Joystick 0 50");
+    Assert.True(Until(() => ap.GroundDist > 5f, 20f));
+    Run("hold " + Flight + "RollPitch/Joystick 0 -40", "frames 400");
+    Assert.True(ap.GroundDist > 50f && ap.Velocity.y > 0f, "climbs " + ap.GroundDist);
+    Run("hold " + Flight + "RollPitch/Joystick 50 -10", "frames 50", "release " + Flight + "RollPitch/Joystick");
+    Assert.True(ap.RollAngle > 0.3f);
+    Run("hold " + Flight + "Yaw/Joystick 50 0", "frames 250", "release " + Flight + "Yaw/Joystick");
+    Assert.True(Mathf.DeltaAngle(0f, ap.Heading) > 5f, "turns right " + ap.Heading);
+    NoExceptions();
   }
 
   // On the runway: gear, flaps, auto-brakes, reversers, an engine shut down and restarted.

@@ -5,17 +5,12 @@ using UnityEngine;
 using Xunit;
 
 // The MISSIONS tab's missions, and cargo transfers and airdrops in free flight, from the main menu.
-public class MissionTests : SceneTest, IDisposable {
+public class MissionTests : SceneTest {
   static MenuFreeFlight Menu { get { return SceneFreeFlight.Menu; } }
   static MissionsManager Mng { get { return SceneMenus.MissionsMng; } }
   static string Title { get { return Scene.Messages.Title.text; } }
   static string Warning { get { return Text("Panel/Warnings/Label"); } }
   static bool FlightControls { get { return Useful.UseGamePanel.UIBlocks[(int)PanelGame.UIBlock.RollPitch].activeSelf; } }
-
-  void IDisposable.Dispose() {
-    Useful.UseTouchControls = false;
-    Dispose();
-  }
 
   static void Click(string path) { Program.Click(Program.Find("Scene/" + path)); }
   static void Sub(string path) { Click("Panel/Sub/" + path); }
@@ -61,12 +56,9 @@ public class MissionTests : SceneTest, IDisposable {
   // The person turns to look at the point (the rotate joystick: 170 degrees over its radius, 60).
   static void LookAt(Mission m, Vector3 target) {
     Transform p = m.CrtControllable.transform;
-    GameObject rotate = Program.Find("Scene/Panel/Sub/Person/UI/Rotate");
     float angle = Vector3.SignedAngle(p.forward, Useful.GetPlanarVector(target - p.position), Vector3.up);
-    rotate.SendMessage("OnPress", true);
-    rotate.SendMessage("OnDrag", new Vector2(angle / 170f * 60f, 0f));
-    Seconds(0.5f);
-    rotate.SendMessage("OnPress", false);
+    string rotate = "Scene/Panel/Sub/Person/UI/Rotate";
+    Run(FormattableString.Invariant($"hold {rotate} {angle / 170f * 60f} 0"), "frames 25", "release " + rotate);
     Seconds(0.3f);
   }
 
@@ -78,12 +70,12 @@ public class MissionTests : SceneTest, IDisposable {
     if (reverse) Sub("Vehicle/UI/Reverse");
   }
 
-  // Each lesson unlocks its controls; the buttons set units, pitch invert and presets, the slider the
+  // Each lesson unlocks its controls; the buttons set units, pitch invert and (the touch build's) presets, the slider the
   // preset's sensitivity; the markers light one at a time; the series are collected in order; FINISH
   // wins the mission and its reward.
   [Fact]
   public void BasicTrainingFromStartToFinish() {
-    Useful.UseTouchControls = true;
+    Build(touch: true);
     Mission m = Play(SceneMissions.Training);
     AircraftUserInput input = (AircraftUserInput)m.CrtControllable;
     Tutorial tut = UnityEngine.Object.FindObjectOfType<Tutorial>();
@@ -116,6 +108,7 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(Useful.MobileControlMethod.Tilt, Useful.PitchInputType);
     Assert.Equal(0.8f, slider.sliderValue, 4);
     Tut("Method/MIXED");
+    Assert.Equal(3, PlayerPrefs.GetInt("ControlsPreset"));
     Tut("Method/NEXT");
     Until(() => tut.CurrentBox.Container.name == "End", 40f);
     Assert.Equal(new[] { 11, 12, 13, 14, 15, 21, 22, 23, 24 }, collected);

@@ -18,7 +18,6 @@ public class OnFootTests : SceneTest, IDisposable {
 
   // Each test ends without an exception in the engine's scripts.
   void IDisposable.Dispose() {
-    Useful.UseTouchControls = false;
     int exceptions = EngineLoop.ExceptionCount;
     Dispose();
     Assert.Equal(0, exceptions);
@@ -51,14 +50,15 @@ public class OnFootTests : SceneTest, IDisposable {
   }
 
   static void Press(string joystick, float dx, float dy) {
-    Ui(joystick).SendMessage("OnPress", true);
-    Ui(joystick).SendMessage("OnDrag", new Vector2(dx, dy));
+    Run(FormattableString.Invariant($"hold Scene/Panel/Sub/{joystick} {dx} {dy}"));
   }
+
+  static void Release(string joystick) { Run("release Scene/Panel/Sub/" + joystick); }
 
   static void Hold(string joystick, float dx, float dy, float s) {
     Press(joystick, dx, dy);
     Seconds(s);
-    Ui(joystick).SendMessage("OnPress", false);
+    Release(joystick);
     Seconds(0.1f);
   }
 
@@ -74,12 +74,14 @@ public class OnFootTests : SceneTest, IDisposable {
     Hold("Person/UI/Rotate", Vector3.SignedAngle(P.transform.forward, Useful.GetPlanarVector(target - P.Position), Vector3.up) / 170f * 60f, 0f, 0.5f);
   }
 
+  // The touch build walks by the move joystick, the other by the pitch axis.
   static void WalkTo(Transform target, float dist) {
     TurnTo(target.position);
-    Input.SetAxis("Pitch", 1f);
+    Run(Useful.UseTouchControls ? "hold Scene/Panel/Sub/Person/UI/Move 0 60" : "axis Pitch 1");
     for (int i = 0; i < 400 && (target.position - P.Position).magnitude > dist; i++)
       Seconds(0.1f);
-    Axis("Pitch", 0f, 0.3f);
+    Run(Useful.UseTouchControls ? "release Scene/Panel/Sub/Person/UI/Move" : "axis Pitch 0");
+    Seconds(0.3f);
     TurnTo(target.position);
   }
 
@@ -174,11 +176,11 @@ public class OnFootTests : SceneTest, IDisposable {
 
   [Fact]
   public void DrivingFromThePanelSteersThrottlesBrakesReversesAndLights() {
+    Build(touch: true);
     Fly("Turned OFF", Menu.VehicleItems[1].Button.gameObject);
     InPerson();
     VehiclePhysics v = Vehicle;
     WalkTo(v.transform, 6f);
-    Useful.UseTouchControls = true;
     Click("Person/UI/Interact/Button1");
     Seconds(0.2f);
     Assert.True(Ui("Vehicle/UI/Transfer").activeSelf);  // the flatbed has a bay
@@ -191,18 +193,18 @@ public class OnFootTests : SceneTest, IDisposable {
     Seconds(1f);
     Assert.True(v.CrtSteerAngle > 5f && Mathf.DeltaAngle(yaw, v.transform.eulerAngles.y) > 5f);
     Assert.True(Mathf.DeltaAngle(0f, Ui("Vehicle/UI/Wheel").transform.localEulerAngles.z) < -10f);
-    Ui("Vehicle/UI/Steer").SendMessage("OnPress", false);
-    Ui("Vehicle/UI/Throttle").SendMessage("OnPress", false);
+    Release("Vehicle/UI/Steer");
+    Release("Vehicle/UI/Throttle");
     Assert.True(Vector3.Dot(v.Position - start, v.transform.forward) > 5f);
     Click("Vehicle/UI/AutoBrakes");
     Assert.Equal(0, v.AutoBrakes);
     float speed = v.FwdAndBackSpeed;
     Seconds(0.5f);
     Assert.True(v.FwdAndBackSpeed > speed - 1f);  // rolls on, not held
-    Ui("Vehicle/UI/Brakes").SendMessage("OnPress", true);
+    Press("Vehicle/UI/Brakes", 0f, 0f);
     Seconds(2f);
     Assert.True(Mathf.Abs(v.FwdAndBackSpeed) < 0.5f);
-    Ui("Vehicle/UI/Brakes").SendMessage("OnPress", false);
+    Release("Vehicle/UI/Brakes");
     Click("Vehicle/UI/Reverse");
     Hold("Vehicle/UI/Throttle", 0f, 100f, 2f);
     Assert.True(v.Reverse && v.FwdAndBackSpeed < -1f);

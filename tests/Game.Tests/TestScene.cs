@@ -7,9 +7,14 @@ using Xunit;
 // The engine's state is static: each test starts from a new scene with its own empty settings store.
 public abstract class SceneTest : IDisposable {
   protected SceneTest() {
+    Build();
+  }
+
+  // A new scene, as the start builds it with its arguments (touch, gunship).
+  protected static void Build(bool touch = false, bool gunship = false) {
     PlayerPrefs.Open(null);
     ResetAds();
-    Scene.Build();
+    Scene.Build(touch, gunship);
   }
 
   // The ad stand-ins keep static listeners and fills: each scene starts with none.
@@ -28,6 +33,12 @@ public abstract class SceneTest : IDisposable {
     Seconds(0.1f);
     Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
     Seconds(0.1f);
+  }
+
+  // Commands as a user types them to the start.
+  protected static void Run(params string[] lines) {
+    foreach (string line in lines)
+      Program.Execute(line, System.IO.TextWriter.Null);
   }
 
   protected static void Seconds(float s) {
