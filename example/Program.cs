@@ -135,7 +135,8 @@ public static class Program {
 
   static void Print(GameObject go, TextWriter output) {
     Rigidbody body = go.GetComponent<Rigidbody>();
+    Camera cam = go.GetComponent<Camera>();
     output.WriteLine(PathOf(go.transform) + ": position " + go.transform.position + " euler " + go.transform.eulerAngles
-      + " velocity " + (body != null ? body.velocity : Vector3.zero));
+      + " velocity " + (body != null ? body.velocity : Vector3.zero) + (cam != null ? " field of view " + cam.fieldOfView.ToString("0.0", Inv) : ""));
   }
 }
