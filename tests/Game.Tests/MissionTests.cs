@@ -70,9 +70,9 @@ public class MissionTests : SceneTest {
     if (reverse) Sub("Vehicle/UI/Reverse");
   }
 
-  // Each lesson unlocks its controls; the buttons set units, pitch invert and (the touch build's) presets, the slider the
-  // preset's sensitivity; the markers light one at a time; the series are collected in order; FINISH
-  // wins the mission and its reward.
+  // In the touch build: each lesson unlocks its controls; the buttons set units, pitch invert and
+  // presets, the slider the preset's sensitivity; the markers light one at a time; the series are
+  // collected in order; FINISH wins the mission and its reward.
   [Fact]
   public void BasicTrainingFromStartToFinish() {
     Build(touch: true);

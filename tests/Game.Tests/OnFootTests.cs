@@ -81,7 +81,7 @@ public class OnFootTests : SceneTest, IDisposable {
     for (int i = 0; i < 400 && (target.position - P.Position).magnitude > dist; i++)
       Seconds(0.1f);
     Run(Useful.UseTouchControls ? "release Scene/Panel/Sub/Person/UI/Move" : "axis Pitch 0");
-    Seconds(0.3f);
+    Seconds(0.5f);
     TurnTo(target.position);
   }
 
