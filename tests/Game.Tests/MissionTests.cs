@@ -5,14 +5,9 @@ using UnityEngine;
 using Xunit;
 
 // The MISSIONS tab's missions, and cargo transfers and airdrops in free flight, from the main menu.
-public class MissionTests : SceneTest, IDisposable {
+public class MissionTests : SceneTest {
   static string Title { get { return Scene.Messages.Title.text; } }
   static bool FlightControls { get { return Useful.UseGamePanel.UIBlocks[(int)PanelGame.UIBlock.RollPitch].activeSelf; } }
-
-  void IDisposable.Dispose() {
-    Useful.UseTouchControls = false;
-    Dispose();
-  }
 
   static void Sub(string path) { Click("Scene/Panel/Sub/" + path); }
   static void Tut(string path) { Click("Scene/Panel/Tutorial/" + path); }
@@ -37,12 +32,12 @@ public class MissionTests : SceneTest, IDisposable {
     if (reverse) Sub("Vehicle/UI/Reverse");
   }
 
-  // Each lesson unlocks its controls; the buttons set units, pitch invert and presets, the slider the
-  // preset's sensitivity; the markers light one at a time; the series are collected in order; FINISH
-  // wins the mission and its reward.
+  // In the touch build: each lesson unlocks its controls; the buttons set units, pitch invert and
+  // presets, the slider the preset's sensitivity; the markers light one at a time; the series are
+  // collected in order; FINISH wins the mission and its reward.
   [Fact]
   public void BasicTrainingFromStartToFinish() {
-    Useful.UseTouchControls = true;
+    Build(touch: true);
     Mission m = Play(SceneMissions.Training);
     AircraftUserInput input = (AircraftUserInput)m.CrtControllable;
     Tutorial tut = UnityEngine.Object.FindObjectOfType<Tutorial>();
@@ -75,6 +70,7 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(Useful.MobileControlMethod.Tilt, Useful.PitchInputType);
     Assert.Equal(0.8f, slider.sliderValue, 4);
     Tut("Method/MIXED");
+    Assert.Equal(3, PlayerPrefs.GetInt("ControlsPreset"));
     Tut("Method/NEXT");
     Assert.True(Until(() => tut.CurrentBox.Container.name == "End", 40f));
     Assert.Equal(new[] { 11, 12, 13, 14, 15, 21, 22, 23, 24 }, collected);

@@ -8,9 +8,14 @@ using Xunit;
 // The engine's state is static: each test starts from a new scene with its own empty settings store.
 public abstract class SceneTest : IDisposable {
   protected SceneTest() {
+    Build();
+  }
+
+  // A new scene, as the start builds it with its arguments (touch, gunship).
+  protected static void Build(bool touch = false, bool gunship = false) {
     PlayerPrefs.Open(null);
     ResetAds();
-    Scene.Build();
+    Scene.Build(touch, gunship);
   }
 
   // The ad stand-ins keep static listeners and fills: each scene starts with none.
@@ -82,12 +87,9 @@ public abstract class SceneTest : IDisposable {
   // The person turns to look at the point (the rotate joystick: 170 degrees over its radius, 60).
   protected static void TurnTo(Vector3 target) {
     Transform p = Useful.UseCrtControllable.transform;
-    GameObject rotate = Program.Find("Scene/Panel/Sub/Person/UI/Rotate");
+    string rotate = "Scene/Panel/Sub/Person/UI/Rotate";
     float angle = Vector3.SignedAngle(p.forward, Useful.GetPlanarVector(target - p.position), Vector3.up);
-    rotate.SendMessage("OnPress", true);
-    rotate.SendMessage("OnDrag", new Vector2(angle / 170f * 60f, 0f));
-    Seconds(0.5f);
-    rotate.SendMessage("OnPress", false);
+    Run(FormattableString.Invariant($"hold {rotate} {angle / 170f * 60f} 0"), "frames 25", "release " + rotate);
     Seconds(0.3f);
   }
 
@@ -96,6 +98,12 @@ public abstract class SceneTest : IDisposable {
     for (float t = 0f; t < s && !done(); t += 0.02f)
       EngineLoop.RunFrame();
     return done();
+  }
+
+  // Commands as a user types them to the start.
+  protected static void Run(params string[] lines) {
+    foreach (string line in lines)
+      Program.Execute(line, System.IO.TextWriter.Null);
   }
 
   protected static void Seconds(float s) {
