@@ -30,10 +30,6 @@ public static class SceneFreeFlight {
       v.Highlight = Scene.Child(v.Button.transform, "Highlight");
       v.Highlight.SetActive(false);
     }
-    Menu.VehicleLocAtAirport = Location(t, "AtAirport", "AT AIRPORT");
-    Menu.VehicleLocInTransport = Location(t, "InTransport", "IN TRANSPORT");
-    Menu.VehicleNotUsed = Location(t, "NotUsed", "NOT USED");
-    Menu.HighlightVehicleLoc = Scene.Child(t, "LocHighlight").transform;
 
     // Presets of TimeWeatherManager: day, night, day with fog.
     t = Scene.Child(mt, "TimeOfDay").transform;
@@ -52,6 +48,12 @@ public static class SceneFreeFlight {
       GameObject c = Scene.Child(t, containers[i]);
       Menu.ParamsContainers[i] = new MenuFreeFlight.ParamsContainer { Container = c, StatsValues = i < 2 ? Scene.Label(c.transform, "Stats") : null };
     }
+    // The selected vehicle's placement, with its parameters.
+    Transform vt = Menu.ParamsContainers[1].Container.transform;
+    Menu.VehicleLocAtAirport = Location(vt, "AtAirport", "AT AIRPORT");
+    Menu.VehicleLocInTransport = Location(vt, "InTransport", "IN TRANSPORT");
+    Menu.VehicleNotUsed = Location(vt, "NotUsed", "NOT USED");
+    Menu.HighlightVehicleLoc = Scene.Child(vt, "LocHighlight").transform;
     Menu.CustomItems = new MenuFreeFlight.CustomItem[] {
       Custom(t, "PARACHUTE", "Parachute", FFParamType.Item4x4Parachute, false),
       Custom(t, "PACKAGES", "Packages", FFParamType.ItemPlanePackages, false),

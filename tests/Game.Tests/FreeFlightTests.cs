@@ -61,6 +61,18 @@ public class FreeFlightTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // The vehicle's placement buttons show with a vehicle's parameters only, until NOT USED.
+  [Fact]
+  public void VehiclePlacementShowsWithAVehicleOnly() {
+    Seconds(0.1f);
+    GameObject inTransport = Menu.VehicleLocInTransport.gameObject;
+    Assert.False(inTransport.activeInHierarchy);
+    Click(Menu.VehicleItems[0]);
+    Assert.True(inTransport.activeInHierarchy);
+    Program.Click(Menu.VehicleNotUsed.gameObject);
+    Assert.False(inTransport.activeInHierarchy);
+  }
+
   // The 4x4 alone in the hold keeps the place computed for it at the back of the bay.
   [Fact]
   public void The4x4AloneInTheHoldKeepsItsPlace() {
