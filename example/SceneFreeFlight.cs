@@ -65,7 +65,8 @@ public static class SceneFreeFlight {
     MenuFreeFlight.CustomItem inPerson = Menu.CustomItems[Menu.CustomItems.Length - 1];
     inPerson.Lock = Scene.Label(inPerson.Button.transform, "Lock", "LOCKED").gameObject;
 
-    // The airports' table: each airport expands into its locations.
+    // The airports' table: each airport expands into its locations (collapsed at the start), its
+    // button toggling them through a blank tween.
     Menu.LocationsTable = Scene.Add<UITable>(mt, "Locations");
     Menu.StrideLocTableItems = new Vector2(120f, -60f);
     Menu.HighlightLoc = Scene.Child(mt, "LocHighlight").transform;
@@ -75,6 +76,11 @@ public static class SceneFreeFlight {
     airport.BttnTween = airport.gameObject.AddComponent<UIButtonTween>();
     airport.Expandable = Scene.Child(airport.transform, "Expand").transform;
     airport.BttnTween.tweenTarget = airport.Expandable.gameObject;
+    airport.BttnTween.playDirection = AnimationOrTween.Direction.Toggle;
+    airport.BttnTween.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+    airport.BttnTween.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterReverse;
+    airport.Expandable.gameObject.AddComponent<TweenPosition>();
+    airport.Expandable.gameObject.SetActive(false);
     Scene.Label(airport.transform, "Lock", "LOCKED");
     Menu.PrefabAirportItem = airport.gameObject;
     Menu.PrefabLocationItem = TableItem(templates.transform, "LocationItem", go).gameObject;

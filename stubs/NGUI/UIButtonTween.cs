@@ -2,51 +2,44 @@
 using AnimationOrTween;
 using UnityEngine;
 
-// Plays the tweens of tweenGroup on tweenTarget (its own object when none) when the UI camera's
-// message matches `trigger`.
+// A click plays the tweens of tweenTarget in playDirection. As in NGUI, an inactive target is
+// enabled first when ifDisabledOnPlay says so, else left alone; it is disabled once its tweens end
+// in the direction that disableWhenFinished names (at once when it has none).
 public class UIButtonTween : MonoBehaviour {
   public GameObject tweenTarget;
-  public int tweenGroup;
-  public Trigger trigger = Trigger.OnClick;
   public Direction playDirection = Direction.Forward;
-  public bool resetOnPlay;
-  public bool includeChildren;
+  public EnableCondition ifDisabledOnPlay = EnableCondition.DoNothing;
+  public DisableCondition disableWhenFinished = DisableCondition.DoNotDisable;
 
-  void OnHover(bool isOver) {
-    if (trigger == Trigger.OnHover || trigger == (isOver ? Trigger.OnHoverTrue : Trigger.OnHoverFalse)) React(isOver);
-  }
-
-  void OnPress(bool isPressed) {
-    if (trigger == Trigger.OnPress || trigger == (isPressed ? Trigger.OnPressTrue : Trigger.OnPressFalse)) React(isPressed);
-  }
+  UITweener[] mTweens;
 
   void OnClick() {
-    if (trigger == Trigger.OnClick) React(true);
-  }
-
-  void OnDoubleClick() {
-    if (trigger == Trigger.OnDoubleClick) React(true);
-  }
-
-  void React(bool forward) {
-    if (enabled && gameObject.activeInHierarchy) Play(forward);
+    if (enabled) Play(true);
   }
 
   // Forward plays in playDirection, backward in the opposite one (Toggle either way).
   public void Play(bool forward) {
-    GameObject go = tweenTarget != null ? tweenTarget : gameObject;
-    if (!go.activeInHierarchy) return;
-    Direction dir = forward ? playDirection : (Direction)(-(int)playDirection);
-    UITweener[] tweens = includeChildren ? go.GetComponentsInChildren<UITweener>() : go.GetComponents<UITweener>();
-    foreach (UITweener tw in tweens) {
-      if (tw.tweenGroup != tweenGroup) continue;
-      if (dir == Direction.Toggle) {
-        tw.Toggle();
-      }
-      else {
-        if (resetOnPlay) tw.Reset();
-        tw.Play(dir == Direction.Forward);
-      }
+    if (!tweenTarget.activeInHierarchy) {
+      if (ifDisabledOnPlay != EnableCondition.EnableThenPlay) return;
+      tweenTarget.SetActive(true);
     }
+    mTweens = tweenTarget.GetComponents<UITweener>();
+    if (mTweens.Length == 0 && disableWhenFinished != DisableCondition.DoNotDisable) tweenTarget.SetActive(false);
+    Direction dir = forward ? playDirection : (Direction)(-(int)playDirection);
+    foreach (UITweener tw in mTweens) {
+      if (dir == Direction.Toggle) tw.Toggle();
+      else tw.Play(dir == Direction.Forward);
+    }
+  }
+
+  void Update() {
+    if (disableWhenFinished == DisableCondition.DoNotDisable || mTweens == null) return;
+    bool properDirection = true;
+    foreach (UITweener tw in mTweens) {
+      if (tw.enabled) return;
+      if ((int)tw.direction != (int)disableWhenFinished) properDirection = false;
+    }
+    if (properDirection) tweenTarget.SetActive(false);
+    mTweens = null;
   }
 }

@@ -60,9 +60,12 @@ public class MenuTests : SceneTest {
       AssertMessage("UNLOCK", "300", true);
       Click("MessageBox/UnlockButtons/Unlock");
       Assert.Null(FreeFlight.AircraftItems[1].Lock);
+      // The locked airport's click offers it, its locations collapsed until it is bought.
       Click("MainMenu/FreeFlight/Locations/NorthAirport");
       AssertMessage("UNLOCK", "200", true);
+      Assert.Null(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand"));
       Click("MessageBox/UnlockButtons/Unlock");
+      Assert.NotNull(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand/36"));
       Assert.Equal("0", UI.WingsLabel.text);
       Program.Click(FreeFlight.VehicleItems[2].Button.gameObject);
       AssertMessage("LOCKED", "1000", false);
