@@ -64,6 +64,8 @@ public static class SceneFreeFlight {
     // IN PERSON (the person riding in the hold, to walk and drive) is locked until bought.
     MenuFreeFlight.CustomItem inPerson = Menu.CustomItems[Menu.CustomItems.Length - 1];
     inPerson.Lock = Scene.Label(inPerson.Button.transform, "Lock", "LOCKED").gameObject;
+    // Until then the vehicles can't be bought, as the menu's note tells.
+    Menu.InPersonNote = Scene.Label(mt, "InPersonNote", "UNLOCK IN PERSON TO UNLOCK THE VEHICLES").gameObject;
 
     // The airports' table: each airport expands into its locations (collapsed at the start), its
     // button toggling them through a blank tween.

@@ -50,7 +50,7 @@ public class MenuTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle (1000) not.
+  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle not.
   [Fact]
   public void LockedItemsAreBoughtWithWingsAndStayBought() {
     string prefs = System.IO.Path.GetTempFileName();
@@ -67,8 +67,10 @@ public class MenuTests : SceneTest {
       Click("MessageBox/UnlockButtons/Unlock");
       Assert.NotNull(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand/36"));
       Assert.Equal("0", UI.WingsLabel.text);
+      // No vehicle can be bought before IN PERSON.
       Program.Click(FreeFlight.VehicleItems[2].Button.gameObject);
-      AssertMessage("LOCKED", "1000", false);
+      Assert.Equal("LOCKED", UI.MessageTitle.text);
+      Assert.StartsWith("Unlock IN PERSON first", UI.MessageText.text);
       Click("MessageBox/Ok");
       Assert.False(UI.MessageBox.activeSelf);
 
