@@ -51,6 +51,7 @@ public class MatIllumOcc : MonoBehaviour {
 
 
   void Start() {
+    if(!Useful.BlobSahdows) PrefabShadowSurf = null;
     if(PrefabShadowSurf != null) {
       GameObject go = Instantiate(PrefabShadowSurf);
       go.transform.parent = Useful.UseTempMissionTransform;

@@ -133,6 +133,17 @@ public class WorldTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // With BLOB SHADOWS off in the settings, no object gets a shadow.
+  [Fact]
+  public void NoShadowsWithBlobShadowsOff() {
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/UI/MainMenu/Settings"));
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/UI/Settings/BlobShadow"));
+    Fly(0);
+    Assert.DoesNotContain(SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true), m => m.name.StartsWith("ShadowSurf"));
+  }
+
   // The shadow quad of that object: the one whose centre is nearest below it.
   static MeshFilter Shadow(MatIllumOcc o) {
     return SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true).Where(m => m.name.StartsWith("ShadowSurf"))
