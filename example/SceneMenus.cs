@@ -149,7 +149,7 @@ public static class SceneMenus {
     s.AlarmsVolumeSlider = Slider(t, "AlarmsVolume", go, "OnAlarmsVolumeChanged");
     s.CollisionWarnTimeSlider = Slider(t, "CollisionWarnTime", go, "OnCollisionWarnTimeChanged");
     s.HUDTransparencySlider = Slider(t, "HUDTransparency", go, "OnHUDTransparencyChange");
-    s.HUDMaterial = new Material(Shader.Find("HUD"));
+    s.HUDMaterial = ScenePanels.HUDMaterial;
     s.UnitsMeasureSlider = Slider(t, "UnitsMeasure", go, "OnUnitsMeasureChanged");
     s.UnitsMeasureSlider.numberOfSteps = 3;
     s.UnitsStandardLabel = Scene.Label(t, "UnitsStandard");

@@ -7,6 +7,8 @@ public static class ScenePanels {
   public static PanelGunshipGame GunshipPanel;
   // Their pause buttons: SceneMenus points them at UIManager (OnPause).
   public static UIButtonMessage[] PauseButtons = new UIButtonMessage[0];
+  // The material of the HUD's widgets, which the settings' HUD transparency fades.
+  public static Material HUDMaterial;
 
   static readonly Vector2 Zero = Vector2.zero;
   static GameObject aimMarker, checkpointMarker, navAircraft, navVehicle, navCheckpoint, navRunway;
@@ -261,6 +263,9 @@ public static class ScenePanels {
     m.HUD.AltLabel = Scene.Label(hud, "Alt");
     m.HUD.HeadingLabel = Scene.Label(hud, "Heading");
     m.HUD.PitchLadder = Sprite(hud, "Ladder").transform;
+    HUDMaterial = new Material(Shader.Find("HUD"));
+    foreach (UIWidget w in hud.GetComponentsInChildren<UIWidget>(true))
+      w.material = HUDMaterial;
     m.HUD.Container.SetActive(false);
 
     Transform info = Scene.Child(u, "Info").transform;

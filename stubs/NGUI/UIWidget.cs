@@ -6,8 +6,10 @@ using UnityEngine;
 public class UIWidget : MonoBehaviour {
   [SerializeField] Color mColor = Color.white;
   [SerializeField] int mDepth;
+  [SerializeField] Material mMat;
 
   public Color color { get { return mColor; } set { mColor = value; } }
   public float alpha { get { return mColor.a; } set { mColor.a = value; } }
   public int depth { get { return mDepth; } set { mDepth = value; } }
+  public Material material { get { return mMat; } set { mMat = value; } }
 }

@@ -115,7 +115,7 @@ public class MenuTests : SceneTest {
         Assert.Equal(0.6f, Useful.SoundMasterVolume, 3);
         Assert.Equal(0.3f, UI.GamePanel.WarnDisplay.MasterWarningsVolume, 3);
         Assert.Equal(2f, Useful.CollisionWarnTime, 3);
-        Assert.Equal(0.5f * s.HUDMaxAlpha, s.HUDMaterial.color.a, 3);
+        Assert.Equal(0.5f * s.HUDMaxAlpha, ScenePanels.MainPanel.GetComponentInChildren<HeadsUpDisplay>(true).SpeedLabel.material.color.a, 3);
         Assert.Equal(Useful.UnitsStandard.Imperial, Useful.UnitsMeasureStandard);
         Assert.Equal("IMPERIAL", s.UnitsStandardLabel.text);
         Assert.Equal(40, Application.targetFrameRate);
