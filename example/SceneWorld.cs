@@ -26,6 +26,10 @@ public static class SceneWorld {
     ground.gameObject.layer = Useful.TerrainsLayer;
     ground.center = new Vector3(0f, Surface - 10f, 0f);
     ground.size = new Vector3(12000f, 20f, 12000f);
+    // Its terrain's renderer and two blank materials, which the terrain bump setting swaps.
+    island.TerrainRenderers = new Renderer[] { ground.gameObject.AddComponent<MeshRenderer>() };
+    island.HighQualityMaterial = new Material(Shader.Find("TerrainBump"));
+    island.LowQualityMaterial = new Material(Shader.Find("Terrain"));
     Airport = BuildAirport(island.transform, "MainAirport", new Vector3(1500f, 0f, 1000f), "", 1, true);
     OffsetApproach(Airport.Runways[0].MainDir);
     paths.ScenePaths = new[] { TakeOffPath(Airport.Runways[0]) };

@@ -121,6 +121,8 @@ public class MenuTests : SceneTest {
         Assert.Equal(40, Application.targetFrameRate);
         Assert.True(s.FPSLimit40Checkbox.isChecked && !s.FPSLimit30Checkbox.isChecked && !s.TerrainBumpCheckbox.isChecked);
         Assert.False(Useful.TerrainBump || Useful.BlobSahdows);
+        IslandGrid island = SceneWorld.World.GetComponentInChildren<IslandGrid>();
+        Assert.Same(island.LowQualityMaterial, island.TerrainRenderers[0].sharedMaterial);
         Assert.Equal(CamPivot.Flavour.Forward_Floating, UI.Cams.CamFlavours[0]);
         Assert.Equal(Useful.MobileControlMethod.Joystick, Useful.RollInputType);
         Assert.Equal(0.8f, UI.ControlsMenu.RollSensitivitySlider.sliderValue, 3);
