@@ -30,10 +30,6 @@ public static class SceneFreeFlight {
       v.Highlight = Scene.Child(v.Button.transform, "Highlight");
       v.Highlight.SetActive(false);
     }
-    Menu.VehicleLocAtAirport = Location(t, "AtAirport", "AT AIRPORT");
-    Menu.VehicleLocInTransport = Location(t, "InTransport", "IN TRANSPORT");
-    Menu.VehicleNotUsed = Location(t, "NotUsed", "NOT USED");
-    Menu.HighlightVehicleLoc = Scene.Child(t, "LocHighlight").transform;
 
     // Presets of TimeWeatherManager: day, night, day with fog.
     t = Scene.Child(mt, "TimeOfDay").transform;
@@ -52,6 +48,12 @@ public static class SceneFreeFlight {
       GameObject c = Scene.Child(t, containers[i]);
       Menu.ParamsContainers[i] = new MenuFreeFlight.ParamsContainer { Container = c, StatsValues = i < 2 ? Scene.Label(c.transform, "Stats") : null };
     }
+    // The selected vehicle's placement, with its parameters.
+    Transform vt = Menu.ParamsContainers[1].Container.transform;
+    Menu.VehicleLocAtAirport = Location(vt, "AtAirport", "AT AIRPORT");
+    Menu.VehicleLocInTransport = Location(vt, "InTransport", "IN TRANSPORT");
+    Menu.VehicleNotUsed = Location(vt, "NotUsed", "NOT USED");
+    Menu.HighlightVehicleLoc = Scene.Child(vt, "LocHighlight").transform;
     Menu.CustomItems = new MenuFreeFlight.CustomItem[] {
       Custom(t, "PARACHUTE", "Parachute", FFParamType.Item4x4Parachute, false),
       Custom(t, "PACKAGES", "Packages", FFParamType.ItemPlanePackages, false),
@@ -62,8 +64,11 @@ public static class SceneFreeFlight {
     // IN PERSON (the person riding in the hold, to walk and drive) is locked until bought.
     MenuFreeFlight.CustomItem inPerson = Menu.CustomItems[Menu.CustomItems.Length - 1];
     inPerson.Lock = Scene.Label(inPerson.Button.transform, "Lock", "LOCKED").gameObject;
+    // Until then the vehicles can't be bought, as the menu's note tells.
+    Menu.InPersonNote = Scene.Label(mt, "InPersonNote", "UNLOCK IN PERSON TO UNLOCK THE VEHICLES").gameObject;
 
-    // The airports' table: each airport expands into its locations.
+    // The airports' table: each airport expands into its locations (collapsed at the start), its
+    // button toggling them through a blank tween.
     Menu.LocationsTable = Scene.Add<UITable>(mt, "Locations");
     Menu.StrideLocTableItems = new Vector2(120f, -60f);
     Menu.HighlightLoc = Scene.Child(mt, "LocHighlight").transform;
@@ -73,6 +78,11 @@ public static class SceneFreeFlight {
     airport.BttnTween = airport.gameObject.AddComponent<UIButtonTween>();
     airport.Expandable = Scene.Child(airport.transform, "Expand").transform;
     airport.BttnTween.tweenTarget = airport.Expandable.gameObject;
+    airport.BttnTween.playDirection = AnimationOrTween.Direction.Toggle;
+    airport.BttnTween.ifDisabledOnPlay = AnimationOrTween.EnableCondition.EnableThenPlay;
+    airport.BttnTween.disableWhenFinished = AnimationOrTween.DisableCondition.DisableAfterReverse;
+    airport.Expandable.gameObject.AddComponent<TweenPosition>();
+    airport.Expandable.gameObject.SetActive(false);
     Scene.Label(airport.transform, "Lock", "LOCKED");
     Menu.PrefabAirportItem = airport.gameObject;
     Menu.PrefabLocationItem = TableItem(templates.transform, "LocationItem", go).gameObject;

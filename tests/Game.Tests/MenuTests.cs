@@ -18,7 +18,7 @@ public class MenuTests : SceneTest {
     Assert.Equal(canUnlock, UI.UnlockButtons.activeSelf);
   }
 
-  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle (1000) not.
+  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle not.
   [Fact]
   public void LockedItemsAreBoughtWithWingsAndStayBought() {
     string prefs = System.IO.Path.GetTempFileName();
@@ -28,12 +28,17 @@ public class MenuTests : SceneTest {
       AssertMessage("UNLOCK", "300", true);
       Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
       Assert.Null(Menu.AircraftItems[1].Lock);
+      // The locked airport's click offers it, its locations collapsed until it is bought.
       Click("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport");
       AssertMessage("UNLOCK", "200", true);
+      Assert.Null(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand"));
       Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+      Assert.NotNull(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand/36"));
       Assert.Equal("0", UI.WingsLabel.text);
+      // No vehicle can be bought before IN PERSON.
       Program.Click(Menu.VehicleItems[2].Button.gameObject);
-      AssertMessage("LOCKED", "1000", false);
+      Assert.Equal("LOCKED", UI.MessageTitle.text);
+      Assert.StartsWith("Unlock IN PERSON first", UI.MessageText.text);
       Click("Scene/UI/MessageBox/Ok");
       Assert.False(UI.MessageBox.activeSelf);
 
@@ -78,12 +83,14 @@ public class MenuTests : SceneTest {
         Assert.Equal(0.6f, Useful.SoundMasterVolume, 3);
         Assert.Equal(0.3f, UI.GamePanel.WarnDisplay.MasterWarningsVolume, 3);
         Assert.Equal(2f, Useful.CollisionWarnTime, 3);
-        Assert.Equal(0.5f * s.HUDMaxAlpha, s.HUDMaterial.color.a, 3);
+        Assert.Equal(0.5f * s.HUDMaxAlpha, ScenePanels.MainPanel.GetComponentInChildren<HeadsUpDisplay>(true).SpeedLabel.material.color.a, 3);
         Assert.Equal(Useful.UnitsStandard.Imperial, Useful.UnitsMeasureStandard);
         Assert.Equal("IMPERIAL", s.UnitsStandardLabel.text);
         Assert.Equal(40, Application.targetFrameRate);
         Assert.True(s.FPSLimit40Checkbox.isChecked && !s.FPSLimit30Checkbox.isChecked && !s.TerrainBumpCheckbox.isChecked);
         Assert.False(Useful.TerrainBump || Useful.BlobSahdows);
+        IslandGrid island = SceneWorld.World.GetComponentInChildren<IslandGrid>();
+        Assert.Same(island.LowQualityMaterial, island.TerrainRenderers[0].sharedMaterial);
         Assert.Equal(CamPivot.Flavour.Forward_Floating, UI.Cams.CamFlavours[0]);
         Assert.Equal(Useful.MobileControlMethod.Joystick, Useful.RollInputType);
         Assert.Equal(0.8f, UI.ControlsMenu.RollSensitivitySlider.sliderValue, 3);
