@@ -534,6 +534,11 @@ public abstract class PanelGame : MenuBase
 			return;
 		}
 
+		if (mission.CrtControllable.PhysSystem.IsFullyDestroyed)
+		{
+			mission.MissionsMng.OnMissionOver(false);
+		}
+
 		if (!Useful.UseTouchControls && Input.GetButtonDown("Camera"))
 		{
 			OnNextCamera();

@@ -330,8 +330,8 @@ public class FlightTests : SceneTest {
     NoExceptions();
   }
 
-  // A dive into the ground (past the critical speed): destroyed where it hit; its parts' wrecks
-  // go after 120 to 140 s.
+  // A dive into the ground (past the critical speed): destroyed where it hit, the mission is lost
+  // (banner, then LEVEL FAILED); its parts' wrecks go after 120 to 140 s.
   [Fact]
   public void CrashLeavesWrecksRemovedAfterTheirTime() {
     AircraftPhysics ap = Fly("High Above");
@@ -343,10 +343,11 @@ public class FlightTests : SceneTest {
     Assert.Contains(W.SpeedCritical, heard);
     Assert.True(ap.IsFullyDestroyed);
     Assert.Equal("SYSTEMS DAMAGED", Warning);
-    Assert.Equal("DMG", Text(UI + "Info/Screens/Title"));
+    Assert.Equal("DMG", Useful.UseGamePanel.transform.Find("Sub/Aircraft/UI/Info/Screens/Title").GetComponent<UILabel>().text);
     Vector3 crash = ap.transform.position;
     Seconds(1f);
     Assert.Equal(crash, ap.transform.position);
+    Assert.Equal("MISSION OVER", Text("Scene/Panel/End/Label"));
     List<GameObject> parts = new List<GameObject>();
     foreach (Transform w in Useful.UseDamagedPartsMng.WrecksParent)
       if (w.GetComponent<DamagedPart>() != null)
@@ -354,6 +355,7 @@ public class FlightTests : SceneTest {
     Assert.Equal(new[] { "Fuselage", "WingL", "WingR", "Fin" }, parts.ConvertAll(p => p.name));
     Assert.All(parts, p => Assert.True(p.GetComponent<Rigidbody>().isKinematic && Mathf.Abs(p.transform.position.y - 1f) < 0.1f));
     Seconds(115f);
+    Assert.Equal("LEVEL FAILED", Text("Scene/UI/EndMenu/Info"));
     Assert.All(parts, p => Assert.True(p.activeSelf));
     Seconds(26f);
     Assert.All(parts, p => Assert.False(p.activeSelf));
