@@ -534,7 +534,7 @@ public class Mission : MonoBehaviour
 		{
 			if (so.Object != null)
 			{
-				Destroy(so.Object);
+				DestroyImmediate(so.Object);
 			}
 		}
 		// What the objects left in the mission's container (their shadows, the aim point) goes too.
@@ -542,7 +542,7 @@ public class Mission : MonoBehaviour
 		{
 			foreach (Transform child in Useful.UseTempMissionTransform)
 			{
-				Destroy(child.gameObject);
+				DestroyImmediate(child.gameObject);
 			}
 		}
 		spawned.Clear(true, false);

@@ -163,6 +163,17 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // RESTART: the old cargo scene is gone before the new one is prepared, which hides the flight controls.
+  [Fact]
+  public void RestartedCargoMissionHidesTheFlightControls() {
+    Play(SceneMissions.Cargo);
+    Click("Panel/Sub/Pause");
+    Click("UI/PauseMenu/Restart");
+    Seconds(0.5f);
+    Assert.Equal("OPEN CARGO DOOR", Title);
+    Assert.False(FlightControls);
+  }
+
   // The loader drives its path behind the aircraft, waits for the flat door, reverses up to the hold,
   // its packages go in, and it leaves along the leave path through the final checkpoint.
   [Fact]
