@@ -211,6 +211,7 @@ public class MissionsManager : MonoBehaviour
 		{
 			MarkerCP.gameObject.SetActive(false);
 		}
+		Useful.RemoveSoundSource(null, Useful.UseTimeWeatherMng.WindySoundClip);
 	}
 
 

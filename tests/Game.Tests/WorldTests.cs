@@ -88,6 +88,17 @@ public class WorldTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // Quitting a windy flight to the main menu removes the wind's looping sound.
+  [Fact]
+  public void TheWindStopsInTheMainMenu() {
+    Fly(2);
+    AudioSource wind = Useful.FindSoundSourceByClip(TW.WindySoundClip);
+    Program.Click(Program.Find("Scene/Panel/Sub/Pause"));
+    Program.Click(Program.Find("Scene/UI/PauseMenu/Quit"));
+    Seconds(0.1f);
+    Assert.True(wind == null && Useful.FindSoundSourceByClip(TW.WindySoundClip) == null);
+  }
+
   // The aircraft, parked in the hangar over the runway's start, and the 4x4 at the airport: each
   // shadow quad lies on the ground along the light from its object; the hangar darkens the aircraft's
   // body by its level until it rolls out; the shadow goes with the destroyed aircraft.
