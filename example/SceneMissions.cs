@@ -76,6 +76,7 @@ public static class SceneMissions {
       cp.Order = id - 20;
       if (id != 20 && id != 28) continue;
       cp.Radius = id == 20 ? 30f : 5f;
+      cp.gameObject.layer = 2;		// no raycast meets it
       BoxCollider box = cp.gameObject.AddComponent<BoxCollider>();
       box.isTrigger = true;
       box.size = Vector3.one * cp.Radius * 2f;
@@ -139,6 +140,7 @@ public static class SceneMissions {
         cp.Order = order++;
         cp.transform.localPosition = new Vector3(0f, 0f, 600f * i);
         if (i < 2) continue;
+        cp.gameObject.layer = 2;		// no raycast meets it
         BoxCollider box = cp.gameObject.AddComponent<BoxCollider>();
         box.isTrigger = true;
         box.size = Vector3.one * cp.Radius * 2f;

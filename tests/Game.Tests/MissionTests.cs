@@ -126,6 +126,14 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // Flying at the training's checkpoints raises no collision alarm: their trigger boxes are no obstacle.
+  [Fact]
+  public void CheckpointsRaiseNoCollisionWarning() {
+    Play(SceneMissions.Training);
+    foreach (string box in new[] { "Units", "Pitch", "Roll", "Yaw" }) Tut(box + "/NEXT");
+    for (int i = 0; i < 20; i++) { Seconds(0.5f); Assert.NotEqual("WARNING", Warning); }
+  }
+
   // Open the flat door, board the truck, reverse to the hold, TRANSFER: the truck's packages go in; then
   // (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
   // driving off through the final checkpoint wins.
