@@ -22,21 +22,23 @@ namespace ChartboostSDK {
     }
   }
 
-  // Never fills: every cache request fails with NoAdFound through didFailToLoad*, and so does
-  // showing a location that has no ad, unless a test made one ad available through
-  // ChartboostTestFill. The callbacks come at once, inside the call.
+  // Never initialises nor fills: every cache request fails with NoAdFound through didFailToLoad*,
+  // and so does showing a location that has no ad, unless a test made the SDK ready or one ad
+  // available through ChartboostTestFill. The callbacks come at once, inside the call.
   public static class Chartboost {
-    static Action<bool> initListeners;
+    internal static Action<bool> initListeners;
+    internal static bool initialized;
     static bool autoCacheAds = true;
     // Cached ads by location, with the reward a rewarded video pays.
     static readonly Dictionary<CBLocation, int> interstitials = new Dictionary<CBLocation, int>();
     static readonly Dictionary<CBLocation, int> rewardedVideos = new Dictionary<CBLocation, int>();
 
-    // The stand-in SDK is up from the start, so a listener is told so (true) as it subscribes.
+    // No network can be reached, so a listener is told as it subscribes that the SDK did not
+    // initialise (false), unless a test made it ready.
     public static event Action<bool> didInitialize {
       add {
         initListeners += value;
-        if (value != null) value(true);
+        if (value != null) value(initialized);
       }
       remove { initListeners -= value; }
     }
@@ -114,6 +116,7 @@ namespace ChartboostSDK {
 
     internal static void Reset() {
       initListeners = null;
+      initialized = false;
       autoCacheAds = true;
       interstitials.Clear();
       rewardedVideos.Clear();
@@ -140,7 +143,13 @@ namespace ChartboostSDK {
       fills[location] = reward;
     }
 
-    // Clears fills, cached ads and every listener.
+    // Makes the SDK ready: the listeners are told it initialised (true), now and as they subscribe.
+    public static void TestOnlyInitialize() {
+      Chartboost.initialized = true;
+      if (Chartboost.initListeners != null) Chartboost.initListeners(true);
+    }
+
+    // Clears fills, cached ads, the ready state and every listener.
     public static void TestOnlyReset() {
       fills.Clear();
       Chartboost.Reset();

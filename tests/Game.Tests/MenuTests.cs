@@ -44,7 +44,7 @@ public class MenuTests : SceneTest {
     Assert.Contains("Scene/UI/MainMenu/Wings: 500", text);
     Assert.Contains("Scene/UI/MainMenu/Tabs/FREEFLIGHT/Label: FREE FLIGHT", text);
     Assert.Contains("Scene/UI/MainMenu/FreeFlight/Fly/Label: FLY", text);
-    Assert.Contains("Scene/UI/MainMenu/WingsMenu/SystemReady: CHARTBOOST INITIALIZED", text);
+    Assert.Contains("Scene/UI/MainMenu/WingsMenu/SystemReady: CHARTBOOST NOT INITIALIZED", text);
     Assert.Contains("Scene/UI/MainMenu/WingsMenu/RewardedAds/Info: ", text);
     Assert.False(FreeFlight.gameObject.activeSelf);
     Assert.Equal(0, EngineLoop.ExceptionCount);

@@ -69,11 +69,12 @@ public class WingsTests : SceneTest {
     }
   }
 
-  // No network fills: each button tells why, nothing is paid; the cache attempts
-  // retry 0.1 s after a failure, then 5.1 s, on their own first timers (Chartboost video: none
-  // without a pack).
+  // Chartboost made ready, no network fills: each button tells why, nothing is paid; the cache
+  // attempts retry 0.1 s after a failure, then 5.1 s, on their own first timers (Chartboost video:
+  // none without a pack).
   [Fact]
   public void AdButtonsWithoutAdsReportTheErrorPayNothingAndRetryCaching() {
+    ChartboostTestFill.TestOnlyInitialize();
     StringWriter log = new StringWriter();
     TextWriter stderr = Console.Error;
     Console.SetError(log);
@@ -106,6 +107,7 @@ public class WingsTests : SceneTest {
   // Chartboost static and rewarded and an AdMob video, made available by the test.
   [Fact]
   public void AnAvailableAdPaysItsRewardOnceAfterTheFreeze() {
+    ChartboostTestFill.TestOnlyInitialize();
     ChartboostTestFill.TestOnlyFillNextAd(CBLocation.MainMenu);
     ChartboostTestFill.TestOnlyFillNextAd(CBLocation.ItemStore);
     AdMobTestFill.TestOnlyFillNextAd("stand-in-video");
@@ -157,8 +159,18 @@ public class WingsTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // No network can be reached: a pack is refused and lends nothing.
+  [Fact]
+  public void AdPackIsRefusedWithoutAReadyNetwork() {
+    OpenWings();
+    Click(Wings + "PackSmall");
+    AssertAdsError("The adverts system isn't operational!");
+    Assert.Equal(500, Mng.CrtW);
+  }
+
   [Fact]
   public void CoinsPanelShowsTheNetworksAndTheEndMenuPlacesTheOffer() {
+    ChartboostTestFill.TestOnlyInitialize();
     GameObject offer = UI.RewardedAds.Container;
     StartFreeFlight();
     Mng.OnMissionOver(false);
