@@ -81,6 +81,14 @@ public class MissionTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // Flying at the training's checkpoints raises no collision alarm: their trigger boxes are no obstacle.
+  [Fact]
+  public void CheckpointsRaiseNoCollisionWarning() {
+    Play(SceneMissions.Training);
+    foreach (string box in new[] { "Units", "Pitch", "Roll", "Yaw" }) Tut(box + "/NEXT");
+    for (int i = 0; i < 20; i++) { Seconds(0.5f); Assert.NotEqual("WARNING", Warning); }
+  }
+
   // Open the flat door, board the truck, reverse to the hold, TRANSFER: the truck's packages go in; then
   // (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
   // driving off through the final checkpoint wins.
@@ -116,6 +124,17 @@ public class MissionTests : SceneTest {
     Pedal(1f, 10f);
     Assert.Equal(1, Mng.MissionOver);
     Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // RESTART: the old cargo scene is gone before the new one is prepared, which hides the flight controls.
+  [Fact]
+  public void RestartedCargoMissionHidesTheFlightControls() {
+    Play(SceneMissions.Cargo);
+    Click("Scene/Panel/Sub/Pause");
+    Click("Scene/UI/PauseMenu/Restart");
+    Seconds(0.5f);
+    Assert.Equal("OPEN CARGO DOOR", Title);
+    Assert.False(FlightControls);
   }
 
   // The loader drives its path behind the aircraft, waits for the flat door, reverses up to the hold,
