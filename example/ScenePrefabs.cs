@@ -156,7 +156,7 @@ public static class ScenePrefabs {
 
     AircraftAIInput ai = go.AddComponent<AircraftAIInput>();
     ai.PathPivot = Node(t, "PathPivot", new Vector3(0f, -StandHeight, 0f));
-    // Handed to the AI on 36 (the panel's testing key), it takes off along the take-off path.
+    // Handed to the AI on 36 (the panel's testing key starts this route there), it takes off along the take-off path.
     ai.Route = new List<ChasePoint.RoutePoint> { new ChasePoint.RoutePoint { PathId = SceneWorld.TakeOffPathId, PointId = 2 } };
     // Deceleration [m/s², negative] by speed [km/h].
     ai.SpeedDecel = new[] { new Vector2(0f, -3f), new Vector2(200f, -2.5f), new Vector2(400f, -2f) };

@@ -140,9 +140,6 @@ public class ChasePoint
 		this.turnRadSpeedDist = turnRadSpeedDist ?? new Vector3[0];
 		this.minDist = minDist;
 		this.route = route;
-		// an agent given a route starts on its first path
-		if (route != null && route.Count > 0)
-			pathId = route[0].PathId;
 		Receiver = agent;
 		VelAlignmentFactor = 1f;
 		CurrentWantedSpeed = FutureWantedSpeed = float.MaxValue;

@@ -710,6 +710,11 @@ public abstract class PanelGame : MenuBase
 			if (aii.State != ControlStatus.ExternalInput)
 			{
 				aii.State = ControlStatus.ExternalInput;
+				// The AI takes its route (a take-off) when the aircraft stands on the route's first segment.
+				AircraftAIInput ai = aii.GetComponent<AircraftAIInput>();
+				Path path = ai.Route.Count > 0 ? Useful.UsePathsManager.FindPath(ai.Route[0].PathId) : null;
+				if (path != null && path.FirstPoint.SegmentsOut[0].FindPointProjection(ai.PathPivot.position).IsInside)
+					ai.ResetRouteAndPath();
 			}
 			else
 			{

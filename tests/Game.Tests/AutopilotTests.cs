@@ -9,11 +9,11 @@ public class AutopilotTests : SceneTest {
 
   static AircraftAIInput Ai { get { return SceneWorld.FreeFlightMission.CrtControllable.GetComponent<AircraftAIInput>(); } }
 
-  // FLY from above the start of runway 36's approach, then the autopilot mode and its panel in the
+  // FLY from the location (above the start of runway 36's approach), then the autopilot mode and its panel in the
   // controls drawer.
-  static AircraftAIInput Fly(bool autopilot = true) {
+  static AircraftAIInput Fly(bool autopilot = true, string location = "Approach 36") {
     Seconds(0.1f);
-    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/Approach 36").gameObject);
+    Program.Click(SceneFreeFlight.Menu.LocationsTable.transform.Find("MainAirport/Expand/" + location).gameObject);
     Program.Click(SceneFreeFlight.Menu.transform.Find("Fly").gameObject);
     Seconds(0.5f);
     if (autopilot) {
@@ -170,12 +170,7 @@ public class AutopilotTests : SceneTest {
   // approach nearest the 4x4 and lands it on the runway.
   [Fact]
   public void AutoReturnLandsTheLeftAircraftFromTheNearestApproach() {
-    Seconds(0.1f);
-    MenuFreeFlight menu = SceneFreeFlight.Menu;
-    Program.Click(menu.VehicleItems[0].Button.gameObject);
-    Program.Click(menu.AircraftItems[0].Button.gameObject);
-    Program.Click(menu.CustomItems.First(c => c.ItemType == FFParamType.ItemAutoReturn).Button.gameObject);
-    AircraftAIInput ai = Fly(autopilot: false);
+    AircraftAIInput ai = FlyWithAutoReturn("Approach 36");
     Controllable aircraft = ai.GetComponent<Controllable>();
     Assert.False(ai.Active);
     Seconds(2f);
@@ -203,6 +198,32 @@ public class AutopilotTests : SceneTest {
     Assert.InRange(touchdown, -900f, 0f);
     Assert.InRange(rw.transform.InverseTransformPoint(ai.transform.position).z, 0f, 1210f);
     Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // AUTO RETURN and the 4x4 at the airport chosen, FLY from the location without the autopilot.
+  static AircraftAIInput FlyWithAutoReturn(string location) {
+    Seconds(0.1f);
+    MenuFreeFlight menu = SceneFreeFlight.Menu;
+    Program.Click(menu.VehicleItems[0].Button.gameObject);
+    Program.Click(menu.AircraftItems[0].Button.gameObject);
+    Program.Click(menu.CustomItems.First(c => c.ItemType == FFParamType.ItemAutoReturn).Button.gameObject);
+    return Fly(false, location);
+  }
+
+  // Turned off on its stand, the aircraft left for the 4x4 driven 200 m away goes to the AI pilot,
+  // which has no path from there and holds it on its stand.
+  [Fact]
+  public void AutoReturnHoldsTheAircraftLeftOnItsStand() {
+    AircraftAIInput ai = FlyWithAutoReturn("Turned OFF");
+    Vector3 stand = ai.transform.position;
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Toggle"));
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Content/Mode2"));
+    Input.SetAxis("Pitch", 1f);
+    Seconds(15f);
+    Assert.True(ai.Active && ai.AutoPilotMode);
+    Seconds(15f);
+    Assert.InRange((ai.transform.position - stand).magnitude, 0f, 1f);
   }
 
   // The route from the pause menu: SET ROUTE pauses, ROUTE <runway> places the landing checkpoint
