@@ -108,6 +108,7 @@ public static class ScenePrefabs {
     ap.TireSkidCallbackFunction = "PlayTireSkidSound";
     ap.GroundRollCallbackFunction = "ToggleGroundRollSound";
     ap.MainFuselageMeshes = new[] { mesh };
+    ap.PersonExit = Node(t, "PersonExit", new Vector3(-5f, PersonPhysics.HumanRadius - StandHeight, -10f));
     Transform engines = Scene.Child(t, "Engines").transform;
     ap.Engines = new[] {
       MakeEngine(engines, "Engine1", new Vector3(-14.5f, 5f, 4f), AircraftPhysics.EnginePropFan.Spin.CCW, AircraftPhysics.EnginePropFan.Location.LeftWing),

@@ -283,6 +283,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     public string GroundRollCallbackFunction;
 
     public MeshFilter[] MainFuselageMeshes;
+    public Transform PersonExit;                // where a person leaves the aircraft on the ground
 
     [Space(8f)]
     public EnginePropFan[] Engines;

@@ -460,7 +460,11 @@ public class ModuleAircraftCommonUI : ModuleGameUI
 
 	void OnSwitchAircraftToInPerson()
 	{
-		gamePanel.SwitchToInPerson();
+		PersonPhysics person = gamePanel.FindControllablePhysSystem<PersonPhysics>();
+		// On the ground the person leaves the aircraft where it stands now.
+		if (aircraft.IsGrounded)
+			person.ResetPos(aircraft.PersonExit);
+		gamePanel.SwitchToInPerson(person);
 	}
 
 	void OnSwitchToPilotMode()

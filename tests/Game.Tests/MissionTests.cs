@@ -126,8 +126,8 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // Open the flat door, board the truck, reverse to the hold, TRANSFER: the truck's packages go in; then
-  // (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
+  // Open the flat door, walk from the aircraft to the truck and board it, reverse to the hold, TRANSFER:
+  // the truck's packages go in; then (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
   // driving off through the final checkpoint wins.
   [Fact]
   public void CargoMissionWithThePlayerDriving() {
@@ -139,6 +139,9 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal("DRIVE THE TRUCK", Title);
     Sub("Aircraft/UI/InPerson");
     Seconds(0.5f);
+    LookAt(m, truck.transform.TransformPoint(5f, 0f, 2f));
+    Pedal(1f, 3.2f);
+    LookAt(m, truck.transform.position);
     Sub("Person/UI/Interact/Button1");
     Seconds(0.1f);
     Assert.Equal("POSITION THE TRUCK", Title);

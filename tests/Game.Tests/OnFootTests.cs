@@ -113,6 +113,21 @@ public class OnFootTests : SceneTest, IDisposable {
     Assert.Equal(0.5f + PersonPhysics.HumanRadius, InHold.y, 1);
   }
 
+  // After a taxi, IN PERSON on the ground leaves the aircraft where it stands now.
+  [Fact]
+  public void InPersonAfterATaxiLeavesTheAircraftWhereItStands() {
+    Fly("36");
+    Vector3 start = Aircraft.position;
+    Input.SetAxis("Throttle", 1f);
+    Seconds(3f);
+    Input.SetAxis("Throttle", -1f);
+    Input.SetAxis("Brakes", 1f);
+    Seconds(15f);
+    Assert.True((Aircraft.position - start).magnitude > 30f);
+    InPerson();
+    Assert.True((M.FreeFlightPersonPosGround - InHold).magnitude < 0.05f);
+  }
+
   [Fact]
   public void JumpingInFlightTheParachuteOpensPastItsFallSpeedSteersAndLands() {
     Fly("Approach 36");
