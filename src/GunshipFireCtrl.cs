@@ -178,6 +178,11 @@ public class GunshipFireCtrl : AimController {
 		ExplicitInit();
 		if ( aiInput == null )
 			return;
+		// From the current altitude (2.5 s ahead), heading and speed, as the autopilot's stabilize takes them.
+		AircraftPhysics phys = aiInput.Aircraft;
+		aiInput.APAltitude = Mathf.Max( 0f, phys.Altitude + phys.Velocity.y * 2.5f );
+		aiInput.APHeading = phys.Heading;
+		aiInput.APSpeed = Mathf.Clamp( phys.ForwardSpeed, phys.FullLiftSpeed, phys.MaxSpeed );
 		aiInput.SetParametricPath();
 		isInOrbit = false;
 		Useful.PlayClickButtonSound();

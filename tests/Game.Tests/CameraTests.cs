@@ -147,6 +147,21 @@ public class CameraTests : SceneTest {
     }
   }
 
+  // LINE in the gunship's sub-mode flies straight on: its height, heading and speed kept.
+  [Fact]
+  public void GunshipLineFliesStraightOn() {
+    FlyGunshipWith4x4();
+    AircraftPhysics gunship = Mission.CrtControllable.GetComponent<AircraftPhysics>();
+    Vector3 from = gunship.Position, velocity = gunship.Velocity;
+    Click(Sub + "Modes/Toggle");
+    Click(Sub + "Modes/Content/SubMode1");
+    Click(Sub + "Aim/UI/SwitchAim");
+    Click(Sub + "Aim/UI/Orbit/Linear");
+    Seconds(20f);
+    Assert.InRange(gunship.Position.y - from.y, -10f, 10f);
+    Assert.True(Vector3.Angle(velocity, gunship.Velocity) < 2f && gunship.Velocity.magnitude > velocity.magnitude - 2f);
+  }
+
   // Panning turns the view by the drag's share of the screen's height (a half: 90 degrees); a tap
   // brings it back.
   [Fact]

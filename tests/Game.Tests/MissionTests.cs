@@ -127,8 +127,8 @@ public class MissionTests : SceneTest, IDisposable {
   }
 
   // Open the flat door, walk from the aircraft to the truck and board it, reverse to the hold, TRANSFER:
-  // the truck's packages go in; then (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
-  // driving off through the final checkpoint wins.
+  // the truck's packages go in; then (away, out, in, back) the hold's goes out; the cargo scene ends,
+  // the flight controls come back, and driving off through the final checkpoint wins.
   [Fact]
   public void CargoMissionWithThePlayerDriving() {
     Mission m = Play(SceneMissions.Cargo);
