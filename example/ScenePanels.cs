@@ -245,7 +245,7 @@ public static class ScenePanels {
   }
 
   // The aircraft's common UI: HUD, screens, misc items drawer, HUD and cockpit screens buttons, the
-  // in-person button and the multipurpose drawer (cargo and modes shelves).
+  // in-person button, the multipurpose drawer (cargo and modes shelves) and the cargo sub-module.
   static ModuleAircraftCommonUI Common(PanelGame panel, Transform sub) {
     ModuleAircraftCommonUI m = Scene.Add<ModuleAircraftCommonUI>(sub, "Aircraft");
     Transform t = m.transform;
@@ -313,16 +313,17 @@ public static class ScenePanels {
     m.AutoPilotModeButton.Label.text = "AUTOPILOT";
     d.GenericBttns = new ButtonGeneric[] { m.PilotModeButton, m.AutoPilotModeButton };
     d.Shelves = new MultiDrawerShelves.ShelfData[] {
-      Shelf(d, MultiDrawerShelves.ShelfType.Cargo, 1),
+      Shelf(d, MultiDrawerShelves.ShelfType.Cargo, 1, "OnDropCargo"),
       Shelf(d, MultiDrawerShelves.ShelfType.Modes, 0)
     };
+    m.SubModules = new SubModuleUI[] { mg.AddComponent<SubModuleCargoUI>() };
     ui.SetActive(false);
     return m;
   }
 
   // A shelf of the multipurpose drawer: its toggle, and its buttons' container with back and frame.
-  // The cargo shelf's fixed button is handed out by the cargo UI on the aircraft module's object.
-  static MultiDrawerShelves.ShelfData Shelf(MultiDrawerShelves d, MultiDrawerShelves.ShelfType type, int fixedCount) {
+  // The cargo shelf's fixed button tells the aircraft module's object, where its cargo sub-module drops the cargo.
+  static MultiDrawerShelves.ShelfData Shelf(MultiDrawerShelves d, MultiDrawerShelves.ShelfType type, int fixedCount, string function = "") {
     MultiDrawerShelves.ShelfData shelf = new MultiDrawerShelves.ShelfData();
     shelf.TypeShelf = type;
     TweenPosition tw = Tween(d.transform, type.ToString(), new Vector3(-54f, 0f, 0f), new Vector3(-177f, 0f, 0f));
@@ -333,7 +334,7 @@ public static class ScenePanels {
     shelf.ContainerFrame = Sprite(bttns, "Frame").transform;
     shelf.FixedBttns = new ButtonGeneric[fixedCount];
     for (int i = 0; i < fixedCount; i++) {
-      shelf.FixedBttns[i] = Generic(bttns, "Button" + (i + 1), null, "", false);
+      shelf.FixedBttns[i] = Generic(bttns, "Button" + (i + 1), null, function, false);
       shelf.FixedBttns[i].Label.text = type.ToString().ToUpperInvariant();
     }
     shelf.DepthBttnsBack = 10;

@@ -225,6 +225,22 @@ public class MissionTests : SceneTest, IDisposable {
     Assert.Equal(warning, Warning);
   }
 
+  // The aircraft's CARGO button: with the door shut it warns; with the flat door open it drops the
+  // packages, which go down under their parachutes.
+  [Fact]
+  public void CargoButtonWarnsWithTheDoorShutAndDropsThePackages() {
+    Mission m = FreeFlight("Approach 36", false, Custom(FFParamType.ItemPlanePackages));
+    CargoBay hold = m.Controllables[0].GetComponent<CargoBay>();
+    CargoItem[] items = hold.Items.ToArray();
+    Sub("Aircraft/UI/Drawer/Cargo/Bttns/Button1");
+    Assert.Equal("CARGO DOOR IS NOT OPEN FLAT", Warning);
+    OpenFlatDoor();
+    Sub("Aircraft/UI/Drawer/Cargo/Bttns/Button1");
+    Seconds(10f);
+    Assert.Empty(hold.Items);
+    Assert.True(items.Length == 3 && items.All(i => Mathf.Abs(i.GetComponent<Rigidbody>().velocity.y + 5f) < 0.1f && i.transform.position.y < hold.transform.position.y - 30f));
+  }
+
   // The person looks back at the packages and drops them: they slide to the ramp's edge, tilt over it,
   // leave with the bay's velocity and descend under their parachutes; the aircraft flies on.
   [Fact]
