@@ -133,8 +133,7 @@ public class AutopilotTests : SceneTest {
   // nearest the 4x4, in line with the runway.
   [Fact]
   public void AutoReturnTakesTheLeftAircraftToTheNearestApproach() {
-    Fly("Approach 36", 0.5f, Menu.VehicleItems[0].Button, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemAutoReturn));
-    AircraftAIInput ai = Ai;
+    AircraftAIInput ai = FlyWithAutoReturn("Approach 36");
     Controllable aircraft = ai.GetComponent<Controllable>();
     Assert.False(ai.Active);
     Seconds(2f);
@@ -153,6 +152,28 @@ public class AutopilotTests : SceneTest {
     Assert.False(ai.IsLandingPath);
     Assert.InRange(rw.transform.InverseTransformPoint(ai.transform.position).x, -30f, 30f);
     Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
+  // AUTO RETURN and the 4x4 at the airport chosen, FLY from the location without the autopilot.
+  static AircraftAIInput FlyWithAutoReturn(string location) {
+    Fly(location, 0.5f, Menu.VehicleItems[0].Button, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemAutoReturn));
+    return Ai;
+  }
+
+  // Turned off on its stand, the aircraft left for the 4x4 driven 200 m away goes to the AI pilot,
+  // which has no path from there and holds it on its stand.
+  [Fact]
+  public void AutoReturnHoldsTheAircraftLeftOnItsStand() {
+    AircraftAIInput ai = FlyWithAutoReturn("Turned OFF");
+    Vector3 stand = ai.transform.position;
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Toggle"));
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Content/Mode2"));
+    Input.SetAxis("Pitch", 1f);
+    Seconds(15f);
+    Assert.True(ai.Active && ai.AutoPilotMode);
+    Seconds(15f);
+    Assert.InRange((ai.transform.position - stand).magnitude, 0f, 1f);
   }
 
   // The route from the pause menu: SET ROUTE pauses, ROUTE <runway> places the landing checkpoint

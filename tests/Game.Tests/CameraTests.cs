@@ -127,6 +127,21 @@ public class CameraTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
+  // LINE in the gunship's sub-mode flies straight on: its height, heading and speed kept.
+  [Fact]
+  public void GunshipLineFliesStraightOn() {
+    FlyGunshipWith4x4();
+    AircraftPhysics gunship = Mission.CrtControllable.GetComponent<AircraftPhysics>();
+    Vector3 from = gunship.Position, velocity = gunship.Velocity;
+    Click(Sub + "Modes/Toggle", 0.1f);
+    Click(Sub + "Modes/Content/SubMode1", 0.1f);
+    Click(Sub + "Aim/UI/SwitchAim", 0.1f);
+    Click(Sub + "Aim/UI/Orbit/Linear", 0.1f);
+    Seconds(20f);
+    Assert.InRange(gunship.Position.y - from.y, -10f, 10f);
+    Assert.True(Vector3.Angle(velocity, gunship.Velocity) < 2f && gunship.Velocity.magnitude > velocity.magnitude - 2f);
+  }
+
   // A drag to the right on the panning area turns the view to the right; a tap brings it back.
   [Fact]
   public void PanningTurnsTheViewTheDragsWay() {

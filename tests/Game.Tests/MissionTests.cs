@@ -89,9 +89,9 @@ public class MissionTests : SceneTest {
     for (int i = 0; i < 20; i++) { Seconds(0.5f); Assert.NotEqual("WARNING", Warning); }
   }
 
-  // Open the flat door, board the truck, reverse to the hold, TRANSFER: the truck's packages go in; then
-  // (away, out, in, back) the hold's goes out; the cargo scene ends, the flight controls come back, and
-  // driving off through the final checkpoint wins.
+  // Open the flat door, walk from the aircraft to the truck and board it, reverse to the hold, TRANSFER:
+  // the truck's packages go in; then (away, out, in, back) the hold's goes out; the cargo scene ends,
+  // the flight controls come back, and driving off through the final checkpoint wins.
   [Fact]
   public void CargoMissionWithThePlayerDriving() {
     Mission m = Play(SceneMissions.Cargo);
@@ -102,6 +102,9 @@ public class MissionTests : SceneTest {
     Assert.Equal("DRIVE THE TRUCK", Title);
     Sub("Aircraft/UI/InPerson");
     Seconds(0.5f);
+    TurnTo(truck.transform.TransformPoint(5f, 0f, 2f));
+    Pedal(1f, 3.2f);
+    TurnTo(truck.transform.position);
     Sub("Person/UI/Interact/Button1");
     Seconds(0.1f);
     Assert.Equal("POSITION THE TRUCK", Title);
@@ -195,6 +198,22 @@ public class MissionTests : SceneTest {
     Mode(3);
     Sub("Vehicle/UI/Transfer");
     Assert.Equal(warning, Warning);
+  }
+
+  // The aircraft's CARGO button: with the door shut it warns; with the flat door open it drops the
+  // packages, which go down under their parachutes.
+  [Fact]
+  public void CargoButtonWarnsWithTheDoorShutAndDropsThePackages() {
+    Fly("Approach 36", 0.2f, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemPlanePackages));
+    CargoBay hold = SceneWorld.FreeFlightMission.Controllables[0].GetComponent<CargoBay>();
+    CargoItem[] items = hold.Items.ToArray();
+    Sub("Aircraft/UI/Drawer/Cargo/Bttns/Button1");
+    Assert.Equal("CARGO DOOR IS NOT OPEN FLAT", Warning);
+    OpenFlatDoor();
+    Sub("Aircraft/UI/Drawer/Cargo/Bttns/Button1");
+    Seconds(10f);
+    Assert.Empty(hold.Items);
+    Assert.True(items.Length == 3 && items.All(i => Mathf.Abs(i.GetComponent<Rigidbody>().velocity.y + 5f) < 0.1f && i.transform.position.y < hold.transform.position.y - 30f));
   }
 
   // The person looks back at the packages and drops them: they slide to the ramp's edge, tilt over it,
