@@ -16,15 +16,9 @@ public class AxFloatingJoystick : MonoBehaviour
 	public float radius = 60f;
 	public float dragScale = 1f;		// local units per screen pixel dragged
 
-	protected bool pressed;
 	protected Vector2 offset;
 	protected Vector3 pressLocalPos;
 
-
-	public bool IsPressed
-	{
-		get { return pressed; }
-	}
 
 	public Vector2 Value
 	{
@@ -34,7 +28,6 @@ public class AxFloatingJoystick : MonoBehaviour
 
 	protected virtual void OnPress(bool isPressed)
 	{
-		pressed = isPressed;
 		offset = Vector2.zero;
 		if (isPressed)
 		{

@@ -48,18 +48,6 @@ public class AxJoystick : MonoBehaviour
 	protected Vector2 crtValues;
 	protected bool xUsable = true;
 	protected bool yUsable = true;
-	protected bool pressed;
-
-
-	public Vector2 Values
-	{
-		get { return crtValues; }
-	}
-
-	public bool IsPressed
-	{
-		get { return pressed; }
-	}
 
 
 	protected virtual void Awake()
@@ -136,7 +124,6 @@ public class AxJoystick : MonoBehaviour
 	public void ResetThumbPos()
 	{
 		Init();
-		pressed = false;
 		crtValues = ClampValues(Vector2.zero);
 		thumbOffset = ValuesToOffset(crtValues);
 		ApplyThumbs();
@@ -156,7 +143,6 @@ public class AxJoystick : MonoBehaviour
 	protected virtual void OnPress(bool isPressed)
 	{
 		Init();
-		pressed = isPressed;
 		if (!isPressed)
 		{
 			// Release: the springy axes go back to 0, the others stay where they were left.

@@ -39,12 +39,6 @@ public class AxSimpleDrag : MonoBehaviour
 	protected bool moved;
 
 
-	public bool IsPressed
-	{
-		get { return pressed; }
-	}
-
-
 	protected virtual void OnPress(bool isPressed)
 	{
 		if (isPressed)

@@ -10,8 +10,6 @@ public class CamFlavourItem : MonoBehaviour
 	public string InvalidText = "- NOT USED BELOW -";
 	public float UnusedAlpha = 0.5f;
 
-	public CamPivot.Flavour Flavour { get; private set; }
-
 
 	/// <summary>
 	/// afterInvalid marks the slots from the first Invalid on (flavours not cycled in game);
@@ -19,7 +17,6 @@ public class CamFlavourItem : MonoBehaviour
 	/// </summary>
 	public void SetFlavour(UIManager manager, CamPivot.Flavour flavour, bool afterInvalid, bool justMoved)
 	{
-		Flavour = flavour;
 		if (Label == null)
 		{
 			return;

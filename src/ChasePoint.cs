@@ -47,7 +47,6 @@ public class ChasePoint
 	private readonly List<KeyValuePair<GameObject, KeyValuePair<string, object>>> pendingEvents =
 		new List<KeyValuePair<GameObject, KeyValuePair<string, object>>>();
 	private bool stopAhead;
-	private int pathVersion;
 
 	public GameObject Receiver { get; set; }
 	public float VelAlignmentFactor { get; set; }
@@ -57,7 +56,6 @@ public class ChasePoint
 	public float FutureWantedSpeed { get; private set; }
 	public bool HasSpeedLimitOnSegment { get { return Segment != null && crtSeg.PrmsHasSpeedLimit(); } }
 	public float CurrentSpeedLimitOnSegment { get { return Segment != null ? crtSeg.PrmsSpeedLimit() : float.MaxValue; } }
-	public bool IsWaiting { get { return waiting; } }
 	public bool RouteCompleted { get { return route == null || routeIdx >= route.Count; } }
 
 	/// <summary>
@@ -124,7 +122,6 @@ public class ChasePoint
 	public float RelLocSegment { get { return ProjSegmentAgent.RelativeLoc; } }
 
 	private Vector3 AgentPosition { get { return pivot != null ? pivot.position : agent.transform.position; } }
-	private Vector3 AgentForward { get { return pivot != null ? pivot.forward : agent.transform.forward; } }
 
 
 	/// <summary>
@@ -167,7 +164,6 @@ public class ChasePoint
 				span.RemoveLast();
 		}
 		stopAhead = false;
-		++pathVersion;
 	}
 
 

@@ -15,7 +15,6 @@ public class CommonMatManager : MonoBehaviour
 		public Material Mat;
 	}
 
-	public const string ColorProperty = "_Color";
 	public const string LightOccProperty = "_LightOcc";
 	public const string AmbientOccProperty = "_AmbientOcc";
 	/// <summary>

@@ -96,8 +96,6 @@ public class Damageable : MonoBehaviour
 		[HideInInspector] public bool Damaged;
 	}
 
-	public const string FuncNameOnApplyDamageEffect = "OnApplyDamageEffect";
-
 	// The ground a part can hit (the engine's physics gives the craft no collision with it).
 	public const int GroundMask = (1 << Useful.DefaultLayer) | (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer)
 		| (1 << Useful.RunwayLayer);

@@ -142,9 +142,6 @@ public class GunshipFireCtrl : AimController {
 
 	private void OnFireWeapon1( GameObject button ) { PullTrigger( 0, button ); }
 	private void OnFireWeapon2( GameObject button ) { PullTrigger( 1, button ); }
-	private void OnFireWeapon3( GameObject button ) { PullTrigger( 2, button ); }
-	private void OnFireWeapon4( GameObject button ) { PullTrigger( 3, button ); }
-	private void OnFireWeapon5( GameObject button ) { PullTrigger( 4, button ); }
 
 	private void OnFireForwardGun( GameObject button ) {
 		Turret fwd = GunFwdTransition.TurretForward;

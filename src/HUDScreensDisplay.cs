@@ -18,17 +18,6 @@ public class HUDScreensDisplay : MonoBehaviour
 	protected float tempTimer;
 
 
-	public AircraftPhysics Aircraft
-	{
-		get { return aircraft; }
-	}
-
-	public int IdxCrtScreen
-	{
-		get { return idxCrtScreen; }
-	}
-
-
 	/// <summary>
 	/// Links the screens to the aircraft (null hides them all). Screens are initialised once per
 	/// aircraft; a screen prepared with PrepSwitchToScreen is shown first.

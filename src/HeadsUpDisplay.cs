@@ -21,11 +21,6 @@ public class HeadsUpDisplay : MonoBehaviour
 	protected Cockpit cockpit;
 
 
-	public AircraftPhysics Aircraft
-	{
-		get { return aircraft; }
-	}
-
 	public void LinkToAircraft(AircraftPhysics aircraft)
 	{
 		this.aircraft = aircraft;

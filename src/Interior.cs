@@ -33,11 +33,6 @@ public class Interior : MonoBehaviour
 		[HideInInspector]
 		public ButtonGeneric Button;
 
-		public bool IsOpenOrJammed
-		{
-			get { return CrtDoorState == DoorState.Open || CrtDoorState == DoorState.JammedOpen; }
-		}
-
 		/// <summary>
 		/// Starts opening a closed (or closing) door, closing an open (or opening) one; false for
 		/// a jammed door.

@@ -33,7 +33,6 @@ public class ObjectLights : MonoBehaviour
 	public LightGroup[] Groups;
 
 	protected ButtonGeneric allButton;
-	protected bool started;
 	protected float flashTime;
 
 
@@ -55,7 +54,6 @@ public class ObjectLights : MonoBehaviour
 
 	void Start()
 	{
-		started = true;
 		foreach (LightGroup group in Groups)
 		{
 			group.IsOn = group.OnAtStart;

@@ -32,7 +32,6 @@ public class Parachute : MonoBehaviour
 	private float stillTime;
 
 	public ParachuteState State { get; private set; }
-	public bool IsOpen { get { return State == ParachuteState.Open; } }
 
 
 	private void Awake()

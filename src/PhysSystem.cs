@@ -42,13 +42,9 @@ public abstract class PhysSystem : Floatable
 	public virtual ProxyColliders ProxyColl { get { return null; } }
 
 	/// <summary>
-	/// Compass heading in degrees (0 = +z, 90 = +x). The base reads it off the transform.
+	/// Compass heading in degrees (0 = +z, 90 = +x).
 	/// </summary>
-	public virtual float Heading
-	{
-		get { return Useful.GetVectorHeading(transform.forward); }
-		protected set { }
-	}
+	public virtual float Heading { get; protected set; }
 
 	/// <summary>
 	/// Distance down to the ground or the water below. The base measures it with a ray at most once
@@ -77,21 +73,7 @@ public abstract class PhysSystem : Floatable
 	public float AdditionalDragFactor { get; set; }
 	public bool IsMostlyDestroyed { get; set; }
 	public bool IsBodyDestroyed { get; set; }
-
-	private bool isFullyDestroyed;
-	public virtual bool IsFullyDestroyed
-	{
-		get { return isFullyDestroyed; }
-		set
-		{
-			isFullyDestroyed = value;
-			if (value)
-			{
-				IsMostlyDestroyed = true;
-				IsBodyDestroyed = true;
-			}
-		}
-	}
+	public virtual bool IsFullyDestroyed { get; set; }
 
 
 	/// <summary>
@@ -103,22 +85,8 @@ public abstract class PhysSystem : Floatable
 	}
 
 
-	/// <summary>
-	/// Tells the warning to the receivers of this object's Controllable (the warnings display of
-	/// the panel it is linked to).
-	/// </summary>
 	public virtual void SendWarningEventMessage(WarningsDisplay.WarnType warnType)
 	{
-		Controllable controllable = GetComponent<Controllable>();
-		if (controllable == null)
-			return;
-
-		Useful.EventReceivers[] receivers = controllable.WarningEventReceivers;
-		if (receivers == null)
-			return;
-
-		foreach (Useful.EventReceivers receiver in receivers)
-			receiver.SendMessage(warnType, gameObject);
 	}
 
 

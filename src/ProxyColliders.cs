@@ -34,7 +34,6 @@ public class ProxyColliders : MonoBehaviour
 	private Collider[] colliders;
 
 	public Rigidbody LinkedRigid { get; private set; }
-	public Transform Linked { get { return linked; } }
 	public bool IsDisabled { get; private set; }
 
 

@@ -13,9 +13,6 @@ public class ScreenCockpit : MonoBehaviour {
 	protected StringBuilder sb;
 
 
-	public AircraftPhysics Aircraft { get { return aircraft; } }
-
-
 	protected virtual void Awake() {
 		if ( aircraft == null )
 			enabled = false;

@@ -44,10 +44,6 @@ public class SegProj
 	public float HDist { get; private set; }
 	public float RelativeLoc { get; private set; }
 	public bool IsInside { get { return RelativeLoc >= 0f && RelativeLoc <= 1f; } }
-	/// <summary>
-	/// Meters from the segment's start (RelativeLoc times the segment's length).
-	/// </summary>
-	public float DistOnSegment { get { return Segment != null ? RelativeLoc * Segment.TotalLength : 0f; } }
 
 
 	public SegProj(PathSegment segment, Vector3 location, bool dataBool, float data1 = 0f)

@@ -22,8 +22,6 @@ public class Turret : MonoBehaviour
 
 		[NonSerialized]
 		public float NextFireTime;
-
-		public bool HasAmmo { get { return AmmoCount > 0; } }
 	}
 
 	public Transform TraversePart;
@@ -57,9 +55,6 @@ public class Turret : MonoBehaviour
 			return Guns[Mathf.Clamp(IdxCrtGun, 0, Guns.Length - 1)];
 		}
 	}
-
-	public float CrtTraverseAngle { get { return crtTraverse; } }
-	public float CrtElevationAngle { get { return crtElevation; } }
 
 
 	void Awake()
@@ -99,14 +94,6 @@ public class Turret : MonoBehaviour
 	public void StopAiming()
 	{
 		hasAimPoint = false;
-	}
-
-	public void SelectNextGun()
-	{
-		if (Guns != null && Guns.Length > 0)
-		{
-			IdxCrtGun = (IdxCrtGun + 1) % Guns.Length;
-		}
 	}
 
 	/// <summary>

@@ -74,9 +74,7 @@ public static class Useful
 		Y,
 		Z,
 		XY,
-		XZ,
-		YZ,
-		XYZ
+		XZ
 	}
 
 	/// <summary>
@@ -84,12 +82,7 @@ public static class Useful
 	/// </summary>
 	public enum ColorElemName
 	{
-		R,
-		G,
-		B,
-		A,
-		RGB,
-		RGBA
+		A
 	}
 
 	/// <summary>
@@ -127,11 +120,6 @@ public static class Useful
 		double sum;
 		int count;
 
-		public int Count
-		{
-			get { return count; }
-		}
-
 		public float CrtAverage
 		{
 			get { return (count > 0) ? (float) (sum / count) : 0f; }
@@ -141,12 +129,6 @@ public static class Useful
 		{
 			sum += value;
 			count++;
-		}
-
-		public void Reset()
-		{
-			sum = 0;
-			count = 0;
 		}
 	}
 
@@ -483,15 +465,6 @@ public static class Useful
 			v.x = values[0];
 			v.z = ElemValue(values, 1);
 			break;
-		case ElemName.YZ:
-			v.y = values[0];
-			v.z = ElemValue(values, 1);
-			break;
-		case ElemName.XYZ:
-			v.x = values[0];
-			v.y = ElemValue(values, 1);
-			v.z = ElemValue(values, 2);
-			break;
 		}
 		return v;
 	}
@@ -516,28 +489,8 @@ public static class Useful
 		}
 		switch (elem)
 		{
-		case ColorElemName.R:
-			c.r = values[0];
-			break;
-		case ColorElemName.G:
-			c.g = values[0];
-			break;
-		case ColorElemName.B:
-			c.b = values[0];
-			break;
 		case ColorElemName.A:
 			c.a = values[0];
-			break;
-		case ColorElemName.RGB:
-			c.r = values[0];
-			c.g = ElemValue(values, 1);
-			c.b = ElemValue(values, 2);
-			break;
-		case ColorElemName.RGBA:
-			c.r = values[0];
-			c.g = ElemValue(values, 1);
-			c.b = ElemValue(values, 2);
-			c.a = ElemValue(values, 3);
 			break;
 		}
 		return c;

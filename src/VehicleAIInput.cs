@@ -49,8 +49,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 		}
 	}
 
-	public ChasePoint Chase { get { return chasePoint; } }
-	public int Direction { get { return direction; } }
 
 
 	public override void ExplicitInit()
@@ -77,13 +75,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 		ExplicitInit();
 		chasePoint = new ChasePoint(Path.AgentType.Vehicle, gameObject, PathPivot != null ? PathPivot : transform,
 			TurnRadSpeedDist, MinDistThreshold, Route);
-	}
-
-
-	public void SetNewPath(int pathId)
-	{
-		chasePoint.PathById = pathId;
-		TakeOver();
 	}
 
 

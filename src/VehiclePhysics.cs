@@ -61,7 +61,6 @@ public class VehiclePhysics : PhysSystem
 
 	public CargoBay InsideCargoBay { get; set; }
 	public float ThrottleInput { get; private set; }
-	public float BrakesInput { get; private set; }
 	public float CrtSteerAngle { get; private set; }
 	public bool Reverse { get; set; }
 	/// <summary>
@@ -298,7 +297,6 @@ public class VehiclePhysics : PhysSystem
 			if (hold)
 				brakes = Mathf.Max(brakes, Mathf.Abs(FwdAndBackSpeed) < 0.5f ? 1f : 0.3f);
 		}
-		BrakesInput = brakes;
 
 		// steering narrows with speed
 		float speedFactor = Mathf.InverseLerp(0f, MaxSpeed, Mathf.Abs(FwdAndBackSpeed));

@@ -218,20 +218,17 @@ public class CameraTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // A gunship game's scene gives UIManager the gunship panel: its one warnings display shows every
-  // controllable's warnings; its switch goes between flying and aiming.
+  // A gunship game's scene gives UIManager the gunship panel: its warnings display shows the
+  // gunship's warnings; its switch goes between flying and aiming.
   [Fact]
-  public void GunshipPanelShowsEveryControllablesWarnings() {
+  public void GunshipPanelShowsTheGunshipsWarnings() {
     SceneMenus.UI.GamePanel = ScenePanels.GunshipPanel;
     FlyGunshipWith4x4();
     Assert.Same(ScenePanels.GunshipPanel, Panel);
     string warning = "Scene/GunshipPanel/Warnings/Label";
-    // The gear key (the gunship's warning), then one of the 4x4's (none of its systems sends any yet).
     Program.Execute("key G", TextWriter.Null);
     Seconds(0.5f);
     Assert.Equal("GEAR RETRACTING", Text(warning));
-    Mission.Controllables[1].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.SystemsDamaged);
-    Assert.Equal(WarningsDisplay.GetDefaultText(WarningsDisplay.WarnType.SystemsDamaged), Text(warning));
 
     Click("Scene/GunshipPanel/Sub/SwitchModes");
     Assert.Equal("GUNSHIP AIM", Panel.CamLabel.text);

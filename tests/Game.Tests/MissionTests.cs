@@ -170,8 +170,7 @@ public class MissionTests : SceneTest, IDisposable {
     Mission m = Play(SceneMissions.CargoLoader);
     Transform aircraft = m.Controllables[0].transform;
     CargoBay truck = m.Controllables[1].GetComponent<CargoBay>();
-    VehicleAIInput ai = truck.GetComponent<VehicleAIInput>();
-    Until(() => ai.Chase.IsWaiting, 15f);
+    Seconds(15f);
     Assert.InRange(aircraft.InverseTransformPoint(truck.transform.position).z, -52f, -48f);
     Assert.Equal("OPEN CARGO DOOR", Title);
     Assert.False(FlightControls);
@@ -274,8 +273,8 @@ public class MissionTests : SceneTest, IDisposable {
     LookAt(m, vehicle.transform.position);
     Sub("Person/UI/Interact/Button2");
     Seconds(3f);
-    Assert.True(parachute.IsOpen);
-    Until(() => !parachute.IsOpen, 150f);
+    Assert.Equal(Parachute.ParachuteState.Open, parachute.State);
+    Until(() => parachute.State != Parachute.ParachuteState.Open, 150f);
     Assert.Equal(SceneWorld.TarmacHeight, vehicle.transform.position.y, 1);
     Mode(2);
     Pedal(1f, 2f);
