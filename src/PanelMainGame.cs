@@ -124,12 +124,6 @@ public class PanelMainGame : PanelGame
 
 	protected override void ExecuteChangeModeByPhysSystem(int controllableIdx, Type mechanismType)
 	{
-		// A controllable without a mode button (after the third) is linked directly
-		if (controllableIdx >= ModeButtons.Length)
-		{
-			base.ExecuteChangeModeByPhysSystem(controllableIdx, mechanismType);
-			return;
-		}
 		// Fake the call to OnModeButton[...] to trigger cascade of state updates
 		UICheckbox btn = ModeButtons[controllableIdx].Checkbox;
 		// Setting the checkbox drives OnModeButton through its callbacks instead of linking

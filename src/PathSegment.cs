@@ -64,7 +64,6 @@ public class PathSegment : PathItem
 	}
 
 	private const float MinPieceLength = 0.0001f;
-	private const float KmhToMs = 0.2777778f;
 
 	public PathPoint PointStart;
 	public PathPoint PointEnd;
@@ -367,7 +366,7 @@ public class PathSegment : PathItem
 		Param p = FindParam(ParamKind.SpeedLimit);
 		if (p == null || string.IsNullOrEmpty(p.Value))
 			return float.MaxValue;
-		return p.FloatValue() * KmhToMs;
+		return p.FloatValue() * Useful.KmhToMs;
 	}
 
 

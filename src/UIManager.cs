@@ -25,11 +25,6 @@ public class UIManager : MonoBehaviour
 		/// </summary>
 		public void Reposition(MenuBase menu, bool show)
 		{
-			if (Container == null)
-			{
-				return;
-			}
-
 			Transform t = Container.transform;
 			if (show)
 			{
@@ -145,47 +140,20 @@ public class UIManager : MonoBehaviour
 
 		GamePanel.OneTimeInit();
 		MissionsMng.OneTimeInit(this);
-		if (AdsSystem != null)
-		{
-			AdsSystem.OneTimeInit(this, prevVersion);
-		}
-		if (SettingsMenu != null)
-		{
-			SettingsMenu.OneTimeInit(this);
-			SettingsMenu.SetActive(false);
-		}
-		if (ControlsMenu != null)
-		{
-			ControlsMenu.OneTimeInit(this);
-			ControlsMenu.SetActive(false);
-		}
-		if (FreeFlightMenu != null)
-		{
-			FreeFlightMenu.OneTimeInit(this);
-		}
-		if (CoinsMenu != null)
-		{
-			CoinsMenu.OneTimeInit(this);
-		}
-		if (PauseMenu != null)
-		{
-			PauseMenu.OneTimeInit(this);
-			PauseMenu.SetActive(false);
-		}
-		if (EndMenu != null)
-		{
-			EndMenu.OneTimeInit(this);
-			EndMenu.SetActive(false);
-		}
-		if (RewardedAds.Container != null)
-		{
-			RewardedAds.Container.SetActive(false);
-		}
+		AdsSystem.OneTimeInit(this, prevVersion);
+		SettingsMenu.OneTimeInit(this);
+		SettingsMenu.SetActive(false);
+		ControlsMenu.OneTimeInit(this);
+		ControlsMenu.SetActive(false);
+		FreeFlightMenu.OneTimeInit(this);
+		CoinsMenu.OneTimeInit(this);
+		PauseMenu.OneTimeInit(this);
+		PauseMenu.SetActive(false);
+		EndMenu.OneTimeInit(this);
+		EndMenu.SetActive(false);
+		RewardedAds.Container.SetActive(false);
 		HideMessage();
-		if (Fader != null)
-		{
-			Fader.gameObject.SetActive(false);
-		}
+		Fader.gameObject.SetActive(false);
 
 		RefreshWings();
 		RefreshRewardedAdsMode();
@@ -203,10 +171,7 @@ public class UIManager : MonoBehaviour
 	/// </summary>
 	public void ShowMainMenu(bool show)
 	{
-		if (MainMenuRoot != null)
-		{
-			MainMenuRoot.SetActive(show);
-		}
+		MainMenuRoot.SetActive(show);
 		if (!show)
 		{
 			return;
@@ -239,14 +204,8 @@ public class UIManager : MonoBehaviour
 	{
 		SetPaused(false);
 		endMenuTimer = -1f;
-		if (PauseMenu != null)
-		{
-			PauseMenu.SetActive(false);
-		}
-		if (EndMenu != null)
-		{
-			EndMenu.SetActive(false);
-		}
+		PauseMenu.SetActive(false);
+		EndMenu.SetActive(false);
 
 		GamePanel.LinkToMission(null);
 		MissionsMng.StartMission(mission);
@@ -304,10 +263,7 @@ public class UIManager : MonoBehaviour
 	{
 		endMenuTimer = -1f;
 		GamePanel.EnableDisableGameplay(false);
-		if (EndMenu != null)
-		{
-			EndMenu.SetActive(true);
-		}
+		EndMenu.SetActive(true);
 	}
 
 
@@ -320,10 +276,7 @@ public class UIManager : MonoBehaviour
 
 	private void QuitToMainMenu()
 	{
-		if (SettingsMenu != null)
-		{
-			SettingsMenu.StoreOtherSettings();
-		}
+		SettingsMenu.StoreOtherSettings();
 		StartMenuMission();
 		ShowMainMenu(true);
 	}
@@ -334,10 +287,6 @@ public class UIManager : MonoBehaviour
 	/// </summary>
 	public void FadeOut(bool holdDark)
 	{
-		if (Fader == null)
-		{
-			return;
-		}
 		Fader.alpha = 1f;
 		Fader.gameObject.SetActive(true);
 		fadeHold = holdDark;
@@ -349,7 +298,7 @@ public class UIManager : MonoBehaviour
 	{
 		float dt = Useful.RealDT;
 
-		if (fadeTimer >= 0f && !fadeHold && Fader != null)
+		if (fadeTimer >= 0f && !fadeHold)
 		{
 			fadeTimer -= dt;
 			Fader.alpha = FadeTime > 0f ? Mathf.Clamp01(fadeTimer / FadeTime) : 0f;
@@ -368,24 +317,12 @@ public class UIManager : MonoBehaviour
 				ShowEndMenu();
 			}
 		}
-
-		if (Input.GetKeyDown(KeyCode.Escape) && initialized && InPlayableMission && MissionsMng.MissionOver == 0)
-		{
-			if (paused)
-			{
-				OnResume();
-			}
-			else
-			{
-				OnPause();
-			}
-		}
 	}
 
 
 	private void OnApplicationQuit()
 	{
-		if (SettingsMenu != null && initialized)
+		if (initialized)
 		{
 			SettingsMenu.StoreOtherSettings();
 		}
@@ -398,30 +335,17 @@ public class UIManager : MonoBehaviour
 
 	public void ShowMessage(string title, string text, bool withUnlockButtons = false)
 	{
-		if (MessageBox == null)
-		{
-			return;
-		}
 		MessageTitle.text = title;
 		MessageText.text = text;
-		if (UnlockButtons != null)
-		{
-			UnlockButtons.SetActive(withUnlockButtons);
-		}
-		if (OkButton != null)
-		{
-			OkButton.SetActive(!withUnlockButtons);
-		}
+		UnlockButtons.SetActive(withUnlockButtons);
+		OkButton.SetActive(!withUnlockButtons);
 		MessageBox.SetActive(true);
 	}
 
 
 	public void HideMessage()
 	{
-		if (MessageBox != null)
-		{
-			MessageBox.SetActive(false);
-		}
+		MessageBox.SetActive(false);
 	}
 
 
@@ -459,7 +383,7 @@ public class UIManager : MonoBehaviour
 		{
 			ShowMessage("ADS", errorText);
 		}
-		else if (MessageTitle != null && MessageTitle.text == "ADS")
+		else if (MessageTitle.text == "ADS")
 		{
 			HideMessage();
 		}
@@ -474,10 +398,7 @@ public class UIManager : MonoBehaviour
 		{
 			adsLog.RemoveAt(0);
 		}
-		if (AdsLogLabel != null)
-		{
-			AdsLogLabel.text = string.Join("\n", adsLog.ToArray());
-		}
+		AdsLogLabel.text = string.Join("\n", adsLog.ToArray());
 	}
 
 
@@ -494,11 +415,6 @@ public class UIManager : MonoBehaviour
 	/// </summary>
 	public void RefreshRewardedAdsMode()
 	{
-		if (RewardedAds.InfoLabel == null || AdsSystem == null)
-		{
-			return;
-		}
-
 		string rewarded = string.Format("REWARDED VIDEO FOR {0} WINGS", AdsSystem.RewardedAdsNumWings);
 		if (AdsSystem.MustShowPackAds)
 		{
@@ -513,19 +429,13 @@ public class UIManager : MonoBehaviour
 		{
 			RewardedAds.InfoLabel.text = rewarded;
 		}
-		if (RewardedAds.VideoButton != null)
-		{
-			RewardedAds.VideoButton.SetActive(AdsSystem.MustShowPackAds || AdsSystem.CanShowRegularAds);
-		}
+		RewardedAds.VideoButton.SetActive(AdsSystem.MustShowPackAds || AdsSystem.CanShowRegularAds);
 	}
 
 
 	public void RefreshWings()
 	{
-		if (WingsLabel != null)
-		{
-			WingsLabel.text = MissionsMng.CrtW.ToString();
-		}
+		WingsLabel.text = MissionsMng.CrtW.ToString();
 	}
 
 
@@ -590,10 +500,7 @@ public class UIManager : MonoBehaviour
 		}
 		SetPaused(true);
 		GamePanel.EnableDisableGameplay(false);
-		if (PauseMenu != null)
-		{
-			PauseMenu.SetActive(true);
-		}
+		PauseMenu.SetActive(true);
 	}
 
 
@@ -603,10 +510,7 @@ public class UIManager : MonoBehaviour
 		{
 			return;
 		}
-		if (PauseMenu != null)
-		{
-			PauseMenu.SetActive(false);
-		}
+		PauseMenu.SetActive(false);
 		SetPaused(false);
 		GamePanel.EnableDisableGameplay(true);
 		PlayClickButtonSound();

@@ -138,6 +138,7 @@ public static class Useful
 
 	public const float RadToDeg = Mathf.Rad2Deg;
 	public const float DegToRad = Mathf.Deg2Rad;
+	public const float KmhToMs = 0.2777778f;
 
 	/// <summary>Gravity acceleration (m/s²), positive.</summary>
 	public const float Gravity = 9.81f;

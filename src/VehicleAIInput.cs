@@ -10,8 +10,6 @@ using UnityEngine;
 [RequireComponent(typeof(VehiclePhysics))]
 public class VehicleAIInput : ExplicitInitBehaviour
 {
-	private const float KmhToMs = 0.2777778f;
-
 	[Space(5f)]
 	public Transform PathPivot;
 	public List<ChasePoint.RoutePoint> Route;
@@ -57,11 +55,11 @@ public class VehicleAIInput : ExplicitInitBehaviour
 			return;
 
 		vehicle = GetComponent<VehiclePhysics>();
-		CruiseSpeed *= KmhToMs;
+		CruiseSpeed *= Useful.KmhToMs;
 		for (int i = 0; i < TurnRadSpeedDist.Length; i++)
 		{
 			Vector3 row = TurnRadSpeedDist[i];
-			row.y *= KmhToMs;
+			row.y *= Useful.KmhToMs;
 			TurnRadSpeedDist[i] = row;
 		}
 		if (Route == null)

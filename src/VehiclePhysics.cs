@@ -3,27 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// A ground vehicle (4x4, flatbed, APC). Driven through Move (throttle, brakes, steering) by its
-/// user or AI input: with wheel colliders when it has some, otherwise with a plain model (drive
-/// force, brakes, grip, turn by the steering angle). Carried in a cargo bay it is Immobilized:
-/// kinematic, kept at a place on the bay's pivot (GetPosOnProxy, ChangePosOnProxy) until it is
-/// dropped out or driven out (EndImmobilized).
+/// user or AI input, with a plain model (drive force, brakes, grip, turn by the steering angle).
+/// Carried in a cargo bay it is Immobilized: kinematic, kept at a place on the bay's pivot
+/// (GetPosOnProxy, ChangePosOnProxy) until it is dropped out or driven out (EndImmobilized).
 /// </summary>
 [RequireComponent(typeof(Rigidbody))]
 public class VehiclePhysics : PhysSystem
 {
-	[Serializable]
-	public sealed class Wheel
-	{
-		public WheelCollider Collider;
-		public Transform Model;
-		public bool Steer;
-		public bool Motor = true;
-	}
-
-	private const float KmhToMs = 0.2777778f;
-
-	public Wheel[] Wheels;
-	[Space(5f)]
 	public Vector3 Size = new Vector3(2.2f, 2f, 5f);		// [m] width, height, length
 	public Vector3 CenterOfMass = new Vector3(0f, 0.3f, 0f);
 	public float WheelBase = 3f;							// [m]
@@ -33,8 +19,6 @@ public class VehiclePhysics : PhysSystem
 	public float MaxReverseSpeed = 20f;						// [km/h] -> m/s
 	public float MaxAcceleration = 4f;						// [m/s²] of the plain model
 	public float MaxBrakeDeceleration = 8f;					// [m/s²] of the plain model
-	public float MaxMotorTorque = 2000f;					// [N m] all the motor wheels together
-	public float MaxBrakeTorque = 4000f;					// [N m] per wheel
 	public float LateralGrip = 8f;							// [1/s] how fast sideways sliding stops
 	[Space(5f)]
 	public float MaxSteerAngle = 35f;						// [deg]
@@ -105,8 +89,8 @@ public class VehiclePhysics : PhysSystem
 
 		ownRigid = GetComponent<Rigidbody>();
 		damageable = GetComponent<Damageable>();
-		MaxSpeed *= KmhToMs;
-		MaxReverseSpeed *= KmhToMs;
+		MaxSpeed *= Useful.KmhToMs;
+		MaxReverseSpeed *= Useful.KmhToMs;
 		AutoBrakes = 1;
 		AdditionalDragFactor = 1f;
 		InitFloatable();
@@ -307,14 +291,9 @@ public class VehiclePhysics : PhysSystem
 		float maxSpeed = Reverse ? MaxReverseSpeed : MaxSpeed;
 		float drive = (sign * FwdAndBackSpeed < maxSpeed) ? ThrottleInput * sign : 0f;
 
-		if (Wheels != null && Wheels.Length > 0)
-			DriveWheels(drive, brakes);
-		else
-		{
-			SupportPlain();
-			if (IsGrounded)
-				DrivePlain(drive, brakes, dt);
-		}
+		SupportPlain();
+		if (IsGrounded)
+			DrivePlain(drive, brakes, dt);
 	}
 
 
@@ -328,35 +307,9 @@ public class VehiclePhysics : PhysSystem
 	}
 
 
-	private void DriveWheels(float drive, float brakes)
-	{
-		int numMotor = 0;
-		foreach (Wheel w in Wheels)
-		{
-			if (w.Motor && w.Collider != null)
-				numMotor++;
-		}
-
-		foreach (Wheel w in Wheels)
-		{
-			WheelCollider wc = w.Collider;
-			if (wc == null)
-				continue;
-			wc.motorTorque = (w.Motor && numMotor > 0) ? drive * MaxMotorTorque / numMotor : 0f;
-			wc.brakeTorque = brakes * MaxBrakeTorque;
-			wc.steerAngle = w.Steer ? CrtSteerAngle : 0f;
-
-			if (w.Model != null)
-			{
-				w.Model.localRotation = Quaternion.Euler(0f, w.Steer ? CrtSteerAngle : 0f, 0f);
-			}
-		}
-	}
-
-
 	/// <summary>
-	/// Without wheel colliders the vehicle stands on a plain suspension: a spring and damper keep
-	/// its origin about GroundClearance above the ground.
+	/// The vehicle stands on a plain suspension: a spring and damper keep its origin about
+	/// GroundClearance above the ground.
 	/// </summary>
 	private void SupportPlain()
 	{

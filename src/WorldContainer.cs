@@ -1,35 +1,19 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// Holds the world (islands, airports, water). Its origin may move away from the world's zero:
 /// positions kept in world-container space (ConvertToWorldCont) stay right when it does, and
 /// ConvertToWorldSpace gives them back. With RepositionDistance set, the world is moved back near
-/// the viewer when the viewer goes that far from zero (OnWorldRepositioned tells of it). Also keeps
-/// the signal lights of the airports in range.
+/// the viewer when the viewer goes that far from zero (OnWorldRepositioned tells of it).
 /// </summary>
 public class WorldContainer : MonoBehaviour
 {
-	public struct SignalLight
-	{
-		public Vector3 Position;		// world-container space
-		public float Size;
-		public Color ColorA;
-		public Color ColorB;
-		public float Fade;				// 1 at the viewer, down to 0 at its airport's LightsRange from it
-	}
-
 	public Airport[] Airports;
 	[Space(5f)]
 	public float WaterLevel;					// [m] water surface, in world-container space
 	[Space(5f)]
 	public float RepositionDistance;			// [m] 0: the world is never moved
-	public float LightsRefreshInterval = 2f;	// [s]
 
-	private readonly List<SignalLight> signalLights = new List<SignalLight>();
-	private float lightsTimer;
-	private Vector3 viewerPos;
-	private float crtLightsRange;
 	private IslandGrid[] islands;
 
 	/// <summary>
@@ -37,7 +21,6 @@ public class WorldContainer : MonoBehaviour
 	/// </summary>
 	public Vector3 Origin { get { return transform.position; } }
 	public Vector4 Origin4 { get { Vector3 o = Origin; return new Vector4(o.x, o.y, o.z, 0f); } }
-	public List<SignalLight> SignalLights { get { return signalLights; } }
 
 
 	private void Awake()
@@ -73,31 +56,7 @@ public class WorldContainer : MonoBehaviour
 
 	public void AddSignalLight(Vector3 worldContPos, float size, Color colorA, Color colorB)
 	{
-		float fade = 1f;
-		if (crtLightsRange > 0f)
-			fade = Mathf.Clamp01(1f - (ConvertToWorldSpace(worldContPos) - viewerPos).magnitude / crtLightsRange);
-		signalLights.Add(new SignalLight { Position = worldContPos, Size = size, ColorA = colorA, ColorB = colorB, Fade = fade });
-	}
-
-
-	/// <summary>
-	/// The signal lights again, of the airports whose lights are in range of the viewer (the main
-	/// camera), each faded by its distance to it.
-	/// </summary>
-	public void RefreshLights()
-	{
-		signalLights.Clear();
-		Camera cam = Camera.main;
-		viewerPos = cam != null ? cam.transform.position : transform.position;
-		foreach (Airport airport in Airports)
-		{
-			if (airport != null && airport.gameObject.activeInHierarchy && airport.LightsCloseFactor <= 0f)
-			{
-				crtLightsRange = airport.LightsRange;
-				airport.RefreshLights(this);
-			}
-		}
-		crtLightsRange = 0f;
+		// nothing draws signal lights headless
 	}
 
 
@@ -125,17 +84,6 @@ public class WorldContainer : MonoBehaviour
 
 		if (Useful.UseTimeWeatherMng != null)
 			Useful.UseTimeWeatherMng.SendMessage("OnWorldRepositioned", delta, SendMessageOptions.DontRequireReceiver);
-	}
-
-
-	private void Update()
-	{
-		lightsTimer -= Time.deltaTime;
-		if (lightsTimer <= 0f)
-		{
-			lightsTimer = LightsRefreshInterval;
-			RefreshLights();
-		}
 	}
 
 

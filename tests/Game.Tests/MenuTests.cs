@@ -11,11 +11,6 @@ public class MenuTests : SceneTest {
     Program.Click(Program.Find("Scene/UI/" + path));
   }
 
-  static void Key(string key) {
-    Program.Execute("key " + key, TextWriter.Null);
-    EngineLoop.RunFrame();
-  }
-
   // Each start runs on the settings store of the file, saved before the next start.
   static void Start(string prefs) {
     PlayerPrefs.Save();
@@ -134,11 +129,11 @@ public class MenuTests : SceneTest {
     Seconds(0.1f);
     Click("MainMenu/FreeFlight/Fly");
     Seconds(0.1f);
-    Key("Escape");
+    Program.Click(Program.Find("Scene/Panel/Sub/Pause"));
     Assert.True(UI.PauseMenu.gameObject.activeSelf);
     Assert.Equal(0f, Time.timeScale);
     Assert.Equal("Free Flight", UI.PauseMenu.GeneralInfoLabel.text);
-    Key("Escape");
+    Click("PauseMenu/Resume");
     Assert.False(UI.PauseMenu.gameObject.activeSelf);
 
     UI.MissionsMng.OnMissionOver(true);

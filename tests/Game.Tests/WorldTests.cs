@@ -138,26 +138,4 @@ public class WorldTests : SceneTest {
     return SceneWorld.TempMissionContainer.GetComponentsInChildren<MeshFilter>(true).Where(m => m.name.StartsWith("ShadowSurf"))
       .OrderBy(m => Vector3.Distance(m.sharedMesh.vertices.Aggregate(Vector3.zero, (a, v) => a + v) / 4f, o.transform.position)).First();
   }
-
-  // On the runway: the lights of the airports in range, fading with the distance to the camera;
-  // none once the viewer is far from both airports.
-  [Fact]
-  public void AirportLightsTurnOnInRangeFadingWithDistance() {
-    Fly(0);
-    Seconds(2.1f);
-    WorldContainer world = SceneWorld.World;
-    Vector3 cam = Camera.main.transform.position;
-    Airport[] inRange = world.Airports.Where(a => a.LightsCloseFactor <= 0f).ToArray();
-    Assert.Contains(SceneWorld.Airport, inRange);
-    Assert.Equal(inRange.Sum(a => a.GetTotalNumLights()), world.SignalLights.Count);
-    foreach (WorldContainer.SignalLight l in world.SignalLights)
-      Assert.Equal(Mathf.Clamp01(1f - (world.ConvertToWorldSpace(l.Position) - cam).magnitude / 4000f), l.Fade, 2);
-    Assert.Contains(world.SignalLights, l => l.Fade > 0.5f);
-    Assert.Contains(world.SignalLights, l => l.Fade < 0.5f);
-
-    SceneWorld.FreeFlightMission.CrtControllable.transform.position += new Vector3(0f, 0f, -20000f);
-    Seconds(2.1f);
-    Assert.Empty(world.SignalLights);
-    Assert.Equal(0, EngineLoop.ExceptionCount);
-  }
 }
