@@ -27,7 +27,6 @@ namespace ChartboostSDK {
   // ChartboostTestFill. The callbacks come at once, inside the call.
   public static class Chartboost {
     static Action<bool> initListeners;
-    static bool autoCacheAds = true;
     // Cached ads by location, with the reward a rewarded video pays.
     static readonly Dictionary<CBLocation, int> interstitials = new Dictionary<CBLocation, int>();
     static readonly Dictionary<CBLocation, int> rewardedVideos = new Dictionary<CBLocation, int>();
@@ -51,9 +50,8 @@ namespace ChartboostSDK {
     public static event Action<CBLocation, int> didCompleteRewardedVideo;
     public static event Action<CBLocation> didDismissRewardedVideo;
 
-    // Kept as state only: with nothing ever filling, caching again after a show could only fail.
+    // Nothing to keep: with nothing ever filling, caching again after a show could only fail.
     public static void setAutoCacheAds(bool autoCacheAds) {
-      Chartboost.autoCacheAds = autoCacheAds;
     }
 
     public static bool hasInterstitial(CBLocation location) {
@@ -114,7 +112,6 @@ namespace ChartboostSDK {
 
     internal static void Reset() {
       initListeners = null;
-      autoCacheAds = true;
       interstitials.Clear();
       rewardedVideos.Clear();
       didCacheInterstitial = null;

@@ -9,8 +9,7 @@ namespace UnityEngine.Advertisements {
     public Action<ShowResult> resultCallback { get; set; }
   }
 
-  // Never fills: no placement is ever ready and Show reports Failed, unless a test made one ad
-  // available through UnityAdsTestFill.
+  // Never fills: no placement is ever ready and Show reports Failed.
   public static class Advertisement {
     internal static readonly Dictionary<string, ShowResult> filled = new Dictionary<string, ShowResult>();
 
@@ -38,11 +37,6 @@ namespace UnityEngine.Advertisements {
 
   // Test-only entry points: only tests call these (the game and the example never do).
   public static class UnityAdsTestFill {
-    // Makes one ad ready at the placement (null: the default one); the next Show there reports `result`.
-    public static void TestOnlyFillNextAd(string placementId, ShowResult result = ShowResult.Finished) {
-      Advertisement.filled[placementId ?? ""] = result;
-    }
-
     // Back to the state before Initialize, with nothing filled.
     public static void TestOnlyReset() {
       Advertisement.filled.Clear();

@@ -14,7 +14,6 @@ public class AnimationEvent {
   public float floatParameter { get; set; }
   public string stringParameter { get; set; } = "";
   public Object objectReferenceParameter { get; set; }
-  public SendMessageOptions messageOptions { get; set; } = SendMessageOptions.RequireReceiver;
 }
 
 // No curves: the host gives a clip its length (Unity computes it from the curves).
@@ -23,15 +22,6 @@ public class AnimationClip : Object {
 
   public float length { get; set; }
   public WrapMode wrapMode { get; set; }
-  public bool legacy { get; set; }
-
-  public AnimationEvent[] events {
-    get => eventList.ToArray();
-    set {
-      eventList.Clear();
-      if (value != null) foreach (AnimationEvent e in value) AddEvent(e);
-    }
-  }
 
   public void AddEvent(AnimationEvent evt) {
     int i = eventList.Count;
@@ -46,7 +36,6 @@ public class AnimationState {
   internal readonly Animation owner;
   bool on;
   internal bool justStarted;
-  internal float fadeTarget = -1f, fadeRate;
 
   internal AnimationState(Animation owner, AnimationClip clip, string name) {
     this.owner = owner;
@@ -64,11 +53,6 @@ public class AnimationState {
   public WrapMode wrapMode { get; set; }
   public float length => clip.length;
 
-  public float normalizedTime {
-    get => length > 0f ? time / length : 0f;
-    set => time = value * length;
-  }
-
   public bool enabled {
     get => on;
     set {
@@ -80,7 +64,6 @@ public class AnimationState {
   internal void Halt() {
     on = false;
     time = 0f;
-    fadeTarget = -1f;
   }
 }
 
@@ -115,8 +98,6 @@ public class Animation : Behaviour {
     states.Add(new AnimationState(this, clip, newName));
   }
 
-  public AnimationClip GetClip(string name) => this[name]?.clip;
-
   public bool isPlaying {
     get {
       foreach (AnimationState s in states) if (s.enabled) return true;
@@ -140,33 +121,12 @@ public class Animation : Behaviour {
     foreach (AnimationState s in states) if (s != st && s.layer == st.layer && s.enabled) s.Halt();
     st.enabled = true;
     st.weight = 1f;
-    st.fadeTarget = -1f;
     return true;
-  }
-
-  public void CrossFade(string animation, float fadeLength = 0.3f) {
-    AnimationState st = this[animation];
-    if (st == null || fadeLength <= 0f) {
-      Play(animation);
-      return;
-    }
-    foreach (AnimationState s in states) {
-      if (s != st && s.layer == st.layer && s.enabled) {
-        s.fadeTarget = 0f;
-        s.fadeRate = s.weight / fadeLength;
-      }
-    }
-    if (!st.enabled) st.weight = 0f;
-    st.enabled = true;
-    st.fadeTarget = 1f;
-    st.fadeRate = 1f / fadeLength;
   }
 
   public void Stop() {
     foreach (AnimationState s in states) s.Halt();
   }
-
-  public void Stop(string name) => this[name]?.Halt();
 
   internal static void AdvanceAll(float dt) {
     foreach (Animation a in FindObjectsOfType<Animation>()) {
@@ -181,16 +141,6 @@ public class Animation : Behaviour {
     }
     foreach (AnimationState s in states.ToArray()) {
       if (!s.enabled) continue;
-      if (s.fadeTarget >= 0f) {
-        s.weight = Mathf.MoveTowards(s.weight, s.fadeTarget, s.fadeRate * dt);
-        if (s.weight == s.fadeTarget) {
-          if (s.fadeTarget == 0f) {
-            s.Halt();
-            continue;
-          }
-          s.fadeTarget = -1f;
-        }
-      }
       Step(s, dt);
     }
   }

@@ -22,18 +22,6 @@ public sealed class RangeAttribute : Attribute {
   public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
 }
 
-[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-public class HeaderAttribute : Attribute {
-  public readonly string header;
-  public HeaderAttribute(string header) { this.header = header; }
-}
-
-[AttributeUsage(AttributeTargets.Field)]
-public class TooltipAttribute : Attribute {
-  public readonly string tooltip;
-  public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
-}
-
 [AttributeUsage(AttributeTargets.Field)]
 public sealed class TextAreaAttribute : Attribute {
   public readonly int minLines, maxLines;
@@ -53,9 +41,3 @@ public sealed class RequireComponent : Attribute {
 
 [AttributeUsage(AttributeTargets.Class)]
 public sealed class ExecuteInEditMode : Attribute { }
-
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class AddComponentMenu : Attribute {
-  public AddComponentMenu(string menuName) { }
-  public AddComponentMenu(string menuName, int order) { }
-}

@@ -10,10 +10,6 @@ public class Camera : Behaviour {
   public float fieldOfView { get; set; } = 60f;
   public float nearClipPlane { get; set; } = 0.3f;
   public float farClipPlane { get; set; } = 1000f;
-  public float depth { get; set; }
-  public int cullingMask { get; set; } = -1;
-  public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-  public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
 
   public float aspect {
     get => aspectSet ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
@@ -40,21 +36,6 @@ public class Camera : Behaviour {
     return new Vector3(0.5f + 0.5f * p.x / (p.z * w), 0.5f + 0.5f * p.y / (p.z * h), p.z);
   }
 
-  public Vector3 ViewportToWorldPoint(Vector3 position) {
-    float h = HalfHeight, w = h * aspect;
-    Vector3 local = new Vector3((position.x * 2f - 1f) * w * position.z, (position.y * 2f - 1f) * h * position.z, position.z);
-    return transform.position + transform.TransformDirection(local);
-  }
-
   public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-  public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
   public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-  public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
-  public Ray ViewportPointToRay(Vector3 position) {
-    Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-    return new Ray(origin, (origin - transform.position).normalized);
-  }
-
-  public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 }

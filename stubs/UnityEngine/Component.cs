@@ -14,29 +14,16 @@ public class Component : Object {
   internal override string GetName() => (object)m_go != null ? m_go.m_name : m_name;
   internal override void SetName(string value) { if ((object)m_go != null) m_go.m_name = value ?? ""; else m_name = value ?? ""; }
   public string tag { get => m_go.tag; set => m_go.tag = value; }
-  public bool CompareTag(string tag) => m_go.CompareTag(tag);
 
   public T GetComponent<T>() => m_go.GetComponent<T>();
   public Component GetComponent(Type type) => m_go.GetComponent(type);
   public T[] GetComponents<T>() => m_go.GetComponents<T>();
-  public Component[] GetComponents(Type type) => m_go.GetComponents(type);
   public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>();
   public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
-  public Component GetComponentInChildren(Type type) => m_go.GetComponentInChildren(type);
-  public Component GetComponentInChildren(Type type, bool includeInactive) => m_go.GetComponentInChildren(type, includeInactive);
   public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>();
   public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
-  public Component[] GetComponentsInChildren(Type type) => m_go.GetComponentsInChildren(type);
-  public Component[] GetComponentsInChildren(Type type, bool includeInactive) => m_go.GetComponentsInChildren(type, includeInactive);
   public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
-  public Component GetComponentInParent(Type type) => m_go.GetComponentInParent(type);
 
-  public void SendMessage(string methodName) => m_go.SendMessage(methodName);
-  public void SendMessage(string methodName, object value) => m_go.SendMessage(methodName, value);
   public void SendMessage(string methodName, SendMessageOptions options) => m_go.SendMessage(methodName, options);
   public void SendMessage(string methodName, object value, SendMessageOptions options) => m_go.SendMessage(methodName, value, options);
-  public void BroadcastMessage(string methodName) => m_go.BroadcastMessage(methodName);
-  public void BroadcastMessage(string methodName, object parameter) => m_go.BroadcastMessage(methodName, parameter);
-  public void BroadcastMessage(string methodName, SendMessageOptions options) => m_go.BroadcastMessage(methodName, options);
-  public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => m_go.BroadcastMessage(methodName, parameter, options);
 }

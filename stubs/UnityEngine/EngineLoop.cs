@@ -16,14 +16,9 @@ public static class EngineLoop {
   static readonly Dictionary<Type, List<Component>> s_byType = new();
   static readonly Dictionary<Type, Type[]> s_matching = new();
   static readonly List<Coroutine> s_coroutines = new();
-  static readonly List<InvokeCall> s_invokes = new();
   internal static readonly List<(Object obj, double due)> pendingDestroys = new();
   static int s_deadObjects, s_deadBehaviours, s_deadComponents, s_components;
   static long s_seq;
-
-  sealed class InvokeCall {
-    public MonoBehaviour owner; public string name; public double due, rate; public bool cancelled;
-  }
 
   public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
 
@@ -48,7 +43,6 @@ public static class EngineLoop {
     }
     CallAll(i => i.Update);
     Resume(CoroutineWait.Frame);
-    RunInvokes();
     try { Animation.AdvanceAll(Time.deltaTime); } catch (Exception ex) { Report(ex); }
     CallAll(i => i.LateUpdate);
     Resume(CoroutineWait.EndOfFrame);
@@ -65,7 +59,7 @@ public static class EngineLoop {
     foreach (var c in s_coroutines) c.m_done = true;
     s_hierarchyVersion++;
     s_byType.Clear(); s_matching.Clear(); s_components = s_deadComponents = 0;
-    s_gameObjects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); s_invokes.Clear(); pendingDestroys.Clear();
+    s_gameObjects.Clear(); s_behaviours.Clear(); s_coroutines.Clear(); pendingDestroys.Clear();
     s_deadObjects = s_deadBehaviours = 0;
     Resources.Clear();
     Time.Reset();
@@ -150,7 +144,6 @@ public static class EngineLoop {
         Disable(mb);
         if (mb.m_awoken && mb.Info.OnDestroy != null) Messages.Call(mb, mb.Info.OnDestroy);
         mb.StopAllCoroutinesInternal();
-        CancelInvokes(mb, null);
         s_deadBehaviours++;
       }
       c.m_destroyed = true;
@@ -181,7 +174,6 @@ public static class EngineLoop {
     foreach (var c in go.m_components) {
       if (c is MonoBehaviour mb && !mb.m_destroyed) {
         mb.StopAllCoroutinesInternal();
-        CancelInvokes(mb, null);
         s_deadBehaviours++;
       }
       c.m_destroyed = true;
@@ -277,36 +269,6 @@ public static class EngineLoop {
       Step(c);
     }
   }
-
-  // Invoke and InvokeRepeating.
-  internal static void AddInvoke(MonoBehaviour owner, string name, float time, float rate) {
-    if (Messages.FindNoArg(owner.GetType(), name) == null) {
-      Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + name + " couldn't be called.");
-      return;
-    }
-    s_invokes.Add(new InvokeCall { owner = owner, name = name, due = Time.s_time + Math.Max(0f, time), rate = rate });
-  }
-
-  internal static void CancelInvokes(MonoBehaviour owner, string name) {
-    foreach (var ic in s_invokes) if (ic.owner == owner && (name == null || ic.name == name)) ic.cancelled = true;
-  }
-
-  internal static bool IsInvoking(MonoBehaviour owner, string name) {
-    foreach (var ic in s_invokes) if (!ic.cancelled && ic.owner == owner && (name == null || ic.name == name)) return true;
-    return false;
-  }
-
-  static void RunInvokes() {
-    foreach (var ic in s_invokes.ToArray()) {
-      if (ic.cancelled) continue;
-      if (ic.owner.m_destroyed) { ic.cancelled = true; continue; }
-      if (Time.s_time < ic.due - 1e-5) continue;
-      if (ic.rate > 0) ic.due += ic.rate; else ic.cancelled = true;
-      var mi = Messages.FindNoArg(ic.owner.GetType(), ic.name);
-      if (mi != null) Messages.Call(ic.owner, mi);
-    }
-    s_invokes.RemoveAll(ic => ic.cancelled);
-  }
 }
 
 // The engine's message methods of a script type, found by reflection (any visibility, most-derived wins).
@@ -326,7 +288,7 @@ internal sealed class ScriptInfo {
   }
 }
 
-// SendMessage/BroadcastMessage and calls into scripts with the engine's exception handling.
+// SendMessage and calls into scripts with the engine's exception handling.
 internal static class Messages {
   const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
   static readonly Dictionary<(Type, string), MethodInfo[]> s_targets = new();
@@ -361,14 +323,14 @@ internal static class Messages {
     catch (Exception e) { EngineLoop.Report(e); return null; }
   }
 
-  internal static void Send(GameObject go, string name, object value, bool hasValue, SendMessageOptions options, bool broadcast) {
+  internal static void Send(GameObject go, string name, object value, bool hasValue, SendMessageOptions options) {
     if (go == null || !go.activeInHierarchy) return;
-    bool received = SendTree(go, name, value, hasValue, broadcast);
+    bool received = SendTree(go, name, value, hasValue);
     if (!received && options == SendMessageOptions.RequireReceiver)
       Debug.LogError("SendMessage " + name + " has no receiver!");
   }
 
-  static bool SendTree(GameObject go, string name, object value, bool hasValue, bool broadcast) {
+  static bool SendTree(GameObject go, string name, object value, bool hasValue) {
     bool received = false;
     foreach (var c in go.m_components.ToArray()) {
       if (!(c is MonoBehaviour mb) || mb.m_destroyed || name == null) continue;
@@ -391,9 +353,6 @@ internal static class Messages {
       if (target.GetParameters().Length == 0) Call(mb, target);
       else Call(mb, target, hasValue ? arg : Default(target.GetParameters()[0].ParameterType));
     }
-    if (broadcast)
-      foreach (var child in go.m_transform.m_children.ToArray())
-        if (!child.m_destroyed && child.m_go.activeInHierarchy) received |= SendTree(child.m_go, name, value, hasValue, true);
     return received;
   }
 

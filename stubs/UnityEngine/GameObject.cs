@@ -109,10 +109,8 @@ public sealed class GameObject : Object {
     return null;
   }
   public T[] GetComponents<T>() => Cast<T>(GetComponentsList(typeof(T), false, false));
-  public Component[] GetComponents(Type type) => GetComponentsList(type, false, false).ToArray();
   public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T), false);
   public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-  public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
   public Component GetComponentInChildren(Type type, bool includeInactive) {
     if (!includeInactive && !activeInHierarchy) return null;
     var c = GetComponent(type);
@@ -126,8 +124,6 @@ public sealed class GameObject : Object {
   }
   public T[] GetComponentsInChildren<T>() => Cast<T>(GetComponentsList(typeof(T), true, false));
   public T[] GetComponentsInChildren<T>(bool includeInactive) => Cast<T>(GetComponentsList(typeof(T), true, includeInactive));
-  public Component[] GetComponentsInChildren(Type type) => GetComponentsList(type, true, false).ToArray();
-  public Component[] GetComponentsInChildren(Type type, bool includeInactive) => GetComponentsList(type, true, includeInactive).ToArray();
   public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
   public Component GetComponentInParent(Type type) {
     for (var t = m_transform; (object)t != null; t = t.m_parent) {
@@ -156,14 +152,9 @@ public sealed class GameObject : Object {
     return r;
   }
 
-  public void SendMessage(string methodName) => Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, false);
-  public void SendMessage(string methodName, object value) => Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver, false);
-  public void SendMessage(string methodName, SendMessageOptions options) => Messages.Send(this, methodName, null, false, options, false);
-  public void SendMessage(string methodName, object value, SendMessageOptions options) => Messages.Send(this, methodName, value, true, options, false);
-  public void BroadcastMessage(string methodName) => Messages.Send(this, methodName, null, false, SendMessageOptions.RequireReceiver, true);
-  public void BroadcastMessage(string methodName, object parameter) => Messages.Send(this, methodName, parameter, true, SendMessageOptions.RequireReceiver, true);
-  public void BroadcastMessage(string methodName, SendMessageOptions options) => Messages.Send(this, methodName, null, false, options, true);
-  public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Messages.Send(this, methodName, parameter, true, options, true);
+  public void SendMessage(string methodName, object value) => Messages.Send(this, methodName, value, true, SendMessageOptions.RequireReceiver);
+  public void SendMessage(string methodName, SendMessageOptions options) => Messages.Send(this, methodName, null, false, options);
+  public void SendMessage(string methodName, object value, SendMessageOptions options) => Messages.Send(this, methodName, value, true, options);
 
   public static GameObject Find(string name) {
     if (name == null) return null;

@@ -21,7 +21,6 @@ public class Material : Object {
   readonly Dictionary<string, float> floats = new Dictionary<string, float>();
   readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
   int queue = -1;
-  internal Renderer owner;
 
   public Shader shader;
 

@@ -25,14 +25,4 @@ public class MonoBehaviour : Behaviour {
     foreach (var c in m_coroutines) c.m_done = true;
     m_coroutines.Clear();
   }
-
-  public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-  public void InvokeRepeating(string methodName, float time, float repeatRate) {
-    if (repeatRate <= 0.00001f) { Debug.LogError("Invoke repeat rate has to be larger than 0.00001F"); return; }
-    EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-  }
-  public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
-  public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
-  public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-  public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
 }

@@ -6,8 +6,8 @@ namespace UnityEngine;
 public class ParticleSystem : Component {
   bool playing, paused;
   float elapsed, lastTime;
-  float duration = 5f, lifetime = 5f, speed = 5f, size = 1f, rate = 10f;
-  bool looping = true, emitting = true;
+  float duration = 5f, lifetime = 5f, speed = 5f, size = 1f;
+  bool looping = true;
   Color colour = Color.white;
 
   public struct MinMaxCurve {
@@ -33,15 +33,7 @@ public class ParticleSystem : Component {
     public MinMaxGradient startColor { get => ps.colour; set => ps.colour = value.color; }
   }
 
-  public struct EmissionModule {
-    readonly ParticleSystem ps;
-    internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-    public bool enabled { get => ps.emitting; set => ps.emitting = value; }
-    public MinMaxCurve rateOverTime { get => ps.rate; set => ps.rate = value.constant; }
-  }
-
   public MainModule main => new MainModule(this);
-  public EmissionModule emission => new EmissionModule(this);
 
   void Advance() {
     float now = Time.time;
@@ -56,7 +48,6 @@ public class ParticleSystem : Component {
   }
 
   public bool isPlaying { get { Advance(); return playing && !paused; } }
-  public bool isStopped { get { Advance(); return !playing; } }
 
   ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 
@@ -72,15 +63,6 @@ public class ParticleSystem : Component {
     foreach (ParticleSystem ps in Systems(withChildren)) {
       ps.Advance();
       ps.paused = ps.playing;
-    }
-  }
-
-  public void Stop(bool withChildren = true) {
-    foreach (ParticleSystem ps in Systems(withChildren)) {
-      ps.Advance();
-      ps.playing = false;
-      ps.paused = false;
-      ps.elapsed = 0f;
     }
   }
 

@@ -13,13 +13,8 @@ public struct Quaternion : IEquatable<Quaternion> {
 
   public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-
   public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-  public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
-  public Quaternion normalized => Normalize(this);
-  public void Normalize() { this = Normalize(this); }
   public static Quaternion Normalize(Quaternion q) {
     float mag = (float)Math.Sqrt(Dot(q, q));
     if(mag < Mathf.Epsilon)
@@ -36,15 +31,6 @@ public struct Quaternion : IEquatable<Quaternion> {
     double half = angle * Mathf.Deg2Rad * 0.5;
     float s = (float)Math.Sin(half);
     return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
-  }
-
-  public void ToAngleAxis(out float angle, out Vector3 axis) {
-    Quaternion q = Normalize(this);
-    if(q.w < 0f)
-      q = new Quaternion(-q.x, -q.y, -q.z, -q.w);
-    float s = (float)Math.Sqrt(Math.Max(0.0, 1.0 - (double)q.w * q.w));
-    angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-    axis = s < 1e-6f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
   }
 
   // Z first, then X, then Y (all about world axes).
@@ -105,9 +91,6 @@ public struct Quaternion : IEquatable<Quaternion> {
     return FromBasis(rx, uy, fz);
   }
 
-  public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
-  public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-
   // Rotation whose matrix has columns c0, c1, c2 (an orthonormal, left-handed basis).
   internal static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2) {
     double m00 = c0.x, m10 = c0.y, m20 = c0.z;
@@ -146,15 +129,6 @@ public struct Quaternion : IEquatable<Quaternion> {
     return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
   }
 
-  public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
-
-  public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-  public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t) {
-    if(Dot(a, b) < 0f)
-      b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-    return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-  }
-
   public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
   public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t) {
     a = Normalize(a);
@@ -170,18 +144,6 @@ public struct Quaternion : IEquatable<Quaternion> {
     double sin = Math.Sin(theta);
     float wa = (float)(Math.Sin((1 - t) * theta) / sin), wb = (float)(Math.Sin(t * theta) / sin);
     return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-  }
-
-  public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-    float angle = Angle(from, to);
-    if(angle == 0f)
-      return to;
-    return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
-  }
-
-  public static float Angle(Quaternion a, Quaternion b) {
-    float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-    return d > 1f - kEpsilon ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
   }
 
   public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

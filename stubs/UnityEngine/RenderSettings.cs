@@ -2,7 +2,6 @@
 namespace UnityEngine;
 
 public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
-public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
 public static class RenderSettings {
   public static Color fogColor { get; set; } = new Color(0.5f, 0.5f, 0.5f, 1f);
