@@ -62,9 +62,6 @@ public class ArrayR<T> : IEnumerable<T>
 		}
 	}
 
-	/// <summary>
-	/// The last item of the list (the list must not be empty).
-	/// </summary>
 	public T LastElement
 	{
 		get { return this[count - 1]; }
@@ -105,9 +102,6 @@ public class ArrayR<T> : IEnumerable<T>
 		count = 0;
 	}
 
-	/// <summary>
-	/// Removes the item at idx, keeping the order of the others.
-	/// </summary>
 	public void RemAt(int idx)
 	{
 		if ((uint) idx >= (uint) count)
@@ -122,9 +116,6 @@ public class ArrayR<T> : IEnumerable<T>
 		data[count] = default(T);
 	}
 
-	/// <summary>
-	/// Removes the last num items (none when num is 0 or less).
-	/// </summary>
 	public void RemLast(int num)
 	{
 		if (num <= 0)
@@ -150,9 +141,6 @@ public class ArrayR<T> : IEnumerable<T>
 		data[count] = default(T);
 	}
 
-	/// <summary>
-	/// Index of the first item equal to val, or -1.
-	/// </summary>
 	public int FindByValue(T val)
 	{
 		EqualityComparer<T> comparer = EqualityComparer<T>.Default;
@@ -166,9 +154,6 @@ public class ArrayR<T> : IEnumerable<T>
 		return -1;
 	}
 
-	/// <summary>
-	/// Index of the first item that match accepts, or -1.
-	/// </summary>
 	public int FindByPredicate(Predicate<T> match)
 	{
 		for (int i = 0; i < count; i++)
@@ -181,9 +166,6 @@ public class ArrayR<T> : IEnumerable<T>
 		return -1;
 	}
 
-	/// <summary>
-	/// A new array with the items of the list.
-	/// </summary>
 	public T[] GetDataCopy()
 	{
 		T[] copy = new T[count];

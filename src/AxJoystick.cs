@@ -74,9 +74,6 @@ public class AxJoystick : MonoBehaviour
 		crtValues = OffsetToValues(Vector2.zero);
 	}
 
-	/// <summary>
-	/// Sets the alpha of every widget of the joystick (PanelGame.DisabledAlpha dims it).
-	/// </summary>
 	public void SetAlpha(float alpha)
 	{
 		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>(true))

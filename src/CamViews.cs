@@ -8,9 +8,6 @@ public class CamViews : MonoBehaviour
 	public CamPivot[] Pivots;
 
 
-	/// <summary>
-	/// The first pivot of that flavour, or null.
-	/// </summary>
 	public CamPivot FindCamPivotByFlavour(CamPivot.Flavour flavour)
 	{
 		foreach (CamPivot pivot in Pivots)

@@ -182,9 +182,6 @@ public class ChasePoint
 	}
 
 
-	/// <summary>
-	/// Goes on after a stop at a route point.
-	/// </summary>
 	public void ResumeAfterWait()
 	{
 		waiting = false;
@@ -232,9 +229,6 @@ public class ChasePoint
 	}
 
 
-	/// <summary>
-	/// The location dist meters ahead of the agent along the path.
-	/// </summary>
 	public SegProj GetPositionAhead(float dist)
 	{
 		Vector3 agentPos = AgentPosition;

@@ -98,9 +98,6 @@ public class Checkpoint : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// Called by the mission when the checkpoint becomes current or stops being current.
-	/// </summary>
 	public void SetCurrent(bool current)
 	{
 		isCurrent = current;

@@ -14,9 +14,6 @@ public class Cockpit : MonoBehaviour
 		Yoke
 	}
 
-	/// <summary>
-	/// One display of the cockpit and the screens it can show.
-	/// </summary>
 	[Serializable]
 	public class ScreenSlot
 	{

@@ -81,9 +81,6 @@ public class CommonMatManager : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// The livery material of that name, or null.
-	/// </summary>
 	public Material GetLiveryMaterial(string name)
 	{
 		if (Liveries == null || string.IsNullOrEmpty(name))

@@ -5,7 +5,6 @@
 /// </summary>
 public enum ControlStatusUI
 {
-	/// <summary>All the flight controls are shown and usable.</summary>
 	Full,
 	/// <summary>Same as Full (the name the cargo missions use).</summary>
 	Enabled = Full,

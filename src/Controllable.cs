@@ -83,9 +83,6 @@ public abstract class Controllable : ExplicitInitBehaviour
 	}
 
 
-	/// <summary>
-	/// At the end of a mission the player no longer drives it.
-	/// </summary>
 	public virtual void DisableOnMissionEnded()
 	{
 		State = ControlStatus.NoUserInput;

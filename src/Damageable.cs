@@ -165,9 +165,6 @@ public class Damageable : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// True when the point lies under the ground's surface.
-	/// </summary>
 	public static bool IsInGround(Vector3 point)
 	{
 		return Physics.Raycast(point + Vector3.up * 20f, Vector3.down, 20f, GroundMask, QueryTriggerInteraction.Ignore);

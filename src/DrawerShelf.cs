@@ -58,9 +58,6 @@ public class DrawerShelf : MonoBehaviour
 		RotateArrows(!retracted);
 	}
 
-	/// <summary>
-	/// Slides the shelf out (extend) or back, unless it is already there.
-	/// </summary>
 	public void ExtendRetract(bool extend, bool playSound)
 	{
 		UITweener tw = Tweener;

@@ -43,18 +43,12 @@ public class FFParam
 		get { return !string.IsNullOrEmpty(pValue); }
 	}
 
-	/// <summary>
-	/// Sets the kind and stores the position and euler angles as the value.
-	/// </summary>
 	public void StoreLocation(FFParamType type, Vector3 position, Vector3 eulerAngles)
 	{
 		pType = type;
 		StoreLocation(position, eulerAngles);
 	}
 
-	/// <summary>
-	/// Stores the position and euler angles as the value, keeping the kind.
-	/// </summary>
 	public void StoreLocation(Vector3 position, Vector3 eulerAngles)
 	{
 		CultureInfo ci = CultureInfo.InvariantCulture;

@@ -356,9 +356,6 @@ public class FollowCams : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// The callback is called at every FixedUpdate of the cameras.
-	/// </summary>
 	public void AddFixedUpdateCallback(Action callback)
 	{
 		if (callback != null)

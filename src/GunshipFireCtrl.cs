@@ -14,7 +14,6 @@ public class GunshipFireCtrl : AimController {
 	public sealed class WeaponData {
 		public Turret Turret;
 
-		/// <summary>The gun of this weapon: its turret's current gun.</summary>
 		public Turret.Gun Gun { get { return Turret != null ? Turret.CrtGun : null; } }
 	}
 
@@ -156,9 +155,6 @@ public class GunshipFireCtrl : AimController {
 			fwd.Fire();
 	}
 
-	/// <summary>
-	/// Autopilot orbits the point aimed at.
-	/// </summary>
 	private void OnSetOrbit() {
 		ExplicitInit();
 		if ( aiInput == null || crtMode == null )

@@ -10,9 +10,6 @@ public class MapItem
 	protected GameObject markerGo;
 
 
-	/// <summary>
-	/// The marker's widget (its colour can be changed); null without a marker.
-	/// </summary>
 	public UIWidget Marker { get; protected set; }
 
 

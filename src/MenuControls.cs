@@ -90,9 +90,6 @@ public class MenuControls : MenuBase
 	}
 
 
-	/// <summary>
-	/// Uses the preset's methods and sensitivities from now on.
-	/// </summary>
 	public void SetPreset(int idxPreset)
 	{
 		if (idxPreset < 0 || idxPreset >= Presets.Length)

@@ -18,9 +18,6 @@ public class Mission : MonoBehaviour
 		Standard
 	}
 
-	/// <summary>
-	/// Kind of a mission object's parameter.
-	/// </summary>
 	public enum MsTypeParam
 	{
 		None,
@@ -108,9 +105,6 @@ public class Mission : MonoBehaviour
 		public Vector3 Euler;
 		public MsParam[] Params = new MsParam[0];
 
-		/// <summary>
-		/// Index in Params of the first parameter of that kind, or -1.
-		/// </summary>
 		public int FindParam(MsTypeParam typeParam)
 		{
 			return Array.FindIndex(Params, (MsParam p) => p.PType == typeParam);

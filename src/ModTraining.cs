@@ -41,17 +41,11 @@ public abstract class ModTraining : ModMission
 	}
 
 
-	/// <summary>
-	/// A tutorial button was pressed (its event index).
-	/// </summary>
 	public virtual void ExecuteButtonEvent(int idxBttnEvent)
 	{
 	}
 
 
-	/// <summary>
-	/// An animation of the tutorial reached one of its events (its index).
-	/// </summary>
 	public virtual void ExecuteAnimationEvent(int idxAnimEvent)
 	{
 	}

@@ -118,9 +118,6 @@ public class ObjectLights : MonoBehaviour
 		RefreshButtons();
 	}
 
-	/// <summary>
-	/// Switches every group off (e.g. when the driver leaves the vehicle).
-	/// </summary>
 	public void TurnLightOff()
 	{
 		foreach (LightGroup group in Groups)

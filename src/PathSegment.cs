@@ -163,9 +163,6 @@ public class PathSegment : PathItem
 	}
 
 
-	/// <summary>
-	/// The world position at dist meters from PointStart along the segment.
-	/// </summary>
 	public Vector3 GetPositionAtDist(float dist)
 	{
 		if (dist <= StartLength)
@@ -198,9 +195,6 @@ public class PathSegment : PathItem
 	}
 
 
-	/// <summary>
-	/// The location on the segment closest to point (never null).
-	/// </summary>
 	public SegProj FindPointProjection(Vector3 point)
 	{
 		Vector3 s = PointStart.Position;

@@ -91,9 +91,6 @@ public class PersonCargoInteract : PersonInteraction
 	}
 
 
-	/// <summary>
-	/// Takes the item off the panel when the panel shows it.
-	/// </summary>
 	private void ClearPanelInteraction(InteractiveItem item)
 	{
 		if (item == null || gamePanel == null)

@@ -1,6 +1,3 @@
-/// <summary>
-/// The kind of a PhysSystem.
-/// </summary>
 public enum PhysTypeSystem
 {
 	Aircraft,

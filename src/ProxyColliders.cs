@@ -49,9 +49,6 @@ public class ProxyColliders : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// Links the proxy to the craft it stands for and puts it where the craft is.
-	/// </summary>
 	public void Init(Transform linkedTransform, string proxyName)
 	{
 		linked = linkedTransform;

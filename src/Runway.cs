@@ -109,9 +109,6 @@ public class Runway : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// Adds the runway's edge lights to the world's signal lights.
-	/// </summary>
 	public void TurnLightsOn(WorldContainer world)
 	{
 		OneTimeInit();

@@ -56,9 +56,6 @@ public class SegProj
 	}
 
 
-	/// <summary>
-	/// The projection of fromPoint on segment, at location, relLoc along it.
-	/// </summary>
 	public SegProj(PathSegment segment, Vector3 location, Vector3 fromPoint, float relLoc)
 	{
 		Segment = segment;

@@ -79,9 +79,6 @@ public class Turret : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Turns the turret toward worldPos from now on.
-	/// </summary>
 	public void AimAt(Vector3 worldPos)
 	{
 		hasAimPoint = true;

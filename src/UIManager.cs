@@ -449,9 +449,6 @@ public class UIManager : MonoBehaviour
 	// Callbacks
 	//
 
-	/// <summary>
-	/// A main menu tab changed: its page is shown or hidden.
-	/// </summary>
 	private void OnMainMenuTab(int state)
 	{
 		MenuBase menu = Array.Find(TabMenus, (MenuBase m) => m.GetMenuCheckbox() == UICheckbox.current);

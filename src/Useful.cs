@@ -77,9 +77,6 @@ public static class Useful
 		XZ
 	}
 
-	/// <summary>
-	/// Which elements of a colour ChangeColorElements sets, values in the order of the name.
-	/// </summary>
 	public enum ColorElemName
 	{
 		A
@@ -112,9 +109,6 @@ public static class Useful
 		Elevation = 4
 	}
 
-	/// <summary>
-	/// Running average of the data points added so far.
-	/// </summary>
 	public class Averager
 	{
 		double sum;
@@ -199,7 +193,6 @@ public static class Useful
 	/// <summary>World y of altitude 0 (world y = UseOriginY + altitude).</summary>
 	public static float UseOriginY;
 
-	/// <summary>The controllable of the current mission (null without one).</summary>
 	public static Controllable UseCrtControllable
 	{
 		get { return (UseCrtMission != null) ? UseCrtMission.CrtControllable : null; }
@@ -479,9 +472,6 @@ public static class Useful
 		return new Vector2(v3.x, v3.y);
 	}
 
-	/// <summary>
-	/// The colour with the named elements set to the values (in the order of the name).
-	/// </summary>
 	public static Color ChangeColorElements(Color c, ColorElemName elem, params float[] values)
 	{
 		if (values == null || values.Length == 0)
@@ -663,9 +653,6 @@ public static class Useful
 
 #region Parsing
 
-	/// <summary>
-	/// The integer in the string, or defaultVal when it holds none.
-	/// </summary>
 	public static int TryParseInt(string s, int defaultVal = 0)
 	{
 		int val;
@@ -883,9 +870,6 @@ public static class Useful
 		UnityEngine.Object.Destroy(src);
 	}
 
-	/// <summary>
-	/// The (first) sound source added for clip, or null.
-	/// </summary>
 	public static AudioSource FindSoundSourceByClip(AudioClip clip)
 	{
 		if (clip == null)

@@ -99,9 +99,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 	}
 
 
-	/// <summary>
-	/// Goes on after a stop of the route.
-	/// </summary>
 	public void ResumeAfterWait()
 	{
 		chasePoint.ResumeAfterWait();

@@ -326,8 +326,8 @@ public class VehiclePhysics : PhysSystem
 
 
 	/// <summary>
-	/// Without wheel colliders: drive force along the forward, brakes against the motion, grip
-	/// against sliding sideways, and the turn of a car of that wheel base.
+	/// Drive force along the forward, brakes against the motion, grip against sliding sideways,
+	/// and the turn of a car of that wheel base.
 	/// </summary>
 	private void DrivePlain(float drive, float brakes, float dt)
 	{

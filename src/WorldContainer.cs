@@ -16,9 +16,6 @@ public class WorldContainer : MonoBehaviour
 
 	private IslandGrid[] islands;
 
-	/// <summary>
-	/// World position of the container's origin.
-	/// </summary>
 	public Vector3 Origin { get { return transform.position; } }
 	public Vector4 Origin4 { get { Vector3 o = Origin; return new Vector4(o.x, o.y, o.z, 0f); } }
 
