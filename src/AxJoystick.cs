@@ -48,18 +48,6 @@ public class AxJoystick : MonoBehaviour
 	protected Vector2 crtValues;
 	protected bool xUsable = true;
 	protected bool yUsable = true;
-	protected bool pressed;
-
-
-	public Vector2 Values
-	{
-		get { return crtValues; }
-	}
-
-	public bool IsPressed
-	{
-		get { return pressed; }
-	}
 
 
 	protected virtual void Awake()
@@ -86,9 +74,6 @@ public class AxJoystick : MonoBehaviour
 		crtValues = OffsetToValues(Vector2.zero);
 	}
 
-	/// <summary>
-	/// Sets the alpha of every widget of the joystick (PanelGame.DisabledAlpha dims it).
-	/// </summary>
 	public void SetAlpha(float alpha)
 	{
 		foreach (UIWidget widget in GetComponentsInChildren<UIWidget>(true))
@@ -136,7 +121,6 @@ public class AxJoystick : MonoBehaviour
 	public void ResetThumbPos()
 	{
 		Init();
-		pressed = false;
 		crtValues = ClampValues(Vector2.zero);
 		thumbOffset = ValuesToOffset(crtValues);
 		ApplyThumbs();
@@ -156,7 +140,6 @@ public class AxJoystick : MonoBehaviour
 	protected virtual void OnPress(bool isPressed)
 	{
 		Init();
-		pressed = isPressed;
 		if (!isPressed)
 		{
 			// Release: the springy axes go back to 0, the others stay where they were left.

@@ -15,7 +15,6 @@ public class CommonMatManager : MonoBehaviour
 		public Material Mat;
 	}
 
-	public const string ColorProperty = "_Color";
 	public const string LightOccProperty = "_LightOcc";
 	public const string AmbientOccProperty = "_AmbientOcc";
 	/// <summary>
@@ -82,9 +81,6 @@ public class CommonMatManager : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// The livery material of that name, or null.
-	/// </summary>
 	public Material GetLiveryMaterial(string name)
 	{
 		if (Liveries == null || string.IsNullOrEmpty(name))

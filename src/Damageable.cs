@@ -96,8 +96,6 @@ public class Damageable : MonoBehaviour
 		[HideInInspector] public bool Damaged;
 	}
 
-	public const string FuncNameOnApplyDamageEffect = "OnApplyDamageEffect";
-
 	// The ground a part can hit (the engine's physics gives the craft no collision with it).
 	public const int GroundMask = (1 << Useful.DefaultLayer) | (1 << Useful.TerrainsLayer) | (1 << Useful.StructuresLayer)
 		| (1 << Useful.RunwayLayer);
@@ -167,9 +165,6 @@ public class Damageable : MonoBehaviour
 	}
 
 
-	/// <summary>
-	/// True when the point lies under the ground's surface.
-	/// </summary>
 	public static bool IsInGround(Vector3 point)
 	{
 		return Physics.Raycast(point + Vector3.up * 20f, Vector3.down, 20f, GroundMask, QueryTriggerInteraction.Ignore);

@@ -14,7 +14,6 @@ public class GunshipFireCtrl : AimController {
 	public sealed class WeaponData {
 		public Turret Turret;
 
-		/// <summary>The gun of this weapon: its turret's current gun.</summary>
 		public Turret.Gun Gun { get { return Turret != null ? Turret.CrtGun : null; } }
 	}
 
@@ -142,9 +141,6 @@ public class GunshipFireCtrl : AimController {
 
 	private void OnFireWeapon1( GameObject button ) { PullTrigger( 0, button ); }
 	private void OnFireWeapon2( GameObject button ) { PullTrigger( 1, button ); }
-	private void OnFireWeapon3( GameObject button ) { PullTrigger( 2, button ); }
-	private void OnFireWeapon4( GameObject button ) { PullTrigger( 3, button ); }
-	private void OnFireWeapon5( GameObject button ) { PullTrigger( 4, button ); }
 
 	private void OnFireForwardGun( GameObject button ) {
 		Turret fwd = GunFwdTransition.TurretForward;
@@ -159,9 +155,6 @@ public class GunshipFireCtrl : AimController {
 			fwd.Fire();
 	}
 
-	/// <summary>
-	/// Autopilot orbits the point aimed at.
-	/// </summary>
 	private void OnSetOrbit() {
 		ExplicitInit();
 		if ( aiInput == null || crtMode == null )

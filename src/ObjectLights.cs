@@ -33,7 +33,6 @@ public class ObjectLights : MonoBehaviour
 	public LightGroup[] Groups;
 
 	protected ButtonGeneric allButton;
-	protected bool started;
 	protected float flashTime;
 
 
@@ -55,7 +54,6 @@ public class ObjectLights : MonoBehaviour
 
 	void Start()
 	{
-		started = true;
 		foreach (LightGroup group in Groups)
 		{
 			group.IsOn = group.OnAtStart;
@@ -120,9 +118,6 @@ public class ObjectLights : MonoBehaviour
 		RefreshButtons();
 	}
 
-	/// <summary>
-	/// Switches every group off (e.g. when the driver leaves the vehicle).
-	/// </summary>
 	public void TurnLightOff()
 	{
 		foreach (LightGroup group in Groups)

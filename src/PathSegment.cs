@@ -64,7 +64,6 @@ public class PathSegment : PathItem
 	}
 
 	private const float MinPieceLength = 0.0001f;
-	private const float KmhToMs = 0.2777778f;
 
 	public PathPoint PointStart;
 	public PathPoint PointEnd;
@@ -164,9 +163,6 @@ public class PathSegment : PathItem
 	}
 
 
-	/// <summary>
-	/// The world position at dist meters from PointStart along the segment.
-	/// </summary>
 	public Vector3 GetPositionAtDist(float dist)
 	{
 		if (dist <= StartLength)
@@ -199,9 +195,6 @@ public class PathSegment : PathItem
 	}
 
 
-	/// <summary>
-	/// The location on the segment closest to point (never null).
-	/// </summary>
 	public SegProj FindPointProjection(Vector3 point)
 	{
 		Vector3 s = PointStart.Position;
@@ -367,7 +360,7 @@ public class PathSegment : PathItem
 		Param p = FindParam(ParamKind.SpeedLimit);
 		if (p == null || string.IsNullOrEmpty(p.Value))
 			return float.MaxValue;
-		return p.FloatValue() * KmhToMs;
+		return p.FloatValue() * Useful.KmhToMs;
 	}
 
 

@@ -22,8 +22,6 @@ public class Turret : MonoBehaviour
 
 		[NonSerialized]
 		public float NextFireTime;
-
-		public bool HasAmmo { get { return AmmoCount > 0; } }
 	}
 
 	public Transform TraversePart;
@@ -58,9 +56,6 @@ public class Turret : MonoBehaviour
 		}
 	}
 
-	public float CrtTraverseAngle { get { return crtTraverse; } }
-	public float CrtElevationAngle { get { return crtElevation; } }
-
 
 	void Awake()
 	{
@@ -84,9 +79,6 @@ public class Turret : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Turns the turret toward worldPos from now on.
-	/// </summary>
 	public void AimAt(Vector3 worldPos)
 	{
 		hasAimPoint = true;
@@ -99,14 +91,6 @@ public class Turret : MonoBehaviour
 	public void StopAiming()
 	{
 		hasAimPoint = false;
-	}
-
-	public void SelectNextGun()
-	{
-		if (Guns != null && Guns.Length > 0)
-		{
-			IdxCrtGun = (IdxCrtGun + 1) % Guns.Length;
-		}
 	}
 
 	/// <summary>

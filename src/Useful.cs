@@ -74,22 +74,12 @@ public static class Useful
 		Y,
 		Z,
 		XY,
-		XZ,
-		YZ,
-		XYZ
+		XZ
 	}
 
-	/// <summary>
-	/// Which elements of a colour ChangeColorElements sets, values in the order of the name.
-	/// </summary>
 	public enum ColorElemName
 	{
-		R,
-		G,
-		B,
-		A,
-		RGB,
-		RGBA
+		A
 	}
 
 	/// <summary>
@@ -119,18 +109,10 @@ public static class Useful
 		Elevation = 4
 	}
 
-	/// <summary>
-	/// Running average of the data points added so far.
-	/// </summary>
 	public class Averager
 	{
 		double sum;
 		int count;
-
-		public int Count
-		{
-			get { return count; }
-		}
 
 		public float CrtAverage
 		{
@@ -142,12 +124,6 @@ public static class Useful
 			sum += value;
 			count++;
 		}
-
-		public void Reset()
-		{
-			sum = 0;
-			count = 0;
-		}
 	}
 
 #endregion
@@ -156,6 +132,7 @@ public static class Useful
 
 	public const float RadToDeg = Mathf.Rad2Deg;
 	public const float DegToRad = Mathf.Deg2Rad;
+	public const float KmhToMs = 0.2777778f;
 
 	/// <summary>Gravity acceleration (m/s²), positive.</summary>
 	public const float Gravity = 9.81f;
@@ -216,7 +193,6 @@ public static class Useful
 	/// <summary>World y of altitude 0 (world y = UseOriginY + altitude).</summary>
 	public static float UseOriginY;
 
-	/// <summary>The controllable of the current mission (null without one).</summary>
 	public static Controllable UseCrtControllable
 	{
 		get { return (UseCrtMission != null) ? UseCrtMission.CrtControllable : null; }
@@ -483,15 +459,6 @@ public static class Useful
 			v.x = values[0];
 			v.z = ElemValue(values, 1);
 			break;
-		case ElemName.YZ:
-			v.y = values[0];
-			v.z = ElemValue(values, 1);
-			break;
-		case ElemName.XYZ:
-			v.x = values[0];
-			v.y = ElemValue(values, 1);
-			v.z = ElemValue(values, 2);
-			break;
 		}
 		return v;
 	}
@@ -505,9 +472,6 @@ public static class Useful
 		return new Vector2(v3.x, v3.y);
 	}
 
-	/// <summary>
-	/// The colour with the named elements set to the values (in the order of the name).
-	/// </summary>
 	public static Color ChangeColorElements(Color c, ColorElemName elem, params float[] values)
 	{
 		if (values == null || values.Length == 0)
@@ -516,28 +480,8 @@ public static class Useful
 		}
 		switch (elem)
 		{
-		case ColorElemName.R:
-			c.r = values[0];
-			break;
-		case ColorElemName.G:
-			c.g = values[0];
-			break;
-		case ColorElemName.B:
-			c.b = values[0];
-			break;
 		case ColorElemName.A:
 			c.a = values[0];
-			break;
-		case ColorElemName.RGB:
-			c.r = values[0];
-			c.g = ElemValue(values, 1);
-			c.b = ElemValue(values, 2);
-			break;
-		case ColorElemName.RGBA:
-			c.r = values[0];
-			c.g = ElemValue(values, 1);
-			c.b = ElemValue(values, 2);
-			c.a = ElemValue(values, 3);
 			break;
 		}
 		return c;
@@ -709,9 +653,6 @@ public static class Useful
 
 #region Parsing
 
-	/// <summary>
-	/// The integer in the string, or defaultVal when it holds none.
-	/// </summary>
 	public static int TryParseInt(string s, int defaultVal = 0)
 	{
 		int val;
@@ -929,9 +870,6 @@ public static class Useful
 		UnityEngine.Object.Destroy(src);
 	}
 
-	/// <summary>
-	/// The (first) sound source added for clip, or null.
-	/// </summary>
 	public static AudioSource FindSoundSourceByClip(AudioClip clip)
 	{
 		if (clip == null)

@@ -10,8 +10,6 @@ using UnityEngine;
 [RequireComponent(typeof(VehiclePhysics))]
 public class VehicleAIInput : ExplicitInitBehaviour
 {
-	private const float KmhToMs = 0.2777778f;
-
 	[Space(5f)]
 	public Transform PathPivot;
 	public List<ChasePoint.RoutePoint> Route;
@@ -49,8 +47,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 		}
 	}
 
-	public ChasePoint Chase { get { return chasePoint; } }
-	public int Direction { get { return direction; } }
 
 
 	public override void ExplicitInit()
@@ -59,11 +55,11 @@ public class VehicleAIInput : ExplicitInitBehaviour
 			return;
 
 		vehicle = GetComponent<VehiclePhysics>();
-		CruiseSpeed *= KmhToMs;
+		CruiseSpeed *= Useful.KmhToMs;
 		for (int i = 0; i < TurnRadSpeedDist.Length; i++)
 		{
 			Vector3 row = TurnRadSpeedDist[i];
-			row.y *= KmhToMs;
+			row.y *= Useful.KmhToMs;
 			TurnRadSpeedDist[i] = row;
 		}
 		if (Route == null)
@@ -77,13 +73,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 		ExplicitInit();
 		chasePoint = new ChasePoint(Path.AgentType.Vehicle, gameObject, PathPivot != null ? PathPivot : transform,
 			TurnRadSpeedDist, MinDistThreshold, Route);
-	}
-
-
-	public void SetNewPath(int pathId)
-	{
-		chasePoint.PathById = pathId;
-		TakeOver();
 	}
 
 
@@ -110,9 +99,6 @@ public class VehicleAIInput : ExplicitInitBehaviour
 	}
 
 
-	/// <summary>
-	/// Goes on after a stop of the route.
-	/// </summary>
 	public void ResumeAfterWait()
 	{
 		chasePoint.ResumeAfterWait();

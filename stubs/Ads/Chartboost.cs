@@ -28,7 +28,6 @@ namespace ChartboostSDK {
   public static class Chartboost {
     internal static Action<bool> initListeners;
     internal static bool initialized;
-    static bool autoCacheAds = true;
     // Cached ads by location, with the reward a rewarded video pays.
     static readonly Dictionary<CBLocation, int> interstitials = new Dictionary<CBLocation, int>();
     static readonly Dictionary<CBLocation, int> rewardedVideos = new Dictionary<CBLocation, int>();
@@ -53,9 +52,8 @@ namespace ChartboostSDK {
     public static event Action<CBLocation, int> didCompleteRewardedVideo;
     public static event Action<CBLocation> didDismissRewardedVideo;
 
-    // Kept as state only: with nothing ever filling, caching again after a show could only fail.
+    // Nothing to keep: with nothing ever filling, caching again after a show could only fail.
     public static void setAutoCacheAds(bool autoCacheAds) {
-      Chartboost.autoCacheAds = autoCacheAds;
     }
 
     public static bool hasInterstitial(CBLocation location) {
@@ -117,7 +115,6 @@ namespace ChartboostSDK {
     internal static void Reset() {
       initListeners = null;
       initialized = false;
-      autoCacheAds = true;
       interstitials.Clear();
       rewardedVideos.Clear();
       didCacheInterstitial = null;

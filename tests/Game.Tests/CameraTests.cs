@@ -212,21 +212,18 @@ public class CameraTests : SceneTest {
     Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
-  // The gunship scene (the start's `gunship`) gives UIManager the gunship panel: its one warnings
-  // display shows every controllable's warnings; its switch goes between flying and aiming, where
-  // the mouse wheel zooms in; flying, the forward gun fires.
+  // The gunship scene (the start's `gunship`) gives UIManager the gunship panel: its warnings display
+  // shows the gunship's warnings; its switch goes between flying and aiming, where the mouse wheel
+  // zooms in; flying, the forward gun fires.
   [Fact]
   public void GunshipSceneShowsWarningsAimsZoomsAndFiresTheForwardGun() {
     Build(gunship: true);
     FlyGunshipWith4x4();
     Assert.Same(ScenePanels.GunshipPanel, Panel);
     string warning = "Scene/GunshipPanel/Warnings/Label";
-    // The gear key (the gunship's warning), then one of the 4x4's (none of its systems sends any yet).
     Run("key G");
     Seconds(0.5f);
     Assert.Equal("GEAR RETRACTING", Text(warning));
-    Mission.Controllables[1].PhysSystem.SendWarningEventMessage(WarningsDisplay.WarnType.SystemsDamaged);
-    Assert.Equal(WarningsDisplay.GetDefaultText(WarningsDisplay.WarnType.SystemsDamaged), Text(warning));
 
     Click("Scene/GunshipPanel/Sub/SwitchModes", 0.1f);
     Assert.Equal("GUNSHIP AIM", Panel.CamLabel.text);

@@ -6,11 +6,6 @@ using Xunit;
 public class MenuTests : SceneTest {
   static UIManager UI { get { return SceneMenus.UI; } }
 
-  static void Key(string key) {
-    Program.Execute("key " + key, TextWriter.Null);
-    EngineLoop.RunFrame();
-  }
-
   static void AssertMessage(string title, string price, bool canUnlock) {
     Assert.True(UI.MessageBox.activeSelf);
     Assert.Equal(title, UI.MessageTitle.text);
@@ -109,11 +104,11 @@ public class MenuTests : SceneTest {
     Seconds(0.1f);
     Click("Scene/UI/MainMenu/FreeFlight/Fly");
     Seconds(0.1f);
-    Key("Escape");
+    Program.Click(Program.Find("Scene/Panel/Sub/Pause"));
     Assert.True(UI.PauseMenu.gameObject.activeSelf);
     Assert.Equal(0f, Time.timeScale);
     Assert.Equal("Free Flight", UI.PauseMenu.GeneralInfoLabel.text);
-    Key("Escape");
+    Click("Scene/UI/PauseMenu/Resume");
     Assert.False(UI.PauseMenu.gameObject.activeSelf);
 
     UI.MissionsMng.OnMissionOver(true);

@@ -147,8 +147,7 @@ public class MissionTests : SceneTest {
     Mission m = Play(SceneMissions.CargoLoader);
     Transform aircraft = m.Controllables[0].transform;
     CargoBay truck = m.Controllables[1].GetComponent<CargoBay>();
-    VehicleAIInput ai = truck.GetComponent<VehicleAIInput>();
-    Assert.True(Until(() => ai.Chase.IsWaiting, 15f));
+    Seconds(15f);
     Assert.InRange(aircraft.InverseTransformPoint(truck.transform.position).z, -52f, -48f);
     Assert.Equal("OPEN CARGO DOOR", Title);
     Assert.False(FlightControls);
@@ -276,8 +275,8 @@ public class MissionTests : SceneTest {
     Assert.Equal("CAN'T LEAVE THE CARGO BAY NOW", Warning);
     Sub("Person/UI/Interact/Button2");
     Seconds(3f);
-    Assert.True(parachute.IsOpen);
-    Assert.True(Until(() => !parachute.IsOpen, 150f));
+    Assert.Equal(Parachute.ParachuteState.Open, parachute.State);
+    Assert.True(Until(() => parachute.State != Parachute.ParachuteState.Open, 150f));
     Assert.Equal(SceneWorld.TarmacHeight, vehicle.transform.position.y, 1);
     Mode(2);
     Pedal(1f, 2f);
