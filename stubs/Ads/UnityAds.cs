@@ -1,6 +1,5 @@
 // Stand-in for the Unity Ads SDK (headless, for running the game's scripts outside the engine).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Advertisements {
   public enum ShowResult { Failed, Skipped, Finished }
@@ -11,8 +10,6 @@ namespace UnityEngine.Advertisements {
 
   // Never fills: no placement is ever ready and Show reports Failed.
   public static class Advertisement {
-    internal static readonly Dictionary<string, ShowResult> filled = new Dictionary<string, ShowResult>();
-
     public static bool isSupported { get { return true; } }
     public static bool isInitialized { get; internal set; }
 
@@ -21,25 +18,18 @@ namespace UnityEngine.Advertisements {
     }
 
     public static bool IsReady(string placementId = null) {
-      return isInitialized && filled.ContainsKey(placementId ?? "");
+      return false;
     }
 
     public static void Show(string placementId = null, ShowOptions options = null) {
-      string key = placementId ?? "";
-      ShowResult result = ShowResult.Failed;
-      if (IsReady(key)) {
-        result = filled[key];
-        filled.Remove(key);
-      }
-      if (options != null && options.resultCallback != null) options.resultCallback(result);
+      if (options != null && options.resultCallback != null) options.resultCallback(ShowResult.Failed);
     }
   }
 
   // Test-only entry points: only tests call these (the game and the example never do).
   public static class UnityAdsTestFill {
-    // Back to the state before Initialize, with nothing filled.
+    // Back to the state before Initialize.
     public static void TestOnlyReset() {
-      Advertisement.filled.Clear();
       Advertisement.isInitialized = false;
     }
   }
