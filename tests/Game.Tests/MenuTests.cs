@@ -6,26 +6,28 @@ using Xunit;
 public class MenuTests : SceneTest {
   static UIManager UI { get { return SceneMenus.UI; } }
 
-  static void AssertMessage(string title, string price, bool canUnlock) {
+  // The unlock offer at that price.
+  static void AssertOffer(string price) {
     Assert.True(UI.MessageBox.activeSelf);
-    Assert.Equal(title, UI.MessageTitle.text);
+    Assert.Equal("UNLOCK", UI.MessageTitle.text);
     Assert.Contains(price + " wings", UI.MessageText.text);
-    Assert.Equal(canUnlock, UI.UnlockButtons.activeSelf);
+    Assert.True(UI.UnlockButtons.activeSelf);
   }
 
-  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle not.
+  // 500 wings at the start: the aircraft (300) and the airport (200) are bought, the vehicle and
+  // IN PERSON not.
   [Fact]
   public void LockedItemsAreBoughtWithWingsAndStayBought() {
     string prefs = System.IO.Path.GetTempFileName();
     try {
       StartWith(prefs);
       Program.Click(Menu.AircraftItems[1].Button.gameObject);
-      AssertMessage("UNLOCK", "300", true);
+      AssertOffer("300");
       Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
       Assert.Null(Menu.AircraftItems[1].Lock);
       // The locked airport's click offers it, its locations collapsed until it is bought.
       Click("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport");
-      AssertMessage("UNLOCK", "200", true);
+      AssertOffer("200");
       Assert.Null(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand"));
       Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
       Assert.NotNull(GameObject.Find("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand/36"));
@@ -34,6 +36,12 @@ public class MenuTests : SceneTest {
       Program.Click(Menu.VehicleItems[2].Button.gameObject);
       Assert.Equal("LOCKED", UI.MessageTitle.text);
       Assert.StartsWith("Unlock IN PERSON first", UI.MessageText.text);
+      Click("Scene/UI/MessageBox/Ok");
+      // IN PERSON (800) is beyond the wings left: offered with no unlock.
+      Program.Click(Menu.AircraftItems[0].Button.gameObject);
+      Program.Click(Custom(FFParamType.ItemInPerson).gameObject);
+      Assert.Contains("800 wings", UI.MessageText.text);
+      Assert.False(UI.UnlockButtons.activeSelf);
       Click("Scene/UI/MessageBox/Ok");
       Assert.False(UI.MessageBox.activeSelf);
 
