@@ -20,13 +20,18 @@ public class HUDScreensDisplay : MonoBehaviour
 
 	/// <summary>
 	/// Links the screens to the aircraft (null hides them all). Screens are initialised once per
-	/// aircraft; a screen prepared with PrepSwitchToScreen is shown first.
+	/// aircraft; a screen shown for a while ends, and a screen prepared with PrepSwitchToScreen is
+	/// shown first.
 	/// </summary>
 	public void LinkToAircraft(AircraftPhysics aircraft)
 	{
 		this.aircraft = aircraft;
 		tempTimer = 0f;
-		idxReturn = -1;
+		if (idxReturn >= 0)
+		{
+			idxCrtScreen = idxReturn;
+			idxReturn = -1;
+		}
 
 		if (aircraft != null)
 		{

@@ -4,6 +4,9 @@ namespace UnityEngine;
 public static class Random {
   private static System.Random rng = new System.Random();
 
+  // Starts the sequence again from the seed: the same seed gives the same numbers.
+  public static void InitState(int seed) => rng = new System.Random(seed);
+
   // Inclusive of both ends.
   public static float Range(float min, float max) => min + (max - min) * value;
   // max is exclusive; min is returned when the range is empty.

@@ -219,9 +219,11 @@ public class FlightTests : SceneTest {
     NoExceptions();
   }
 
-  // A stall; restarted: gear and flaps overspeed, bank angle, sink rate, terrain, callouts.
+  // A stall; restarted: gear and flaps overspeed, bank angle, sink rate, terrain, callouts. The
+  // seed gives High Above's random headings whose dive ends on the island, not over the sea.
   [Fact]
   public void FlightWarningsAreShown() {
+    UnityEngine.Random.InitState(17);
     Fly("High Above", 0.1f);
     List<object> heard = Useful.UseGamePanel.WarnDisplay.gameObject.AddComponent<Heard>().All;
     Axis("Throttle", -1f);
@@ -307,7 +309,7 @@ public class FlightTests : SceneTest {
   }
 
   // A dive into the ground (past the critical speed): destroyed where it hit, the mission is lost
-  // (banner, then LEVEL FAILED); its parts' wrecks go after 120 to 140 s.
+  // (banner, then LEVEL FAILED); its parts' wrecks go after 120 to 140 s. RETRY shows the PFD again.
   [Fact]
   public void CrashLeavesWrecksRemovedAfterTheirTime() {
     Fly("High Above", 0.1f);
@@ -336,6 +338,8 @@ public class FlightTests : SceneTest {
     Assert.All(parts, p => Assert.True(p.activeSelf));
     Seconds(26f);
     Assert.All(parts, p => Assert.False(p.activeSelf));
+    Click("Scene/UI/EndMenu/Cancel/Retry", 1f);
+    Assert.Equal("PFD", Text(UI + "Info/Screens/Title"));
     NoExceptions();
   }
 
