@@ -145,7 +145,7 @@ public class AimController : ExplicitInitBehaviour {
 
 			if ( !Useful.UseTouchControls ) {
 				float mouse = Input.GetAxis( "Mouse ScrollWheel" );
-				nextZoomLevel = Mathf.Clamp01( nextZoomLevel + mouse * ZoomRateMouse );
+				nextZoomLevel = Mathf.Clamp01( nextZoomLevel + mouse * ZoomRateMouse * Time.deltaTime );
 			}
 			crtZoomLevel = Mathf.Lerp( crtZoomLevel, nextZoomLevel, .1f );
 		}

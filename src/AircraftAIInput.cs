@@ -138,10 +138,9 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	/// </summary>
 	public bool					IsLandingPath { get { return chasePoint.PathById >= PATH_ID_OFFSET && destTransitPath != null && destTransitPath.Segment != null; } }
 	/// <summary>
-	/// Landing paths without a checkpoint also have DataBool false, so this is true for them as
-	/// well.
+	/// Landing paths without a checkpoint also have DataBool false; their segment sets them apart.
 	/// </summary>
-	public bool					IsLoiterPath { get { return chasePoint.PathById >= PATH_ID_OFFSET && destTransitPath != null && !destTransitPath.DataBool; } }
+	public bool					IsLoiterPath { get { return chasePoint.PathById >= PATH_ID_OFFSET && destTransitPath != null && !destTransitPath.DataBool && destTransitPath.Segment == null; } }
 	public float				APOffsetAltitude { get; private set; }
 
 	[Space(5)]
@@ -985,8 +984,8 @@ public class AircraftAIInput : ExplicitInitBehaviour
 				nearstVal = float.MaxValue;
 				Runway.Approach	nearestApproach = null;
 		
-				// Only the nearest airport is searched. With no airports or no valid approach,
-				// nearestApproach stays null when passed to SetLandingPath.
+				// Only the nearest airport is searched. With no valid approach there, the aircraft
+				// falls back to a parametric path, as for a checkpoint without one.
 				foreach (Runway rw in nearstAirport.Runways)
 				{
 					foreach (Runway.Approach appr in rw.Approaches)
@@ -1017,7 +1016,13 @@ public class AircraftAIInput : ExplicitInitBehaviour
 					}
 				}
 
-		SetLandingPath (nearestApproach);
+		if (nearestApproach != null)
+			SetLandingPath (nearestApproach);
+		else
+		{
+			destTransitPath = null;
+			OnResumePath ();
+		}
 	}
 
 	public void SetLandingPath(Runway.Approach approach, Checkpoint cpLanding = null)

@@ -456,8 +456,8 @@ public class CargoBay : ExplicitInitBehaviour
 		}
 		while(transferItems.Count > 0);
 
-		// Runs on this bay only, even when it was the source and is now empty.
-		RefreshNumItemsCanDrop(int.MaxValue);
+		fromCargoBay.RefreshNumItemsCanDrop(int.MaxValue);
+		toCargoBay.RefreshNumItemsCanDrop(int.MaxValue);
 
 		// close and go free
 

@@ -193,7 +193,7 @@ public class CargoItem : MonoBehaviour
 			}
 
 			CargoBay cargoBay = InsideCargoBay;
-			transform.Rotate(-cargoBay.Pivot.right, TiltingAngDropOut*remaining/HalfLength);
+			transform.Rotate(-cargoBay.Pivot.right, TiltingAngDropOut*remaining/HalfLength, Space.World);
 
 			// Falls free once it has slid more than HalfLength past the tilt point, taking the bay
 			// velocity and a matching spin.

@@ -256,7 +256,8 @@ public class ModCargoDirector : ModMission
     }
 
     /// <summary>
-    /// On app quit, other objects may already be destroyed, so the OnDestroy cleanup is skipped.
+    /// On app quit, other objects may already be destroyed, so the OnDestroy cleanup is skipped; so
+    /// is it when PrepareBeforeMission found no data and set up nothing.
     /// </summary>
     private bool suppressDestroyOnAppQuit = false; 
 
@@ -267,7 +268,7 @@ public class ModCargoDirector : ModMission
 
 	private void OnDestroy()
 	{
-        if (suppressDestroyOnAppQuit)
+        if (suppressDestroyOnAppQuit || main == null)
             return;
 
         EnableDisableAircraftControls(true, true);
@@ -321,9 +322,9 @@ public class ModCargoDirector : ModMission
             CargoVehicle loader = itemTransfers[0].MovingVehicle;
             if (loader.UserInput != mission.CrtControllable)
             {
-                // The prompt counter rises to 1 once; getting out of the truck again after driving
-                // does not show it a second time.
-                if (phaseAnim != 1f)
+                // The prompt counter rises to 1 once, and from 2 to 3 when the player gets out of
+                // the truck again, so the prompt shows once each time.
+                if (phaseAnim != 1f && phaseAnim != 3f)
                 {
                     ShowMessage("DRIVE THE TRUCK", "Board and drive the truck.", 100);
                     phaseAnim++;

@@ -265,8 +265,8 @@ public class ModuleAutoPilotUI : ModuleGameUI
     }
 
     /// <summary>
-    /// Works in height above APOffsetAltitude; the terrain offset is added back for the AI target
-    /// and for altFloating.
+    /// Works in height above APOffsetAltitude, as altFloating does; the terrain offset is added
+    /// back for the AI target.
     /// </summary>
     void RefreshAltitude(int numIncrements, float resetToAlt = -1, bool changeAIParam = true)
     {
@@ -280,7 +280,7 @@ public class ModuleAutoPilotUI : ModuleGameUI
             // The lower bound MinAltitudeAllowed is relative to the offset, not absolute.
             alt = Mathf.Clamp(altFloating * factor + numIncrements * increment, 
                               MinAltitudeAllowed * factor, aircraftPhys.MaxAltitude * factor);
-            altFloating = alt / factor + terrain;
+            altFloating = alt / factor;
 
             alt = (int)(alt / increment) * increment;
         }
@@ -289,7 +289,7 @@ public class ModuleAutoPilotUI : ModuleGameUI
             alt = Mathf.Clamp(resetToAlt, MinAltitudeAllowed, aircraftPhys.MaxAltitude);
             alt = (int)(alt * factor / increment) * increment;
 
-            altFloating = alt / factor + terrain;
+            altFloating = alt / factor;
         }
 
         // False when the caller has already set APAltitude to an unrounded value and only the
@@ -318,8 +318,10 @@ public class ModuleAutoPilotUI : ModuleGameUI
                 Drag(dragData, SpeedDragDelta, ref speedCrtDragDelta, true),
                 -1f);
 
-            // Starts the delayed speed refresh band in UpdateUI.
-            refreshParametricPathTimer = RefreshPathSpeedTime + RefreshParametricPathTime;
+            // Starts the delayed speed refresh band in UpdateUI; a pending altitude refresh is kept,
+            // as its new path takes the new speed too.
+            if (refreshParametricPathTimer <= RefreshPathSpeedTime + RefreshParametricPathTime)
+                refreshParametricPathTimer = RefreshPathSpeedTime + RefreshParametricPathTime;
         }
         else
         {

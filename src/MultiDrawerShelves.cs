@@ -117,7 +117,7 @@ public class MultiDrawerShelves : MonoBehaviour
 			// Centre between the origin and the shelf; e.g. extent 108, half size 27 gives 81
 			// times the sign.
 			float posX = SignDeployDirection * (extent + DrawerBttnHalfDim + DrawerBttnHalfDim) * 0.5f;
-			float scaleX = extent + BackShadowBorder * 2f;
+			float scaleX = extent + DrawerBttnHalfDim * 2f + BackShadowBorder * 2f;
 			Useful.ChangeTransformLocalPos(BackShadow, Useful.ElemName.X, posX);
 			Useful.ChangeTransformLocalScale(BackShadow, Useful.ElemName.X, scaleX);
 		}

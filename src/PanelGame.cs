@@ -580,7 +580,7 @@ public abstract class PanelGame : MenuBase
 		if (timePile > updateRateInv)
 		{
 			fps = frameCount / timePile;
-			timePile -= updateRateInv;
+			timePile %= updateRateInv;
 			frameCount = 0;
 		}
 

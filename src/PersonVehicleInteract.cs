@@ -39,7 +39,7 @@ public class PersonVehicleInteract : PersonCargoInteract
       // layerMask, or null if every exit is blocked.
       if (!Physics.CheckCapsule(
         exitPoint + Vector3.up*radiusPerson,
-        exitPoint + Vector3.up*(height - 2f*radiusPerson),
+        exitPoint + Vector3.up*(height - radiusPerson),
         radiusPerson, layerMask)) {
         return exitTrans;
       }

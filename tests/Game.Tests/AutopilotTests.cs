@@ -41,6 +41,11 @@ public class AutopilotTests : SceneTest {
     Assert.Equal(440f / 3.6f, ai.APSpeed, 3);
     Assert.Equal(1000f + ai.APOffsetAltitude, ai.APAltitude, 3);
     Assert.Equal(50f, ai.APHeading, 3);
+    // Drags short of a step leave the altitude where it is.
+    for (int i = 0; i < 40; i++)
+      Program.Drag(Program.Find(UI + "Alt"), new Vector2(0f, 1f));
+    Assert.Equal("1000", Text(UI + "Alt/Value"));
+    Assert.Equal(1000f + ai.APOffsetAltitude, ai.APAltitude, 3);
     Seconds(40f);
     for (int i = 0; i < 3; i++) {
       Assert.InRange(phys.ForwardSpeed, ai.APSpeed - 1f, ai.APSpeed + 1f);
@@ -158,6 +163,36 @@ public class AutopilotTests : SceneTest {
   static AircraftAIInput FlyWithAutoReturn(string location) {
     Fly(location, 0.5f, Menu.VehicleItems[0].Button, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemAutoReturn));
     return Ai;
+  }
+
+  // The 4x4 at the north airport, the aircraft left turning across that airport's one approach just
+  // past its start: no approach there can be joined, so the AI flies on, on a path of its own.
+  [Fact]
+  public void AutoReturnWithNoApproachToJoinFliesOn() {
+    Seconds(0.1f);
+    Click("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport");
+    Click("Scene/UI/MessageBox/UnlockButtons/Unlock");
+    foreach (Component choice in new Component[] { Menu.VehicleItems[0].Button, Menu.AircraftItems[0].Button, Custom(FFParamType.ItemAutoReturn) })
+      Program.Click(choice.gameObject);
+    Click("Scene/UI/MainMenu/FreeFlight/Locations/NorthAirport/Expand/Approach 36");
+    Click("Scene/UI/MainMenu/FreeFlight/Fly", 0.1f);
+    AircraftAIInput ai = Ai;
+    Input.SetAxis("Roll", 1f);
+    Seconds(1.2f);
+    Input.SetAxis("Roll", 0f);
+    Input.SetAxis("Pitch", 1f);
+    Seconds(8f);
+    Runway.Approach app = SceneWorld.LockedAirport.Runways[0].Approaches.Single();
+    Assert.False(app.IsValidApproachFor(ai.transform.position, ai.Aircraft.Velocity));
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Toggle"));
+    Seconds(0.1f);
+    Program.Click(Program.Find("Scene/Panel/Sub/Modes/Content/Mode2"));
+    Input.SetAxis("Pitch", 0f);
+    Seconds(5f);
+    Assert.True(ai.Active && ai.AutoPilotMode && !ai.IsLandingPath);
+    Assert.NotNull(TransitPath(ai));
+    Assert.True(ai.Aircraft.IsAirborne);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
   }
 
   // Turned off on its stand, the aircraft left for the 4x4 driven 200 m away goes to the AI pilot,

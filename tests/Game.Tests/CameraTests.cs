@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -186,6 +187,15 @@ public class CameraTests : SceneTest {
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);
     Assert.False(Active(Sub + "Aim/UI"));
 
+    // The drawer's back shadow reaches from its origin to the far edge of the last shelf's button, a
+    // border beyond each (the shelves deploy along -x).
+    MultiDrawerShelves d = Program.Find(Sub + "Aircraft/UI/Drawer").GetComponent<MultiDrawerShelves>();
+    float far = -d.transform.InverseTransformPoint(d.Shelves.Last(s => s.IsActive).Trans.position).x + 2f * d.DrawerBttnHalfDim;
+    Transform shadow = d.BackShadow;
+    Assert.True(shadow.gameObject.activeSelf);
+    Assert.Equal(-far - d.BackShadowBorder, shadow.localPosition.x - shadow.localScale.x * 0.5f, 3);
+    Assert.Equal(d.BackShadowBorder, shadow.localPosition.x + shadow.localScale.x * 0.5f, 3);
+
     string shelf = Sub + "Aircraft/UI/Drawer/Modes/Bttns/";
     Click(shelf + "AutoPilot", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftAutoPilot, Panel.CrtUIMechanism);
@@ -214,7 +224,7 @@ public class CameraTests : SceneTest {
 
   // The gunship scene (the start's `gunship`) gives UIManager the gunship panel: its warnings display
   // shows the gunship's warnings; its switch goes between flying and aiming, where the mouse wheel
-  // zooms in; flying, the forward gun fires.
+  // zooms in a step, by frame time (not to the full limit at once); flying, the forward gun fires.
   [Fact]
   public void GunshipSceneShowsWarningsAimsZoomsAndFiresTheForwardGun() {
     Build(gunship: true);
@@ -228,7 +238,7 @@ public class CameraTests : SceneTest {
     Click("Scene/GunshipPanel/Sub/SwitchModes", 0.1f);
     Assert.Equal("GUNSHIP AIM", Panel.CamLabel.text);
     Assert.True(Active("Scene/GunshipPanel/Sub/Aim/UI"));
-    Run("axis Mouse ScrollWheel 0.005", "frames 1", "axis Mouse ScrollWheel 0", "frames 50");
+    Run("axis Mouse ScrollWheel 0.25", "frames 1", "axis Mouse ScrollWheel 0", "frames 50");
     Assert.InRange(Cams.MainCamera.fieldOfView, 20f, 30f);
     Click("Scene/GunshipPanel/Sub/SwitchModes", 0.1f);
     Assert.Equal(PanelGame.UIMechanism.AircraftPilot, Panel.CrtUIMechanism);

@@ -140,6 +140,17 @@ public class MissionTests : SceneTest {
     Assert.False(FlightControls);
   }
 
+  // A cargo director whose mission object carries no data sets up nothing, and goes with the mission.
+  [Fact]
+  public void CargoDirectorWithoutDataGoesQuietly() {
+    SceneWorld.Missions.First(m => m.Name == SceneMissions.Cargo).Objects.First(o => o.PrefabName == SceneMissions.CargoModule).Params = new Mission.MsParam[0];
+    Play(SceneMissions.Cargo);
+    Click("Scene/Panel/Sub/Pause");
+    Click("Scene/UI/PauseMenu/Restart");
+    Seconds(0.5f);
+    Assert.Equal(0, EngineLoop.ExceptionCount);
+  }
+
   // The loader drives its path behind the aircraft, waits for the flat door, reverses up to the hold,
   // its packages go in, and it leaves along the leave path through the final checkpoint.
   [Fact]
@@ -215,12 +226,13 @@ public class MissionTests : SceneTest {
     Assert.True(items.Length == 3 && items.All(i => Mathf.Abs(i.GetComponent<Rigidbody>().velocity.y + 5f) < 0.1f && i.transform.position.y < hold.transform.position.y - 30f));
   }
 
-  // The person looks back at the packages and drops them: they slide to the ramp's edge, tilt over it,
-  // leave with the bay's velocity and descend under their parachutes; the aircraft flies on.
+  // Flying south, the person looks back at the packages and drops them: they slide to the ramp's edge,
+  // tilt over it (their end at the ramp going down, about the bay's side axis), leave with the bay's
+  // velocity and descend under their parachutes; the aircraft flies on.
   [Fact]
   public void AirdropSlidesTiltsAndReleasesThePackagesUnderTheirParachutes() {
     BuyInPerson();
-    Fly("Approach 36", 0.2f, Custom(FFParamType.ItemPlanePackages));
+    Fly("Approach 18", 0.2f, Custom(FFParamType.ItemPlanePackages));
     Mission m = SceneWorld.FreeFlightMission;
     CargoBay hold = m.Controllables[0].GetComponent<CargoBay>();
     CargoItem[] items = hold.Items.ToArray();
@@ -236,7 +248,11 @@ public class MissionTests : SceneTest {
       Vector3 dropVelocity = hold.DropOutFullVelocity;
       EngineLoop.RunFrame();
       foreach (CargoItem item in items) {
-        tilted |= item.InsideCargoBay != null && Vector3.Angle(item.transform.forward, hold.Pivot.forward) > 20f;
+        Vector3 along = hold.GetInsideBayDirection(item) == hold.Pivot.forward ? item.transform.forward : -item.transform.forward;
+        if (item.InsideCargoBay != null && Vector3.Angle(along, hold.Pivot.forward) > 20f) {
+          tilted = true;
+          Assert.True(Vector3.Dot(along, hold.Pivot.up) > 0f && Mathf.Abs(Vector3.Dot(along, hold.Pivot.right)) < 0.05f);
+        }
         Rigidbody body = item.GetComponent<Rigidbody>();
         if (body != null && body.velocity != Vector3.zero && released.Add(item)) {
           Assert.True((body.velocity - dropVelocity).magnitude < 0.5f);
