@@ -955,7 +955,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
 		Vector3		posOrig = transform.position;
 		// This is a direction, used as the heading for approach validity.
-		Vector3		posAhead = aircraftPhys.VeloNorm;	// rate = 1 in flight
+		Vector3		veloNorm = aircraftPhys.VeloNorm;	// rate = 1 in flight
 
 		if (closestPointToAirport == default(Vector3))
 		{
@@ -971,8 +971,8 @@ public class AircraftAIInput : ExplicitInitBehaviour
 			Vector3     appPos = apt.transform.position;
 
 			// Airports are ranked by horizontal distance only.
-			Vector3		bx = Useful.GetPlanarVector(appPos - closestPointToAirport, false);
-			float		sqrDist = bx.sqrMagnitude;
+			Vector3		diffFlat = Useful.GetPlanarVector(appPos - closestPointToAirport, false);
+			float		sqrDist = diffFlat.sqrMagnitude;
 
 			if (nearstVal > sqrDist)
 			{
@@ -990,7 +990,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 				{
 					foreach (Runway.Approach appr in rw.Approaches)
 					{
-						if (appr.IsValidApproachFor(posOrig, posAhead))
+						if (appr.IsValidApproachFor(posOrig, veloNorm))
 						{
 							Vector3     approachPos = appr.Location;
 							Vector3		aircraftToEndApp = approachPos - closestPointToAirport;
@@ -1557,12 +1557,12 @@ public class AircraftAIInput : ExplicitInitBehaviour
 			
 				pitchAbsolute = 0;
 
-				bool		highGAltitude = Mathf.Abs(roll) > RollAngleHighGManeuver;
+				bool		highGRoll = Mathf.Abs(roll) > RollAngleHighGManeuver;
 				// Large roll, a path more than about 32° off, or a strong nose-down triggers the
 				// high-G mode on the next frame.
 				highGManeuver = dirForward < 0.85f ||		// or I'm gonna go the wrong way, nose up, and loose speed
 								pitch < -0.7f ||			// I'm gonna pitch nose down too much
-								highGAltitude;
+								highGRoll;
 			}
 
 			if (core_crtIntention != Intention.Landing)
@@ -1799,11 +1799,11 @@ public class AircraftAIInput : ExplicitInitBehaviour
 		{
 			for (int i = 0; i < TestSpeedDecel.Length; i++)
 			{
-				float item = TestSpeedDecel[i].x;
+				float maxSpeedKmH = TestSpeedDecel[i].x;
 				
 				// Each sample goes to the first bucket whose speed bound is at least the current
 				// speed.
-				if (speedKmH <= item)
+				if (speedKmH <= maxSpeedKmH)
 				{
 					averageDecels[i].AddDataPoint(decel);
 					TestSpeedDecel[i].y = averageDecels[i].CrtAverage;
