@@ -100,8 +100,8 @@ public class AircraftAIInput : ExplicitInitBehaviour
 			{	
 				// The intention is only re-derived after Start has set it once; before that, Start
 				// decides it from ground distance.
-				if (core_crtIntention != Intention.Undefined)
-					core_crtIntention = aircraftPhys.GroundDist < 2f ? Intention.Landing : Intention.Flying;
+				if (crtIntention != Intention.Undefined)
+					crtIntention = aircraftPhys.GroundDist < 2f ? Intention.Landing : Intention.Flying;
 
 				if (chasePoint != null)
 					chasePoint.ResetSegmentsSpan (true);
@@ -158,7 +158,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	private AircraftPhysics		aircraftPhys;
 	private ChasePoint			chasePoint;
 
-	private Intention			core_crtIntention;
+	private Intention			crtIntention;
 
 	private int					canAutoReturn;				// 0 = NO, 1 = YES but activate on request, 2 = ACTIVATED
 
@@ -268,7 +268,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 		FlatRollMaxAngle *= Mathf.Deg2Rad;
 		RollThresholdMaxAngle *= Mathf.Deg2Rad;
 		RollAngleHighGManeuver *= Mathf.Deg2Rad;
-		core_crtIntention = Intention.Undefined;
+		crtIntention = Intention.Undefined;
 		// A very large temporary speed means no collision slowdown is in effect until a path sets
 		// APTempSpeed.
 		APTempSpeed = 100000f;
@@ -299,10 +299,10 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	{
 		// Intention is still Undefined only if the Active setter has not set it yet; altitude is
 		// recomputed first so GroundDist is current.
-		if (core_crtIntention == Intention.Undefined)
+		if (crtIntention == Intention.Undefined)
 		{
 			aircraftPhys.CalculateAltitudeAndGroundDist();
-			core_crtIntention = aircraftPhys.GroundDist < 2f ? Intention.Landing : Intention.Flying;
+			crtIntention = aircraftPhys.GroundDist < 2f ? Intention.Landing : Intention.Flying;
 		}
 
 		if (DebugShowChasePoint != 0)
@@ -534,12 +534,12 @@ public class AircraftAIInput : ExplicitInitBehaviour
 
 	private void OnStartTakeOff()
 	{
-		core_crtIntention = Intention.TakeOff;
+		crtIntention = Intention.TakeOff;
 	}
 
 	private void OnStartLanding()
 	{
-		core_crtIntention = Intention.Landing;
+		crtIntention = Intention.Landing;
 	}
 
 	// such as free flight menu item
@@ -637,7 +637,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 		SetNewPath (transitPath);
 
 		distCheckedForCollisions = 0;
-		core_crtIntention = takeOff ? Intention.TakeOff : Intention.Flying;
+		crtIntention = takeOff ? Intention.TakeOff : Intention.Flying;
 	}
 
 	void DestroyTransitPath (bool keepTransitDest = false)
@@ -950,7 +950,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	public void SetNearestLandingPath (Vector3 closestPointToAirport = default(Vector3))
 	{
 		// Does nothing once landing, so a landing already under way is not replaced.
-		if (core_crtIntention == Intention.Landing)
+		if (crtIntention == Intention.Landing)
 			return;
 
 		Vector3		posOrig = transform.position;
@@ -1261,7 +1261,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 						// DeviationFactorMax.
 						deviationFactor *= deviation * Mathf.Lerp(DeviationFactorMin, DeviationFactorMax, -deviationRate);	// value will be used to determine acceptable height diff
 
-						if (core_crtIntention == Intention.Landing)
+						if (crtIntention == Intention.Landing)
 						{
 							Vector3     aircraftRight = transform.right;
 							aircraftRight.y = Mathf.Abs(aircraftRight.y);
@@ -1351,7 +1351,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	void ComputeSteerParams(out float directionSteer, out float magnitudeSteer, out float directionAngle)
 	{
 		// The threshold is compared against a squared length.
-		if ((aircraftPhys.IsGrounded || core_crtIntention == Intention.TakeOff) && aimDirClose.sqrMagnitude > MinDistThreshold)
+		if ((aircraftPhys.IsGrounded || crtIntention == Intention.TakeOff) && aimDirClose.sqrMagnitude > MinDistThreshold)
 		{
 			Vector3		hpAim = Useful.GetPlanarVector (aimDirClose, true);
 			Vector3		planarForward = Useful.GetPlanarVector (transform.forward, true);
@@ -1375,7 +1375,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 	{
 		float		fwdSpeed = aircraftPhys.ForwardSpeed;
 
-        if (core_crtIntention == Intention.TakeOff)
+        if (crtIntention == Intention.TakeOff)
 		{
 			float groundDist = aircraftPhys.GroundDist;
 
@@ -1406,7 +1406,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 			// segment.
 			if (groundDist > aircraftPhys.Length && !chasePoint.Segment.PrmsIsOfKind(PathSegment.ParamKind.Runway))
 			{
-				core_crtIntention = Intention.Flying;
+				crtIntention = Intention.Flying;
 			}
 
             
@@ -1463,7 +1463,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 							 (angleUp < FlatRollMinAngle || pitchProjAbs < FlatDotLimit))
 							|| (angleUp > FlatRollMaxAngle && angleUp - rollAngleAbs > RollThresholdMaxAngle );
 
-			if ( rollFlat && core_crtIntention == Intention.Landing)
+			if ( rollFlat && crtIntention == Intention.Landing)
 			{
 				// return to angle of attack
 				pitch = -(aircraftPhys.AngleOfAttack - (Vector3.Angle(fromAircraft, Vector3.up) - 90f) ) * Mathf.Deg2Rad;
@@ -1565,7 +1565,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 								highGRoll;
 			}
 
-			if (core_crtIntention != Intention.Landing)
+			if (crtIntention != Intention.Landing)
 			{
 				gear = false;
 				if (chasePoint.VerifyOnFinalApproach())
@@ -1593,7 +1593,7 @@ public class AircraftAIInput : ExplicitInitBehaviour
 		bool		isGrounded = aircraftPhys.IsGrounded;
 		float		landingSpeed = aircraftPhys.LandingSpeedOnWind;
 
-		if (core_crtIntention == Intention.Landing)
+		if (crtIntention == Intention.Landing)
 		{
 			if (isGrounded)
 				crtSegmentSpeed = chasePoint.HasSpeedLimitOnSegment ? chasePoint.CurrentSpeedLimitOnSegment : 22.222223f;		// 80 km/h
@@ -1632,11 +1632,11 @@ public class AircraftAIInput : ExplicitInitBehaviour
 			// 1 = more thrust to get more speed
 			float		thrustStop;
 
-			if (core_crtIntention != Intention.Flying || chasePoint.HasSpeedLimitOnSegment || Aggressivity < 1f)		// basic adjustment
+			if (crtIntention != Intention.Flying || chasePoint.HasSpeedLimitOnSegment || Aggressivity < 1f)		// basic adjustment
 			{
 				thrustStop = highGManeuver ? 1f : aircraftPhys.ComputeThrottleForSpeed(maxNeededAtStop);
 
-				if (core_crtIntention == Intention.Flying && aircraftPhys.ThrottleInput > thrustStop)
+				if (crtIntention == Intention.Flying && aircraftPhys.ThrottleInput > thrustStop)
 					thrustStop = Mathf.Lerp (aircraftPhys.ThrottleInput, thrustStop, 0.005f);
 			}
 			else
