@@ -114,8 +114,8 @@ public class AircraftUserInput : Controllable
     // in-flight offset.
     float pitchDriftFromVelocity = (aircraftPhys.IsGrounded? 0 : aircraftPhys.PitchAngleInFlightOffset);
     bool leverSteer = true;
-    bool noPitchInput = true;
-    bool noYaw = false;
+    bool throttleAbsolute = true;
+    bool tiltNotCalibrated = false;
     int zeroLeverType = 1;
     bool usePitchElevation = false;
 
@@ -164,7 +164,7 @@ public class AircraftUserInput : Controllable
           else {
             // Tilt input is chosen but not calibrated, so the block below the touch controls
             // treats it like no user input.
-            noYaw = true;
+            tiltNotCalibrated = true;
           }
         }
         else {
@@ -203,11 +203,11 @@ public class AircraftUserInput : Controllable
         brakes = Mathf.Max(Input.GetAxis("Brakes"), brakesReceived);
         leverSteer = false;
         zeroLeverType = 0;
-        noPitchInput = false;
+        throttleAbsolute = false;
       }
     }
 
-    if (state == ControlStatus.NoUserInput || noYaw) {
+    if (state == ControlStatus.NoUserInput || tiltNotCalibrated) {
       yaw = 0;
       // Brakes apply automatically only while the aircraft rolls backward faster than 0.01.
       brakes = (aircraftPhys.FwdAndBackSpeed < -0.01f)? 1 : 0;
@@ -219,7 +219,7 @@ public class AircraftUserInput : Controllable
       }
       else {
         throttle = 0;
-        noPitchInput = false;
+        throttleAbsolute = false;
       }
     }
 
@@ -262,7 +262,7 @@ public class AircraftUserInput : Controllable
       }
     }
 
-    aircraftPhys.Move(dt, roll, pitch, yaw, throttle, brakes, leverSteer, zeroLeverType, noPitchInput);
+    aircraftPhys.Move(dt, roll, pitch, yaw, throttle, brakes, leverSteer, zeroLeverType, throttleAbsolute);
   }
 
   public void FullStop(bool stop)

@@ -98,19 +98,19 @@ public class MatIllumOcc : MonoBehaviour {
 
 
   private void UpdateShadowMesh() {
-    float minimum;
+    float yOffset;
     if(physSystem != null) {
       // Shadow offset rises with ground distance, from YOffsetMin at 1 unit up to YOffsetMax at
       // MaxDistProj.
       float cLevel = Mathf.InverseLerp(1f, MaxDistProj, physSystem.GroundDist);
-      minimum = Mathf.Lerp(YOffsetMin, YOffsetMax, cLevel);
+      yOffset = Mathf.Lerp(YOffsetMin, YOffsetMax, cLevel);
     } else
-      minimum = YOffsetMin;
+      yOffset = YOffsetMin;
 
     Transform tLightDir = Useful.UseTimeWeatherMng.LimitedLightDir;
     Vector3 lightDir = tLightDir.forward;
     if(Useful.UseHeightGrid.GetTriangles(transform.position, lightDir,
-        MaxDistProj, RadiusProj, minimum, float.MinValue, verts, indices)) {
+        MaxDistProj, RadiusProj, yOffset, float.MinValue, verts, indices)) {
       Vector3 lightPos = tLightDir.position;
       shadowMesh.gameObject.SetActive(true);
       // Vertices from the height grid are in world space, so the mesh object stays at the origin.
@@ -284,10 +284,10 @@ public class MatIllumOcc : MonoBehaviour {
     public Transform ChooseSliceTransform(Vector3 lightDir, Vector3 lightPos) {
       Transform tProj;
       if(TransAux != null) {
-        float auxProj = Vector3.Dot(Trans.position - lightPos, lightDir);
-        float auxProjAux = Vector3.Dot(TransAux.position - lightPos, lightDir);
+        float proj = Vector3.Dot(Trans.position - lightPos, lightDir);
+        float projAux = Vector3.Dot(TransAux.position - lightPos, lightDir);
         // Of two slice transforms, the one farther along the light direction is used.
-        tProj = auxProj > auxProjAux ? Trans : TransAux;
+        tProj = proj > projAux ? Trans : TransAux;
       } else if(Trans != null) {
         tProj = Trans;
       } else {

@@ -194,9 +194,9 @@ public class ModBasicTraining : ModTraining
 	{
         switch (idxBttnEvent)
 		{
-		case 1: SeSetMeasurementSystem(0); break;
-		case 2: SeSetMeasurementSystem(0.5f); break;
-		case 3: SeSetMeasurementSystem(1f); break;
+		case 1: SetMeasurementSystem(0); break;
+		case 2: SetMeasurementSystem(0.5f); break;
+		case 3: SetMeasurementSystem(1f); break;
 
 		case 4: SetControlMethod(0, true); break;
 
@@ -211,7 +211,7 @@ public class ModBasicTraining : ModTraining
 		}
     }
 
-    private void SeSetMeasurementSystem(float val)
+    private void SetMeasurementSystem(float val)
 	{
         Useful.UseUIManager.SettingsMenu.SetUnitsMeasure(val);
 	}
@@ -298,13 +298,13 @@ public class ModBasicTraining : ModTraining
     /// <summary>
     /// Slider callback; it runs only for changes made by the player.
     /// </summary>
-    private void OnSensitivity(float slider)
+    private void OnSensitivity(float sliderValue)
     {
         if (supressSenseSlider)
             return;
 
-        controlsMenu.ChangeRollPitchSensitivityExternal(slider);
-        sensitivity[idxSensitivity] = slider;
+        controlsMenu.ChangeRollPitchSensitivityExternal(sliderValue);
+        sensitivity[idxSensitivity] = sliderValue;
     }
 
     private void SetPitchInverted(bool val)

@@ -341,9 +341,9 @@ public class ModuleAircraftCommonUI : ModuleGameUI
 		// frame, so it must stay numeric.
 		if (Mathf.Abs(aircraft.Velocity.y)<0.5f) {
 			if (aircraft.IsGrounded || aircraft.GroundDist<2.0f) {
-				float upDist = aircraft.ForwardSpeed * Time.deltaTime;
+				float frameDist = aircraft.ForwardSpeed * Time.deltaTime;
 				float currDist = Useful.TryParseFloat(DistLabel.text);
-				DistLabel.text = (currDist + upDist).ToString("F3");
+				DistLabel.text = (currDist + frameDist).ToString("F3");
 			}
 		} else if (aircraft.GroundDist>100.0f) {
 			DistLabel.text = "0";

@@ -142,10 +142,10 @@ public class PanelMainGame : PanelGame
 		ToggleDrawer(ModesDrawer);
 
 		// Rotate arrows pointer together with the drawer
-		float signDrawerY = ModesDrawer.direction == AnimationOrTween.Direction.Forward ? -90 : 90;
+		float arrowsRotZ = ModesDrawer.direction == AnimationOrTween.Direction.Forward ? -90 : 90;
 		foreach (Transform arrow in ModesArrows)
 		{
-			Useful.ChangeTransformLocalEulers(arrow, Useful.ElemName.Z, signDrawerY);
+			Useful.ChangeTransformLocalEulers(arrow, Useful.ElemName.Z, arrowsRotZ);
 		}
 		
 		Useful.PlayClickButtonSound();
@@ -237,10 +237,10 @@ public class PanelMainGame : PanelGame
 		ToggleDrawer(CtrlsDrawer);
 
 		// Rotate arrows pointer together with the drawer
-		float signDrawerY = CtrlsDrawer.direction == AnimationOrTween.Direction.Forward ? 90 : -90;
+		float arrowsRotZ = CtrlsDrawer.direction == AnimationOrTween.Direction.Forward ? 90 : -90;
 		foreach (Transform arrow in CtrlsArrows)
 		{
-			Useful.ChangeTransformLocalEulers(arrow, Useful.ElemName.Z, signDrawerY);
+			Useful.ChangeTransformLocalEulers(arrow, Useful.ElemName.Z, arrowsRotZ);
 		}
 
 		Useful.PlayClickButtonSound();
