@@ -44,8 +44,8 @@ public class Floatable : ExplicitInitBehaviour {
     }
 
     // Converts km/h to m/s: 0.2777778 = 1/3.6, so 50 becomes about 13.9.
-    MaxVSpeed *= 0.2777778f;
-    MaxHSpeed *= 0.2777778f;
+    MaxVSpeed *= Useful.KmhToMs;
+    MaxHSpeed *= Useful.KmhToMs;
     initialized = true;
   }
 
