@@ -141,10 +141,10 @@ public static class GenPathGeom
 		float radiusSq = radius * radius;
 		// 1.21 is 1.1 squared, so turn centres within 110% of the radius count as too close.
 		float radiusSqWide = radiusSq * 1.21f;
-		float minDist = GetStandardLength(0, radius);
-		float stdLen = GetStandardLength(1, radius);
-		if (distPrep < minDist)
-			distPrep = minDist;
+		float stdDist = GetStandardLength(0, radius);
+		float minDist = GetStandardLength(1, radius);
+		if (distPrep < stdDist)
+			distPrep = stdDist;
 
 		//==========================
 		// CREATE PREP POINTS, until far enough from the target
@@ -154,9 +154,9 @@ public static class GenPathGeom
 			// steps while the agent is within 100 units (10000 squared) of the target.
 			do
 			{
-				pgDummy = new GenPointGeom(pgDummy.P + pgDummy.V * minDist, pgDummy.V);
+				pgDummy = new GenPointGeom(pgDummy.P + pgDummy.V * stdDist, pgDummy.V);
 				Points.Add(pgDummy);
-				distPrep -= minDist;
+				distPrep -= stdDist;
 			} while (distPrep > 0);
 		} while ((pgDummy.P - pgEnd.P).sqrMagnitude < 10000);
 
@@ -221,7 +221,7 @@ public static class GenPathGeom
 			if (Vector3.Dot(pgDummy.V, pgEnd.V) > 0.96f && Vector3.Dot(pgDummy.V, toEnd / distToEnd) > 0.96f)
 			{
 				// already aligned, go straight to the end
-				EnsureNotTooCloseAndSubdivide(pgEnd, stdLen, minDist, NumPointsForStartSlope + indexFrom, distToEnd);
+				EnsureNotTooCloseAndSubdivide(pgEnd, minDist, stdDist, NumPointsForStartSlope + indexFrom, distToEnd);
 			}
 			else
 			{
@@ -231,9 +231,9 @@ public static class GenPathGeom
 				// centre line; this needs d >= r or Acos returns NaN.
 				toTangent = Useful.RotateVectorInPlane(toTangent, endSide * Mathf.Acos(radius * invLen) * Mathf.Rad2Deg) * invLen;
 				GenPointGeom pgTangent = new GenPointGeom(endCtr + toTangent * radius, toTangent, endSide, false);
-				EnsureNotTooCloseAndSubdivide(pgTangent, stdLen, minDist, NumPointsForStartSlope + indexFrom);
+				EnsureNotTooCloseAndSubdivide(pgTangent, minDist, stdDist, NumPointsForStartSlope + indexFrom);
 				TurnFromTo(endCtr, endSide, pgEnd.P, radius);
-				EnsureNotTooClose(pgEnd, stdLen, true);
+				EnsureNotTooClose(pgEnd, minDist, true);
 			}
 		}
 		else
@@ -248,7 +248,7 @@ public static class GenPathGeom
 				startSide = distSqRight <= radiusSqWide ? -1 : 1;
 			TurnToward(startSide < 0 ? leftCtr : rightCtr, startSide, pgEnd.P, radius);
 			pgDummy = Points.LastElement;
-			EnsureNotTooCloseAndSubdivide(pgEnd, stdLen, minDist, NumPointsForStartSlope + indexFrom);
+			EnsureNotTooCloseAndSubdivide(pgEnd, minDist, stdDist, NumPointsForStartSlope + indexFrom);
 			// The end point's heading becomes the direction of the final straight leg.
 			pgEnd.V = (pgEnd.P - pgDummy.P).normalized;
 			endSide = startSide;
@@ -285,15 +285,15 @@ public static class GenPathGeom
 		}
 		else
 			pgSrc = new GenPointGeom(pgDummy.P, pgDummy.V);
-		float minDist = GetStandardLength(0, radius);
-		float stdLen = GetStandardLength(1, radius);
-		if (distPrep < minDist)
-			distPrep = minDist;
+		float stdDist = GetStandardLength(0, radius);
+		float minDist = GetStandardLength(1, radius);
+		if (distPrep < stdDist)
+			distPrep = stdDist;
 		do
 		{
-			pgDummy = new GenPointGeom(pgDummy.P + pgDummy.V * minDist, pgDummy.V);
+			pgDummy = new GenPointGeom(pgDummy.P + pgDummy.V * stdDist, pgDummy.V);
 			Points.Add(pgDummy);
-			distPrep -= minDist;
+			distPrep -= stdDist;
 		} while (distPrep > 0);
 
 		Vector3 sidePosS = pgDummy.GetSidePos(side * radius);
@@ -307,15 +307,15 @@ public static class GenPathGeom
 		if (canSpiral)
 		{
 			pgDummy = Points.LastElement;
-			Vector3 toCenter = pgDummy.P - sidePosC;
-			float invLen = 1 / toCenter.magnitude;
+			Vector3 toTangent = pgDummy.P - sidePosC;
+			float invLen = 1 / toTangent.magnitude;
 			// The same acos(r/d) tangent as in CreateGoToPath; the point must lie outside the
 			// circle.
-			toCenter = Useful.RotateVectorInPlane(toCenter, side * Mathf.Acos((radius * invLen)) * Mathf.Rad2Deg) * invLen;
-			GenPointGeom newPg = new GenPointGeom(sidePosC + toCenter * radius, toCenter, side, false);
+			toTangent = Useful.RotateVectorInPlane(toTangent, side * Mathf.Acos((radius * invLen)) * Mathf.Rad2Deg) * invLen;
+			GenPointGeom newPg = new GenPointGeom(sidePosC + toTangent * radius, toTangent, side, false);
 			Points.Add(newPg);
 			TurnFromTo(sidePosC, side, pgSrc.P, radius);
-			EnsureNotTooClose(pgSrc, stdLen, true);
+			EnsureNotTooClose(pgSrc, minDist, true);
 		}
 
 		ComputeDistances(0);
