@@ -475,9 +475,9 @@ public class TimeWeatherManager : MonoBehaviour
 
 		// Position Y underwater always RELATIVE to camera (when is camera above water can pass below it).
 		float waterY = Useful.UseWorldContainer.GetWaterY(camPos);
-		float relativeDepth = camPos.y - waterY;
+		float relativeHeight = camPos.y - waterY;
 		// Underwater is hidden when the camera is more than 5 units above the water.
-		if (relativeDepth > 5f)
+		if (relativeHeight > 5f)
 		{
 			// Recommended is to disable underwater when camera is very high above water.
 			Underwater.gameObject.SetActive(false);
@@ -486,11 +486,11 @@ public class TimeWeatherManager : MonoBehaviour
 		{
 			// Recommended is to enable underwater when camera is just above water or under water.
 			Underwater.gameObject.SetActive(true);
-			if (relativeDepth < -50f)
+			if (relativeHeight < -UnderwaterDepthMove)
 			{
 				// When deeper than 50, underwater sits at the camera's Y plus UnderwaterDepthMove.
 				// For example, a camera 200 below the water puts it 150 below the water.
-				waterY += relativeDepth + UnderwaterDepthMove;
+				waterY += relativeHeight + UnderwaterDepthMove;
 			}
 			Useful.ChangeTransformPos(Underwater, Useful.ElemName.Y, waterY);
 		}
