@@ -250,20 +250,20 @@ public abstract class PanelGame : MenuBase
 		 // Might not be ready at the first call to this method
 		if (mission != null)
 		{
-			Controllable eleven = mission.CrtControllable;
-			if (eleven != null)
+			Controllable crtControllable = mission.CrtControllable;
+			if (crtControllable != null)
 			{
 				if (enable)
 				{
 					// A saved Paused state (the value set on unlink, or a pause from the main
 					// menu) is never restored; input comes back as Active instead.
-					eleven.State = inputPrevState != ControlStatus.Paused ? inputPrevState : ControlStatus.Active;
+					crtControllable.State = inputPrevState != ControlStatus.Paused ? inputPrevState : ControlStatus.Active;
 				}
 				else
 				{
 					// Remember the state before overriding it so the next enable can restore it.
-					inputPrevState = eleven.State;
-					eleven.State = inMainMenu ? ControlStatus.Paused : ControlStatus.NoUserInput;
+					inputPrevState = crtControllable.State;
+					crtControllable.State = inMainMenu ? ControlStatus.Paused : ControlStatus.NoUserInput;
 				}
 			}
 
@@ -709,21 +709,21 @@ public abstract class PanelGame : MenuBase
 
 	private void OnTestAI()
 	{
-		AircraftUserInput aii = mission.GetComponentOfMissionObject<AircraftUserInput>(0);
-		if (aii != null)
+		AircraftUserInput userInput = mission.GetComponentOfMissionObject<AircraftUserInput>(0);
+		if (userInput != null)
 		{
-			if (aii.State != ControlStatus.ExternalInput)
+			if (userInput.State != ControlStatus.ExternalInput)
 			{
-				aii.State = ControlStatus.ExternalInput;
+				userInput.State = ControlStatus.ExternalInput;
 				// The AI takes its route (a take-off) when the aircraft stands on the route's first segment.
-				AircraftAIInput ai = aii.GetComponent<AircraftAIInput>();
+				AircraftAIInput ai = userInput.GetComponent<AircraftAIInput>();
 				Path path = ai.Route.Count > 0 ? Useful.UsePathsManager.FindPath(ai.Route[0].PathId) : null;
 				if (path != null && path.FirstPoint.SegmentsOut[0].FindPointProjection(ai.PathPivot.position).IsInside)
 					ai.ResetRouteAndPath();
 			}
 			else
 			{
-				aii.State = ControlStatus.Active;
+				userInput.State = ControlStatus.Active;
 			}
 		}
 	}
