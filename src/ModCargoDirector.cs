@@ -62,7 +62,7 @@ public class ModCargoDirector : ModMission
             float startLon = 0;
             float startLat = 0;
             // Stays -1 when the line gives no runway value.
-            float starRwy = -1;
+            float startRwy = -1;
             float destLon = 0;
             float destLat = 0;
 
@@ -72,7 +72,7 @@ public class ModCargoDirector : ModMission
                 startLat = Useful.TryParseFloat(prms[5]);
 
                 if (prms.Length >= 7)
-                    starRwy = Useful.TryParseFloat(prms[6]);
+                    startRwy = Useful.TryParseFloat(prms[6]);
 
                 // The destination position is read only with nine or more values; otherwise it
                 // stays 0, 0.
@@ -98,7 +98,7 @@ public class ModCargoDirector : ModMission
                     {
                         StartVehicle = cv;
 	                    if (startLon < DontAddCargoParam && startLat < DontAddCargoParam)
-	                        cv.CargoBay.AddCargoItem(CargoItem, startLon, startLat, starRwy);
+	                        cv.CargoBay.AddCargoItem(CargoItem, startLon, startLat, startRwy);
                     }
                     else
                     {
@@ -619,12 +619,12 @@ public class ModCargoDirector : ModMission
 					CamViews aircraftViews = main.GetComponent<CamViews>();
 					CamPivot viewsPivot = aircraftViews.FindCamPivotByFlavour(CamPivot.Flavour.Cargo_Load);
 	
-		            Vector3 lfEd = viewsPivot.transform.localPosition;
+		            Vector3 pivotLocalPos = viewsPivot.transform.localPosition;
 		            CargoVehicle truck = itemTransfers[0].MovingVehicle;
 		            // The cargo camera pivot moves onto the truck and keeps its local offset, so
 		            // the view follows the loading truck.
 		            viewsPivot.transform.parent = truck.Trans;
-		            viewsPivot.transform.localPosition = lfEd;
+		            viewsPivot.transform.localPosition = pivotLocalPos;
 	
 					gamePanel.Cams.ResetCamViews(aircraftViews, CamPivot.Flavour.Cargo_Load, CamPivot.Category.CargoTransfer);
 					gamePanel.Cams.SetTrackOther(main.Trans, 0f, true);
