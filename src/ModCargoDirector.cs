@@ -313,7 +313,7 @@ public class ModCargoDirector : ModMission
             }
             else if(phaseAnim == 0f)
             {
-                ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", 100);
+                ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", DefAutoHide);
                 phaseAnim = 1f;
             }
         }
@@ -326,7 +326,7 @@ public class ModCargoDirector : ModMission
                 // the truck again, so the prompt shows once each time.
                 if (phaseAnim != 1f && phaseAnim != 3f)
                 {
-                    ShowMessage("DRIVE THE TRUCK", "Board and drive the truck.", 100);
+                    ShowMessage("DRIVE THE TRUCK", "Board and drive the truck.", DefAutoHide);
                     phaseAnim++;
                 }
             }
@@ -338,13 +338,13 @@ public class ModCargoDirector : ModMission
                     // back into the truck.
                     if (phaseAnim < 2f)
                         NextTriggerInHandledUpdate();
-                    ShowMessage("POSITION THE TRUCK", "Align the back of the truck with\nthe airplane's cargo bay door", 100);
+                    ShowMessage("POSITION THE TRUCK", "Align the back of the truck with\nthe airplane's cargo bay door", DefAutoHide);
                     phaseAnim = 2f;
                 }
 
                 if (loader.CargoBay.CheckAlignedWith(main.CargoBay))
                 {
-                    ShowMessage("TRANSFER CARGO", "Start transfering the cargo.", 100);
+                    ShowMessage("TRANSFER CARGO", "Start transfering the cargo.", DefAutoHide);
                     PlaySuccessSound();
                     loader.UserInput.Limited = LimitedControl.ForceStop;
                     NextTriggerInHandledUpdate();
@@ -354,14 +354,14 @@ public class ModCargoDirector : ModMission
         }
         else if (phase == Phase.WaitStartTransfer)
 		{
-	        GameObject buttonTransfer = gamePanel.UIBlocks[23];
+	        GameObject buttonTransfer = gamePanel.UIBlocks[(int)PanelGame.UIBlock.TransferCargo];
 			if (!buttonTransfer.activeSelf)
 				buttonTransfer.SetActive(true);
 
 			CargoBay cb = itemTransfers[0].MovingVehicle.CargoBay;
             if (cb.IsTransferOrdered)
 			{
-				ShowMessage("WAIT", "Wait until the cargo operation is completed.", 100);
+				ShowMessage("WAIT", "Wait until the cargo operation is completed.", DefAutoHide);
 				buttonTransfer.SetActive(false);
                 phase = Phase.TransferItem0;
                 BeginBatchItemsTransfer();
@@ -379,7 +379,7 @@ public class ModCargoDirector : ModMission
                 // still has to load.
                 if (itemTransfers.Count > 0)
 				{
-                    ShowMessage("REPEAT", "Drive the truck away from the cargo door\nand repeat the operation with the other truck.", 100);
+                    ShowMessage("REPEAT", "Drive the truck away from the cargo door\nand repeat the operation with the other truck.", DefAutoHide);
                     phase = Phase.LeaveLoader;
                 }
                 else
@@ -433,7 +433,7 @@ public class ModCargoDirector : ModMission
 		
 	            ai.SetRouteEventsReceiver(gameObject);
 		        ai.ResetRouteAndPath();
-	            ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", 100);
+	            ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", DefAutoHide);
 		    }
 
 		    phase = Phase.WaitArrive;
@@ -448,7 +448,7 @@ public class ModCargoDirector : ModMission
             if (doorStatus.CrtDoorState == Interior.DoorState.Open)
 	        {
 	            doorStatus.CrtDoorState = Interior.DoorState.JammedOpen;
-	            ShowMessage("WAIT", "Wait until the cargo operation is completed.", 100);
+	            ShowMessage("WAIT", "Wait until the cargo operation is completed.", DefAutoHide);
                 PlaySuccessSound();
 			    VehicleAIInput ai = itemTransfers[0].MovingVehicle.AIInput;
 			    if (ai != null)
@@ -499,7 +499,7 @@ public class ModCargoDirector : ModMission
 	                else
 						info = string.Empty;
 
-	                ShowMessage("CARGO OPERATION COMPLETED", info, 100);
+	                ShowMessage("CARGO OPERATION COMPLETED", info, DefAutoHide);
 	                PlaySuccessSound();
 	                phase = Phase.LeaveLoader;
 	                phaseAnim = 0f;
@@ -521,7 +521,7 @@ public class ModCargoDirector : ModMission
 
             if (phaseAnim > LeaveTimeFollow)
 			{
-                ShowMessage(null, null, 100);
+                ShowMessage(null, null, DefAutoHide);
                 EnableDisableAircraftControls(true);
 
 				// Every remaining operation trigger fires when the AI run ends.
