@@ -264,7 +264,7 @@ public class MenuSettings : MenuBase
 	{ 
 		// Inverse of SetCollisionWarnTime: seconds divided by the maximum gives the slider
 		// fraction.
-		return Useful.CollisionWarnTime/MaxColWarnTime;;
+		return Useful.CollisionWarnTime/MaxColWarnTime;
 	}
 
 	void SetCollisionWarnTime(float sliderVal, bool atStart = false)
