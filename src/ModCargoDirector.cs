@@ -62,7 +62,7 @@ public class ModCargoDirector : ModMission
             float startLon = 0;
             float startLat = 0;
             // Stays -1 when the line gives no runway value.
-            float starRwy = -1;
+            float startRwy = -1;
             float destLon = 0;
             float destLat = 0;
 
@@ -72,7 +72,7 @@ public class ModCargoDirector : ModMission
                 startLat = Useful.TryParseFloat(prms[5]);
 
                 if (prms.Length >= 7)
-                    starRwy = Useful.TryParseFloat(prms[6]);
+                    startRwy = Useful.TryParseFloat(prms[6]);
 
                 // The destination position is read only with nine or more values; otherwise it
                 // stays 0, 0.
@@ -98,7 +98,7 @@ public class ModCargoDirector : ModMission
                     {
                         StartVehicle = cv;
 	                    if (startLon < DontAddCargoParam && startLat < DontAddCargoParam)
-	                        cv.CargoBay.AddCargoItem(CargoItem, startLon, startLat, starRwy);
+	                        cv.CargoBay.AddCargoItem(CargoItem, startLon, startLat, startRwy);
                     }
                     else
                     {
@@ -313,7 +313,7 @@ public class ModCargoDirector : ModMission
             }
             else if(phaseAnim == 0f)
             {
-                ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", 100);
+                ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", DefAutoHide);
                 phaseAnim = 1f;
             }
         }
@@ -326,7 +326,7 @@ public class ModCargoDirector : ModMission
                 // the truck again, so the prompt shows once each time.
                 if (phaseAnim != 1f && phaseAnim != 3f)
                 {
-                    ShowMessage("DRIVE THE TRUCK", "Board and drive the truck.", 100);
+                    ShowMessage("DRIVE THE TRUCK", "Board and drive the truck.", DefAutoHide);
                     phaseAnim++;
                 }
             }
@@ -338,13 +338,13 @@ public class ModCargoDirector : ModMission
                     // back into the truck.
                     if (phaseAnim < 2f)
                         NextTriggerInHandledUpdate();
-                    ShowMessage("POSITION THE TRUCK", "Align the back of the truck with\nthe airplane's cargo bay door", 100);
+                    ShowMessage("POSITION THE TRUCK", "Align the back of the truck with\nthe airplane's cargo bay door", DefAutoHide);
                     phaseAnim = 2f;
                 }
 
                 if (loader.CargoBay.CheckAlignedWith(main.CargoBay))
                 {
-                    ShowMessage("TRANSFER CARGO", "Start transfering the cargo.", 100);
+                    ShowMessage("TRANSFER CARGO", "Start transfering the cargo.", DefAutoHide);
                     PlaySuccessSound();
                     loader.UserInput.Limited = LimitedControl.ForceStop;
                     NextTriggerInHandledUpdate();
@@ -354,14 +354,14 @@ public class ModCargoDirector : ModMission
         }
         else if (phase == Phase.WaitStartTransfer)
 		{
-	        GameObject buttonTransfer = gamePanel.UIBlocks[23];
+	        GameObject buttonTransfer = gamePanel.UIBlocks[(int)PanelGame.UIBlock.TransferCargo];
 			if (!buttonTransfer.activeSelf)
 				buttonTransfer.SetActive(true);
 
 			CargoBay cb = itemTransfers[0].MovingVehicle.CargoBay;
             if (cb.IsTransferOrdered)
 			{
-				ShowMessage("WAIT", "Wait until the cargo operation is completed.", 100);
+				ShowMessage("WAIT", "Wait until the cargo operation is completed.", DefAutoHide);
 				buttonTransfer.SetActive(false);
                 phase = Phase.TransferItem0;
                 BeginBatchItemsTransfer();
@@ -379,7 +379,7 @@ public class ModCargoDirector : ModMission
                 // still has to load.
                 if (itemTransfers.Count > 0)
 				{
-                    ShowMessage("REPEAT", "Drive the truck away from the cargo door\nand repeat the operation with the other truck.", 100);
+                    ShowMessage("REPEAT", "Drive the truck away from the cargo door\nand repeat the operation with the other truck.", DefAutoHide);
                     phase = Phase.LeaveLoader;
                 }
                 else
@@ -433,7 +433,7 @@ public class ModCargoDirector : ModMission
 		
 	            ai.SetRouteEventsReceiver(gameObject);
 		        ai.ResetRouteAndPath();
-	            ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", 100);
+	            ShowMessage("OPEN CARGO DOOR", "Open the airplane's cargo door\nin the FLAT position.", DefAutoHide);
 		    }
 
 		    phase = Phase.WaitArrive;
@@ -448,7 +448,7 @@ public class ModCargoDirector : ModMission
             if (doorStatus.CrtDoorState == Interior.DoorState.Open)
 	        {
 	            doorStatus.CrtDoorState = Interior.DoorState.JammedOpen;
-	            ShowMessage("WAIT", "Wait until the cargo operation is completed.", 100);
+	            ShowMessage("WAIT", "Wait until the cargo operation is completed.", DefAutoHide);
                 PlaySuccessSound();
 			    VehicleAIInput ai = itemTransfers[0].MovingVehicle.AIInput;
 			    if (ai != null)
@@ -499,7 +499,7 @@ public class ModCargoDirector : ModMission
 	                else
 						info = string.Empty;
 
-	                ShowMessage("CARGO OPERATION COMPLETED", info, 100);
+	                ShowMessage("CARGO OPERATION COMPLETED", info, DefAutoHide);
 	                PlaySuccessSound();
 	                phase = Phase.LeaveLoader;
 	                phaseAnim = 0f;
@@ -521,7 +521,7 @@ public class ModCargoDirector : ModMission
 
             if (phaseAnim > LeaveTimeFollow)
 			{
-                ShowMessage(null, null, 100);
+                ShowMessage(null, null, DefAutoHide);
                 EnableDisableAircraftControls(true);
 
 				// Every remaining operation trigger fires when the AI run ends.
@@ -619,12 +619,12 @@ public class ModCargoDirector : ModMission
 					CamViews aircraftViews = main.GetComponent<CamViews>();
 					CamPivot viewsPivot = aircraftViews.FindCamPivotByFlavour(CamPivot.Flavour.Cargo_Load);
 	
-		            Vector3 lfEd = viewsPivot.transform.localPosition;
+		            Vector3 pivotLocalPos = viewsPivot.transform.localPosition;
 		            CargoVehicle truck = itemTransfers[0].MovingVehicle;
 		            // The cargo camera pivot moves onto the truck and keeps its local offset, so
 		            // the view follows the loading truck.
 		            viewsPivot.transform.parent = truck.Trans;
-		            viewsPivot.transform.localPosition = lfEd;
+		            viewsPivot.transform.localPosition = pivotLocalPos;
 	
 					gamePanel.Cams.ResetCamViews(aircraftViews, CamPivot.Flavour.Cargo_Load, CamPivot.Category.CargoTransfer);
 					gamePanel.Cams.SetTrackOther(main.Trans, 0f, true);
