@@ -86,7 +86,7 @@ public class ModuleVehicleUI : ModuleGameUI
 
             CargoBay cargoBay = vehicle.GetComponent<CargoBay>();
             // Transfer handling values below 10 mean the bay supports transfer from this button.
-            bool hasCargoTransfer = (cargoBay != null) && ((int)cargoBay.HandleTransfer < 10);
+            bool hasCargoTransfer = (cargoBay != null) && (cargoBay.HandleTransfer < CargoBay.TransferMode.CargoDirector);
             CargoTransferButton.gameObject.SetActive(hasCargoTransfer);
             // The tween runs only while the button is hidden; when shown it is stopped and reset
             // to white.
@@ -156,7 +156,7 @@ public class ModuleVehicleUI : ModuleGameUI
         // Nothing happens when no valid exit location is found; the warning appears only when an
         // exit exists but leaving is not allowed here.
         Transform exitLoc = vehicle.GetComponent<PersonVehicleInteract>().GetValidPersonExitLocation(0.24f,
-                                                                                                      1.3f, person.CheckMask.value);
+                                                                                                      PersonPhysics.HumanMinHeight, person.CheckMask.value);
 
         if (exitLoc != null)
         {

@@ -47,10 +47,10 @@ public class PersonPhysics : PhysSystem
 
         // 0.2777778 is 1/3.6, so 20 km/h becomes about 5.56 m/s. Init must run only once or the
         // speeds shrink again.
-        MoveFwdSpeed *= 0.2777778f; //[km/h] -> m/s
-        MoveBackSpeed *= 0.2777778f;
-        StrafeSpeed *= 0.2777778f;
-        TerminalVelocity *= 0.2777778f; //[km/h] -> m/s
+        MoveFwdSpeed *= Useful.KmhToMs; //[km/h] -> m/s
+        MoveBackSpeed *= Useful.KmhToMs;
+        StrafeSpeed *= Useful.KmhToMs;
+        TerminalVelocity *= Useful.KmhToMs; //[km/h] -> m/s
 
         // Drag is set so that it grows with speed squared and balances gravity at
         // TerminalVelocity; 290 km/h is about 80.6 m/s.

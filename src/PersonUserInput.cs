@@ -119,7 +119,7 @@ public class PersonUserInput : Controllable
       tilt = Mathf.Clamp(Mathf.Lerp(tilt, idleTilt + rawValues.w, 0.1f), -1.2f, 1.2f);
       if (subState == SubState.SpecialView) {
         Vector3 progFwd = Useful.GetPlanarVector(camPivot.parent.InverseTransformVector(camPivot.forward), true);
-        progFwd = Quaternion.AngleAxis(((rawValues.z - turn) * 170f), Vector3.up) * progFwd;
+        progFwd = Quaternion.AngleAxis(((rawValues.z - turn) * PersonPhysics.MaxTurnAngle), Vector3.up) * progFwd;
         // The offset is applied only when the view turns towards the side of the lateral offset,
         // and scales with that turn up to full.
         float signMask = Mathf.Clamp01(progFwd.x * Mathf.Sign(devLateralSpecView));
