@@ -209,8 +209,8 @@ public class ScreenPFD : ScreenCockpit {
 
 		// The remainder takes the sign of pitch, since the tape is built symmetrically about zero.
 		float sign = Mathf.Sign( pitch );
-		float mal = sign * pitch % maxValGyroTape;
-		float remainder = sign * mal;
+		float absRemainder = sign * pitch % maxValGyroTape;
+		float remainder = sign * absRemainder;
 		float disp = remainder * factorGyroTape;
 		Useful.ChangeTransformLocalPos( GyroTape.transform, Useful.ElemName.Y, -disp );
 		sb.Remove( 0, sb.Length );
