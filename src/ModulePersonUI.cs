@@ -31,12 +31,12 @@ public class ModulePersonUI : ModuleGameUI
     }
 
     /// <summary>
-    /// gameObject is still null here, so this first loop always deactivates the containers before
+    /// go is still null here, so this first loop always deactivates the containers before
     /// the branches below set them.
     /// </summary>
     public override void LinkTo(MonoBehaviour mechanism, bool missionOver = false)
     {
-        GameObject gameObject = null;
+        GameObject go = null;
 
         person = (mechanism != null) ? mechanism as PersonPhysics : null;
 
@@ -44,13 +44,13 @@ public class ModulePersonUI : ModuleGameUI
         SetInteraction(null, -1f);
 
         foreach(GameObject gob in UIContainers)
-            gob.SetActive(gameObject != null);
+            gob.SetActive(go != null);
 
         if (person != null)
         {
             SetCurrentUIMechanism(PanelGame.UIMechanism.PersonControl);
 
-            gameObject = person.gameObject;
+            go = person.gameObject;
 
             foreach(GameObject gob in UIContainers)
                 gob.SetActive(true);
@@ -69,17 +69,17 @@ public class ModulePersonUI : ModuleGameUI
         // Without touch controls the move joystick keeps its old receiver; only its press marker
         // is hidden.
         if (Useful.UseTouchControls)
-            MoveJoystick.eventReceiver = gameObject;
+            MoveJoystick.eventReceiver = go;
         else
         {
             MoveJoystick.spritePressPos.gameObject.SetActive(false);
             RotateJoystick.spritePressPos.gameObject.SetActive(false);
         }
 
-        RotateJoystick.eventReceiver = gameObject;
+        RotateJoystick.eventReceiver = go;
 
-        JumpButton.target = gameObject;
-        ParachuteButton.target = gameObject;
+        JumpButton.target = go;
+        ParachuteButton.target = go;
 
         EnableDisableParachuteMode(false);
     }
