@@ -49,15 +49,15 @@ public class DamagedPartsManager : MonoBehaviour {
     // Iterates backwards so RemAt(i) does not shift the parts still to be visited.
     for(int i = parts.Count - 1; i >= 0; i--) {
       DamagedPart part = parts[i];
-      int deactivate = part.RefreshStatus(UpdateInterval, yBelowEnv);
+      int status = part.RefreshStatus(UpdateInterval, yBelowEnv);
       // A negative result ends the part: its target slot is released and reset to -1 before
       // deactivation. A result of 1 makes it targetable.
-      if(deactivate < 0) {
+      if(status < 0) {
         Useful.UseAmmoTargetsMng.RemTarget( part.IdxTarget );
         part.IdxTarget = -1;
         part.gameObject.SetActive(false);
         parts.RemAt(i);
-      } else if(deactivate == 1)
+      } else if(status == 1)
         part.IdxTarget = Useful.UseAmmoTargetsMng.AddTarget(part.gameObject, 0.1f);
     }
 
