@@ -605,9 +605,9 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         } else {
             float crtCoef = MaxThrustAcc / MaxSpeed;
             // The static drag is capped at 0.8 times MaxThrustAcc / MaxSpeed, so the dynamic part
-            // computed next stays positive. The shared 0.8 constant is used here only as a number.
-            if (staticDragFactor > CheckForEmergencyRepeatTime * crtCoef) {
-                staticDragFactor = CheckForEmergencyRepeatTime * crtCoef;
+            // computed next stays positive.
+            if (staticDragFactor > 0.8f * crtCoef) {
+                staticDragFactor = 0.8f * crtCoef;
                 Debug.Log("Static Drag Factor Too High!!");
             }
             // The factor is chosen so that static drag plus the dynamic term reaches MaxThrustAcc
@@ -1341,7 +1341,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         if (setInFlightSpeed > 0f && gearAnimation != null) {
             AnimationState aniState = gearAnimation[GearAnimClipName];
             aniState.speed = 1f;
-            aniState.time = aniState.length * CheckForEmergencyRepeatTime;
+            aniState.time = aniState.length * 0.8f;
             gearAnimation.Play(GearAnimClipName);
             Gear(0f);
         }
@@ -1365,15 +1365,15 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             if (intensityBrake > 0f || ParkingBrakes > 0) {
                 // Side traction while braking grows below 3 m/s, up to 4 times.
                 wheelSideTraction = 1f + Mathf.Clamp01(3f - forwardSpeed) * 3f;
-                // The shared 0.2 constant serves here as a speed threshold and as a small rolling
-                // motor torque when no brake is applied.
-                if (forwardSpeed < TimeMinimumCalls) {
+                // Below 0.2 m/s the brakes hold at full strength; with no brake, 0.2 is a small
+                // rolling motor torque.
+                if (forwardSpeed < 0.2f) {
                     intensityBrake = 1f;
                 }
                 intensityBrake *= -Useful.GetOutputFromGraph(forwardSpeed,
                     GearSpeedBrakesEffect) * wheelSideTraction;
             } else {
-                intensityBrake = TimeMinimumCalls;
+                intensityBrake = 0.2f;
                 wheelSideTraction = 0.01f;
             }
             bool evaluateHit = false;
@@ -1381,7 +1381,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 evaluateWheelsHitsTimer -= dt;
                 if (evaluateWheelsHitsTimer <= 0f) {
                     evaluateHit = true;
-                    evaluateWheelsHitsTimer = TimeMinimumCalls;
+                    evaluateWheelsHitsTimer = 0.2f;
                 }
             }
             for (int i = wheelColliders.Length - 1; i >= 0; i--) {
@@ -1639,7 +1639,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                     float warnDist = 1.2f * impactFactor * Velo;
                     // Impact checks run every 0.8 s, using one locator per check in rotation, and
                     // look at least 1600 m ahead. A warning shortens the next wait to 30%.
-                    float dist = Mathf.Max(warnDist, 1600f);
+                    float dist = Mathf.Max(warnDist, CheckStandardDistance);
                     Vector4 crtLocatorSurf = LocatorsCheckImpacts[crtLocatorCheckImpact];
                     Vector3 leftover = transform.TransformPoint(
                         new Vector3(crtLocatorSurf.x, crtLocatorSurf.y, crtLocatorSurf.z));
@@ -1710,7 +1710,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                                     && timerMinimumCalls <= 0f) {
                                     // Warning codes 240 upward map to the Minimums entries.
                                     SendWarningEventMessage((WarningsDisplay.WarnType)(240 + i));
-                                    timerMinimumCalls = 0.2f;
+                                    timerMinimumCalls = TimeMinimumCalls;
                                     lastMinimumCall = i;
                                 }
                                 prevMinimum = i;
