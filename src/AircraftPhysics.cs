@@ -476,7 +476,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 if (GroundDist > 2f) {
                     return GearDown ? LandingSpeed : ApproachSpeed;
                 }
-                return Mathf.Lerp(80f * 0.2777778f, MinTurnAutoSpeed, YawInput * YawInput);
+                return Mathf.Lerp(80f * Useful.KmhToMs, MinTurnAutoSpeed, YawInput * YawInput);
             }
             if (LimitVibrationSpeed && VibrationFactor > 0.2f) {
                 return beforeCriticalSpeed;
@@ -544,26 +544,26 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         // 1/3.6), for example 240 km/h becomes about 66.7 m/s. ExplicitInit returns early once
         // initialized, so the conversion never runs twice. Every later comparison with
         // ForwardSpeed or Velo assumes m/s.
-        MaxSpeed *= 0.2777778f;
-        TakeOffSpeed *= 0.2777778f;
-        LandingSpeed *= 0.2777778f;
-        StallSpeed *= 0.2777778f;
-        StallRecoveryFallSpeed *= 0.2777778f;
-        FullLiftSpeed *= 0.2777778f;
-        ApproachSpeed *= 0.2777778f;
-        FlapsWarningSpeed *= 0.2777778f;
-        GearUpWarningSpeed *= 0.2777778f;
-        GearDownLimitSpeed *= 0.2777778f;
+        MaxSpeed *= Useful.KmhToMs;
+        TakeOffSpeed *= Useful.KmhToMs;
+        LandingSpeed *= Useful.KmhToMs;
+        StallSpeed *= Useful.KmhToMs;
+        StallRecoveryFallSpeed *= Useful.KmhToMs;
+        FullLiftSpeed *= Useful.KmhToMs;
+        ApproachSpeed *= Useful.KmhToMs;
+        FlapsWarningSpeed *= Useful.KmhToMs;
+        GearUpWarningSpeed *= Useful.KmhToMs;
+        GearDownLimitSpeed *= Useful.KmhToMs;
         // A zero or negative VibrationsSpeed falls back to the MaxSpeed that has already been
         // converted. Only a positive value is converted from km/h.
-        VibrationsSpeed = (VibrationsSpeed <= 0f) ? MaxSpeed : VibrationsSpeed * 0.2777778f;
-        CriticalSpeed *= 0.2777778f;
-        GroundShakeSpeed *= 0.2777778f;
-        MinTurnAutoSpeed *= 0.2777778f;
+        VibrationsSpeed = (VibrationsSpeed <= 0f) ? MaxSpeed : VibrationsSpeed * Useful.KmhToMs;
+        CriticalSpeed *= Useful.KmhToMs;
+        GroundShakeSpeed *= Useful.KmhToMs;
+        MinTurnAutoSpeed *= Useful.KmhToMs;
         for (int i = 0; i < GearSpeedBrakesEffect.Length; i++) {
             Vector2 gearSpeedEff = GearSpeedBrakesEffect[i];
             GearSpeedBrakesEffect[i] = Useful.ChangeVector2(gearSpeedEff,
-                Useful.ElemName.X, gearSpeedEff.x * 0.2777778f);
+                Useful.ElemName.X, gearSpeedEff.x * Useful.KmhToMs);
         }
         // After this line the z component stores 3.6 divided by the authored value, so
         // forwardSpeed * z in UpdateLandingGear becomes a 0..1 lerp factor. For example, z = 100
@@ -1496,7 +1496,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                     // Swing gear is posed by compression interpolated linearly along the
                     // aircraft's length, from the ground point to the rear gear.
                     float suspCoef = (leftover - combinedSuspComp) / (backWheelCollidersLocalZ - distToHit);
-                    float radToDeg = 57.29578f / diameter;
+                    float radToDeg = Mathf.Rad2Deg / diameter;
                     gwTrans = null;
                     for (int j = 0; j < gwModels.Trans.Length; j++) {
                         Transform modelTrans = gwModels.Trans[j].parent;
@@ -1697,7 +1697,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 }
             }
             if (GearDown && GroundDist > 1f) {
-                if (ownRigid.velocity.y < 0f && Mathf.Abs(RollAngle * 57.29578f) < 30f
+                if (ownRigid.velocity.y < 0f && Mathf.Abs(RollAngle * Mathf.Rad2Deg) < 30f
                     && !GearDamagedShortcut) {
                     float height = GroundDist * 3.28084f; // convert from meters to feet
                     // Altitude callouts are made in feet, only on descent with the gear down. Each
@@ -1709,7 +1709,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                                 if (lastMinimumCall != i && prevMinimum >= i
                                     && timerMinimumCalls <= 0f) {
                                     // Warning codes 240 upward map to the Minimums entries.
-                                    SendWarningEventMessage((WarningsDisplay.WarnType)(240 + i));
+                                    SendWarningEventMessage(WarningsDisplay.WarnType.Minimums10 + i);
                                     timerMinimumCalls = TimeMinimumCalls;
                                     lastMinimumCall = i;
                                 }
@@ -1749,7 +1749,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
     public float SetInFlight(float speedKmph, float throttle = -1) {
         IsGrounded = false;
-        setInFlightSpeed = speedKmph * 0.2777778f;
+        setInFlightSpeed = speedKmph * Useful.KmhToMs;
         if (throttle < 0f) {
             throttle = ComputeThrottleForSpeed(setInFlightSpeed);
         }
@@ -1798,8 +1798,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
 
     public void SetWantedSpeed(float wantedSpeed, float speedThreshold = 0.02f, bool kmph = true) {
-        this.wantedSpeed = kmph ? wantedSpeed * 0.2777778f : wantedSpeed;
-        wantedSpeedThreshold = kmph ? speedThreshold * 0.2777778f : speedThreshold;
+        this.wantedSpeed = kmph ? wantedSpeed * Useful.KmhToMs : wantedSpeed;
+        wantedSpeedThreshold = kmph ? speedThreshold * Useful.KmhToMs : speedThreshold;
         wantedSpeedRateSign = (wantedSpeed < 0f) ? 0f : 1f;
     }
 
@@ -1972,16 +1972,16 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
     private void SetMalfunction(Damageable.DamageType dmgType, int index = 0, float val = -1f) {
         if (dmgType != Damageable.DamageType.Full) {
-            // Wing and back failures also mark fixed slots 12, 13 and 31. A DamageType of Full
+            // Wing and back failures also mark the wing-tip and tail slots. A DamageType of Full
             // fails every slot that is still intact.
             malfunctions[(int)dmgType + index] = val;
             if (val < 0f) {
                 if (dmgType == Damageable.DamageType.LeftWing) {
-                    malfunctions[12] = val;
+                    malfunctions[(int)Damageable.DamageType.LeftWingTip] = val;
                 } else if (dmgType == Damageable.DamageType.RightWing) {
-                    malfunctions[13] = val;
+                    malfunctions[(int)Damageable.DamageType.RightWingTip] = val;
                 } else if (dmgType == Damageable.DamageType.Back) {
-                    malfunctions[31] = val;
+                    malfunctions[(int)Damageable.DamageType.Tail] = val;
                 }
             }
         } else {
