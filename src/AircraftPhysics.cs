@@ -148,8 +148,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
         public void ChangeBladesAngle(float newBladeAngle, float lerp = 0.06f) {
             BladesAngle = Mathf.LerpAngle(BladesAngle, newBladeAngle, lerp);
-            foreach (Transform transform in Blades) {
-                transform.localEulerAngles = new Vector3(BladesAngle, 0f, 0f);
+            foreach (Transform blade in Blades) {
+                blade.localEulerAngles = new Vector3(BladesAngle, 0f, 0f);
             }
         }
     }
@@ -623,8 +623,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         // intact and a negative value means failed.
         malfunctions = new float[100];
         if (!string.IsNullOrEmpty(ProxyCollidersName)) {
-            GameObject gameObject = Instantiate(Resources.Load(ProxyCollidersName)) as GameObject;
-            proxyColliders = gameObject.GetComponent<ProxyColliders>();
+            GameObject proxyObject = Instantiate(Resources.Load(ProxyCollidersName)) as GameObject;
+            proxyColliders = proxyObject.GetComponent<ProxyColliders>();
         }
         // Up is used as the placeholder until the first CalculateRollAndPitchAngles call sets the
         // flat forward. ApplyTorque skips the banked turn while FlatForward.y is 1.
@@ -668,13 +668,13 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         }
         for (int j = WheelsModels.Length - 1; j >= 0; j--) {
             GearWheelsModels gwModels = WheelsModels[j];
-            Transform formerTrans = gwModels.Trans[0].parent;
+            Transform gwTrans = gwModels.Trans[0].parent;
             if (gwModels.SuspensionType == GearWheelsModels.Suspension.Axial) {
-                gwModels.InitialSuspensionPos = formerTrans.localPosition.y;
+                gwModels.InitialSuspensionPos = gwTrans.localPosition.y;
             } else {
                 // For swing suspension, the rest pose is stored as a pitch angle in the range
                 // -180..180 instead of a height.
-                gwModels.InitialSuspensionPos = Useful.ClampAngle180(formerTrans.localEulerAngles.x);
+                gwModels.InitialSuspensionPos = Useful.ClampAngle180(gwTrans.localEulerAngles.x);
             }
         }
         foreach (ControlSurface controlSurface in ControlSurfaces) {
@@ -856,25 +856,25 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
 
 
     private void CalculateRollAndPitchAngles(float dt) {
-        Vector3 vec2 = Useful.ChangeVector3(transform.forward, Useful.ElemName.Y, 0f);
+        Vector3 flatForward = Useful.ChangeVector3(transform.forward, Useful.ElemName.Y, 0f);
         // When the nose points straight up or down, the flat forward vector collapses. The pitch,
         // roll and heading values from the last call are then kept.
-        if (vec2.sqrMagnitude > 1E-06f) {
-            vec2.Normalize();
-            PitchAngle = -Mathf.Atan2(transform.forward.y, Vector3.Dot(vec2, transform.forward));
-            FlatRight = Vector3.Cross(Vector3.up, vec2);
-            Vector3 vec3 = transform.InverseTransformDirection(FlatRight);
-            RollAngle = Mathf.Atan2(vec3.y, vec3.x);
-            float newHeading = Vector3.Angle(Vector3.forward, vec2);
+        if (flatForward.sqrMagnitude > 1E-06f) {
+            flatForward.Normalize();
+            PitchAngle = -Mathf.Atan2(transform.forward.y, Vector3.Dot(flatForward, transform.forward));
+            FlatRight = Vector3.Cross(Vector3.up, flatForward);
+            Vector3 localFlatRight = transform.InverseTransformDirection(FlatRight);
+            RollAngle = Mathf.Atan2(localFlatRight.y, localFlatRight.x);
+            float newHeading = Vector3.Angle(Vector3.forward, flatForward);
             // The heading is in degrees from world +Z, clockwise through 0..360.
-            Heading = vec2.x >= 0f ? newHeading : 360f - newHeading;
+            Heading = flatForward.x >= 0f ? newHeading : 360f - newHeading;
         } else {
             // A y of 1 marks a degenerate flat forward. ApplyTorque tests this marker to skip the
             // banked turn.
-            vec2.y = 1f;
+            flatForward.y = 1f;
             FlatRight = transform.right;
         }
-        FlatForward = vec2;
+        FlatForward = flatForward;
         RealForceUp = Vector3.Cross(axisAoAWorld, transform.right);
     }
 
@@ -1036,8 +1036,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 wantedSpeedRateSign = -1f;
             }
         } else {
-            float speedDir = (speedWanted != wantedSpeed) ? 0.02f : wantedSpeedThreshold;
-            speedWanted = Mathf.Max(speedWanted - speedDir, speedWanted * 0.8f);
+            float speedThreshold = (speedWanted != wantedSpeed) ? 0.02f : wantedSpeedThreshold;
+            speedWanted = Mathf.Max(speedWanted - speedThreshold, speedWanted * 0.8f);
             if (forwSpeed < speedWanted) {
                 wantedSpeedRateSign = 1f;
             }
@@ -1055,26 +1055,26 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         if (IsFullyDestroyed) {
             return;
         }
-        float value = AdditionalDragFactor;
+        float dragFactor = AdditionalDragFactor;
         // Spoiler drag scales with SpoilerFactor, which is full on the ground and 0.3 to 0.6 in
         // the air, growing as speed falls.
         if (BrakeIntensity > 0f) {
-            value += BrakeIntensity * SpoilersEffect * SpoilerFactor;
+            dragFactor += BrakeIntensity * SpoilersEffect * SpoilerFactor;
         }
         if (GearDown) {
-            value += (!GearDamagedShortcut ? GearAddedDragFactor : GearAddedDragFactor * 0.75f);
+            dragFactor += (!GearDamagedShortcut ? GearAddedDragFactor : GearAddedDragFactor * 0.75f);
         }
         if (FlapsIndex > 0) {
-            value += FlapsPosition * FullFlapsDragFactor;
+            dragFactor += FlapsPosition * FullFlapsDragFactor;
         }
         if (FwdAndBackSpeed < 0f) {
             // Rolling backwards adds drag in proportion to the square of the reverse speed.
-            value += FwdAndBackSpeed * FwdAndBackSpeed * ReverseMoveDragFactor;
+            dragFactor += FwdAndBackSpeed * FwdAndBackSpeed * ReverseMoveDragFactor;
         }
         if (DragVersion == 0) {
-            ownRigid.drag = (float)(ownRigid.velocity.sqrMagnitude * dynamicDragFactor * value);
+            ownRigid.drag = (float)(ownRigid.velocity.sqrMagnitude * dynamicDragFactor * dragFactor);
         } else {
-            ownRigid.drag = (float)(staticDragFactor + ownRigid.velocity.sqrMagnitude * dynamicDragFactor * value);
+            ownRigid.drag = (float)(staticDragFactor + ownRigid.velocity.sqrMagnitude * dynamicDragFactor * dragFactor);
         }
         // Angular drag grows with forward speed but never falls below MinimumAngularDrag.
         ownRigid.angularDrag = Mathf.Max(MinimumAngularDrag, originalAngularDrag * ForwardSpeed);
@@ -1115,15 +1115,15 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 if (ThrustNormalized < 0.5f && GearDown) {
                     newIdx = IdxFlapsLanding;
                 } else if (forwSpeed >= TakeOffSpeed) {
-                    float leftoverVal = Mathf.InverseLerp(FullLiftSpeed, TakeOffSpeed, forwSpeed);
-                    newIdx = Mathf.RoundToInt(Mathf.Lerp(1f, IdxFlapsTakeOff, leftoverVal));
+                    float speedLerp = Mathf.InverseLerp(FullLiftSpeed, TakeOffSpeed, forwSpeed);
+                    newIdx = Mathf.RoundToInt(Mathf.Lerp(1f, IdxFlapsTakeOff, speedLerp));
                 } else {
-                    float leftoverVal = Mathf.InverseLerp(TakeOffSpeed, thrsldForTakeoffFlaps, forwSpeed);
-                    newIdx = Mathf.RoundToInt(Mathf.Lerp(IdxFlapsTakeOff, IdxFlapsLanding, leftoverVal));
+                    float speedLerp = Mathf.InverseLerp(TakeOffSpeed, thrsldForTakeoffFlaps, forwSpeed);
+                    newIdx = Mathf.RoundToInt(Mathf.Lerp(IdxFlapsTakeOff, IdxFlapsLanding, speedLerp));
                 }
             } else {
-                float leftoverVal2 = Mathf.InverseLerp(thrsldForTakeoffFlaps, StallSpeed, forwSpeed);
-                newIdx = Mathf.RoundToInt(Mathf.Lerp(IdxFlapsLanding + 1, IdxFlapsFull, leftoverVal2));
+                float speedLerp = Mathf.InverseLerp(thrsldForTakeoffFlaps, StallSpeed, forwSpeed);
+                newIdx = Mathf.RoundToInt(Mathf.Lerp(IdxFlapsLanding + 1, IdxFlapsFull, speedLerp));
             }
         }
         if (AutoFlaps) {
@@ -1208,30 +1208,30 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
     private void ApplyForces(float liftFactor) {
         DebugForces = Vector3.zero;
         // thrust
-        float intenseness = 0f;
+        float runningEngines = 0f;
         Vector3 enginesMidPoint = Vector3.zero;
         foreach (EnginePropFan enginePropFan in Engines) {
             if (enginePropFan.RPM >= EngineIdleRPM) {
                 enginesMidPoint += enginePropFan.Trans.position;
-                intenseness++;
+                runningEngines++;
             }
         }
-        if (intenseness > 0f) {
+        if (runningEngines > 0f) {
             // Thrust is applied on the aircraft's centre line, offset sideways by the mean
             // position of the running engines. This makes uneven engines yaw the aircraft. The
             // thrust is reversed when reverserState is 1.
-            float midPntDist = Vector3.Dot(enginesMidPoint / intenseness - transform.position, transform.right);
+            float midPntDist = Vector3.Dot(enginesMidPoint / runningEngines - transform.position, transform.right);
             enginesMidPoint = transform.position + midPntDist * transform.right;
-            Vector3 leftover = ThrustAcc * axisAoAWorld * (1 - 2 * reverserState);
-            ownRigid.AddForceAtPosition(leftover * ownRigid.mass, enginesMidPoint, ForceMode.Force);
-            DebugForces += leftover;
+            Vector3 thrustForce = ThrustAcc * axisAoAWorld * (1 - 2 * reverserState);
+            ownRigid.AddForceAtPosition(thrustForce * ownRigid.mass, enginesMidPoint, ForceMode.Force);
+            DebugForces += thrustForce;
         }
         // lift
         if (!IsMostlyDestroyed) {
-            Vector3 leftover = RealForceUp * Useful.Gravity * liftFactor;
-            leftover += transform.right * LateralWind;
-            ownRigid.AddForce(leftover * ownRigid.mass, ForceMode.Force);
-            DebugForces += leftover;
+            Vector3 liftForce = RealForceUp * Useful.Gravity * liftFactor;
+            liftForce += transform.right * LateralWind;
+            ownRigid.AddForce(liftForce * ownRigid.mass, ForceMode.Force);
+            DebugForces += liftForce;
             DebugUpDir = RealForceUp;
         }
         else if (IsFullyDestroyed) {
@@ -1246,17 +1246,17 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         // Below full-lift speed, pitch authority is boosted towards take-off speed. Above it, the
         // boost grows towards MaxSpeed, by up to 1 + AdjustSlowPitchEffect.
         float maxSpeedPart = (forwSpeed < FullLiftSpeed) ? TakeOffSpeed : MaxSpeed;
-        float leftoverBetweenLiftAndMax = Mathf.InverseLerp(maxSpeedPart, FullLiftSpeed, forwSpeed);
-        Vector3 leftoverTorque = Vector3.zero;
-        leftoverTorque += PitchInput * PitchInputEffect * (1f + AdjustSlowPitchEffect * leftoverBetweenLiftAndMax
-            * leftoverBetweenLiftAndMax) * transform.right;
-        leftoverTorque += -RollInput * RollInputEffect * axisAoAWorld;
-        leftoverTorque += YawInput * YawInputEffect * RealForceUp;
+        float pitchBoostLerp = Mathf.InverseLerp(maxSpeedPart, FullLiftSpeed, forwSpeed);
+        Vector3 torque = Vector3.zero;
+        torque += PitchInput * PitchInputEffect * (1f + AdjustSlowPitchEffect * pitchBoostLerp
+            * pitchBoostLerp) * transform.right;
+        torque += -RollInput * RollInputEffect * axisAoAWorld;
+        torque += YawInput * YawInputEffect * RealForceUp;
         if (bankedTurnAmount != 0f) {
             if (FlatForward.y < 1f) {
-                Vector3 right = Vector3.Lerp(Vector3.Cross(axisAoAWorld, FlatRight),
+                Vector3 turnAxis = Vector3.Lerp(Vector3.Cross(axisAoAWorld, FlatRight),
                     transform.up, BankedTurnOwnUpAxisLerp);
-                leftoverTorque += bankedTurnAmount * BankedTurnEffect * right.normalized;
+                torque += bankedTurnAmount * BankedTurnEffect * turnAxis.normalized;
             }
         }
         if (!IsMostlyDestroyed) {
@@ -1268,8 +1268,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 // At full vibration, a constant pitch kick is added and tail damage is applied
                 // every call.
                 if (shakeIntenseness >= 1f) {
-                    float signDif = Mathf.Sign(transform.up.y);
-                    shakeTorque += signDif * AmplitudeVibration * transform.right;
+                    float upSign = Mathf.Sign(transform.up.y);
+                    shakeTorque += upSign * AmplitudeVibration * transform.right;
                     if (damageable != null) {
                         damageable.ApplyDamage(Damageable.DamageType.Tail,
                             Damageable.DamageMsgParam.______, false);
@@ -1278,12 +1278,12 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             }
             // Control torque scales with forward speed and aerodynamic alignment, while the shake
             // torque does not.
-            leftoverTorque = leftoverTorque * forwSpeed * aeroFactor + shakeTorque;
+            torque = torque * forwSpeed * aeroFactor + shakeTorque;
         } else {
-            leftoverTorque *= Velo;
+            torque *= Velo;
         }
-        ownRigid.AddTorque(leftoverTorque * ownRigid.mass * MassFractionUsedForTorque);
-        DebugTorque = leftoverTorque;
+        ownRigid.AddTorque(torque * ownRigid.mass * MassFractionUsedForTorque);
+        DebugTorque = torque;
     }
 
 
@@ -1329,8 +1329,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         AnimationState aniState = gearAnimation[GearAnimClipName];
         if (aniState.speed > 0f && GearParentObjects.Length > 0
             && GearParentObjects[0].activeSelf) {
-            foreach (GameObject gameObject in GearParentObjects) {
-                gameObject.SetActive(false);
+            foreach (GameObject gearObject in GearParentObjects) {
+                gearObject.SetActive(false);
             }
         }
     }
@@ -1391,7 +1391,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 if (GetMalfunction(Damageable.DamageType.NoseGear, i) < 0f) {
                     continue;
                 }
-                float leftover = 0f;
+                float suspComp = 0f;
                 WheelFrictionCurve frictionCurve = wheelCollider.forwardFriction;
                 if (wheelCollider.GetGroundHit(out var wheelHit)) {
                     wheelsHittingCount++;
@@ -1404,7 +1404,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                         wheelCollider.brakeTorque = -intensityBrake;
                         frictionCurve.stiffness = 1f;
                     }
-                    leftover = ComputeSuspensionCompression(wheelHit.point, wheelCollider);
+                    suspComp = ComputeSuspensionCompression(wheelHit.point, wheelCollider);
                 } else {
                     wheelCollider.motorTorque = 0f;
                     wheelCollider.brakeTorque = 0f;
@@ -1412,7 +1412,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 }
                 wheelCollider.forwardFriction = frictionCurve;
                 float wheelTurnSpeed;
-                if (leftover > 0f) {
+                if (suspComp > 0f) {
                     wheelTurnSpeed = FwdAndBackSpeed * Mathf.Rad2Deg;
                 } else {
                     wheelTurnSpeed = wheelCollider.radius * wheelCollider.rpm * 6f;
@@ -1439,19 +1439,19 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                     }
                     wheelCollider.steerAngle = steerAngle;
                     wheelCenterTurnSpeed = wheelTurnSpeed;
-                    wheelCenterSuspCompression = leftover;
+                    wheelCenterSuspCompression = suspComp;
                     frictionCurve = wheelCollider.sidewaysFriction;
                     frictionCurve.stiffness = Mathf.Lerp(SideStiffnessSteerWheel.x, SideStiffnessSteerWheel.y,
                         forwardSpeed * SideStiffnessSteerWheel.z);
                     wheelCollider.sidewaysFriction = frictionCurve;
                 } else if (i == 1) {
                     wheelLeftTurnSpeed = wheelTurnSpeed;
-                    wheelLeftSuspCompression = leftover;
+                    wheelLeftSuspCompression = suspComp;
                 } else {
                     wheelRightTurnSpeed = wheelTurnSpeed;
-                    wheelRightSuspCompression = leftover;
+                    wheelRightSuspCompression = suspComp;
                 }
-                if (evaluateHit && leftover != 0f) {
+                if (evaluateHit && suspComp != 0f) {
                     damageable.EvaluateCollision(wheelCollider, wheelHit.collider);
                 }
             }
@@ -1468,34 +1468,34 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             foreach (GearWheelsModels gwModels in WheelsModels) {
                 Transform gwTrans = gwModels.Trans[0].parent;
                 float wheelTurnSpeed = 1f / gwModels.Radius;
-                float leftover;
+                float suspComp;
                 float combinedSuspComp;
                 if (gwModels.LongitudinalPos == GearWheelsModels.Longitudinal.Steer) {
                     wheelTurnSpeed *= wheelCenterTurnSpeed;
-                    leftover = wheelCenterSuspCompression;
+                    suspComp = wheelCenterSuspCompression;
                     combinedSuspComp = 0f;
                     Useful.ChangeTransformLocalEulers(gwTrans, Useful.ElemName.Y, steerAngle);
                 } else if (gwModels.TransversalPos == GearWheelsModels.Transversal.Left) {
                     wheelTurnSpeed *= wheelLeftTurnSpeed;
-                    leftover = wheelLeftSuspCompression;
+                    suspComp = wheelLeftSuspCompression;
                     combinedSuspComp = wheelsSuspCompHandlingL;
                 } else if (gwModels.TransversalPos == GearWheelsModels.Transversal.Right) {
                     wheelTurnSpeed *= wheelRightTurnSpeed;
-                    leftover = wheelRightSuspCompression;
+                    suspComp = wheelRightSuspCompression;
                     combinedSuspComp = wheelsSuspCompHandlingR;
                 } else {
                     wheelTurnSpeed *= .5f * (wheelLeftTurnSpeed + wheelRightTurnSpeed);
-                    leftover = .5f * (wheelLeftSuspCompression + wheelRightSuspCompression);
+                    suspComp = .5f * (wheelLeftSuspCompression + wheelRightSuspCompression);
                     combinedSuspComp = .5f * (wheelsSuspCompHandlingL + wheelsSuspCompHandlingR);
                 }
                 if (gwModels.SuspensionType == GearWheelsModels.Suspension.Axial) {
                     Useful.ChangeTransformLocalPos(gwTrans, Useful.ElemName.Y,
-                        gwModels.InitialSuspensionPos + leftover);
+                        gwModels.InitialSuspensionPos + suspComp);
                 } else {
                     float diameter = Mathf.Abs(gwModels.Trans[0].localPosition.y);
                     // Swing gear is posed by compression interpolated linearly along the
                     // aircraft's length, from the ground point to the rear gear.
-                    float suspCoef = (leftover - combinedSuspComp) / (backWheelCollidersLocalZ - distToHit);
+                    float suspCoef = (suspComp - combinedSuspComp) / (backWheelCollidersLocalZ - distToHit);
                     float radToDeg = Mathf.Rad2Deg / diameter;
                     gwTrans = null;
                     for (int j = 0; j < gwModels.Trans.Length; j++) {
@@ -1505,18 +1505,18 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                         }
                         gwTrans = modelTrans;
                         float distHit = Vector3.Dot(gwTrans.position - position, forward) - diameter * .5f;
-                        leftover = combinedSuspComp + (distHit - distToHit) * suspCoef;
-                        if (leftover > 0f) {
+                        suspComp = combinedSuspComp + (distHit - distToHit) * suspCoef;
+                        if (suspComp > 0f) {
                             gwTrans.localEulerAngles = new Vector3(gwModels.InitialSuspensionPos
-                                + Mathf.Min(leftover, backWheelCollidersSuspDist) * radToDeg, 0f, 0f);
+                                + Mathf.Min(suspComp, backWheelCollidersSuspDist) * radToDeg, 0f, 0f);
                         } else {
                             gwTrans.localEulerAngles = new Vector3(Mathf.Lerp(Useful.ClampAngle180(
                             gwTrans.localEulerAngles.x), gwModels.InitialSuspensionPos, .1f), 0f, 0f);
                         }
                     }
                 }
-                foreach (Transform transform in gwModels.Trans) {
-                    transform.Rotate(wheelTurnSpeed * dt, 0f, 0f);
+                foreach (Transform wheelTrans in gwModels.Trans) {
+                    wheelTrans.Rotate(wheelTurnSpeed * dt, 0f, 0f);
                 }
                 // Tire smoke starts when a wheel spins up from rest.
                 if (gwModels.CrtAngVelocity <= 1f && wheelTurnSpeed > 90f && gwModels.TiresSmoke != null
@@ -1580,8 +1580,8 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
         // find RPM and blades angle
         float maxRevsPerSec = Reversers ? engineReverserRPM :
             Mathf.Lerp(EngineIdleRPM, EngineFullRPM, Throttle);
-        float equalsZero = ThrustAcc > 0.05f ? 1f : 0f;
-        float bladeAngle = Mathf.Lerp(0f, Reversers ? BladeAngleReverse : BladeAngleForward, equalsZero);
+        float thrustOn = ThrustAcc > 0.05f ? 1f : 0f;
+        float bladeAngle = Mathf.Lerp(0f, Reversers ? BladeAngleReverse : BladeAngleForward, thrustOn);
         // iterate them all
         foreach (EnginePropFan engineProp in Engines) {
             Vector3 turningDir = (engineProp.SpinDir == EnginePropFan.Spin.CCW) ? Vector3.forward : Vector3.back;
@@ -1635,24 +1635,24 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
             if (checkForEmergenciesTimer <= 0f) {
                 checkForEmergenciesTimer = CheckForEmergencyRepeatTime;
                 if (Velo > 0.1f) {
-                    float impactFactor = Useful.CollisionWarnTime;
-                    float warnDist = 1.2f * impactFactor * Velo;
+                    float warnTime = Useful.CollisionWarnTime;
+                    float warnDist = 1.2f * warnTime * Velo;
                     // Impact checks run every 0.8 s, using one locator per check in rotation, and
                     // look at least 1600 m ahead. A warning shortens the next wait to 30%.
                     float dist = Mathf.Max(warnDist, CheckStandardDistance);
                     Vector4 crtLocatorSurf = LocatorsCheckImpacts[crtLocatorCheckImpact];
-                    Vector3 leftover = transform.TransformPoint(
+                    Vector3 locatorPos = transform.TransformPoint(
                         new Vector3(crtLocatorSurf.x, crtLocatorSurf.y, crtLocatorSurf.z));
-                    Ray ray = new Ray(leftover, ownRigid.velocity);
+                    Ray ray = new Ray(locatorPos, ownRigid.velocity);
                     if (Physics.SphereCast(ray, crtLocatorSurf.w, out var hitInfo, dist, layerMaskFull)) {
                         dist = hitInfo.distance;
                         if (dist <= warnDist && GroundDist > 3f) {
                             float remainedTime = dist / Velo;
-                            if (remainedTime <= impactFactor) {
+                            if (remainedTime <= warnTime) {
                                 int hitLayer = hitInfo.transform.gameObject.layer;
                                 if (hitLayer == Useful.TerrainsLayer) {
                                     if (!GearDown || (GroundDist > 10f && Velo > FullLiftSpeed)) {
-                                        SendWarningEventMessage((remainedTime < 0.4f * impactFactor)
+                                        SendWarningEventMessage((remainedTime < 0.4f * warnTime)
                                             ? WarningsDisplay.WarnType.PullUpAndAside : WarningsDisplay.WarnType.AvoidTerrain);
                                     }
                                 } else if (hitLayer == Useful.StructuresLayer) {
