@@ -2056,7 +2056,7 @@ public class AircraftPhysics : PhysSystem, IDamageReceiver
                 GearDamagedShortcut = true;
                 if (dmgType == Damageable.DamageType.AllLandingGear) {
                     // Gear malfunction slots 0 to 7 are failed.
-                    for (int i = 8, j = 0; j < i; j++) {
+                    for (int j = 0; j < 8; j++) {
                         SetMalfunction(Damageable.DamageType.NoseGear, j);
                     }
                 }
