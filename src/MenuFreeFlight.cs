@@ -380,7 +380,7 @@ public class MenuFreeFlight : MenuBaseMain
 				// the second loop.
 				if (aircraftPrep.CargoSpace >= vehiclePrep.Length)
 				{
-					if (j == 0)
+					if (j == Idx4x4)
 					{
 						FFParam fFParam2 = Array.Find<FFParam>(vehicleItem.Params, (FFParam p) => p.PType == FFParamType.Item4x4Parachute);
 						if (fFParam2 != null && fFParam2.HasValue)
@@ -396,7 +396,7 @@ public class MenuFreeFlight : MenuBaseMain
 							fFParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
 						}
 					}
-					else if (j == 1)
+					else if (j == IdxFlatbed)
 					{
 						if (this.vehicleInCargo == reliablePrefabName)
 						{
@@ -407,7 +407,7 @@ public class MenuFreeFlight : MenuBaseMain
 							break;
 						}
 					}
-					else if (j == 2)
+					else if (j == IdxAPC)
 					{
 						if (cargoState < 0)
 						{
@@ -455,7 +455,7 @@ public class MenuFreeFlight : MenuBaseMain
 					{
 						fFParam3.PType = FFParamType.LocationAirport;
 					}
-					else if (k != 1)
+					else if (k != IdxFlatbed)
 					{
 						if (cargoState == 1)
 						{
