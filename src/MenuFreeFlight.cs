@@ -496,10 +496,8 @@ public class MenuFreeFlight : MenuBaseMain
 			// All configurable items are collected so that default custom items can write their
 			// value into every matching parameter across the menu.
 			ArrayR<MenuFreeFlight.ConfigurableItem> arrayR = new ArrayR<MenuFreeFlight.ConfigurableItem>(0, 64);
-			MenuFreeFlight.AircraftItem[] aircraftItems = this.AircraftItems;
-			for (int i = 0; i < aircraftItems.Length; i++)
+			foreach (MenuFreeFlight.AircraftItem aircraftItem in this.AircraftItems)
 			{
-				MenuFreeFlight.AircraftItem aircraftItem = aircraftItems[i];
 				if (aircraftItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(aircraftItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					aircraftItem.RemoveLock();
@@ -510,20 +508,16 @@ public class MenuFreeFlight : MenuBaseMain
 			// default selection.
 			this.selectedAircraft = this.AircraftItems[0];
 			this.SetHighlight(this.selectedAircraft.Button.transform, this.HighlightAircraft, this.highlightAircraftLocalScale);
-			MenuFreeFlight.VehicleItem[] vehicleItems = this.VehicleItems;
-			for (int j = 0; j < vehicleItems.Length; j++)
+			foreach (MenuFreeFlight.VehicleItem vehicleItem in this.VehicleItems)
 			{
-				MenuFreeFlight.VehicleItem vehicleItem = vehicleItems[j];
 				if (vehicleItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(vehicleItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					vehicleItem.RemoveLock();
 				}
 				arrayR.Add(vehicleItem);
 			}
-			MenuFreeFlight.TimeOfDayItem[] timeOfDayItems = this.TimeOfDayItems;
-			for (int k = 0; k < timeOfDayItems.Length; k++)
+			foreach (MenuFreeFlight.TimeOfDayItem timeOfDayItem in this.TimeOfDayItems)
 			{
-				MenuFreeFlight.TimeOfDayItem timeOfDayItem = timeOfDayItems[k];
 				if (timeOfDayItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(timeOfDayItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					timeOfDayItem.RemoveLock();
@@ -532,16 +526,12 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			this.selectedTimeOfDay = this.TimeOfDayItems[0];
 			this.SetHighlight(this.selectedTimeOfDay.Button.transform, this.HighlightTimeOfDay, this.highlightTimeOfDayLocalScale);
-			MenuFreeFlight.ConfigurableItem[] systemItems = this.SystemItems;
-			for (int l = 0; l < systemItems.Length; l++)
+			foreach (MenuFreeFlight.ConfigurableItem configurableItem in this.SystemItems)
 			{
-				MenuFreeFlight.ConfigurableItem configurableItem = systemItems[l];
 				arrayR.Add(configurableItem);
 			}
-			MenuFreeFlight.CustomItem[] customItems = this.CustomItems;
-			for (int m = 0; m < customItems.Length; m++)
+			foreach (MenuFreeFlight.CustomItem customItem in this.CustomItems)
 			{
-				MenuFreeFlight.CustomItem customItem = customItems[m];
 				if (customItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(customItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					customItem.RemoveLock();
@@ -567,10 +557,8 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			ButtonTableItem defaultLocItem = null;
 			this.airports = Useful.UseWorldContainer.Airports;
-			Airport[] array = this.airports;
-			for (int n = 0; n < array.Length; n++)
+			foreach (Airport airport in this.airports)
 			{
-				Airport airport = array[n];
 				GameObject airportGo = UnityEngine.Object.Instantiate<GameObject>(this.PrefabAirportItem);
 				ButtonTableItem airportItem = airportGo.GetComponent<ButtonTableItem>();
 				airportItem.Init(airport.NameForUI, airport, this.LocationsTable.transform, base.gameObject, null);
@@ -580,10 +568,8 @@ public class MenuFreeFlight : MenuBaseMain
 				// SetLocalPosition, which moves the running position and index.
 				int currentItemIndex = 0;
 				Vector2 crtLocalPosition = new Vector2(0f, 0f);
-				Runway[] runways = airport.Runways;
-				for (int r = 0; r < runways.Length; r++)
+				foreach (Runway runway in airport.Runways)
 				{
-					Runway runway = runways[r];
 					// dirIdx 0/1 are the runway and its approach for the main direction, and 2/3
 					// the same for the back direction. A runway without BackDir stops after two.
 					for (int dirIdx = 0; dirIdx < 4; dirIdx++)
@@ -1061,16 +1047,12 @@ public class MenuFreeFlight : MenuBaseMain
 				// list aircraft, vehicle, preset, then one per system item.
 				containerIdx = 3 + Array.FindIndex<MenuFreeFlight.ConfigurableItem>(this.SystemItems, (MenuFreeFlight.ConfigurableItem c) => object.ReferenceEquals(c, item));
 			}
-			MenuFreeFlight.CustomItem[] customItems = this.CustomItems;
-			for (int i = 0; i < customItems.Length; i++)
+			foreach (MenuFreeFlight.CustomItem customItem in this.CustomItems)
 			{
-				MenuFreeFlight.CustomItem customItem = customItems[i];
 				customItem.Show(false);
 			}
-			FFParam[] @params = item.Params;
-			for (int j = 0; j < @params.Length; j++)
+			foreach (FFParam param in item.Params)
 			{
-				FFParam param = @params[j];
 				MenuFreeFlight.CustomItem[] matching = Array.FindAll<MenuFreeFlight.CustomItem>(this.CustomItems, (MenuFreeFlight.CustomItem c) => c.ItemType == param.PType);
 				if (matching.Length > 0)
 				{
@@ -1081,9 +1063,8 @@ public class MenuFreeFlight : MenuBaseMain
 					}
 					else
 					{
-						for (int k = 0; k < matching.Length; k++)
+						foreach (MenuFreeFlight.CustomItem customItem2 in matching)
 						{
-							MenuFreeFlight.CustomItem customItem2 = matching[k];
 							if (customItem2.Name.Contains(item.Name))
 							{
 								customItem2.Show(true);
@@ -1138,10 +1119,8 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else if (item is MenuFreeFlight.CustomItem && ((MenuFreeFlight.CustomItem)item).ItemType == FFParamType.ItemPlanePackages)
 		{
-			MenuFreeFlight.VehicleItem[] vehicleItems = this.VehicleItems;
-			for (int i = 0; i < vehicleItems.Length; i++)
+			foreach (MenuFreeFlight.VehicleItem vehicleItem in this.VehicleItems)
 			{
-				MenuFreeFlight.VehicleItem vehicleItem = vehicleItems[i];
 				FFParam fFParam2 = vehicleItem.Params[0];
 				if (fFParam2.PType == FFParamType.LocationTransported)
 				{
