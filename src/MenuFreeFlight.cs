@@ -284,7 +284,7 @@ public class MenuFreeFlight : MenuBaseMain
 		Airport airport;
 		Vector3 position;
 		Vector3 rotation;
-		FFParamType fFParamType = FFParamType.LocationAirport;
+		FFParamType locationType = FFParamType.LocationAirport;
 		// Runway and Approach both carry a Path; Stands and HighAbove carry an Airport. The check
 		// relies on OnRunway=1 and Approach=2 being the two lowest enum values, so new enum
 		// members must be numbered above Approach.
@@ -297,7 +297,7 @@ public class MenuFreeFlight : MenuBaseMain
 			rotation = pathSegment.transform.eulerAngles;
 			if (this.selectedStartType == MenuFreeFlight.StartLocType.Approach)
 			{
-				fFParamType = FFParamType.LocationInFlight;
+				locationType = FFParamType.LocationInFlight;
 				// For an approach, another segment leading into the same end point is looked for,
 				// then followed back through SegmentsIn[0] until a segment with no predecessor is
 				// reached. That point is where the aircraft spawns in the air. If no other
@@ -338,7 +338,7 @@ public class MenuFreeFlight : MenuBaseMain
 			airport = this.selectedStartLoc as Airport;
 			if (this.selectedStartType == MenuFreeFlight.StartLocType.HighAbove)
 			{
-				fFParamType = FFParamType.LocationInFlight;
+				locationType = FFParamType.LocationInFlight;
 				position = airport.transform.position;
 				position.y = airport.TarmacHeight + this.HighAboveDistGnd;
 				// The heading points from the airport back toward the world origin on the
@@ -352,12 +352,12 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			else
 			{
-				fFParamType = FFParamType.LocationOff;
+				locationType = FFParamType.LocationOff;
 				airport.GetSpecialPosition(0, out position, out rotation);
 			}
 		}
 		// Params[0] of every aircraft item is taken to be its location parameter.
-		this.selectedAircraft.Params[0].StoreLocation(fFParamType, position, rotation);
+		this.selectedAircraft.Params[0].StoreLocation(locationType, position, rotation);
 		// cargoState encodes what goes into the hold: 0 nothing; 1 the APC alone; 2 the flatbed; 4
 		// or 3 the 4x4 at the front (parachute) or at the back, with the APC or alone; negative
 		// values mark the 4x4 placed so far, and are resolved when the APC is checked.
@@ -368,8 +368,8 @@ public class MenuFreeFlight : MenuBaseMain
 		for (int j = 0; j < 3; j++)
 		{
 			MenuFreeFlight.VehicleItem vehicleItem = this.VehicleItems[j];
-			FFParam fFParam = vehicleItem.Params[0];
-			if (vehicleItem.IsUsed && fFParam.PType == FFParamType.LocationTransported)
+			FFParam locParam = vehicleItem.Params[0];
+			if (vehicleItem.IsUsed && locParam.PType == FFParamType.LocationTransported)
 			{
 				string reliablePrefabName = vehicleItem.ReliablePrefabName;
 				MissionsManager.VehiclePrepPrms vehiclePrep = this.missionsMng.FindVehiclePrep(reliablePrefabName);
@@ -382,18 +382,18 @@ public class MenuFreeFlight : MenuBaseMain
 				{
 					if (j == Idx4x4)
 					{
-						FFParam fFParam2 = Array.Find<FFParam>(vehicleItem.Params, (FFParam p) => p.PType == FFParamType.Item4x4Parachute);
-						if (fFParam2 != null && fFParam2.HasValue)
+						FFParam parachuteParam = Array.Find<FFParam>(vehicleItem.Params, (FFParam p) => p.PType == FFParamType.Item4x4Parachute);
+						if (parachuteParam != null && parachuteParam.HasValue)
 						{
 							cargoState = -4;
 							// A 4x4 with a parachute goes to the minimum longitude end, presumably
 							// the one it leaves from; otherwise it goes to the maximum end.
-							fFParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
+							locParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
 						}
 						else
 						{
 							cargoState = -3;
-							fFParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
+							locParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
 						}
 					}
 					else if (j == IdxFlatbed)
@@ -416,11 +416,11 @@ public class MenuFreeFlight : MenuBaseMain
 							cargoState = -cargoState;
 							if (cargoState == 3)
 							{
-								fFParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
+								locParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
 							}
 							else
 							{
-								fFParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
+								locParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
 							}
 						}
 						else
@@ -443,36 +443,36 @@ public class MenuFreeFlight : MenuBaseMain
 		float sideOffset = 0f;
 		for (int k = 0; k < 3; k++)
 		{
-			MenuFreeFlight.VehicleItem vehicleItem2 = this.VehicleItems[k];
-			if (vehicleItem2.IsUsed)
+			MenuFreeFlight.VehicleItem vehicleItem = this.VehicleItems[k];
+			if (vehicleItem.IsUsed)
 			{
-				FFParam fFParam3 = vehicleItem2.Params[0];
-				if (fFParam3.PType == FFParamType.LocationTransported)
+				FFParam locParam = vehicleItem.Params[0];
+				if (locParam.PType == FFParamType.LocationTransported)
 				{
 					// Every vehicle that asked for transport but did not fit, or was not chosen,
 					// is moved to the airport so it still spawns.
 					if (cargoState == 0)
 					{
-						fFParam3.PType = FFParamType.LocationAirport;
+						locParam.PType = FFParamType.LocationAirport;
 					}
 					else if (k != IdxFlatbed)
 					{
 						if (cargoState == 1)
 						{
 							// Clears the longitude only when the 4x4 is not in the hold.
-							fFParam3.PValue = string.Empty;
+							locParam.PValue = string.Empty;
 						}
 						else if (cargoState == 2)
 						{
-							fFParam3.PType = FFParamType.LocationAirport;
+							locParam.PType = FFParamType.LocationAirport;
 						}
 					}
 					else if (cargoState != 2)
 					{
-						fFParam3.PType = FFParamType.LocationAirport;
+						locParam.PType = FFParamType.LocationAirport;
 					}
 				}
-				if (fFParam3.PType == FFParamType.LocationAirport)
+				if (locParam.PType == FFParamType.LocationAirport)
 				{
 					// Needs a non-null airport; every start type above has to produce one.
 					airport.GetSpecialPosition(1, out position, out rotation);
@@ -480,7 +480,7 @@ public class MenuFreeFlight : MenuBaseMain
 					position.x += sideDir.x * sideOffset;
 					position.z += sideDir.y * sideOffset;
 					sideOffset += 5f;
-					fFParam3.StoreLocation(position, rotation);
+					locParam.StoreLocation(position, rotation);
 				}
 			}
 		}
@@ -495,14 +495,14 @@ public class MenuFreeFlight : MenuBaseMain
 		{
 			// All configurable items are collected so that default custom items can write their
 			// value into every matching parameter across the menu.
-			ArrayR<MenuFreeFlight.ConfigurableItem> arrayR = new ArrayR<MenuFreeFlight.ConfigurableItem>(0, 64);
+			ArrayR<MenuFreeFlight.ConfigurableItem> configurableItems = new ArrayR<MenuFreeFlight.ConfigurableItem>(0, 64);
 			foreach (MenuFreeFlight.AircraftItem aircraftItem in this.AircraftItems)
 			{
 				if (aircraftItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(aircraftItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					aircraftItem.RemoveLock();
 				}
-				arrayR.Add(aircraftItem);
+				configurableItems.Add(aircraftItem);
 			}
 			// AircraftItems and TimeOfDayItems must each hold at least one entry; the first is the
 			// default selection.
@@ -514,7 +514,7 @@ public class MenuFreeFlight : MenuBaseMain
 				{
 					vehicleItem.RemoveLock();
 				}
-				arrayR.Add(vehicleItem);
+				configurableItems.Add(vehicleItem);
 			}
 			foreach (MenuFreeFlight.TimeOfDayItem timeOfDayItem in this.TimeOfDayItems)
 			{
@@ -522,13 +522,13 @@ public class MenuFreeFlight : MenuBaseMain
 				{
 					timeOfDayItem.RemoveLock();
 				}
-				arrayR.Add(timeOfDayItem);
+				configurableItems.Add(timeOfDayItem);
 			}
 			this.selectedTimeOfDay = this.TimeOfDayItems[0];
 			this.SetHighlight(this.selectedTimeOfDay.Button.transform, this.HighlightTimeOfDay, this.highlightTimeOfDayLocalScale);
 			foreach (MenuFreeFlight.ConfigurableItem configurableItem in this.SystemItems)
 			{
-				arrayR.Add(configurableItem);
+				configurableItems.Add(configurableItem);
 			}
 			foreach (MenuFreeFlight.CustomItem customItem in this.CustomItems)
 			{
@@ -541,12 +541,12 @@ public class MenuFreeFlight : MenuBaseMain
 				if (customItem.Lock == null && customItem.ToUseByDefault)
 				{
 					customItem.IsUsed = true;
-					foreach (MenuFreeFlight.ConfigurableItem configurableItem2 in arrayR)
+					foreach (MenuFreeFlight.ConfigurableItem configurableItem in configurableItems)
 					{
-						FFParam fFParam = Array.Find<FFParam>(configurableItem2.Params, (FFParam p) => p.PType == customItem.ItemType);
-						if (fFParam != null)
+						FFParam itemParam = Array.Find<FFParam>(configurableItem.Params, (FFParam p) => p.PType == customItem.ItemType);
+						if (itemParam != null)
 						{
-							fFParam.PValue = customItem.UnlockId;
+							itemParam.PValue = customItem.UnlockId;
 						}
 					}
 				}
@@ -613,11 +613,11 @@ public class MenuFreeFlight : MenuBaseMain
 						locItem.SetLocalPosition(ref crtLocalPosition, this.StrideLocTableItems, ref currentItemIndex, 2);
 					}
 				}
-				for (int i2 = 0; i2 < 2; i2++)
+				for (int i = 0; i < 2; i++)
 				{
 					string label;
 					string functionName;
-					if (i2 == 0)
+					if (i == 0)
 					{
 						label = "Turned\nOFF";
 						functionName = "OnSelectStands";
@@ -676,10 +676,10 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			Transform transform = item.transform.FindChild("Lock");
-			if (transform != null)
+			Transform lockTransform = item.transform.FindChild("Lock");
+			if (lockTransform != null)
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(lockTransform.gameObject);
 			}
 			else
 			{
@@ -819,13 +819,13 @@ public class MenuFreeFlight : MenuBaseMain
 				}
 				else
 				{
-					FFParam fFParam = this.selectedVehicle.Params[0];
+					FFParam locParam = this.selectedVehicle.Params[0];
 					UIButton highlight;
-					if (fFParam.PType == FFParamType.LocationAirport)
+					if (locParam.PType == FFParamType.LocationAirport)
 					{
 						highlight = this.VehicleLocAtAirport;
 					}
-					else if (fFParam.PType == FFParamType.LocationTransported)
+					else if (locParam.PType == FFParamType.LocationTransported)
 					{
 						highlight = this.VehicleLocInTransport;
 					}
@@ -843,14 +843,14 @@ public class MenuFreeFlight : MenuBaseMain
 
 	private void OnVehicleLocation(GameObject sender)
 	{
-		FFParam fFParam = this.selectedVehicle.Params[0];
+		FFParam locParam = this.selectedVehicle.Params[0];
 		if (sender == this.VehicleLocAtAirport.gameObject)
 		{
-			fFParam.PType = FFParamType.LocationAirport;
+			locParam.PType = FFParamType.LocationAirport;
 		}
 		else if (sender == this.VehicleLocInTransport.gameObject)
 		{
-			fFParam.PType = FFParamType.LocationTransported;
+			locParam.PType = FFParamType.LocationTransported;
 			// Putting a vehicle in transport clears the plane's package cargo and records it as
 			// the latest cargo vehicle. The flatbed check in PrepareFreeFlightMission relies on
 			// this.
@@ -858,7 +858,7 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			fFParam.PType = FFParamType.LocationOff;
+			locParam.PType = FFParamType.LocationOff;
 			this.selectedVehicle.IsUsed = false;
 			this.ShowConfigurableParams(null);
 		}
@@ -916,13 +916,13 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			else
 			{
-				bool flag = !item.IsUsed;
-				item.IsUsed = flag;
+				bool isUsed = !item.IsUsed;
+				item.IsUsed = isUsed;
 				// selectedConfigurable must be set and contain a parameter of this type. Custom
 				// items are shown only from ShowConfigurableParams, which sets it.
-				FFParam fFParam = Array.Find<FFParam>(this.selectedConfigurable.Params, (FFParam p) => p.PType == item.ItemType);
-				fFParam.PValue = ((!flag) ? string.Empty : item.UnlockId);
-				if (flag)
+				FFParam itemParam = Array.Find<FFParam>(this.selectedConfigurable.Params, (FFParam p) => p.PType == item.ItemType);
+				itemParam.PValue = ((!isUsed) ? string.Empty : item.UnlockId);
+				if (isUsed)
 				{
 					// Turning packages on sends all transported vehicles to the airport, and
 					// loading a vehicle clears packages, so the hold holds one kind of cargo.
@@ -980,12 +980,12 @@ public class MenuFreeFlight : MenuBaseMain
 
 	private MonoBehaviour SelectTableItem(GameObject sender, bool highlight = true)
 	{
-		ButtonTableItem componentInParent = sender.GetComponentInParent<ButtonTableItem>();
+		ButtonTableItem tableItem = sender.GetComponentInParent<ButtonTableItem>();
 		if (highlight)
 		{
-			this.SetHighlight(componentInParent.transform, this.HighlightLoc, this.highlightLocationLocalScale);
+			this.SetHighlight(tableItem.transform, this.HighlightLoc, this.highlightLocationLocalScale);
 		}
-		return componentInParent.Attachement;
+		return tableItem.Attachement;
 	}
 
 	private void OnSelectAutoSys(GameObject sender)
@@ -1016,30 +1016,30 @@ public class MenuFreeFlight : MenuBaseMain
 		{
 			this.InPersonNote.SetActive(item == null);
 		}
-		GameObject gameObject = this.ParamsCrtName.transform.parent.gameObject;
+		GameObject paramsPanel = this.ParamsCrtName.transform.parent.gameObject;
 		this.selectedConfigurable = item;
 		if (item != null)
 		{
-			gameObject.SetActive(true);
+			paramsPanel.SetActive(true);
 			int containerIdx = -1;
-			string text = null;
+			string kind = null;
 			string stats = null;
 			if (item is MenuFreeFlight.AircraftItem)
 			{
 				containerIdx = 0;
-				text = "AIRCRAFT";
+				kind = "AIRCRAFT";
 				stats = Useful.ReplaceSpeedAndFarDist(((MenuFreeFlight.AircraftItem)item).Stats);
 			}
 			else if (item is MenuFreeFlight.VehicleItem)
 			{
 				containerIdx = 1;
-				text = "VEHICLE";
+				kind = "VEHICLE";
 				stats = Useful.ReplaceSpeedAndFarDist(((MenuFreeFlight.VehicleItem)item).Stats);
 			}
 			else if (item is MenuFreeFlight.TimeOfDayItem)
 			{
 				containerIdx = 2;
-				text = "CONDITIONS PRESET";
+				kind = "CONDITIONS PRESET";
 			}
 			else if (item is MenuFreeFlight.ConfigurableItem)
 			{
@@ -1063,27 +1063,27 @@ public class MenuFreeFlight : MenuBaseMain
 					}
 					else
 					{
-						foreach (MenuFreeFlight.CustomItem customItem2 in matching)
+						foreach (MenuFreeFlight.CustomItem customItem in matching)
 						{
-							if (customItem2.Name.Contains(item.Name))
+							if (customItem.Name.Contains(item.Name))
 							{
-								customItem2.Show(true);
+								customItem.Show(true);
 								if (!param.HasValue)
 								{
-									customItem2.IsUsed = false;
+									customItem.IsUsed = false;
 								}
-								else if (customItem2.UnlockId == param.PValue)
+								else if (customItem.UnlockId == param.PValue)
 								{
-									customItem2.IsUsed = true;
+									customItem.IsUsed = true;
 								}
 							}
 						}
 					}
 				}
 			}
-			if (text != null)
+			if (kind != null)
 			{
-				this.ParamsCrtName.text = string.Format("'{0}' {1}", item.Name, text);
+				this.ParamsCrtName.text = string.Format("'{0}' {1}", item.Name, kind);
 			}
 			else
 			{
@@ -1096,7 +1096,7 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			gameObject.SetActive(false);
+			paramsPanel.SetActive(false);
 		}
 	}
 
@@ -1104,10 +1104,10 @@ public class MenuFreeFlight : MenuBaseMain
 	{
 		if (item is MenuFreeFlight.VehicleItem)
 		{
-			FFParam fFParam = Array.Find<FFParam>(this.selectedAircraft.Params, (FFParam p) => p.PType == FFParamType.ItemPlanePackages);
-			if (fFParam != null)
+			FFParam packagesParam = Array.Find<FFParam>(this.selectedAircraft.Params, (FFParam p) => p.PType == FFParamType.ItemPlanePackages);
+			if (packagesParam != null)
 			{
-				fFParam.PValue = string.Empty;
+				packagesParam.PValue = string.Empty;
 				MenuFreeFlight.CustomItem customItem = Array.Find<MenuFreeFlight.CustomItem>(this.CustomItems, (MenuFreeFlight.CustomItem c) => c.ItemType == FFParamType.ItemPlanePackages);
 				// A packages parameter on the aircraft implies a CustomItem of that type exists;
 				// otherwise this dereferences null.
@@ -1121,10 +1121,10 @@ public class MenuFreeFlight : MenuBaseMain
 		{
 			foreach (MenuFreeFlight.VehicleItem vehicleItem in this.VehicleItems)
 			{
-				FFParam fFParam2 = vehicleItem.Params[0];
-				if (fFParam2.PType == FFParamType.LocationTransported)
+				FFParam locParam = vehicleItem.Params[0];
+				if (locParam.PType == FFParamType.LocationTransported)
 				{
-					fFParam2.PType = FFParamType.LocationAirport;
+					locParam.PType = FFParamType.LocationAirport;
 				}
 			}
 		}
