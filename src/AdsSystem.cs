@@ -324,9 +324,7 @@ public class AdsSystem : MonoBehaviour
         {
             if (Advertisement.isSupported)
             {
-                string id = null;
-
-                id = UnityAdsAndroidId;
+                string id = UnityAdsAndroidId;
                 Advertisement.Initialize(id);
             }
         }
