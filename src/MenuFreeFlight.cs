@@ -284,7 +284,7 @@ public class MenuFreeFlight : MenuBaseMain
 		Airport airport;
 		Vector3 position;
 		Vector3 rotation;
-		FFParamType fFParamType = FFParamType.LocationAirport;
+		FFParamType locationType = FFParamType.LocationAirport;
 		// Runway and Approach both carry a Path; Stands and HighAbove carry an Airport. The check
 		// relies on OnRunway=1 and Approach=2 being the two lowest enum values, so new enum
 		// members must be numbered above Approach.
@@ -297,7 +297,7 @@ public class MenuFreeFlight : MenuBaseMain
 			rotation = pathSegment.transform.eulerAngles;
 			if (this.selectedStartType == MenuFreeFlight.StartLocType.Approach)
 			{
-				fFParamType = FFParamType.LocationInFlight;
+				locationType = FFParamType.LocationInFlight;
 				// For an approach, another segment leading into the same end point is looked for,
 				// then followed back through SegmentsIn[0] until a segment with no predecessor is
 				// reached. That point is where the aircraft spawns in the air. If no other
@@ -338,7 +338,7 @@ public class MenuFreeFlight : MenuBaseMain
 			airport = this.selectedStartLoc as Airport;
 			if (this.selectedStartType == MenuFreeFlight.StartLocType.HighAbove)
 			{
-				fFParamType = FFParamType.LocationInFlight;
+				locationType = FFParamType.LocationInFlight;
 				position = airport.transform.position;
 				position.y = airport.TarmacHeight + this.HighAboveDistGnd;
 				// The heading points from the airport back toward the world origin on the
@@ -352,12 +352,12 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			else
 			{
-				fFParamType = FFParamType.LocationOff;
+				locationType = FFParamType.LocationOff;
 				airport.GetSpecialPosition(0, out position, out rotation);
 			}
 		}
 		// Params[0] of every aircraft item is taken to be its location parameter.
-		this.selectedAircraft.Params[0].StoreLocation(fFParamType, position, rotation);
+		this.selectedAircraft.Params[0].StoreLocation(locationType, position, rotation);
 		// cargoState encodes what goes into the hold: 0 nothing; 1 the APC alone; 2 the flatbed; 4
 		// or 3 the 4x4 at the front (parachute) or at the back, with the APC or alone; negative
 		// values mark the 4x4 placed so far, and are resolved when the APC is checked.
@@ -368,8 +368,8 @@ public class MenuFreeFlight : MenuBaseMain
 		for (int j = 0; j < 3; j++)
 		{
 			MenuFreeFlight.VehicleItem vehicleItem = this.VehicleItems[j];
-			FFParam fFParam = vehicleItem.Params[0];
-			if (vehicleItem.IsUsed && fFParam.PType == FFParamType.LocationTransported)
+			FFParam locParam = vehicleItem.Params[0];
+			if (vehicleItem.IsUsed && locParam.PType == FFParamType.LocationTransported)
 			{
 				string reliablePrefabName = vehicleItem.ReliablePrefabName;
 				MissionsManager.VehiclePrepPrms vehiclePrep = this.missionsMng.FindVehiclePrep(reliablePrefabName);
@@ -380,23 +380,23 @@ public class MenuFreeFlight : MenuBaseMain
 				// the second loop.
 				if (aircraftPrep.CargoSpace >= vehiclePrep.Length)
 				{
-					if (j == 0)
+					if (j == Idx4x4)
 					{
-						FFParam fFParam2 = Array.Find<FFParam>(vehicleItem.Params, (FFParam p) => p.PType == FFParamType.Item4x4Parachute);
-						if (fFParam2 != null && fFParam2.HasValue)
+						FFParam parachuteParam = Array.Find<FFParam>(vehicleItem.Params, (FFParam p) => p.PType == FFParamType.Item4x4Parachute);
+						if (parachuteParam != null && parachuteParam.HasValue)
 						{
 							cargoState = -4;
 							// A 4x4 with a parachute goes to the minimum longitude end, presumably
 							// the one it leaves from; otherwise it goes to the maximum end.
-							fFParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
+							locParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
 						}
 						else
 						{
 							cargoState = -3;
-							fFParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
+							locParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
 						}
 					}
-					else if (j == 1)
+					else if (j == IdxFlatbed)
 					{
 						if (this.vehicleInCargo == reliablePrefabName)
 						{
@@ -407,7 +407,7 @@ public class MenuFreeFlight : MenuBaseMain
 							break;
 						}
 					}
-					else if (j == 2)
+					else if (j == IdxAPC)
 					{
 						if (cargoState < 0)
 						{
@@ -416,11 +416,11 @@ public class MenuFreeFlight : MenuBaseMain
 							cargoState = -cargoState;
 							if (cargoState == 3)
 							{
-								fFParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
+								locParam.PValue = (aircraftPrep.CargoMinLongitude + halfLength).ToString("F1");
 							}
 							else
 							{
-								fFParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
+								locParam.PValue = (aircraftPrep.CargoMaxLongitude - halfLength).ToString("F1");
 							}
 						}
 						else
@@ -443,36 +443,36 @@ public class MenuFreeFlight : MenuBaseMain
 		float sideOffset = 0f;
 		for (int k = 0; k < 3; k++)
 		{
-			MenuFreeFlight.VehicleItem vehicleItem2 = this.VehicleItems[k];
-			if (vehicleItem2.IsUsed)
+			MenuFreeFlight.VehicleItem vehicleItem = this.VehicleItems[k];
+			if (vehicleItem.IsUsed)
 			{
-				FFParam fFParam3 = vehicleItem2.Params[0];
-				if (fFParam3.PType == FFParamType.LocationTransported)
+				FFParam locParam = vehicleItem.Params[0];
+				if (locParam.PType == FFParamType.LocationTransported)
 				{
 					// Every vehicle that asked for transport but did not fit, or was not chosen,
 					// is moved to the airport so it still spawns.
 					if (cargoState == 0)
 					{
-						fFParam3.PType = FFParamType.LocationAirport;
+						locParam.PType = FFParamType.LocationAirport;
 					}
-					else if (k != 1)
+					else if (k != IdxFlatbed)
 					{
 						if (cargoState == 1)
 						{
 							// Clears the longitude only when the 4x4 is not in the hold.
-							fFParam3.PValue = string.Empty;
+							locParam.PValue = string.Empty;
 						}
 						else if (cargoState == 2)
 						{
-							fFParam3.PType = FFParamType.LocationAirport;
+							locParam.PType = FFParamType.LocationAirport;
 						}
 					}
 					else if (cargoState != 2)
 					{
-						fFParam3.PType = FFParamType.LocationAirport;
+						locParam.PType = FFParamType.LocationAirport;
 					}
 				}
-				if (fFParam3.PType == FFParamType.LocationAirport)
+				if (locParam.PType == FFParamType.LocationAirport)
 				{
 					// Needs a non-null airport; every start type above has to produce one.
 					airport.GetSpecialPosition(1, out position, out rotation);
@@ -480,7 +480,7 @@ public class MenuFreeFlight : MenuBaseMain
 					position.x += sideDir.x * sideOffset;
 					position.z += sideDir.y * sideOffset;
 					sideOffset += 5f;
-					fFParam3.StoreLocation(position, rotation);
+					locParam.StoreLocation(position, rotation);
 				}
 			}
 		}
@@ -495,53 +495,43 @@ public class MenuFreeFlight : MenuBaseMain
 		{
 			// All configurable items are collected so that default custom items can write their
 			// value into every matching parameter across the menu.
-			ArrayR<MenuFreeFlight.ConfigurableItem> arrayR = new ArrayR<MenuFreeFlight.ConfigurableItem>(0, 64);
-			MenuFreeFlight.AircraftItem[] aircraftItems = this.AircraftItems;
-			for (int i = 0; i < aircraftItems.Length; i++)
+			ArrayR<MenuFreeFlight.ConfigurableItem> configurableItems = new ArrayR<MenuFreeFlight.ConfigurableItem>(0, 64);
+			foreach (MenuFreeFlight.AircraftItem aircraftItem in this.AircraftItems)
 			{
-				MenuFreeFlight.AircraftItem aircraftItem = aircraftItems[i];
 				if (aircraftItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(aircraftItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					aircraftItem.RemoveLock();
 				}
-				arrayR.Add(aircraftItem);
+				configurableItems.Add(aircraftItem);
 			}
 			// AircraftItems and TimeOfDayItems must each hold at least one entry; the first is the
 			// default selection.
 			this.selectedAircraft = this.AircraftItems[0];
 			this.SetHighlight(this.selectedAircraft.Button.transform, this.HighlightAircraft, this.highlightAircraftLocalScale);
-			MenuFreeFlight.VehicleItem[] vehicleItems = this.VehicleItems;
-			for (int j = 0; j < vehicleItems.Length; j++)
+			foreach (MenuFreeFlight.VehicleItem vehicleItem in this.VehicleItems)
 			{
-				MenuFreeFlight.VehicleItem vehicleItem = vehicleItems[j];
 				if (vehicleItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(vehicleItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					vehicleItem.RemoveLock();
 				}
-				arrayR.Add(vehicleItem);
+				configurableItems.Add(vehicleItem);
 			}
-			MenuFreeFlight.TimeOfDayItem[] timeOfDayItems = this.TimeOfDayItems;
-			for (int k = 0; k < timeOfDayItems.Length; k++)
+			foreach (MenuFreeFlight.TimeOfDayItem timeOfDayItem in this.TimeOfDayItems)
 			{
-				MenuFreeFlight.TimeOfDayItem timeOfDayItem = timeOfDayItems[k];
 				if (timeOfDayItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(timeOfDayItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					timeOfDayItem.RemoveLock();
 				}
-				arrayR.Add(timeOfDayItem);
+				configurableItems.Add(timeOfDayItem);
 			}
 			this.selectedTimeOfDay = this.TimeOfDayItems[0];
 			this.SetHighlight(this.selectedTimeOfDay.Button.transform, this.HighlightTimeOfDay, this.highlightTimeOfDayLocalScale);
-			MenuFreeFlight.ConfigurableItem[] systemItems = this.SystemItems;
-			for (int l = 0; l < systemItems.Length; l++)
+			foreach (MenuFreeFlight.ConfigurableItem configurableItem in this.SystemItems)
 			{
-				MenuFreeFlight.ConfigurableItem configurableItem = systemItems[l];
-				arrayR.Add(configurableItem);
+				configurableItems.Add(configurableItem);
 			}
-			MenuFreeFlight.CustomItem[] customItems = this.CustomItems;
-			for (int m = 0; m < customItems.Length; m++)
+			foreach (MenuFreeFlight.CustomItem customItem in this.CustomItems)
 			{
-				MenuFreeFlight.CustomItem customItem = customItems[m];
 				if (customItem.Lock != null && this.missionsMng.CheckSavedUnlockStatus(customItem.UnlockId, false) == ActionUnlock.Unlocked)
 				{
 					customItem.RemoveLock();
@@ -551,12 +541,12 @@ public class MenuFreeFlight : MenuBaseMain
 				if (customItem.Lock == null && customItem.ToUseByDefault)
 				{
 					customItem.IsUsed = true;
-					foreach (MenuFreeFlight.ConfigurableItem configurableItem2 in arrayR)
+					foreach (MenuFreeFlight.ConfigurableItem configurableItem in configurableItems)
 					{
-						FFParam fFParam = Array.Find<FFParam>(configurableItem2.Params, (FFParam p) => p.PType == customItem.ItemType);
-						if (fFParam != null)
+						FFParam itemParam = Array.Find<FFParam>(configurableItem.Params, (FFParam p) => p.PType == customItem.ItemType);
+						if (itemParam != null)
 						{
-							fFParam.PValue = customItem.UnlockId;
+							itemParam.PValue = customItem.UnlockId;
 						}
 					}
 				}
@@ -567,10 +557,8 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			ButtonTableItem defaultLocItem = null;
 			this.airports = Useful.UseWorldContainer.Airports;
-			Airport[] array = this.airports;
-			for (int n = 0; n < array.Length; n++)
+			foreach (Airport airport in this.airports)
 			{
-				Airport airport = array[n];
 				GameObject airportGo = UnityEngine.Object.Instantiate<GameObject>(this.PrefabAirportItem);
 				ButtonTableItem airportItem = airportGo.GetComponent<ButtonTableItem>();
 				airportItem.Init(airport.NameForUI, airport, this.LocationsTable.transform, base.gameObject, null);
@@ -580,10 +568,8 @@ public class MenuFreeFlight : MenuBaseMain
 				// SetLocalPosition, which moves the running position and index.
 				int currentItemIndex = 0;
 				Vector2 crtLocalPosition = new Vector2(0f, 0f);
-				Runway[] runways = airport.Runways;
-				for (int r = 0; r < runways.Length; r++)
+				foreach (Runway runway in airport.Runways)
 				{
-					Runway runway = runways[r];
 					// dirIdx 0/1 are the runway and its approach for the main direction, and 2/3
 					// the same for the back direction. A runway without BackDir stops after two.
 					for (int dirIdx = 0; dirIdx < 4; dirIdx++)
@@ -627,11 +613,11 @@ public class MenuFreeFlight : MenuBaseMain
 						locItem.SetLocalPosition(ref crtLocalPosition, this.StrideLocTableItems, ref currentItemIndex, 2);
 					}
 				}
-				for (int i2 = 0; i2 < 2; i2++)
+				for (int i = 0; i < 2; i++)
 				{
 					string label;
 					string functionName;
-					if (i2 == 0)
+					if (i == 0)
 					{
 						label = "Turned\nOFF";
 						functionName = "OnSelectStands";
@@ -690,10 +676,10 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			Transform transform = item.transform.FindChild("Lock");
-			if (transform != null)
+			Transform lockTransform = item.transform.FindChild("Lock");
+			if (lockTransform != null)
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(lockTransform.gameObject);
 			}
 			else
 			{
@@ -833,13 +819,13 @@ public class MenuFreeFlight : MenuBaseMain
 				}
 				else
 				{
-					FFParam fFParam = this.selectedVehicle.Params[0];
+					FFParam locParam = this.selectedVehicle.Params[0];
 					UIButton highlight;
-					if (fFParam.PType == FFParamType.LocationAirport)
+					if (locParam.PType == FFParamType.LocationAirport)
 					{
 						highlight = this.VehicleLocAtAirport;
 					}
-					else if (fFParam.PType == FFParamType.LocationTransported)
+					else if (locParam.PType == FFParamType.LocationTransported)
 					{
 						highlight = this.VehicleLocInTransport;
 					}
@@ -857,14 +843,14 @@ public class MenuFreeFlight : MenuBaseMain
 
 	private void OnVehicleLocation(GameObject sender)
 	{
-		FFParam fFParam = this.selectedVehicle.Params[0];
+		FFParam locParam = this.selectedVehicle.Params[0];
 		if (sender == this.VehicleLocAtAirport.gameObject)
 		{
-			fFParam.PType = FFParamType.LocationAirport;
+			locParam.PType = FFParamType.LocationAirport;
 		}
 		else if (sender == this.VehicleLocInTransport.gameObject)
 		{
-			fFParam.PType = FFParamType.LocationTransported;
+			locParam.PType = FFParamType.LocationTransported;
 			// Putting a vehicle in transport clears the plane's package cargo and records it as
 			// the latest cargo vehicle. The flatbed check in PrepareFreeFlightMission relies on
 			// this.
@@ -872,7 +858,7 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			fFParam.PType = FFParamType.LocationOff;
+			locParam.PType = FFParamType.LocationOff;
 			this.selectedVehicle.IsUsed = false;
 			this.ShowConfigurableParams(null);
 		}
@@ -930,13 +916,13 @@ public class MenuFreeFlight : MenuBaseMain
 			}
 			else
 			{
-				bool flag = !item.IsUsed;
-				item.IsUsed = flag;
+				bool isUsed = !item.IsUsed;
+				item.IsUsed = isUsed;
 				// selectedConfigurable must be set and contain a parameter of this type. Custom
 				// items are shown only from ShowConfigurableParams, which sets it.
-				FFParam fFParam = Array.Find<FFParam>(this.selectedConfigurable.Params, (FFParam p) => p.PType == item.ItemType);
-				fFParam.PValue = ((!flag) ? string.Empty : item.UnlockId);
-				if (flag)
+				FFParam itemParam = Array.Find<FFParam>(this.selectedConfigurable.Params, (FFParam p) => p.PType == item.ItemType);
+				itemParam.PValue = ((!isUsed) ? string.Empty : item.UnlockId);
+				if (isUsed)
 				{
 					// Turning packages on sends all transported vehicles to the airport, and
 					// loading a vehicle clears packages, so the hold holds one kind of cargo.
@@ -994,12 +980,12 @@ public class MenuFreeFlight : MenuBaseMain
 
 	private MonoBehaviour SelectTableItem(GameObject sender, bool highlight = true)
 	{
-		ButtonTableItem componentInParent = sender.GetComponentInParent<ButtonTableItem>();
+		ButtonTableItem tableItem = sender.GetComponentInParent<ButtonTableItem>();
 		if (highlight)
 		{
-			this.SetHighlight(componentInParent.transform, this.HighlightLoc, this.highlightLocationLocalScale);
+			this.SetHighlight(tableItem.transform, this.HighlightLoc, this.highlightLocationLocalScale);
 		}
-		return componentInParent.Attachement;
+		return tableItem.Attachement;
 	}
 
 	private void OnSelectAutoSys(GameObject sender)
@@ -1030,30 +1016,30 @@ public class MenuFreeFlight : MenuBaseMain
 		{
 			this.InPersonNote.SetActive(item == null);
 		}
-		GameObject gameObject = this.ParamsCrtName.transform.parent.gameObject;
+		GameObject paramsPanel = this.ParamsCrtName.transform.parent.gameObject;
 		this.selectedConfigurable = item;
 		if (item != null)
 		{
-			gameObject.SetActive(true);
+			paramsPanel.SetActive(true);
 			int containerIdx = -1;
-			string text = null;
+			string kind = null;
 			string stats = null;
 			if (item is MenuFreeFlight.AircraftItem)
 			{
 				containerIdx = 0;
-				text = "AIRCRAFT";
+				kind = "AIRCRAFT";
 				stats = Useful.ReplaceSpeedAndFarDist(((MenuFreeFlight.AircraftItem)item).Stats);
 			}
 			else if (item is MenuFreeFlight.VehicleItem)
 			{
 				containerIdx = 1;
-				text = "VEHICLE";
+				kind = "VEHICLE";
 				stats = Useful.ReplaceSpeedAndFarDist(((MenuFreeFlight.VehicleItem)item).Stats);
 			}
 			else if (item is MenuFreeFlight.TimeOfDayItem)
 			{
 				containerIdx = 2;
-				text = "CONDITIONS PRESET";
+				kind = "CONDITIONS PRESET";
 			}
 			else if (item is MenuFreeFlight.ConfigurableItem)
 			{
@@ -1061,16 +1047,12 @@ public class MenuFreeFlight : MenuBaseMain
 				// list aircraft, vehicle, preset, then one per system item.
 				containerIdx = 3 + Array.FindIndex<MenuFreeFlight.ConfigurableItem>(this.SystemItems, (MenuFreeFlight.ConfigurableItem c) => object.ReferenceEquals(c, item));
 			}
-			MenuFreeFlight.CustomItem[] customItems = this.CustomItems;
-			for (int i = 0; i < customItems.Length; i++)
+			foreach (MenuFreeFlight.CustomItem customItem in this.CustomItems)
 			{
-				MenuFreeFlight.CustomItem customItem = customItems[i];
 				customItem.Show(false);
 			}
-			FFParam[] @params = item.Params;
-			for (int j = 0; j < @params.Length; j++)
+			foreach (FFParam param in item.Params)
 			{
-				FFParam param = @params[j];
 				MenuFreeFlight.CustomItem[] matching = Array.FindAll<MenuFreeFlight.CustomItem>(this.CustomItems, (MenuFreeFlight.CustomItem c) => c.ItemType == param.PType);
 				if (matching.Length > 0)
 				{
@@ -1081,28 +1063,27 @@ public class MenuFreeFlight : MenuBaseMain
 					}
 					else
 					{
-						for (int k = 0; k < matching.Length; k++)
+						foreach (MenuFreeFlight.CustomItem customItem in matching)
 						{
-							MenuFreeFlight.CustomItem customItem2 = matching[k];
-							if (customItem2.Name.Contains(item.Name))
+							if (customItem.Name.Contains(item.Name))
 							{
-								customItem2.Show(true);
+								customItem.Show(true);
 								if (!param.HasValue)
 								{
-									customItem2.IsUsed = false;
+									customItem.IsUsed = false;
 								}
-								else if (customItem2.UnlockId == param.PValue)
+								else if (customItem.UnlockId == param.PValue)
 								{
-									customItem2.IsUsed = true;
+									customItem.IsUsed = true;
 								}
 							}
 						}
 					}
 				}
 			}
-			if (text != null)
+			if (kind != null)
 			{
-				this.ParamsCrtName.text = string.Format("'{0}' {1}", item.Name, text);
+				this.ParamsCrtName.text = string.Format("'{0}' {1}", item.Name, kind);
 			}
 			else
 			{
@@ -1115,7 +1096,7 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else
 		{
-			gameObject.SetActive(false);
+			paramsPanel.SetActive(false);
 		}
 	}
 
@@ -1123,10 +1104,10 @@ public class MenuFreeFlight : MenuBaseMain
 	{
 		if (item is MenuFreeFlight.VehicleItem)
 		{
-			FFParam fFParam = Array.Find<FFParam>(this.selectedAircraft.Params, (FFParam p) => p.PType == FFParamType.ItemPlanePackages);
-			if (fFParam != null)
+			FFParam packagesParam = Array.Find<FFParam>(this.selectedAircraft.Params, (FFParam p) => p.PType == FFParamType.ItemPlanePackages);
+			if (packagesParam != null)
 			{
-				fFParam.PValue = string.Empty;
+				packagesParam.PValue = string.Empty;
 				MenuFreeFlight.CustomItem customItem = Array.Find<MenuFreeFlight.CustomItem>(this.CustomItems, (MenuFreeFlight.CustomItem c) => c.ItemType == FFParamType.ItemPlanePackages);
 				// A packages parameter on the aircraft implies a CustomItem of that type exists;
 				// otherwise this dereferences null.
@@ -1138,14 +1119,12 @@ public class MenuFreeFlight : MenuBaseMain
 		}
 		else if (item is MenuFreeFlight.CustomItem && ((MenuFreeFlight.CustomItem)item).ItemType == FFParamType.ItemPlanePackages)
 		{
-			MenuFreeFlight.VehicleItem[] vehicleItems = this.VehicleItems;
-			for (int i = 0; i < vehicleItems.Length; i++)
+			foreach (MenuFreeFlight.VehicleItem vehicleItem in this.VehicleItems)
 			{
-				MenuFreeFlight.VehicleItem vehicleItem = vehicleItems[i];
-				FFParam fFParam2 = vehicleItem.Params[0];
-				if (fFParam2.PType == FFParamType.LocationTransported)
+				FFParam locParam = vehicleItem.Params[0];
+				if (locParam.PType == FFParamType.LocationTransported)
 				{
-					fFParam2.PType = FFParamType.LocationAirport;
+					locParam.PType = FFParamType.LocationAirport;
 				}
 			}
 		}
